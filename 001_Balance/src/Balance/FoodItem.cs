@@ -1,0 +1,9 @@
+namespace Balance
+{
+    /// <summary>
+    /// Consumable item marked as food.
+    /// </summary>
+    public class FoodItem : ConsumableItem
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Balance.TutorialActions
+{
+  public partial class WaitForWindowClosedPlayer : TutorialActionPlayer<WaitForWindowClosed>
+  {
+  }
+}

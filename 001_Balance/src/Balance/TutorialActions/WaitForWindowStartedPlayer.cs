@@ -1,0 +1,6 @@
+namespace Balance.TutorialActions
+{
+  public partial class WaitForWindowStartedPlayer : TutorialActionPlayer<WaitForWindowStarted>
+  {
+  }
+}

@@ -1,0 +1,7 @@
+/*
+ * An empty MonoBehaviour; it adds no behaviour of its own to its object.
+ */
+using UnityEngine;
+public class ColliderSaver : MonoBehaviour
+{
+}

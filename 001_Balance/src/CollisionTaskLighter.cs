@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Fires its event once, on the first trigger contact with a TaskLighter, then disables itself.
+/// </summary>
+public class CollisionTaskLighter : MonoBehaviour
+{
+	[SerializeField]
+	private UnityEvent Event;
+
+	private void OnTriggerEnter(Collider other)
+	{
+		var lighter = other.GetComponent<TaskLighter>();
+		if (lighter != null)
+		{
+			Event.Invoke();
+			// Disabling stops repeat invokes, since disabled scripts do not receive trigger
+			// messages.
+			enabled = false;
+		}
+	}
+}

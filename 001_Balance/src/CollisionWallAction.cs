@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Fires its event once, on the first trigger contact with a WallTile, then disables itself.
+/// </summary>
+public class CollisionWallAction : MonoBehaviour
+{
+	[SerializeField]
+	private UnityEvent Event;
+
+	private void OnTriggerEnter(Collider other)
+	{
+		var wall = other.GetComponent<WallTile>();
+		if (wall != null)
+		{
+			Event.Invoke();
+			// Disabling stops repeat invokes, since disabled scripts do not receive trigger
+			// messages.
+			enabled = false;
+		}
+	}
+}

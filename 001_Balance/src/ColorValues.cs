@@ -1,0 +1,4 @@
+public enum ColorValues
+{
+    R, G, B, A, Hue, Saturation, Value
+}

@@ -1,0 +1,9 @@
+/*
+ * Marks dialog windows as a Control type, adding no behaviour.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+public class Dialog : Control
+{
+}

@@ -1,0 +1,5 @@
+namespace FullInspector {
+    // FullSerializer implementation of fiBaseBehavior
+    public abstract class BaseBehavior : BaseBehavior<FullSerializerSerializer> {
+    }
+}

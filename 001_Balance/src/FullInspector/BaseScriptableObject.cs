@@ -1,0 +1,5 @@
+namespace FullInspector {
+    // FullSerializer implementation of fiBaseScriptableObject
+    public abstract class BaseScriptableObject : BaseScriptableObject<FullSerializerSerializer> {
+    }
+}

@@ -1,0 +1,5 @@
+namespace FullInspector {
+    // FullSerializer implementation of fiSharedInstance
+    public abstract class SharedInstance<T> : SharedInstance<T, FullSerializerSerializer> {
+    }
+}

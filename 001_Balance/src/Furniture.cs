@@ -1,0 +1,10 @@
+using FullInspector;
+using UnityEngine;
+using Balance;
+
+/// <summary>
+/// All behaviour comes from IProps&lt;PropsEntity&gt;.
+/// </summary>
+public class Furniture : IProps<PropsEntity>
+{   
+}

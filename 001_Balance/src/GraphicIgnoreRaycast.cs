@@ -1,0 +1,11 @@
+/*
+ * Rejects every raycast point, so graphics here never catch pointer events.
+ */
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GraphicIgnoreRaycast : MonoBehaviour, ICanvasRaycastFilter{
+	public bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera){
+		return false;
+	}
+}

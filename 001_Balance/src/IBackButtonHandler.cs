@@ -1,0 +1,5 @@
+public interface IBackButtonHandler
+{
+    /// <return>Whether to prevent further processing</return>
+    bool OnBackButton();
+}

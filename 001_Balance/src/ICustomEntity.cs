@@ -1,0 +1,4 @@
+public interface ICustomEntity
+{
+    void CreatInstance();
+}

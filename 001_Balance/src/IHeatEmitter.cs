@@ -1,0 +1,4 @@
+public interface IHeatEmitter
+{
+    float Temperature { get; }    
+}

@@ -1,0 +1,4 @@
+public interface IHeatReciever
+{
+    float Temperature { get; set; }
+}

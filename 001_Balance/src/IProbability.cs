@@ -1,0 +1,4 @@
+public interface IProbability
+{
+    float Probability { get; }
+}

@@ -1,0 +1,4 @@
+public interface IReporterUI
+{
+    void ShowReporterLogDetails(ref LogEvent log);
+}

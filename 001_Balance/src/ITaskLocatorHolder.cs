@@ -1,0 +1,5 @@
+public interface ITaskLocatorHolder
+{
+	TaskLocator Locator { get; }
+	ITaskHolder Holder { get; }
+}

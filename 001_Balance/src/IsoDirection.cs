@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum IsoDirection
+{
+    North, East, South, West,
+    Up, Down,
+}

@@ -1,0 +1,26 @@
+using Balance;
+
+/// <summary>
+/// Lock holding part of an instance; amount reads the instance's current free amount, not the
+/// locked amount.
+/// </summary>
+public class ItemLock : IItemLock
+{
+    public ItemLock(ItemInstance item)
+    {
+        Instance = item;
+    }
+
+    public ItemInstance Instance { get; private set; }
+
+    public Item item { get { return Instance.item; } }
+
+    public int amount { get { return Instance.Amount; } }
+
+    public bool Released { get; private set; }
+
+    public void Release()
+    {
+        Released = true;
+    }
+}

@@ -1,0 +1,9 @@
+/*
+ * Declares UISystem as the log module config for UI system logging.
+ */
+using UnityEngine;
+
+namespace LogModuleConfigs
+{
+	public class UISystem : LogModuleConfig<UISystem>{}
+}

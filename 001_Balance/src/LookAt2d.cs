@@ -1,0 +1,100 @@
+using UnityEngine;
+
+public class LookAt2d : MonoBehaviour
+{
+	public enum Axis
+	{
+		x = 0,
+		y = 1,
+		z = 2
+	}
+
+	private Vector3 pos;
+
+	[SerializeField]
+	private float offset;
+
+	[SerializeField]
+	private Axis axis;
+
+	[SerializeField]
+	private bool inverseRotation;
+
+	[SerializeField]
+	private bool ignoreUpdatePosition;
+
+	public void Init(Axis axis, float offset)
+	{
+		this.axis = axis;
+		this.offset = offset;
+	}
+
+	public float Angle
+	{
+		get
+		{
+			Vector3 eulerAngles = ((Component)this).transform.eulerAngles;
+			switch (axis)
+			{
+			case Axis.x:
+				// Euler angles are read back in the 0..360 range, so the result may differ from
+				// the value set by 360.
+				return eulerAngles.x - offset;
+			case Axis.y:
+				return eulerAngles.y - offset;
+			case Axis.z:
+				return eulerAngles.z - offset;
+			default:
+				return 0f;
+			}
+		}
+		set
+		{
+			SetAngle(((!inverseRotation) ? value : (0f - value)) + offset);
+			// Storing the position stops LateUpdate from overriding an angle that was set by hand.
+			pos = ((Component)this).transform.position;
+		}
+	}
+
+	public float CalculateAngle(Vector3 point)
+	{
+		Vector3 position = ((Component)this).transform.position;
+		// Angle in degrees on the ground plane toward the given point, negated from the Atan2
+		// result.
+		return (0f - Mathf.Atan2(position.z - point.z, ((Component)this).transform.position.x - point.x)) * 57.295776f;
+	}
+
+	private void SetAngle(float angle)
+	{
+		Vector3 eulerAngles = ((Component)this).transform.eulerAngles;
+		switch (axis)
+		{
+		case Axis.x:
+			eulerAngles.x = angle;
+			break;
+		case Axis.y:
+			eulerAngles.y = angle;
+			break;
+		case Axis.z:
+			eulerAngles.z = angle;
+			break;
+		}
+		((Component)this).transform.eulerAngles = eulerAngles;
+	}
+
+	private void LateUpdate()
+	{
+		// Turns only after the object has moved, facing away from its previous position so it
+		// points along the motion.
+		if (!ignoreUpdatePosition && !(pos == ((Component)this).transform.position))
+		{
+			float num = CalculateAngle(pos);
+			if (inverseRotation)
+			{
+				num *= -1f;
+			}
+			SetAngle(num + offset);
+			pos = ((Component)this).transform.position;
+		}
+	}
+}

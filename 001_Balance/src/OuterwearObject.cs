@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class OuterwearObject : EquipmentObject
+{
+	public override void Init(Character character, Balance.Equipment equipment)
+	{
+		// Outerwear is not parented; it only turns on a matching child already on the character.
+		Transform val = ((Component)character).transform.FindChildRecursively(equipment.GetTargetName());
+		CurrentEquipment = equipment;
+		if ((Object)val != (Object)null)
+		{
+			val.SetActive(true);
+		}
+	}
+}

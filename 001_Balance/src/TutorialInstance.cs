@@ -1,0 +1,14 @@
+using UnityEngine;
+using Balance;
+
+public class TutorialInstance {
+    public Tutorial tutorial;
+
+    /// <summary>
+    /// Currently reports every action as not completed.
+    /// </summary>
+    public bool IsActionCompleted(TutorialActions.TutorialActionBase action) {
+        LogModule<LogModuleConfigs.Global>.TODO("Make IsActionCompleted");
+        return false;
+    }
+}

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using StackTrace = System.Diagnostics.StackTrace;
 using System.Text;
 using System.Threading;
 using UnityEngine;

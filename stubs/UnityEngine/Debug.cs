@@ -1,0 +1,71 @@
+// Stand-in for UnityEngine.Debug: writes to the console and raises Application's log events.
+// isDebugBuild is true unless the environment variable UNITY_DEBUG_BUILD is 0 or false.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        private static readonly bool debugBuild = !(Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") is string setting)
+            || !(setting == "0" || setting.Equals("false", StringComparison.OrdinalIgnoreCase));
+
+        public static bool isDebugBuild
+        {
+            get { return debugBuild; }
+        }
+
+        public static void Log(object message)
+        {
+            Write(LogType.Log, message);
+        }
+
+        public static void Log(object message, Object context)
+        {
+            Write(LogType.Log, message);
+        }
+
+        public static void LogWarning(object message)
+        {
+            Write(LogType.Warning, message);
+        }
+
+        public static void LogWarning(object message, Object context)
+        {
+            Write(LogType.Warning, message);
+        }
+
+        public static void LogError(object message)
+        {
+            Write(LogType.Error, message);
+        }
+
+        public static void LogError(object message, Object context)
+        {
+            Write(LogType.Error, message);
+        }
+
+        public static void LogException(Exception exception)
+        {
+            Application.RaiseLog(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+        }
+
+        public static void LogException(Exception exception, Object context)
+        {
+            LogException(exception);
+        }
+
+        private static void Write(LogType type, object message)
+        {
+            Application.RaiseLog(message == null ? "Null" : message.ToString(), new System.Diagnostics.StackTrace(2, true).ToString(), type);
+        }
+    }
+
+    public enum LogType
+    {
+        Error,
+        Assert,
+        Warning,
+        Log,
+        Exception,
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Unity runs every script on one main thread, and the logger keeps the first thread that
+    /// touches it as that thread; so every test body runs here, on one thread kept for the whole
+    /// test run, starting from a fresh scene.
+    /// </summary>
+    public static class MainThread
+    {
+        private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+        static MainThread()
+        {
+            new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                    action();
+            }) { IsBackground = true, Name = "Unity main thread" }.Start();
+        }
+
+        public static void Run(Action body)
+        {
+            ExceptionDispatchInfo failure = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                work.Add(() =>
+                {
+                    try
+                    {
+                        EngineHost.Reset();
+                        body();
+                    }
+                    catch (Exception e)
+                    {
+                        failure = ExceptionDispatchInfo.Capture(e);
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            failure?.Throw();
+        }
+    }
+}

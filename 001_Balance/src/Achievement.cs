@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Balance;
 
-using Action = Balance.Action;
 
 public class Achievement : BalanceObject<Achievement>
 {

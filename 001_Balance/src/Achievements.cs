@@ -1,7 +1,6 @@
 using Balance;
 using System.Collections.Generic;
 using UnityEngine;
-using ConditionOverrideList = System.Collections.Generic.List<Balance.Override<Balance.This<IStoryEventAction, System.Collections.Generic.List<Balance.IStoryEventCondition>>, Balance.This<IStoryEventAction, System.Collections.Generic.List<Balance.IStoryEventCondition>>>>;
 
 public class Achievements : BalanceObject<Achievements>
 {

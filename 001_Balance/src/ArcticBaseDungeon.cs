@@ -4,7 +4,6 @@ using System.Linq;
 using Balance;
 using DungeonArchitect;
 using UnityEngine;
-using Log = LogModule<LogModuleConfigs.Global>;
 
 public class ArcticBaseDungeon : Dungeon
 {
@@ -27,7 +26,7 @@ public class ArcticBaseDungeon : Dungeon
 		get
 		{
 			if (config == null)
-				config = Balance.B.worldGeneration.ArcticBaseConfig;
+				config = B.worldGeneration.ArcticBaseConfig;
 			return config;
 		}
 	}

@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UniRx;
 using System.Linq;
 using DungeonArchitect;
 using Balance;
-using Architecture;
 
 public class ArcticBaseDungeonBuilder : DungeonBuilder
 {
@@ -273,7 +271,7 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
                 if (prop.Props.RotateFurniture)
                 {
                     var step = prop.Props.RotationStep;
-                    var realStep = step > 0 ? step : 90;
+                    var realStep = step > 0 ? step : 90f;
                     var maxAngle = prop.Props.MaxAngle;
                     // The angle is a whole number of steps within about ±MaxAngle, using 90 when
                     // RotationStep is zero or less. Random.Next excludes its upper bound, so with
@@ -348,12 +346,12 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
 			foreach (string sceneParam in zone.config.PredefinedObjects.AdditionalScenes)
 			{
 				EmitMarker(PREDEFINED_SCENE + sceneParam, Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one),
-						   new IntVector(), 0, R.game.Dungeon.gameObject);
+						   new IntVector(), 0, parent: R.game.Dungeon.gameObject);
 			}
 			foreach (string objectParam in zone.config.PredefinedObjects.AdditionalObjects)
 			{
 				EmitMarker(PREDEFINED_OBJECT + objectParam, Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one),
-						   new IntVector(), 0, R.game.Dungeon.gameObject);
+						   new IntVector(), 0, parent: R.game.Dungeon.gameObject);
 			}
 		}
     }
@@ -629,7 +627,7 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
 		zoneBorderColliders.Add(colliders);
 		colliders.SetParent(borderObject);
 		
-		InterriorGenerator.CreateLineColliders(zone.shape.border.GetLines(),.29f, colliders, out coll);
+		InterriorGenerator.CreateLineColliders(zone.shape.border.GetLines(),.29f, colliders, ref coll);
         
 		GameObject fence = new GameObject("Fence");
 		fence.SetParent(borderObject);

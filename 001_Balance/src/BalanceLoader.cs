@@ -98,7 +98,7 @@ public class BalanceLoader : SingletonComponent<BalanceLoader>
     /// </summary>
     IEnumerator CheckAndLoadNewestBalance()
     {
-        f2pContentInfoLoader.CheckForNewContentInfo(forceFullUpdateCheck: true);
+        f2pContentInfoLoader.CheckForNewContentInfo(true);
         yield return StartCoroutine(f2pContentInfoLoader.WaitForCheckForNewContentInfo);
 
         if (!f2pContentInfoLoader.IsNewContentInfoAvailable)
@@ -281,7 +281,7 @@ public class BalanceLoader : SingletonComponent<BalanceLoader>
         balanceInstance.value = null;
 
         TaskTheaded task;
-        yield return StartCoroutineAsync(ParseAndValidateBalanceAsync(balanceJson, balanceInstance), out task);
+        yield return this.StartCoroutineAsync(ParseAndValidateBalanceAsync(balanceJson, balanceInstance), out task);
 
         if (task.State == TaskState.Error)
         {

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
-using BalanceBonus = Balance.Bonus;
-using WeaponControllers;
 using System.Collections;
 using UniLinq;
 
@@ -359,6 +357,31 @@ public class CharacterEntity : IHeatEmitter, IUpdatable, ITaskHolder
             {
                 HandleAction(action);
             }
+    }
+
+    public void AddEffect(Effect effect)
+    {
+        AddEffect(new EffectInstance(effect));
+    }
+
+    /// <summary>
+    /// Adds the instance when CanAddEffect allows it, counts the application and runs the effect's
+    /// preAction and onApplyAction, and HeroSelectedAction when this hero is selected, the
+    /// counterpart of RemoveEffectInstance.
+    /// </summary>
+    public void AddEffect(EffectInstance effectInstance)
+    {
+        var effect = effectInstance.effect;
+        if (!CanAddEffect(effect))
+            return;
+
+        Effects.Add(effectInstance);
+        EffectAppliedTimes[effect] = EffectAppliedTimes.GetOrDefault(effect) + 1;
+        LogModule<LogModuleConfigs.Global>.i("{0}: {1} {2} added.", Description.name, effect is Madness ? "madness" : "effect", effect.name);
+        HandleAction(effect.preAction);
+        HandleAction(effect.onApplyAction);
+        if (Instance.IsThisSelected)
+            HandleAction(effect.HeroSelectedAction);
     }
 
     public bool CanAddEffect(Effect effect)

@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Scripts.Utility;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UniRx;
 using UniLinq;
 using DG.Tweening;
 

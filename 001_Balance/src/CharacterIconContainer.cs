@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Scripts.Utility;
 using UnityEngine;
 using UnityEngine.UI;
 

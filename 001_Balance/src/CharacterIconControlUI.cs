@@ -3,13 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Balance;
-using Assets.Scripts.Character.UI;
-using Balance.Telltale;
 using DG.Tweening;
-using Scripts.Utility;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Text = UnityEngine.UI.Text;
 

@@ -95,10 +95,9 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		mapButton.onClick.AddListener(() => SceneObj<GamePanel>.SceneInstance.ShowMap());
 		inventoryButton.onClick.AddListener(() => SceneObj<GamePanel>.SceneInstance.ShowInventory());
 		toolsWindowButton.onClick.AddListener(() =>
-		                                      SceneObj<GamePanel>.SceneInstance.ShowToolsWindow(visible: true,
-		                                                                                        currentContainer: null,
-		                                                                                        currentHero: InputController.CurrentCharacter.Entity,
-		                                                                                        blockInTutorial: true));
+		                                      SceneObj<GamePanel>.SceneInstance.ShowToolsWindow(show: true,
+		                                                                                        taskHolder: null,
+		                                                                                        character: InputController.CurrentCharacter.Entity));
 		heatText.text    = LC.T("warmthCaption");
 		foodText.text    = LC.T("satietyCaption");
 		staminaText.text = LC.T("staminaCaption");
@@ -160,7 +159,7 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		{
 			for (i = 0; i < processes.Count(); i++)
 			{
-				processes.RemoveAt(i);
+				processes[i] = null;
 			}
 		}
 
@@ -179,15 +178,15 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		                                 icon: healthIcon),
 		           new BlinkSliderProcess(slider: food,   
 		                                  stat: stats[Balance.StatType.Food],   
-		                                  targets: blinkTarget(food), 
-		                                  fraction: alarmHealthValue),
+		                                  objsToBlink: blinkTarget(food), 
+		                                  criticalValue: alarmHealthValue),
 		           new BlinkSliderProcess(slider: stamina,
 		                                  stat: stats[Balance.StatType.Stamina],
-		                                  targets: blinkTarget(stamina),
-		                                  fraction: alarmHealthValue),
+		                                  objsToBlink: blinkTarget(stamina),
+		                                  criticalValue: alarmHealthValue),
 		           new BlinkSliderProcess(slider: warmth,
 		                                  stat: stats[Balance.StatType.Warmth],
-		                                  targets: blinkTarget(warmth), fraction: alarmHealthValue)
+		                                  objsToBlink: blinkTarget(warmth), criticalValue: alarmHealthValue)
 		           };
 		// Only the first hero seeds the baseline; later heroes rely on ChangedCharacter to
 		// suppress the jump between heroes.
@@ -221,7 +220,7 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		if (updateEffects || updateMadness)
 		{
 			// Starts a new blink each frame that either container reports a change.
-			characterBlinking = StartCoroutine(CharacterIconBlinking(madness: true));
+			characterBlinking = StartCoroutine(CharacterIconBlinking(true));
 		}
 	}
 

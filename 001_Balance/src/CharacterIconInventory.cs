@@ -144,7 +144,7 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
             // Replaced in full just below, so this loop has no effect on the new set of sliders.
             for (int i = 0; i < processes.Count(); i++)
             {
-                processes.RemoveAt(i);
+                processes[i] = null;
             }
         }
 

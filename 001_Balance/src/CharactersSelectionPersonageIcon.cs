@@ -1,6 +1,5 @@
 using System;
 using Balance;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Mono.Linq.Expressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using Balance;
-using Coffee.UIExtensions;
-using WelviTec.SharpExtensions;
 
 /// <summary>
 /// Shared squad inventory screen: a grid of item images scrolled one column at a time, plus a row

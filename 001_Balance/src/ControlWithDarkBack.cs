@@ -9,7 +9,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger;
 
 public class ControlWithDarkBack : ControlWithBackButtonHandler
 {

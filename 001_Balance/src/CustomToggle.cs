@@ -10,8 +10,8 @@ public class CustomToggle : Toggle
 {
     public AudioClip clickSound;
 
-    public ButtonClickedEvent onTouchDown;
-    public ButtonClickedEvent onTouchUp;
+    public Button.ButtonClickedEvent onTouchDown;
+    public Button.ButtonClickedEvent onTouchUp;
 
     public override void OnPointerDown(PointerEventData eventData)
     {

@@ -2,7 +2,7 @@
  * Each frame, in the editor too, sets the x scale to coeff times DistanceIgnoreZ to target; for
  * example, distance 3 with coeff 2 gives 6.
  */
-using EngineExtensitions;
+using EngineExtensions;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -30,6 +30,22 @@ public class EffectInstance : IEffectRestriction
 	public ILifeTime lifeTime { get; set; }
 
 	/// <summary>
+	/// How far the effect is stacked: 1 when added, raised by AddEffect for additive effects.
+	/// </summary>
+	public int value = 1;
+
+	/// <summary>
+	/// Parts the instance carries besides its effect; Apply adds one, as AddEffect does with the
+	/// uncancelable modules of a repeated effect.
+	/// </summary>
+	public List<object> modules = new List<object>();
+
+	public void Apply(object module)
+	{
+		modules.Add(module);
+	}
+
+	/// <summary>
 	/// Inverse undoes an earlier multiply by the same value, so paired calls restore the speed. A
 	/// value of zero breaks this.
 	/// </summary>

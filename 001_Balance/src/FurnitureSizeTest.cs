@@ -1,5 +1,4 @@
 using FullInspector;
-using ModestTree;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -138,7 +138,7 @@ public class GameOverUI : MonoBehaviour
         {
             if (b.IsActive)
             {
-                b.Select();
+                b.Select(true);
                 break;
             }
         }
@@ -158,7 +158,7 @@ public class GameOverUI : MonoBehaviour
             {
                 buttons[i].Select(false);
                 // Wraps around: with 2 buttons, Next from index 1 goes to (1+1)%2 = 0.
-                buttons[(i + 1) % buttons.Count].Select();
+                buttons[(i + 1) % buttons.Count].Select(true);
                 break;
             }
         }
@@ -173,7 +173,7 @@ public class GameOverUI : MonoBehaviour
                 buttons[i].Select(false);
                 // Adding Count before the modulo keeps the index non-negative: from index 0 with 2
                 // buttons, (0-1+2)%2 = 1.
-                buttons[(i - 1 + buttons.Count) % buttons.Count].Select();
+                buttons[(i - 1 + buttons.Count) % buttons.Count].Select(true);
                 break;
             }
         }

@@ -1225,7 +1225,7 @@ public class GamePanel : SceneObj<GamePanel>
 
 				Vector2 p = Vector2.zero;
 				if (holder is PropsEntity)
-					p = ((PropsEntity)holder).Anchor.GridAnchorToDirection();
+					p = GridShape.GridAnchorToDirection(((PropsEntity)holder).Anchor);
 				else
 				{
 					var fwdVector = holder.InstanceGameObject.transform.right;

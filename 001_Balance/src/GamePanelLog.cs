@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using FullInspector;
+using Logs.Internal;
 
 public class GamePanelLog : Singleton<GamePanelLog>
 {

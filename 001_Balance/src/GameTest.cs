@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Balance;
-using ICSharpCode.SharpZipLib.Zip;
-using Utils;
 using FullInspector;
 public class GameTest : Balance.BalanceObject<GameTest>
 {

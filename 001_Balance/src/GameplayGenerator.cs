@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Balance;
-using Balance.ItemBudgetTable;
+using static Balance.ItemBudgetTable;
 using UnityEngine;
 using UniLinq;
 using Random = System.Random;
+using EngineExtensions;
 
 public class GameplayGenerator
 {
@@ -1552,7 +1553,7 @@ public class GameplayGenerator
                 if (propAndState.Value == null && useLockedState != false)
                 {
                     CommonProps.State defaultState = new CommonProps.State("default", propAndState.Key.AllTasks, 1, 0);
-                    entity = propAndState.Key.CreateEntity(rand, defaultState);
+                    entity = propAndState.Key.CreateEntity(rand, new[] { defaultState });
                     propAndState = new PropAndState(propAndState.Key, defaultState);
                 }
                 else

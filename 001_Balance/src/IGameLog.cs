@@ -2,6 +2,7 @@ using Balance;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using Logs.Internal;
 
 /// <summary>
 /// Base for on-screen logs that turn each printed message into a button. Subclasses lay out the

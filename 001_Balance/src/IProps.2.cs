@@ -96,7 +96,7 @@ public abstract class IProps<T> : IProps where T : PropsEntity
                     {
                         props.combinedMesh = CombineChildren.Combine(gameObject);
                     }
-                    CombineChildren.Apply(props.combinedMesh, gameObject, false, props.castShadow ? ShadowCastingMode.On : ShadowCastingMode.Off);
+                    CombineChildren.Apply(props.combinedMesh, gameObject, false, props.castShadow ? ShadowCastingMode.On : ShadowCastingMode.Off, true);
                 }
             }
         }

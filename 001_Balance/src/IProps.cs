@@ -6,6 +6,7 @@ using Balance;
 public interface ITaskLocatorHolder
 {
     TaskLocator Locator { get; }
+    ITaskHolder Holder { get; }
 }
 
 /// <summary>

@@ -8,7 +8,6 @@ using UnityEngine.Audio;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
-using Habrahabr.Randomizer;
 
 /// <summary>
 /// Options window with three screens (main, controls, brightness); edits stay local until applied,

@@ -119,7 +119,7 @@ public class IntercomUI : PropsInterfaceUI
             if (coroutine == null)
             {
                 buttons.ForEach(button =>
-                    button.UpdateTask(input: true, fire: !button.transform.FindChild("Pressed").gameObject.activeInHierarchy));
+                    button.UpdateTask(showLightCondition: true, enable: !button.transform.FindChild("Pressed").gameObject.activeInHierarchy));
 
                 // Hide buttons.
                 if (!mouseInside && !anyHeroClick)

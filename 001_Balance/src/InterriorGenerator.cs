@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using UniLinq;
 using Balance;
-using Balance.worldGeneration;
-using Cutscene;
 using UnityEngine;
 using Random = System.Random;
 
@@ -181,7 +179,7 @@ public class InterriorGenerator
         foreach (var el in lantrens)
         {
             GameObject parent = new GameObject();
-            filledInsColliders.Add(parent.AddComponent<BoxCollider>(((GameObject)el.Props.Model.asset).GetComponent<BoxCollider>()));
+            filledInsColliders.Add(parent.AddComponent<BoxCollider>(el.Props.Model.asset.GetComponent<BoxCollider>()));
             parent.SetParent(root);
             parent.transform.position = new Vector3(el.Position.x * ratio, 0, el.Position.y * ratio);
             parent.transform.rotation = Quaternion.Euler(
@@ -206,7 +204,7 @@ public class InterriorGenerator
 
     private PropRect CreatePropRect(Balance.CommonProps props)
     {
-        var gameObject = props.Model.asset as GameObject;
+        var gameObject = props.Model.asset.gameObject;
         var colliders = gameObject.GetComponents<UnityEngine.BoxCollider>();
         var trigger = Array.Find(colliders, x => x.isTrigger);
         var other = Array.FindAll(colliders, x => !x.isTrigger);
@@ -703,7 +701,7 @@ public class InterriorGenerator
     {
         GameObject parent = new GameObject();
         BoxCollider collider = parent.AddComponent<BoxCollider>(
-            ((GameObject) prop.Props.Model.asset).GetComponent<BoxCollider>());
+            prop.Props.Model.asset.GetComponent<BoxCollider>());
         parent.SetParent(root);
         parent.transform.position = new Vector3(prop.Position.x * ratio, 0, prop.Position.y * ratio);
         parent.transform.rotation = Quaternion.Euler(

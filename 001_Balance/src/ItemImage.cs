@@ -648,7 +648,7 @@ public class ItemImage : MonoBehaviour, IDragHandler, IDropHandler, IPointerEnte
 
         // The discarded stack, taken from the tail of its pool, goes to the pouch and is reported
         // as removed with its full amount.
-        ItemsPoolComponent.PutInPouch(FromInventory, FromInventory.Pool[Item, fromTail: true]);
+        ItemsPoolComponent.PutInPouch(FromInventory, new System.Collections.Generic.List<ItemInstance>(FromInventory.Pool.ReadableItems).FindLast(i => i.item == Item.item));
 
         R.game.progress.OnItemChanged(Item, Item.Amount, ItemChangedType.Remove);
     }

@@ -35,6 +35,13 @@ public class ItemInstance
 	{
 	}
 
+	/// <summary>
+	/// A single item.
+	/// </summary>
+	public ItemInstance(Item item) : this(item, 1)
+	{
+	}
+
 	public ItemInstance(Item item, int amount)
 	{
 		this.item = item;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UniLinq;
 using System.Collections.ObjectModel;
 using Balance;
-using Logger;
 
 public class ItemsPool
 {
@@ -320,7 +319,7 @@ public class ItemsPool
             var contexts = character.GetLockContexts(item);
             if (contexts.Any())
             {
-                character.HandleAction(new UnlockLockerAction { locker = contexts.First() as IItemLock });
+                character.HandleAction(new UnlockLockerAction { locker = contexts.First() as ItemLock });
             }
         }
         RefreshItemsPool();

@@ -67,11 +67,11 @@ public class ItemsPoolUI : MonoBehaviour, IDropHandler
 
         // Equipment goes in front of the first non-equipment icon. Every icon after that point
         // moves one slot later, so equipment stays first.
-        if (instance.item is Equipment)
+        if (instance.item is Balance.Equipment)
         {
             for (int i = 0; i < lastPlace; i++)
             {
-                if (targetPlace == lastPlace && !(itemsPresent[i].Item.item is Equipment))
+                if (targetPlace == lastPlace && !(itemsPresent[i].Item.item is Balance.Equipment))
                 {
                     targetPlace = i;
                 }

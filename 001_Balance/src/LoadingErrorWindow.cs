@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using DG.Tweening;
-using Logger;
 using UnityEngine.UI;
 using System;
 

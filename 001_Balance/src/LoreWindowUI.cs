@@ -54,7 +54,7 @@ public class LoreWindowUI : ControlModal
         if (moveToMainMenuAtClose)
         {
             GameSessionControllersAggregator.ClearWorld();
-            SceneObj<GamePanel>.SceneInstance.StartCoroutine(GameOverUI.TransitionToMainMenu(B.gameSettings.resourcesSettings.prefabs.ZoneTransitionBlizzard, false));
+            SceneObj<GamePanel>.SceneInstance.StartCoroutine(GameOverUI.TransitionToMainMenu(B.gameSettings.resourcesSettings.prefabs.ZoneTransitionBlizzard, false, 2f));
         }
     }
 }

@@ -946,7 +946,7 @@ public class NPC : Character
 					hero.HandleAction(NpcBehaviour.HeroLightAction);
 				}
 
-				heroLeaveFrom = hero.Instance;
+				heroLeaveFrom = (Hero)hero.Instance;
 
 				return true;
 			}

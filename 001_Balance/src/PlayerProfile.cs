@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using FullInspector;
 using UnityEngine;
-using ICSharpCode.SharpZipLib.Zip;
 
 
 /// <summary>

@@ -425,10 +425,10 @@ public class PropsEntity : IGameObjectPropInstantiator, ITaskHolder {
 
         foreach ( var task in Tasks ) {
 
-            var itemAdds = task.task.MergeNode<IHaveCharacterActions, ICharacterModifyAction>( true ).OfType<AddSpecificItemsAction>();
+            var itemAdds = task.task.end.OfType<AddSpecificItemsAction>();
 
             foreach ( var itemAdd in itemAdds ) {
-                foreach ( var item in itemAdd.items ) {
+                foreach ( var item in itemAdd.GetItems() ) {
                     yield return item;
                 }
             }

@@ -1,5 +1,4 @@
 using FullInspector;
-using Logger;
 using System.Linq;
 using UnityEngine;
 

@@ -36,6 +36,6 @@ public class PutFlashlight : AnimationStateEvent
 		flashlight.Position = new Vector3(x, y, z);
 
 		flashlight.Rotation = Vector3.right * 90f;
-		flashlight.SwitchRegime(OffLight ? CursorFlashlight.FlashlightRegime.Off : CursorFlashlight.FlashlightRegime.On);
+		flashlight.SwitchRegime(!OffLight);
 	}
 }

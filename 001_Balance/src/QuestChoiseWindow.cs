@@ -1,7 +1,6 @@
 using System;
 using Balance;
 using DG.Tweening;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 

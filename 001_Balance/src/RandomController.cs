@@ -1,5 +1,5 @@
 using Balance;
-using Balance.QTE;
+using static Balance.QTE;
 using System.Collections.Generic;
 using UniLinq;
 using UnityEngine;

@@ -23,7 +23,7 @@ public class RoomInStartingBuilding : IRoomSelector
 
         foreach (RoomEntity room in rooms)
         {
-            var roomLoot = room.Props.SelectMany(br => br.LootItems().Where(p => p.InGamePools()));
+            var roomLoot = room.Props.SelectMany(br => br.LootItems());
             var roomInclLoot = roomLoot.Where(isIncludeLooting);
             var roomExclLoot = roomLoot.Where(isExcludeLooting);
 
@@ -33,7 +33,7 @@ public class RoomInStartingBuilding : IRoomSelector
             if (room.Props.Where(prop => propsInRoom.Contains(prop.Props)).Any()
                 && include && exclude)
             {
-                foreach (var door in room.Interior.Doors)
+                foreach (var door in room.Building.GetDoorsForRoom(room).Select(d => (Door)d.Instance))
                 {
 #if UNITY_EDITOR
                     if (!string.IsNullOrEmpty(outsideDoorState) && outsideDoorState != "any")

@@ -15,7 +15,6 @@ using UnityEngine;
 using System.Text;
 using System.IO;
 using FullInspector;
-using StoryEvents;
 
 using Steamworks;
 using Origin;

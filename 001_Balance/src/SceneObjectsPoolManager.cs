@@ -8,6 +8,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Profiling;
+using Profiler = UnityEngine.Profiling.Profiler;
 
 public class SceneObjectsPoolManager
 {

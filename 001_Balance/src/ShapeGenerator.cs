@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Random = System.Random;
+using ArcticBase.MonoBehaviours.Generator;
 
 public class ShapeGenerator
 {
@@ -1261,6 +1262,71 @@ public class ShapeGenerator
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// The generation pass over the zone list, in list order. Each zone gets its entity and a
+    /// target budget drawn by probability. The zone's and the target's predefined buildings are
+    /// generated with their own budgets (the target's as quest buildings), the premarkup buildings
+    /// are marked up (unless the zone takes predefined buildings only), and GenerateZone throws the
+    /// zone budget into them, adding common buildings where rooms run out. The buildings are then
+    /// pushed apart and the zone outline is drawn around them, with lanes between their doors.
+    /// Last, the zones are chained so neighbours share a wall, each zone's buildings and lanes
+    /// follow its outline, and the doors between zones get their blockers. The gameplay generator
+    /// already draws its own seeds from graph. Inspection objects and characters need the objects
+    /// the builder spawns from the markers, so they come after this pass.
+    /// </summary>
+    public System.Collections.IEnumerator Generate(Balance.ZoneList zoneList, Random rand, PMRandom graph)
+    {
+        foreach (Balance.ArcticZoneConfig zconfig in zoneList.Zones)
+        {
+            ZoneShape zone = new ZoneShape { config = zconfig };
+            baseShape.zones.Add(zone);
+            baseEntity.ZoneEntities.Add(new ZoneEntity(zone, baseEntity));
+            var target = zconfig.Budget.TargetBudgets == null ? null : zconfig.Budget.TargetBudgets.RandomChoiceProbability(rand);
+            Balance.ArcticTargetConfig targetConfig = target == null ? null : target.budget;
+            zone.entity.ChoosenTargetBudget = targetConfig;
+            GenLog.Begin("ZONE {0}: target {1}", zconfig.name, targetConfig == null ? "none" : targetConfig.name);
+
+            foreach (Balance.ArcticBuildingConfig building in zconfig.buildings.predefined)
+                gameplayGenerator.GenerateBuilding(building.template, building.budget, zone);
+            if (targetConfig != null && targetConfig.predefined != null)
+                foreach (Balance.ArcticBuildingConfig building in targetConfig.predefined)
+                    gameplayGenerator.GenerateBuilding(building.template, building.budget, zone, true);
+
+            var premarkup = zconfig.buildings.premarkup.AsEnumerable();
+            if (targetConfig != null && targetConfig.premarkup != null)
+                premarkup = premarkup.Concat(targetConfig.premarkup);
+            if (!zconfig.predefinedBuildingsOnly)
+                foreach (Balance.ArcticZoneConfig.TemplateSetting setting in premarkup)
+                    for (int i = 0; i < setting.count; i++)
+                        gameplayGenerator.PremarkupBuilding(zone, setting.template);
+            yield return null;
+
+            yield return gameplayGenerator.GenerateZone(zconfig, zone);
+
+            SeperateFromFirst(zone.buildings, rand);
+            int extrude = targetConfig != null && targetConfig.overrideZoneExtrusion
+                ? targetConfig.newZoneExtrusion
+                : config.generationSettings.zoneExtrude;
+            zone.shape = GenerateZoneShape(zone.buildings, extrude);
+            zone.PrepareLanes();
+            GenLog.End();
+            yield return null;
+        }
+
+        // Chaining moves the zone outlines only, so each zone's buildings and lanes are moved by
+        // the same shift.
+        List<Vector2Int> before = baseShape.zones.ConvertAll(zone => zone.shape.Offset);
+        SeperateConnectingByOrder(baseShape.zones, rand);
+        for (int i = 0; i < baseShape.zones.Count; ++i)
+        {
+            Vector2Int shift = baseShape.zones[i].shape.Offset - before[i];
+            baseShape.zones[i].buildings.ForEach(building => building.ApplyOffset(shift));
+            baseShape.zones[i].ApplyOffsetLanes(shift);
+        }
+
+        baseShape.shape = new BuildingShape { InsideDoorShapes = GenerateZonesPass(baseShape.zones, rand) };
     }
 
     static void ApplyOffsetBuilding(BuildingShape building, Vector2Int offset)

@@ -3,6 +3,7 @@
  * removes its own T component but keeps its game object.
  */
 using UnityEngine;
+using Logs.Internal;
 
 public abstract class SingletonComponent<T> : MonoBehaviour where T : SingletonComponent<T>
 {

@@ -3,6 +3,7 @@
  * copy destroys its whole game object at once.
  */
 using UnityEngine;
+using Logs.Internal;
 
 public abstract class SingletonPrefabObj<T> : MonoBehaviour where T : SingletonPrefabObj<T>
 {

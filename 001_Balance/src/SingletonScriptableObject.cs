@@ -3,6 +3,7 @@
  */
 using FullInspector;
 using UnityEngine;
+using Logs.Internal;
 
 public abstract class SingletonScriptableObject<T> : BaseScriptableObject where T : SingletonScriptableObject<T>
 {

@@ -15,9 +15,9 @@ public class StatSliderProcess
         this.slider = slider;
         this.stat = stat;
 
-        this.slider.minValue = stat.minValue;
-        this.slider.maxValue = stat.maxValue;
-        this.slider.value = stat.value;
+        this.slider.minValue = (float)stat.minValue;
+        this.slider.maxValue = (float)stat.maxValue;
+        this.slider.value = (float)stat.value;
     }
 
     public bool IsShown
@@ -28,7 +28,7 @@ public class StatSliderProcess
 
     public void Update()
     {
-        slider.value = stat.value;
+        slider.value = (float)stat.value;
         // The fill is hidden at zero or below, so an empty bar shows no fill.
         slider.fillRect.gameObject.SetActive(slider.value > 0);
         OnUpdate();

@@ -339,7 +339,7 @@ public class StatePropEntity : PropsEntity, RoomEntity.IUpdate, IHeatEmitter
                         if (characterModifyAction is AddSpecificItemsAction)
                         {
                             var addSpecificItemsAction = characterModifyAction as AddSpecificItemsAction;
-                            foreach (var addSpecificItemsActionItem in addSpecificItemsAction.items)
+                            foreach (var addSpecificItemsActionItem in addSpecificItemsAction.GetItems())
                             {
                                 yield return addSpecificItemsActionItem;
                             }
@@ -358,7 +358,7 @@ public class StatePropEntity : PropsEntity, RoomEntity.IUpdate, IHeatEmitter
                     if (characterModifyAction is AddSpecificItemsAction)
                     {
                         var addSpecificItemsAction = characterModifyAction as AddSpecificItemsAction;
-                        foreach (var addSpecificItemsActionItem in addSpecificItemsAction.items)
+                        foreach (var addSpecificItemsActionItem in addSpecificItemsAction.GetItems())
                         {
                             yield return addSpecificItemsActionItem;
                         }

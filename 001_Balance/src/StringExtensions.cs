@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 
 using ICSharpCode.SharpZipLib.GZip;
 
-using UnityEngine.Assertions;
 
 public static class StringExtensions
 {

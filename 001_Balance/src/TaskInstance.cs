@@ -1,6 +1,5 @@
 using Balance;
 using FullInspector;
-using Logger;
 using System;
 using System.Collections.Generic;
 using UniLinq;

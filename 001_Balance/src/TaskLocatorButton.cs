@@ -8,7 +8,6 @@
  * the Animator and the first child's position.
  */
 using System.Collections.Generic;
-using GameLogic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

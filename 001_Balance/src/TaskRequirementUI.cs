@@ -2,7 +2,6 @@
  * Shows one required item as its icon, plus a count label such as "x3" for amount 3 unless the
  * item is equipment.
  */
-using GameLogic;
 using UnityEngine;
 using UnityEngine.UI;
 

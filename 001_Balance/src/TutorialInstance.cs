@@ -7,7 +7,7 @@ public class TutorialInstance {
     /// <summary>
     /// Currently reports every action as not completed.
     /// </summary>
-    public bool IsActionCompleted(TutorialActions.TutorialActionBase action) {
+    public bool IsActionCompleted(Balance.TutorialActions.TutorialActionBase action) {
         LogModule<LogModuleConfigs.Global>.TODO("Make IsActionCompleted");
         return false;
     }

@@ -7,6 +7,7 @@
  */
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
+using Logs.Internal;
 
 public class UIDisableInput : Singleton<UIDisableInput>
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using I2.Loc;
 
 using UObject = UnityEngine.Object;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using Balance;
-using Balance.Rooms_And_Tasks;
 using UniLinq;
 using UnityEngine;
 

@@ -7,7 +7,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Logger;
 using System;
 
 public class WindowYesNo : ControlModal

@@ -1,4 +1,3 @@
-using C;
 using System.Collections.Generic;
 using UniLinq;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using C;
 using System.Collections.Generic;
 using UniLinq;
 

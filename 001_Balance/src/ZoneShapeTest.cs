@@ -5,6 +5,7 @@
 using FullInspector;
 using System.Collections.Generic;
 using UnityEngine;
+using ArcticBase.MonoBehaviours.Generator;
 
 public class ZoneShapeTest : BaseBehavior
 {

@@ -45,7 +45,7 @@ public enum LogLevel : int
 
     /// <summary>
     /// Each level is a single bit, so a mask can hold any mix of levels and custom values from bit
-    /// 6 upward.
+    /// 8 upward.
     /// </summary>
     Exception = 1 << 0, //!< Denotes an exception.
     Error     = 1 << 1, //!< Denotes an error that needs addressing to prevent instability or a crash.
@@ -53,4 +53,7 @@ public enum LogLevel : int
     Info      = 1 << 3, //!< Miscellaneous messages displayed in-editor and to console.
     Debug     = 1 << 4, //!< Miscellaneous messages that are only displayed on debug builds.
     Todo      = 1 << 5, //!< Displays only in the editor to track down pending work.
+    Fatal     = 1 << 6, //!< Denotes an error the game cannot continue after.
+    Verbose   = 1 << 7, //!< Detailed messages beyond Debug, for tracing.
+    All       = ~0,     //!< Every bit, custom levels included: lets every message through.
 }

@@ -53,4 +53,9 @@ public struct LogEvent
         full
          ? string.Format(CultureInfo.InvariantCulture, "{0:o} ({1:0000.000})", realTime, gameTime)
          : string.Format(CultureInfo.InvariantCulture, "{0:HH:mm:ss.fff} {1:0000.000}", realTime, gameTime);
+
+    /// <summary>
+    /// Returns the condensed timestamp, as FormatTime(false).
+    /// </summary>
+    public string FormatTime() => FormatTime(false);
 } // public struct

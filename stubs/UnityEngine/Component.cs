@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Component: a part of a GameObject, reaching its object and siblings.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +11,29 @@ namespace UnityEngine
         public Transform transform
         {
             get { return gameObject != null ? gameObject.transform : null; }
+        }
+
+        public string tag
+        {
+            get { return gameObject.tag; }
+            set { gameObject.tag = value; }
+        }
+
+        public void SendMessage(string methodName, object value)
+        {
+            if (!gameObject.components.ToArray().OfType<MonoBehaviour>().Aggregate(false, (received, b) => EngineHost.Scene.CallMessage(b, methodName, value) | received))
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
+        public void BroadcastMessage(string methodName, SendMessageOptions options)
+        {
+            bool received = false;
+            foreach (Transform t in transform.SelfAndDescendants().ToArray())
+                if (t.gameObject.activeInHierarchy)
+                    foreach (MonoBehaviour behaviour in t.gameObject.components.ToArray().OfType<MonoBehaviour>())
+                        received |= EngineHost.Scene.CallMessage(behaviour, methodName, null);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
 
         internal void Attach(GameObject owner)
@@ -45,6 +69,11 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             return gameObject.GetComponentInChildren<T>();
+        }
+
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            return gameObject.GetComponentInChildren(type, includeInactive);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -93,6 +122,17 @@ namespace UnityEngine
         {
             get { return isEnabled && gameObject != null && gameObject.activeInHierarchy; }
         }
+
+        internal void SetEnabledSilently(bool value)
+        {
+            isEnabled = value;
+        }
+    }
+
+    public enum SendMessageOptions
+    {
+        RequireReceiver,
+        DontRequireReceiver,
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -44,6 +44,29 @@ namespace UnityEngine
             Write(LogType.Error, message);
         }
 
+        public static void LogWarningFormat(string format, params object[] args)
+        {
+            Write(LogType.Warning, string.Format(format, args));
+        }
+
+        public static void LogErrorFormat(string format, params object[] args)
+        {
+            Write(LogType.Error, string.Format(format, args));
+        }
+
+        /// <summary>Lines are drawn in the editor's scene view only; a player draws nothing.</summary>
+        public static void DrawLine(Vector3 start, Vector3 end, Color color)
+        {
+        }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
+        {
+        }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
+        {
+        }
+
         public static void LogException(Exception exception)
         {
             Application.RaiseLog(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);

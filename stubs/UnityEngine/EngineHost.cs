@@ -6,11 +6,16 @@
  *                                  FrameStep * Time.timeScale; unscaled and realtime advance by
  *                                  FrameStep), then Start for scripts not yet started,
  *                                  FixedUpdate, Update, due Invoke calls, coroutines, LateUpdate,
- *                                  end-of-frame coroutines, and the objects Destroy queued.
+ *                                  end-of-frame coroutines, the objects Destroy queued, and
+ *                                  the scene loads asked for; after Application.Quit, it sends
+ *                                  OnApplicationQuit.
  *   EngineHost.Run(maxFrames)      runs frames until Application.Quit or maxFrames; returns the
  *                                  number of frames run.
  *   EngineHost.Reset()             destroys every object and restarts time, for a fresh run in
  *                                  the same process (tests).
+ *   EngineHost.RegisterScene(name, build)
+ *                                  the host's part of a scene: `build` creates the scene's root
+ *                                  objects when SceneManager loads that name.
  *
  * Everything runs on the calling thread, and time is a fixed step, so a run repeats exactly.
  */
@@ -28,6 +33,7 @@ namespace UnityEngine
         public const float FrameStep = 0.02f;
 
         internal static readonly SceneRegistry Scene = new SceneRegistry();
+        internal static readonly SceneLoader Scenes = new SceneLoader();
 
         internal static bool quitRequested;
 
@@ -51,6 +57,18 @@ namespace UnityEngine
             Scene.CallAll("LateUpdate");
             Scene.StepCoroutines(Coroutine.Phase.EndOfFrame);
             Scene.DestroyDue();
+            Scenes.Advance();
+            if (quitRequested)
+                foreach (MonoBehaviour behaviour in Scene.LiveBehaviours())
+                    if (behaviour && behaviour.awoken)
+                        Scene.Call(behaviour, "OnApplicationQuit");
+        }
+
+        /// <summary>Registers the code that creates a scene's root objects when the scene of this
+        /// name loads (Unity would read them from the scene file).</summary>
+        public static void RegisterScene(string name, Action build)
+        {
+            Scenes.builders[name] = build;
         }
 
         public static int Run(int maxFrames = int.MaxValue)
@@ -67,6 +85,8 @@ namespace UnityEngine
         public static void Reset()
         {
             Scene.Clear();
+            Scenes.Clear();
+            InputState.Clear();
             Time.Restart();
             quitRequested = false;
         }
@@ -78,6 +98,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
         private readonly List<GameObject> objects = new List<GameObject>();
+        private readonly List<Object> assets = new List<Object>();
         private readonly List<(Object target, float time)> destroyQueue = new List<(Object, float)>();
 
         public IEnumerable<GameObject> Objects
@@ -88,6 +109,13 @@ namespace UnityEngine
         public void Register(GameObject gameObject)
         {
             objects.Add(gameObject);
+        }
+
+        /// <summary>Keeps an object that lives outside the scenes (a ScriptableObject, a loaded
+        /// asset) findable until it is destroyed.</summary>
+        public void RegisterAsset(Object asset)
+        {
+            assets.Add(asset);
         }
 
         public void ParentChanged(GameObject gameObject)
@@ -104,6 +132,9 @@ namespace UnityEngine
 
         public IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
+            foreach (Object asset in assets.ToArray())
+                if (asset && type.IsInstanceOfType(asset))
+                    yield return asset;
             foreach (GameObject gameObject in objects.ToArray())
             {
                 if (!gameObject || !(includeInactive || gameObject.activeInHierarchy))
@@ -195,7 +226,10 @@ namespace UnityEngine
                     component.gameObject.components.Remove(component);
                     break;
                 default:
+                    Call(target, "OnDisable");
+                    Call(target, "OnDestroy");
                     target.isDestroyed = true;
+                    assets.Remove(target);
                     break;
             }
         }
@@ -283,6 +317,16 @@ namespace UnityEngine
         {
             MethodInfo info = Find(target.GetType(), method, 0);
             return info == null ? null : Invoke(target, info, new object[0]);
+        }
+
+        /// <summary>Calls a message method if the script has one; tells whether it had.</summary>
+        public bool CallMessage(Object target, string method, object value)
+        {
+            MethodInfo info = (value != null ? Find(target.GetType(), method, 1) : null) ?? Find(target.GetType(), method, 0) ?? Find(target.GetType(), method, 1);
+            if (info == null)
+                return false;
+            Invoke(target, info, info.GetParameters().Length == 0 ? new object[0] : new[] { value });
+            return true;
         }
 
         /// <summary>Calls a method by name with no argument or the one given (SendMessage, Invoke,

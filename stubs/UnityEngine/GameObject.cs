@@ -9,7 +9,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool keptOnLoad;
-        private bool active = true;
+        internal int sceneHandle = EngineHost.Scenes.creationHandle;
+        private bool isActive = true;
 
         public GameObject() : this("New Game Object")
         {
@@ -32,6 +33,60 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
 
+        public string tag { get; set; } = "Untagged";
+
+        public int layer { get; set; }
+
+        public bool isStatic { get; set; }
+
+        public SceneManagement.Scene scene
+        {
+            get { return EngineHost.Scenes.SceneOf(this); }
+        }
+
+        /// <summary>Finds an active game object by name, or by a path such as "/Root/Child".</summary>
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string path = name.TrimStart('/');
+                int slash = path.IndexOf('/');
+                string rootName = slash < 0 ? path : path.Substring(0, slash);
+                foreach (GameObject root in EngineHost.Scene.Objects)
+                    if (root.transform.parent == null && root.name == rootName && root.activeInHierarchy)
+                    {
+                        Transform found = slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+                        if (found != null && found.gameObject.activeInHierarchy)
+                            return found.gameObject;
+                    }
+                return null;
+            }
+            return EngineHost.Scene.Objects.FirstOrDefault(o => o && o.activeInHierarchy && o.name == name);
+        }
+
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            return FindGameObjectsWithTag(tag).FirstOrDefault();
+        }
+
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            return EngineHost.Scene.Objects.Where(o => o && o.activeInHierarchy && o.tag == tag).ToArray();
+        }
+
+        internal void SetActiveSilently(bool value)
+        {
+            isActive = value;
+        }
+
+        internal Component AddComponentSilently(Type componentType)
+        {
+            var component = (Component)Activator.CreateInstance(componentType, true);
+            component.Attach(this);
+            components.Add(component);
+            return component;
+        }
+
         public GameObject gameObject
         {
             get { return this; }
@@ -39,20 +94,26 @@ namespace UnityEngine
 
         public bool activeSelf
         {
-            get { return active; }
+            get { return isActive; }
+        }
+
+        public bool active
+        {
+            get { return activeInHierarchy; }
+            set { SetActive(value); }
         }
 
         public bool activeInHierarchy
         {
-            get { return active && !isDestroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+            get { return isActive && !isDestroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
 
         public void SetActive(bool value)
         {
-            if (active == value)
+            if (isActive == value)
                 return;
             bool wasActive = activeInHierarchy;
-            active = value;
+            isActive = value;
             if (wasActive != activeInHierarchy)
                 EngineHost.Scene.ActivationChanged(this, !wasActive);
         }
@@ -64,12 +125,15 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
+            if (componentType == typeof(RectTransform))
+                return UseRectTransform();
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
                     if (required != null && GetComponent(required) == null)
                         AddComponent(required);
 
             var component = (Component)Activator.CreateInstance(componentType, true);
+            ObjectCloner.CreateSerializedDefaults(component, 0);
             component.Attach(this);
             components.Add(component);
             EngineHost.Scene.ComponentAdded(component);
@@ -96,6 +160,12 @@ namespace UnityEngine
             return components.Where(c => c && c is T).Cast<T>().ToArray();
         }
 
+        public void GetComponents<T>(List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponents<T>());
+        }
+
         public Component[] GetComponents(Type type)
         {
             return components.Where(c => c && type.IsInstanceOfType(c)).ToArray();
@@ -111,9 +181,9 @@ namespace UnityEngine
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         }
 
-        public Component GetComponentInChildren(Type type)
+        public Component GetComponentInChildren(Type type, bool includeInactive = false)
         {
-            return GetComponentsInChildren(type, false).FirstOrDefault();
+            return GetComponentsInChildren(type, includeInactive).FirstOrDefault();
         }
 
         public T[] GetComponentsInChildren<T>()

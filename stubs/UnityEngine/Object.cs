@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         private static int nextInstanceId;
 
@@ -76,6 +76,11 @@ namespace UnityEngine
         {
             if (obj)
                 EngineHost.Scene.QueueDestroy(obj, t);
+        }
+
+        public static void DestroyObject(Object obj)
+        {
+            Destroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)

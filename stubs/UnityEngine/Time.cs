@@ -29,6 +29,9 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
+        /// <summary>The engine runs one fixed step per frame, so this is the frame's step.</summary>
+        public static float fixedDeltaTime { get; set; } = EngineHost.FrameStep;
+
         internal static void Advance(float step)
         {
             frameCount++;

@@ -64,12 +64,16 @@ namespace UnityEngine
             if (newParent == parentTransform)
                 return;
             BeforeReparent(worldPositionStays);
+            // A RectTransform's placement is its anchored position, so that is what stays.
+            Vector2? anchored = !worldPositionStays && this is RectTransform rect ? rect.anchoredPosition : (Vector2?)null;
             bool wasActive = gameObject.activeInHierarchy;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
             parentTransform?.children.Add(this);
             EngineHost.Scene.ParentChanged(gameObject);
             AfterReparent(worldPositionStays);
+            if (anchored.HasValue)
+                ((RectTransform)this).anchoredPosition = anchored.Value;
             if (wasActive != gameObject.activeInHierarchy)
                 EngineHost.Scene.ActivationChanged(gameObject, !wasActive);
         }

@@ -1,4 +1,3 @@
-using LanguageLocalization;
 using UnityEngine;
 using FullInspector;
 using Balance;

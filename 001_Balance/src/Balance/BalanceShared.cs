@@ -4,7 +4,6 @@ using Balance;
 using FullInspector;
 using UnityEngine;
 using System.Linq;
-using UniRx;
 
 namespace Balance
 {

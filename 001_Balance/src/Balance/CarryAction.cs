@@ -25,7 +25,7 @@ namespace Balance
 			}
 			else
 			{
-				context.Instance.Drop ();
+				context.Instance.Drop (90);
 			}
 			yield break;
 		}

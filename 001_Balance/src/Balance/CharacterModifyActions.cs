@@ -193,9 +193,12 @@ namespace Balance
 		/// </summary>
 		public System.Collections.Generic.IEnumerable<ICharacterModifyAction> Handle(CharacterEntity context)
 		{
-			var characterEffects = context.Effects.FindAll(x => effects.Contains(x.effect));
+			var characterEffects = context.DisabledEffects().Where(x => effects.Contains(x.effect)).ToList();
 			foreach (var effect in characterEffects)
-				effect.gameObject.SetActive(true);
+			{
+				context.RemoveDisabledEffect(effect);
+				context.Effects.Add(effect);
+			}
 
 			yield break;
 		}
@@ -224,7 +227,10 @@ namespace Balance
 				? onlyMadnesses ? effect.effect is Madness : true
 				: effects.Contains(effect.effect));
 			foreach (var effect in characterEffects)
-				effect.gameObject.SetActive(false);
+			{
+				context.Effects.Remove(effect);
+				context.AddDisabledEffect(effect, affectUI);
+			}
 
 			yield break;
 		}

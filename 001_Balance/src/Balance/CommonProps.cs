@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using FullInspector;
 using System.Linq;
-using Assets.Scripts.Managers;
-using Valdavio;
 using Balance.PropsGenerationRules;
 using UnityEngine;
-using UniRx;
-using Assets.Scripts.Utility;
 #if UNITY_EDITOR
 #endif
 

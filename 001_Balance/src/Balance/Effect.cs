@@ -14,6 +14,14 @@ namespace Balance
         public bool dontSubstituteTheSame;
         public bool canStack;
 
+        /// <summary>
+        /// Adding the effect again to a character that has it raises the instance's value by one
+        /// when isAdditive, up to valueMax, which is reached only with valueMaxIncludes.
+        /// </summary>
+        public bool isAdditive;
+        public int valueMax = 1;
+        public bool valueMaxIncludes = true;
+
         [SerializeField]
         private IEffectRestriction[] effectsRestrictions;
 

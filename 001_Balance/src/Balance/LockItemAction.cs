@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Logger;
 using UnityEngine;
 
 namespace Balance

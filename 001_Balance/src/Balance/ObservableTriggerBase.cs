@@ -5,9 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using FullInspector;
-using Balance.Objectives;
-using DarkTonic.MasterAudio;
-using Assets.Scripts.Utils;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -431,7 +428,7 @@ namespace Balance
         public bool ShowEquipmentAsItem { get; private set; }
 
         [InspectorShowIf("EquipmentRequired")]
-        public Game.Equipment WhatEquipment { get; private set; }
+        public Equipment WhatEquipment { get; private set; }
 
 		[InspectorShowIf("EquipmentRequired")]
         public bool PreventDurabilityConsumption { get; private set; }
@@ -513,7 +510,26 @@ namespace Balance
         public double periodicActionRepeatTime { get; private set; }
         public ICharacterModifyAction postAction { get; private set; }
 
-        public Game.Equipment RequiredEquipmentItem
+        /// <summary>
+        /// The actions the task ends with: postAction, with complex actions opened into the
+        /// actions they hold, nested ones included.
+        /// </summary>
+        public IEnumerable<ICharacterModifyAction> end
+        {
+            get { return EndActions(postAction); }
+        }
+
+        private static IEnumerable<ICharacterModifyAction> EndActions(ICharacterModifyAction action)
+        {
+            var complex = action as ComplexAction;
+            if (complex == null)
+                return action == null ? Enumerable.Empty<ICharacterModifyAction>() : new[] { action };
+            var inner = (complex.Actions ?? Enumerable.Empty<ICharacterModifyAction>())
+                .Concat(complex.CustomActions ?? Enumerable.Empty<ICharacterModifyAction>());
+            return inner.SelectMany(EndActions);
+        }
+
+        public Equipment RequiredEquipmentItem
         {
             // Returns null when no equipment is required, even if WhatEquipment holds a value.
             get { return EquipmentRequired ? WhatEquipment : null; }

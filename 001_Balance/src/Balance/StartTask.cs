@@ -24,7 +24,7 @@ namespace Balance
             
             if (suitableTasks.Any() == false)
             {
-                Logger.LogModule<Logger.LogModuleConfigs.Global>.e("Can't start task: no suitable tasks found.");
+                LogModule<LogModuleConfigs.Global>.e("Can't start task: no suitable tasks found.");
                 yield break;
             }
 
@@ -50,7 +50,7 @@ namespace Balance
                 // An already running task is stopped before the new one becomes active.
                 yield return new StopTaskAction(context.ActiveTask); 
             }
-            Logger.LogModule<Logger.LogModuleConfigs.Global>.i("{0} started task {1} on {2}.", context.Description.name, task.task.name, task.TaskHolder == null ? "(null)" : task.TaskHolder.caption);
+            LogModule<LogModuleConfigs.Global>.i("{0} started task {1} on {2}.", context.Description.name, task.task.name, task.TaskHolder == null ? "(null)" : task.TaskHolder.caption);
             context.ActiveTask = task;
             context.ActiveTask.ProcessQTEs(context);
             // The pre action is skipped while a decision is being made, matching the post action
@@ -92,7 +92,7 @@ namespace Balance
             // The holder is blocked before the scheduled action runs, so no one else takes it
             // meanwhile.
             task.IsTaskHolderBlocked = true;
-            Logger.LogModule<Logger.LogModuleConfigs.Global>.i("{0} scheduled task {1} on prop {2}", context.Description.name, task.task.name, task.TaskHolder != null ? task.TaskHolder.caption : "(null)");
+            LogModule<LogModuleConfigs.Global>.i("{0} scheduled task {1} on prop {2}", context.Description.name, task.task.name, task.TaskHolder != null ? task.TaskHolder.caption : "(null)");
             yield return task.task.onScheduledAction;
         }
     }

@@ -1,6 +1,5 @@
  using FullInspector;
 using UnityEngine;
-using Logger;
 
 namespace Balance
 {

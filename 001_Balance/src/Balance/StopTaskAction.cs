@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FullInspector;
-using Logger;
 using UniLinq;
 
 namespace Balance

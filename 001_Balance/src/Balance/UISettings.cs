@@ -97,7 +97,7 @@ namespace Balance
 				startIndex += groupsOffset;
 			}
 
-			Logger.LogModule<LogModuleConfigs.Global>.e("Refresh UI Settings");
+			LogModule<LogModuleConfigs.Global>.e("Refresh UI Settings");
 
 			//не в конфиге
 			return -1;

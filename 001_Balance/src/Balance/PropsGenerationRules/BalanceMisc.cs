@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Balance;
-using Utils;
 
 namespace Balance.PropsGenerationRules
 {
@@ -32,7 +31,7 @@ namespace Balance.PropsGenerationRules
             var intersected = room.entity.Props.Select(p => p.Props).Intersect(props);
             var result = !intersected.Any();
             if (!result)
-                Utils.GenLog.List("class ATTEMPT_FAILED for '" + prop.name + "': RejectByPropsInRoom", intersected.Select(i => i.name));
+                GenLog.List("class ATTEMPT_FAILED for '" + prop.name + "': RejectByPropsInRoom", intersected.Select(i => i.name));
             return result;
         }
     }

@@ -4,6 +4,7 @@
  */
 using UnityEngine;
 using UnityEngine.UI;
+using FullInspector;
 
 namespace Balance.TutorialActions
 {

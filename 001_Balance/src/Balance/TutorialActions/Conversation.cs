@@ -6,6 +6,7 @@ namespace Balance.TutorialActions
 {
 	using System.Collections;
 	using UnityEngine;
+	using FullInspector;
 
 	[InspectorDropdownName("Dialogs/Conversation")]
 	public class Conversation : TutorialAction

@@ -6,6 +6,8 @@
 namespace Balance.TutorialActions
 {
 	using System.Collections;
+	using Logs.Internal;
+	using FullInspector;
 
 	[InspectorDropdownName("Create Window/Prefab")]
 	public class CreateWindow : TutorialAction

@@ -5,6 +5,7 @@
 namespace Balance.TutorialActions
 {
 	using UnityEngine;
+	using FullInspector;
 
 	[InspectorDropdownName("GameObject/Switch GameObject State")]
 	public class GameObjectStateSwitch : TutorialAction

@@ -6,6 +6,7 @@ namespace Balance.TutorialActions
 {
 	using System.Collections;
 	using UnityEngine;
+	using FullInspector;
 
 	[InspectorDropdownName("Go To/Main Menu")]
 	public class GoToMainMenuAction : TutorialAction

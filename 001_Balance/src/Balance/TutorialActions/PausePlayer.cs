@@ -1,6 +1,7 @@
 using System.Collections;
 
 using UnityEngine;
+using Logs.Internal;
 
 
 namespace Balance.TutorialActions

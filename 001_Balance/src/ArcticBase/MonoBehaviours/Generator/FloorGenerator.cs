@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ArcticBase.Configs;
-using ArcticBase.GameLogic.Configs;
-using ArcticBase.ObjectSystem.Components;
-using ArcticBase.Util.ExtEnums;
-using ArcticBase.Util.Language;
 using ArcticBase.Util.Loggers;
 using ArcticBase.Util.Math;
 using ArcticBase.Util.Unity;

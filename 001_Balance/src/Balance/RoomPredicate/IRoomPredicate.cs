@@ -1,0 +1,10 @@
+/*
+ * A test on a room entity.
+ */
+namespace Balance.RoomPredicate
+{
+    public interface IRoomPredicate
+    {
+        bool IsMet(RoomEntity r);
+    }
+}

@@ -1,0 +1,178 @@
+/*
+ * The running game session of the world scene, reached through R.game: the world, its environment,
+ * scheduler, story, progress actions, random source and dungeon. The statics manage the one save
+ * file in the save folder of GameSettings: Save writes the session as JSON (after OnBeforeSaveGame
+ * and OnSaveGame let objects store their state), SaveExist tells whether a save of the current
+ * format is there, OldSaveExist whether only a save of an earlier format is, and ClearWorld deletes
+ * them.
+ */
+using System;
+using System.IO;
+using Balance;
+using FullSerializer;
+using UnityEngine;
+
+public class GameSessionControllersAggregator : SingletonComponent<GameSessionControllersAggregator>
+{
+	private class Log : LogModule<LogModuleConfigs.Global>
+	{ }
+
+	/// <summary>
+	/// Raise this when the save layout changes; saves written in another format can't be loaded.
+	/// </summary>
+	private const int kSaveFormat = 1;
+	private const string kSaveFilePrefix = "session_v";
+
+	public static bool supressSaving;
+
+	public class GameSessionSave
+	{
+		public ArcticBaseEntity world;
+		public ArcticBaseConfig.ZoneIndex selectedZone = new ArcticBaseConfig.ZoneIndex();
+		public Squad squad;
+		public bool isEasyMode;
+
+		/// <summary>
+		/// App version the save was written with.
+		/// </summary>
+		public int versionMajor;
+		public int versionFeature;
+		public int versionBugfix;
+	}
+
+	public ArcticBaseDungeon Dungeon;
+
+	public GameSessionEnvironment env { get; private set; }
+	public IGameTimeScheduler scheduler { get; private set; }
+	public System.Random random { get; private set; }
+
+	public ArcticBaseEntity world
+	{
+		get { return env.world; }
+	}
+
+	public ProgressActions progress
+	{
+		get { return env.ProgressActions; }
+	}
+
+	public IStory story
+	{
+		get { return env.story; }
+	}
+
+	public bool IsFinalZone
+	{
+		get { return world != null && world.isCurrentZoneFinal; }
+	}
+
+	public event Action OnBeforeSaveGame;
+	public event Action OnSaveGame;
+
+	/// <summary>
+	/// Zone the next world scene load builds, kept in the save.
+	/// </summary>
+	private ArcticBaseConfig.ZoneIndex selectedZone = new ArcticBaseConfig.ZoneIndex();
+
+	public static bool SaveExist
+	{
+		get { return File.Exists(SaveFilePath); }
+	}
+
+	public static bool OldSaveExist
+	{
+		get { return !SaveExist && SaveFiles().Length != 0; }
+	}
+
+	public static string GetFullSavePath(string fileName)
+	{
+		return Path.Combine(B.gameSettings.save.savePath, fileName);
+	}
+
+	private static string SaveFilePath
+	{
+		get { return GetFullSavePath(kSaveFilePrefix + kSaveFormat + ".json"); }
+	}
+
+	private static string[] SaveFiles()
+	{
+		var folder = GetFullSavePath(string.Empty);
+		return Directory.Exists(folder) ? Directory.GetFiles(folder, kSaveFilePrefix + "*.json") : new string[0];
+	}
+
+	public static void ClearWorld()
+	{
+		foreach (var file in SaveFiles())
+		{
+			File.Delete(file);
+		}
+		Log.i("Saved world cleared");
+	}
+
+	public static void Save()
+	{
+		var game = Instance;
+		if (supressSaving || game == null || game.env == null || game.world == null)
+		{
+			Log.i("Game not saved: saving suppressed or no session");
+			return;
+		}
+
+		if (game.OnBeforeSaveGame != null)
+			game.OnBeforeSaveGame();
+		if (game.OnSaveGame != null)
+			game.OnSaveGame();
+
+		var version = GameApplication.Version.Split('.');
+		var save = new GameSessionSave
+		{
+			world = game.world,
+			selectedZone = game.selectedZone,
+			squad = game.world.squad,
+			isEasyMode = game.world.isEasyMode,
+			versionMajor = VersionPart(version, 0),
+			versionFeature = VersionPart(version, 1),
+			versionBugfix = VersionPart(version, 2)
+		};
+
+		Directory.CreateDirectory(GetFullSavePath(string.Empty));
+		var result = fsJsonSerializer.TrySerialize(save, new FileInfo(SaveFilePath));
+		if (result.Failed)
+			Log.e("Game save failed: {0}", result.FormattedMessages);
+		else
+			Log.i("Game saved to {0}", SaveFilePath);
+	}
+
+	private static int VersionPart(string[] parts, int index)
+	{
+		int value;
+		return index < parts.Length && int.TryParse(parts[index], out value) ? value : 0;
+	}
+
+	/// <summary>
+	/// Starts the game over: the save is deleted and the world scene loads a new world.
+	/// </summary>
+	public void Restart()
+	{
+		ClearWorld();
+		MainMenuScene.LoadWorldScene();
+	}
+
+	/// <summary>
+	/// Makes the next world scene load build a final zone, and saves so that load finds it. The
+	/// first final zone is index 0; from there the next is the alien ship, index 1.
+	/// </summary>
+	public void SetNextFinalZone()
+	{
+		selectedZone = new ArcticBaseConfig.ZoneIndex
+		{
+			type = ZoneListType.Final,
+			index = world.isCurrentZoneFinal ? 1 : 0
+		};
+		Save();
+	}
+
+	protected override void AwakeSingleton()
+	{
+	}
+}

@@ -1,0 +1,100 @@
+// Stand-in for UnityEngine.Resources: assets read from a Resources folder on disk, by default
+// <Application.dataPath>/Resources, or the folder the environment variable UNITY_RESOURCES_PATH
+// names. A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
+// ".asset" file (see AssetReader), once: later loads of that path give the same object.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        private static string Root
+        {
+            get { return Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(Application.dataPath, "Resources"); }
+        }
+
+        public static Object Load(string path)
+        {
+            return Load(path, typeof(Object));
+        }
+
+        public static T Load<T>(string path) where T : Object
+        {
+            return Load(path, typeof(T)) as T;
+        }
+
+        public static Object Load(string path, Type type)
+        {
+            string directory = Path.GetDirectoryName(Path.Combine(Root, path));
+            string name = Path.GetFileName(path);
+            if (name.Length == 0 || !Directory.Exists(directory))
+                return null;
+            string file = Directory.GetFiles(directory, name + ".*").OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
+            if (file == null)
+                return null;
+            if (!typeof(ScriptableObject).IsAssignableFrom(type))
+                return LoadFile(file, type);
+            file = Path.Combine(directory, name + ".asset");
+            if (!loaded.TryGetValue(file, out Object asset) || !asset)
+                loaded[file] = asset = File.Exists(file) ? AssetReader.Read(file, type) : null;
+            return type.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string directory = Path.Combine(Root, path);
+            if (!Directory.Exists(directory))
+                return new T[0];
+            return Directory.GetFiles(directory).OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => LoadFile(f, typeof(T)) as T).Where(a => a != null).ToArray();
+        }
+
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return EngineHost.Scene.FindObjects(typeof(T), true).Cast<T>().ToArray();
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            var operation = new AsyncOperation();
+            operation.Complete();
+            return operation;
+        }
+
+        private static Object LoadFile(string file, Type type)
+        {
+            if (!type.IsAssignableFrom(typeof(TextAsset)))
+                return null;
+            return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        private readonly byte[] data;
+
+        public TextAsset(string text) : this(System.Text.Encoding.UTF8.GetBytes(text))
+        {
+        }
+
+        internal TextAsset(byte[] data)
+        {
+            this.data = data;
+        }
+
+        public string text
+        {
+            get { return new StreamReader(new MemoryStream(data), System.Text.Encoding.UTF8, true).ReadToEnd(); }
+        }
+
+        public byte[] bytes
+        {
+            get { return data; }
+        }
+    }
+}

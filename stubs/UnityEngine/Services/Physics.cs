@@ -1,0 +1,169 @@
+// Stand-in for Unity's physics: Collider and its shapes, Collider2D/BoxCollider2D, Rigidbody,
+// RigidbodyConstraints, and Physics queries. Colliders hold their shapes and report world bounds;
+// there is no physics world, so nothing moves bodies and every query hits nothing.
+using System;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+
+        public bool isTrigger { get; set; }
+
+        /// <summary>The world-space box around the collider.</summary>
+        public Bounds bounds
+        {
+            get { return WorldBounds(); }
+        }
+
+        internal virtual Bounds WorldBounds()
+        {
+            return new Bounds(transform.position, Vector3.zero);
+        }
+
+        /// <summary>The world box around a local box of this object.</summary>
+        internal Bounds BoxBounds(Vector3 center, Vector3 size)
+        {
+            var result = new Bounds(transform.TransformPoint(center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                var corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
+                result.Encapsulate(transform.TransformPoint(center + new Vector3(corner.x * size.x, corner.y * size.y, corner.z * size.z)));
+            }
+            return result;
+        }
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Bounds WorldBounds()
+        {
+            return BoxBounds(center, size);
+        }
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public float radius { get; set; } = 0.5f;
+
+        internal override Bounds WorldBounds()
+        {
+            Vector3 scale = transform.lossyScale;
+            float r = radius * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
+            return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
+        }
+    }
+
+    /// <summary>A capsule standing along the object's local Y axis.</summary>
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+
+        public float radius { get; set; } = 0.5f;
+
+        public float height { get; set; } = 2f;
+
+        internal override Bounds WorldBounds()
+        {
+            return BoxBounds(center, new Vector3(2f * radius, Math.Max(height, 2f * radius), 2f * radius));
+        }
+    }
+
+    public class Collider2D : Behaviour
+    {
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size { get; set; } = Vector2.one;
+    }
+
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0,
+        FreezePositionX = 2,
+        FreezePositionY = 4,
+        FreezePositionZ = 8,
+        FreezeRotationX = 16,
+        FreezeRotationY = 32,
+        FreezeRotationZ = 64,
+    }
+
+    public class Rigidbody : Component
+    {
+        public bool useGravity { get; set; } = true;
+
+        public bool isKinematic { get; set; }
+
+        public RigidbodyConstraints constraints { get; set; }
+
+        /// <summary>Nothing simulates bodies here, so every body is at rest.</summary>
+        public bool IsSleeping()
+        {
+            return true;
+        }
+    }
+
+    /// <summary>Queries of a physics world that holds no colliders: they find nothing.</summary>
+    public static class Physics
+    {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
+        {
+            hitInfo = default(RaycastHit);
+            return false;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance)
+        {
+            return 0;
+        }
+
+        public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction)
+        {
+            return new RaycastHit[0];
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
+        {
+            return new Collider[0];
+        }
+
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
+        {
+            return new Collider[0];
+        }
+
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation)
+        {
+            return new Collider[0];
+        }
+
+        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results)
+        {
+            return 0;
+        }
+    }
+}

@@ -574,8 +574,9 @@ namespace FullSerializer
                     }
                     foreach (var property in t.GetProperties(kMembers))
                     {
+                        // A public auto-property counts whatever its setter's access, as in { get; private set; }.
                         var getter = property.GetGetMethod();
-                        bool publicAuto = getter != null && property.GetSetMethod() != null && getter.IsDefined(typeof(CompilerGeneratedAttribute), false);
+                        bool publicAuto = getter != null && property.GetSetMethod(true) != null && getter.IsDefined(typeof(CompilerGeneratedAttribute), false);
                         if (property.CanRead && property.CanWrite && property.GetIndexParameters().Length == 0
                             && (publicAuto || property.IsDefined(typeof(SerializeField), true))
                             && Serializable(property, property.PropertyType) && names.Add(property.Name))

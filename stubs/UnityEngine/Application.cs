@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Application: the player's state, folders and log events.
 // The folders lie under the environment variable UNITY_PLAYER_PATH, by default the folder
-// "Player" in the working folder: dataPath is <that>/Data, streamingAssetsPath
-// <that>/Data/StreamingAssets, persistentDataPath <that>/Persistent, temporaryCachePath <that>/Temp.
+// "Player" in the working folder: persistentDataPath is <that>/Persistent, temporaryCachePath
+// <that>/Temp, and dataPath (the game's shipped data) <that>/Data unless UNITY_DATA_PATH names
+// another folder; streamingAssetsPath is <dataPath>/StreamingAssets.
 // The player settings identifier and version come from UNITY_APP_IDENTIFIER and
 // UNITY_APP_VERSION, by default "Program" and "1.0".
 using System;
@@ -46,12 +47,12 @@ namespace UnityEngine
 
         public static string dataPath
         {
-            get { return Folder("Data"); }
+            get { return Environment.GetEnvironmentVariable("UNITY_DATA_PATH") is string path ? Path.GetFullPath(path).Replace('\\', '/') : Folder("Data"); }
         }
 
         public static string streamingAssetsPath
         {
-            get { return Folder(Path.Combine("Data", "StreamingAssets")); }
+            get { return dataPath + "/StreamingAssets"; }
         }
 
         public static string persistentDataPath
@@ -88,7 +89,7 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            Console.WriteLine(type == LogType.Log ? condition : type + ": " + condition);
+            Console.WriteLine(type == LogType.Log ? condition : type == LogType.Exception ? type + ": " + condition + "\n" + stackTrace : type + ": " + condition);
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
             logMessageReceived?.Invoke(condition, stackTrace, type);
         }

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Coroutine and the yield instructions a coroutine can wait on.
+// Stand-in for UnityEngine.Coroutine and the yield instructions a coroutine can wait on. As in
+// Unity, an exception ends the coroutine it is thrown in, and a coroutine waiting on that one is
+// never resumed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,6 +38,8 @@ namespace UnityEngine
 
         internal bool IsDone { get; private set; }
 
+        private bool faulted;
+
         internal bool Runs(IEnumerator enumerator)
         {
             return routine == enumerator;
@@ -68,6 +72,7 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Debug.LogException(e);
+                    faulted = true;
                     Stop();
                     return;
                 }
@@ -85,7 +90,7 @@ namespace UnityEngine
                     continue;
                 }
                 waitingOn = Begin(current);
-                if (waitingOn is Coroutine other && other.IsDone)
+                if (waitingOn is Coroutine other && other.IsDone && !other.faulted)
                     continue;
                 return;
             }
@@ -121,7 +126,7 @@ namespace UnityEngine
                 case ScaledUntil until:
                     return phase == Phase.Update && Time.time >= until.time;
                 case Coroutine other:
-                    return phase == Phase.Update && other.IsDone;
+                    return phase == Phase.Update && other.IsDone && !other.faulted;
                 case AsyncOperation operation:
                     return phase == Phase.Update && operation.isDone;
                 case CustomYieldInstruction custom:

@@ -1,7 +1,7 @@
-// Stand-in for UnityEngine.Resources: assets read from a Resources folder on disk, by default
-// <Application.dataPath>/Resources, or the folder the environment variable UNITY_RESOURCES_PATH
-// names. A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
-// ".asset" file (see AssetReader), once: later loads of that path give the same object.
+// Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
+// A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
+// ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
+// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,7 @@ namespace UnityEngine
 
         private static string Root
         {
-            get { return Environment.GetEnvironmentVariable("UNITY_RESOURCES_PATH") ?? Path.Combine(Application.dataPath, "Resources"); }
+            get { return Path.Combine(Application.dataPath, "Resources"); }
         }
 
         public static Object Load(string path)
@@ -68,6 +68,12 @@ namespace UnityEngine
 
         private static Object LoadFile(string file, Type type)
         {
+            string name = Path.GetFileNameWithoutExtension(file);
+            if (type == typeof(Texture2D) || type == typeof(Sprite))
+            {
+                var texture = new Texture2D(1, 1) { name = name };
+                return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
+            }
             if (!type.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

@@ -12,7 +12,8 @@ namespace Game.Tests
     /// <summary>
     /// Unity runs every script on one main thread, and the logger keeps the first thread that
     /// touches it as that thread; so every test body runs here, on one thread kept for the whole
-    /// test run, starting from a fresh scene.
+    /// test run, starting from a fresh scene. The player's data is the game's shipped Data, its
+    /// saved files go to a folder of this run's own.
     /// </summary>
     public static class MainThread
     {
@@ -20,6 +21,8 @@ namespace Game.Tests
 
         static MainThread()
         {
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", System.IO.Path.Combine(AppContext.BaseDirectory, "Data"));
+            Environment.SetEnvironmentVariable("UNITY_PLAYER_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Game.Tests-" + Environment.ProcessId));
             new Thread(() =>
             {
                 foreach (Action action in work.GetConsumingEnumerable())

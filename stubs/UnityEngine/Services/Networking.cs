@@ -2,12 +2,12 @@
 // AssetBundleRequest, Caching, Hash128 (UnityEngine) and UnityWebRequest, DownloadHandler,
 // DownloadHandlerAssetBundle (UnityEngine.Experimental.Networking). A request reads a file: URL
 // from disk, or an http(s) URL of this machine (localhost, 127.0.0.1, [::1]) over the network; any
-// other host gives an error. Requests complete at once. A bundle here is just the named file it
-// came from: the stand-in has no bundle format, so a bundle holds no assets.
+// other host gives an error. Requests complete at once. A bundle file is JSON (see AssetBundle).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Net;
 using System.Text;
 
@@ -208,11 +208,14 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A bundle file by name. The stand-in has no bundle format, so it holds no assets:
-    /// every load finds nothing.</summary>
+    /// <summary>A bundle file by name. The stand-in's bundle format is JSON: an object from asset
+    /// names to assets. An AssetBundleManifest is an object from bundle names to their hashes, a
+    /// TextAsset a string, a ScriptableObject the JSON of its serialized fields (see AssetReader).</summary>
     public class AssetBundle : Object
     {
-        /// <summary>A bundle from a bundle file's bytes; null for no bytes.</summary>
+        private Dictionary<string, string> assets = new Dictionary<string, string>();
+
+        /// <summary>A bundle from a bundle file's bytes; null for no bytes or bytes that are no bundle.</summary>
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
             return FromBytes(binary, "");
@@ -220,22 +223,53 @@ namespace UnityEngine
 
         internal static AssetBundle FromBytes(byte[] binary, string name)
         {
-            return binary == null || binary.Length == 0 ? null : new AssetBundle { name = name };
+            if (binary == null || binary.Length == 0)
+                return null;
+            var bundle = new AssetBundle { name = name };
+            try
+            {
+                using (JsonDocument document = JsonDocument.Parse(binary))
+                    foreach (JsonProperty asset in document.RootElement.EnumerateObject())
+                        bundle.assets[asset.Name] = asset.Value.GetRawText();
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+            return bundle;
         }
 
         public bool Contains(string name)
         {
-            return false;
+            return assets.ContainsKey(name);
         }
 
         public T LoadAsset<T>(string name) where T : Object
         {
+            if (!assets.TryGetValue(name, out string json))
+                return null;
+            using (JsonDocument document = JsonDocument.Parse(json))
+            {
+                JsonElement asset = document.RootElement;
+                if (typeof(T) == typeof(AssetBundleManifest))
+                {
+                    var manifest = new AssetBundleManifest { name = name };
+                    foreach (JsonProperty bundle in asset.EnumerateObject())
+                        manifest.hashes[bundle.Name] = Hash128.Parse(bundle.Value.GetString());
+                    return manifest as T;
+                }
+                if (typeof(T).IsAssignableFrom(typeof(TextAsset)) && asset.ValueKind == JsonValueKind.String)
+                    return new TextAsset(asset.GetString()) { name = name } as T;
+                if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
+                    return AssetReader.Read(asset, typeof(T), name) as T;
+            }
             return null;
         }
 
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object
         {
-            return new T[0];
+            T asset = LoadAsset<T>(name);
+            return asset == null ? new T[0] : new[] { asset };
         }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
@@ -258,16 +292,17 @@ namespace UnityEngine
 
     public class AssetBundleManifest : Object
     {
-        /// <summary>The bundles the manifest lists: a manifest here comes from no build, so none.</summary>
+        internal readonly Dictionary<string, Hash128> hashes = new Dictionary<string, Hash128>();
+
         public string[] GetAllAssetBundles()
         {
-            return new string[0];
+            return hashes.Keys.ToArray();
         }
 
-        /// <summary>The hash recorded for a bundle; none is recorded, so the empty hash.</summary>
+        /// <summary>The hash recorded for a bundle, or the empty hash for one it does not list.</summary>
         public Hash128 GetAssetBundleHash(string assetBundleName)
         {
-            return new Hash128();
+            return hashes.TryGetValue(assetBundleName, out Hash128 hash) ? hash : new Hash128();
         }
     }
 

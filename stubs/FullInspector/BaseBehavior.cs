@@ -30,9 +30,8 @@ namespace FullInspector
         }
     }
 
-    // A scriptable object holding one shared T.
+    // A scriptable object sharing one T among its users.
     public abstract class SharedInstance<T, TSerializer> : BaseScriptableObject<TSerializer>
     {
-        public T Instance;
     }
 }

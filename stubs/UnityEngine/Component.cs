@@ -51,29 +51,14 @@ namespace UnityEngine
             return gameObject.GetComponent(type);
         }
 
-        public Component GetComponent(string type)
-        {
-            return gameObject.GetComponent(type);
-        }
-
         public T[] GetComponents<T>()
         {
             return gameObject.GetComponents<T>();
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            return gameObject.GetComponents(type);
-        }
-
         public T GetComponentInChildren<T>()
         {
             return gameObject.GetComponentInChildren<T>();
-        }
-
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            return gameObject.GetComponentInChildren(type, includeInactive);
         }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -139,25 +124,10 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
 
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
     }
 }

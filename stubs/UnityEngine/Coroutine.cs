@@ -23,15 +23,12 @@ namespace UnityEngine
 
         private readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        private readonly IEnumerator routine;
         private object waitingOn;
         private int stepFrame = -1;
-        internal string methodName;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
             if (routine != null)
                 stack.Push(routine);
         }
@@ -39,11 +36,6 @@ namespace UnityEngine
         internal bool IsDone { get; private set; }
 
         private bool faulted;
-
-        internal bool Runs(IEnumerator enumerator)
-        {
-            return routine == enumerator;
-        }
 
         internal void Stop()
         {
@@ -237,8 +229,6 @@ namespace UnityEngine
         public float progress { get; internal set; }
 
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 

@@ -39,11 +39,6 @@ namespace UnityEngine
             Write(LogType.Error, message);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            Write(LogType.Error, message);
-        }
-
         public static void LogWarningFormat(string format, params object[] args)
         {
             Write(LogType.Warning, string.Format(format, args));
@@ -70,11 +65,6 @@ namespace UnityEngine
         public static void LogException(Exception exception)
         {
             Application.RaiseLog(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
         }
 
         private static void Write(LogType type, object message)

@@ -128,9 +128,8 @@ namespace UnityEngine
             if (componentType == typeof(RectTransform))
                 return UseRectTransform();
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                    if (required != null && GetComponent(required) == null)
-                        AddComponent(required);
+                if (GetComponent(require.m_Type0) == null)
+                    AddComponent(require.m_Type0);
 
             var component = (Component)Activator.CreateInstance(componentType, true);
             ObjectCloner.CreateSerializedDefaults(component, 0);

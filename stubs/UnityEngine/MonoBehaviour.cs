@@ -14,8 +14,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<InvokeCall> invokes = new List<InvokeCall>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var coroutine = new Coroutine(this, routine);
@@ -24,35 +22,9 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            Coroutine coroutine = StartCoroutine((IEnumerator)EngineHost.Scene.CallByName(this, methodName, value, true));
-            coroutine.methodName = methodName;
-            return coroutine;
-        }
-
         public void StopCoroutine(Coroutine routine)
         {
             routine?.Stop();
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in coroutines.ToArray())
-                if (coroutine.Runs(routine))
-                    coroutine.Stop();
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine coroutine in coroutines.ToArray())
-                if (coroutine.methodName == methodName)
-                    coroutine.Stop();
         }
 
         public void StopAllCoroutines()
@@ -89,11 +61,6 @@ namespace UnityEngine
         public bool IsInvoking(string methodName)
         {
             return invokes.Exists(i => i.methodName == methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
 
         internal sealed class InvokeCall

@@ -97,10 +97,5 @@ namespace UnityEngine
         {
             get { return new StreamReader(new MemoryStream(data), System.Text.Encoding.UTF8, true).ReadToEnd(); }
         }
-
-        public byte[] bytes
-        {
-            get { return data; }
-        }
     }
 }

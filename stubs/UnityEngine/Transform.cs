@@ -111,12 +111,6 @@ namespace UnityEngine
             return Find(path);
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-                child.SetParent(null);
-        }
-
         public IEnumerator GetEnumerator()
         {
             return children.ToArray().GetEnumerator();

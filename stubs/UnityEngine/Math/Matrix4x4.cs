@@ -8,11 +8,6 @@ namespace UnityEngine
         public float m10, m11, m12, m13;
         public float m20, m21, m22, m23;
 
-        internal static Matrix4x4 identity
-        {
-            get { return TRS(Vector3.zero, Quaternion.identity, Vector3.one); }
-        }
-
         /// <summary>Scales by s, then rotates by q, then moves by pos.</summary>
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {

@@ -237,11 +237,6 @@ namespace UnityEngine
             Set(name, AnimatorControllerParameterType.Trigger, true);
         }
 
-        public void ResetTrigger(string name)
-        {
-            Set(name, AnimatorControllerParameterType.Trigger, false);
-        }
-
         public int GetLayerIndex(string layerName)
         {
             return layerName == "Base Layer" ? 0 : -1;

@@ -6,7 +6,8 @@
 // string and otherwise as a list of {"Key","Value"}. A value whose type differs from the declared
 // one gets "$type" (its full type name; a non-object value moves to "$content"); an object met
 // again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
-// value; any other UnityEngine.Object is written as null. Converters and processors are honoured.
+// value; any other UnityEngine.Object is written as null, and read from a string as the asset at that
+// Resources path. Converters and processors are honoured.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -388,6 +389,11 @@ namespace FullSerializer
                     return result;
 
                 default:
+                    if (typeof(UnityEngine.Object).IsAssignableFrom(type) && data.IsString)
+                    {
+                        instance = Resources.Load(data.AsString, type);
+                        return instance == null ? fsResult.Warn("No asset " + data.AsString) : result;
+                    }
                     if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
                     {
                         instance = null;

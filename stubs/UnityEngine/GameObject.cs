@@ -9,6 +9,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool keptOnLoad;
+        /// <summary>A prefab asset is kept inactive; its copies start active when this is set.</summary>
+        internal bool prefabActive;
         internal int sceneHandle = EngineHost.Scenes.creationHandle;
         private bool isActive = true;
 

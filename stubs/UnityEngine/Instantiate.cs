@@ -70,7 +70,7 @@ namespace UnityEngine
             if (parent != null)
                 root.transform.SetParent(parent, worldSpace);
             place?.Invoke(root);
-            if (source.activeSelf)
+            if (source.activeSelf || source.prefabActive)
                 root.SetActive(true);
             return map[original];
         }

@@ -1,11 +1,13 @@
 // Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
-// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder.
+// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder. A GameObject, or a
+// component of one, loads from its ".prefab" file (see AssetReader), once.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -37,6 +39,8 @@ namespace UnityEngine
             string file = Directory.GetFiles(directory, name + ".*").OrderBy(f => f, StringComparer.Ordinal).FirstOrDefault();
             if (file == null)
                 return null;
+            if (file.EndsWith(".prefab", StringComparison.Ordinal))
+                return LoadPrefab(file, type);
             if (!typeof(ScriptableObject).IsAssignableFrom(type))
                 return LoadFile(file, type);
             file = Path.Combine(directory, name + ".asset");
@@ -64,6 +68,16 @@ namespace UnityEngine
             var operation = new AsyncOperation();
             operation.Complete();
             return operation;
+        }
+
+        private static Object LoadPrefab(string file, Type type)
+        {
+            if (!loaded.TryGetValue(file, out Object prefab) || !prefab)
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+                    loaded[file] = prefab = AssetReader.ReadPrefab(document.RootElement, Path.GetFileNameWithoutExtension(file));
+            if (type.IsInstanceOfType(prefab))
+                return prefab;
+            return typeof(Component).IsAssignableFrom(type) ? ((GameObject)prefab).GetComponent(type) : null;
         }
 
         private static Object LoadFile(string file, Type type)

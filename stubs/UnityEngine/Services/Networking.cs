@@ -210,7 +210,7 @@ namespace UnityEngine
 
     /// <summary>A bundle file by name. The stand-in's bundle format is JSON: an object from asset
     /// names to assets. An AssetBundleManifest is an object from bundle names to their hashes, a
-    /// TextAsset a string, a ScriptableObject the JSON of its serialized fields (see AssetReader).</summary>
+    /// TextAsset a string, a ScriptableObject the JSON of its serialized fields, a GameObject a prefab (see AssetReader).</summary>
     public class AssetBundle : Object
     {
         private Dictionary<string, string> assets = new Dictionary<string, string>();
@@ -262,6 +262,8 @@ namespace UnityEngine
                     return new TextAsset(asset.GetString()) { name = name } as T;
                 if (typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
                     return AssetReader.Read(asset, typeof(T), name) as T;
+                if (typeof(T).IsAssignableFrom(typeof(GameObject)) && asset.ValueKind == JsonValueKind.Object)
+                    return AssetReader.ReadPrefab(asset, name) as T;
             }
             return null;
         }

@@ -45,6 +45,6 @@ public interface IUpdatable
     /// <summary>
     /// Updates when time is forwarded by some clock.
     /// </summary>
-    /// <param name="time">How many seconds are elapsed since ths start of the game.</param>
+    /// <param name="time">How many seconds of game time are elapsed since the previous update.</param>
     void UpdateTime(double time);
 }

@@ -4,5 +4,6 @@
  */
 public enum LanguageCode
 {
-    EN = 1
+    EN = 1,
+    RU = 2
 }

@@ -6,7 +6,8 @@
 // string and otherwise as a list of {"Key","Value"}. A value whose type differs from the declared
 // one gets "$type" (its full type name; a non-object value moves to "$content"); an object met
 // again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
-// value; any other UnityEngine.Object is written as null. Converters and processors are honoured.
+// value, with its object name as "m_Name" (as Unity keeps it); any other UnityEngine.Object is
+// written as null. Converters and processors are honoured.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,7 +21,7 @@ namespace FullSerializer
 {
     public class fsSerializer
     {
-        const string kId = "$id", kRef = "$ref", kType = "$type", kContent = "$content";
+        const string kId = "$id", kRef = "$ref", kType = "$type", kContent = "$content", kName = "m_Name";
         const BindingFlags kMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly CultureInfo invariant = CultureInfo.InvariantCulture;
 
@@ -224,6 +225,8 @@ namespace FullSerializer
                         result += Serialize(member.Type, member.Get(instance), out memberData);
                         members[member.Name] = memberData;
                     }
+                    if (instance is ScriptableObject)
+                        members[kName] = new fsData(((ScriptableObject)instance).name);
                     break;
             }
             return result;
@@ -413,6 +416,9 @@ namespace FullSerializer
                         if (memberResult.Succeeded && (value != null || !member.Type.IsValueType || Nullable.GetUnderlyingType(member.Type) != null))
                             member.Set(instance, value);
                     }
+                    fsData name;
+                    if (instance is ScriptableObject && data.AsDictionary.TryGetValue(kName, out name) && name.IsString)
+                        ((ScriptableObject)instance).name = name.AsString;
                     return result;
             }
         }

@@ -160,6 +160,7 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
 
         logs = new List<LogEvent>();
         AdditionalInfo = new Dictionary<string, string>();
+        Logger.OnLogEvent += OnLog;
 
         // wire up scroller delegate so we can return the size
         // of the cells and the number of cells we have.
@@ -169,6 +170,11 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
         }
         // The console starts hidden and is opened with the back-quote key in Update.
         console.gameObject.SetActive(false);
+    }
+
+    private void OnDestroy()
+    {
+        Logger.OnLogEvent -= OnLog;
     }
 
     private void OnLog(ref LogEvent logEvent)

@@ -152,6 +152,18 @@ public class ReporterUI : SingletonComponent<ReporterUI>, IEnhancedScrollerDeleg
 
     public void Show(bool stopAppend = false)
     {
+        if (reporterView.activeSelf)
+        {
+            return;
+        }
+
+        if (stopAppend)
+        {
+            appendToggle.isOn = false;
+        }
+
+        SetInfo();
+        reporterView.SetActive(true);
     }
 
     public void Hide()

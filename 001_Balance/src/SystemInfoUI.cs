@@ -16,6 +16,11 @@ public class SystemInfoUI : MonoBehaviour
 {
     [SerializeField] protected Text systemInfoText;
 
+    private void OnEnable()
+    {
+        systemInfoText.text = AppendStaticPropertiesValues<SystemInfo>(new StringBuilder()).ToString();
+    }
+
     StringBuilder AppendStaticPropertiesValues<T>(StringBuilder sb) where T : class
     {
         sb.AppendFormat("- {0} -", typeof(T).FullName);

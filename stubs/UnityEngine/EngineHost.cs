@@ -6,7 +6,7 @@
  *                                  FrameStep * Time.timeScale; unscaled and realtime advance by
  *                                  FrameStep), then Start for scripts not yet started,
  *                                  FixedUpdate, Update, due Invoke calls, coroutines, LateUpdate,
- *                                  end-of-frame coroutines, the objects Destroy queued, and
+ *                                  OnGUI, end-of-frame coroutines, the objects Destroy queued, and
  *                                  the scene loads asked for; after Application.Quit, it sends
  *                                  OnApplicationQuit.
  *   EngineHost.Run(maxFrames)      runs frames until Application.Quit or maxFrames; returns the
@@ -55,6 +55,7 @@ namespace UnityEngine
             Scene.RunInvokes();
             Scene.StepCoroutines(Coroutine.Phase.Update);
             Scene.CallAll("LateUpdate");
+            Scene.CallAll("OnGUI");
             Scene.StepCoroutines(Coroutine.Phase.EndOfFrame);
             Scene.DestroyDue();
             Scenes.Advance();

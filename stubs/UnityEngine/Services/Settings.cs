@@ -113,7 +113,7 @@ namespace UnityEngine
         }
     }
 
-    public static class SystemInfo
+    public sealed class SystemInfo
     {
         /// <summary>Megabytes of memory: the machine's (from /proc/meminfo), or 0 where not known.</summary>
         public static int systemMemorySize

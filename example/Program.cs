@@ -24,6 +24,7 @@ namespace Example
                     nextScene = scene.name;
             };
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
+            EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
             SceneManager.LoadScene(BootScene.Name);
 
             int frames = 0;

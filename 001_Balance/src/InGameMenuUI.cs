@@ -84,7 +84,7 @@ public class InGameMenuUI : ControlModal
 
 	void EnableButton(Button button, bool enable) {
 		button.interactable = enable;
-		button.gameObject.GetComponentInChildren<Text>().color = enable ? enableColor : disableColor;
+		button.gameObject.GetComponentInChildren<Text>(true).color = enable ? enableColor : disableColor;
 	}
 
 	public void CheckAudio(Slider Slider){
@@ -174,7 +174,7 @@ public class InGameMenuUI : ControlModal
 		EnableButton(applyBrightButton, false);
 
 		exitButton.SetActive(!mainMenu);
-		exitButton.GetComponentInChildren<TranslateText>().LocalizationKey = MainMenuScene.TutorialSelected ? "exit_tutorial" : "exit_options";
+		exitButton.GetComponentInChildren<TranslateText>(true).LocalizationKey = MainMenuScene.TutorialSelected ? "exit_tutorial" : "exit_options";
 		if (mainMenu && backBlock != null) {
 			backBlock.GetComponent<Image>().color = new Color32(0, 0, 0, 167);
 		}

@@ -264,14 +264,13 @@ public static class PlayerProfile
     }
 
     /// <summary>
-    /// Inverted: reads true while the stored flag is 0 (the default), so a fresh profile reports
-    /// true until it is set.
+    /// Reads back what was set; a fresh profile reports false.
     /// </summary>
     public static bool ShownUnlock3rdPersonage
     {
         get
         {
-            return PlayerPrefs.GetInt(Settings.Unlock3rdPersonage.ToString(), defaultUnlock3rdPersonage) == 0;
+            return PlayerPrefs.GetInt(Settings.Unlock3rdPersonage.ToString(), defaultUnlock3rdPersonage) != 0;
         }
         set
         {

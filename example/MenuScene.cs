@@ -1,0 +1,304 @@
+/*
+ * The host's part of the main menu scene ("MainMenuScene"): the logo splashes, the main menu with
+ * its difficulty panel, the team selection screen, and the prefabs these objects refer to (the
+ * brightness menu, the options window, the character icon and slot, the credits), with only the
+ * children the code looks up. The prefabs are kept under an inactive root, as assets are not part
+ * of the running scene; Instantiate gives active copies of them. The heroes shown in the team
+ * selection are the scene's character preset, made here with the values the inspector would give.
+ * As when Unity loads a scene, each object's fields are set before it wakes.
+ */
+using System.Collections.Generic;
+using System.Reflection;
+using Balance;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static class MenuScene
+    {
+        public const string Name = "MainMenuScene";
+
+        /// <summary>The heroes of the scene's character preset.</summary>
+        public static readonly string[] Heroes = { "HeroA", "HeroB", "HeroC", "HeroD" };
+
+        public static void Build()
+        {
+            GameObject prefabs = Inactive("Prefabs");
+            GameObject menuRoot = Inactive("MainMenu");
+            menuRoot.AddComponent<Canvas>();
+
+            // The main menu.
+            GameObject background = Child<RectTransform>(menuRoot, "Background").gameObject;
+            GameObject menuObject = Child<RectTransform>(menuRoot, "Menu").gameObject;
+            GameObject selectionObject = Child<RectTransform>(menuRoot, "CharacterSelection").gameObject;
+            GameObject difficulty = Child<RectTransform>(menuObject, "Difficulty").gameObject;
+            ButtonChangeDifficulty challenge = DifficultyButton(difficulty, "Challenge"), adventure = DifficultyButton(difficulty, "Adventure");
+            challenge.ButtonDifficultyInverse = adventure;
+            adventure.ButtonDifficultyInverse = challenge;
+            var selection = selectionObject.AddComponent<SceneCharactersSelection>();
+            var menu = menuObject.AddComponent<MainMenuScene>();
+            Set(menu,
+                ("background", Child<Image>(menuObject, "Background")),
+                ("backgroundObjects", background),
+                ("continueButton", MenuButton(menuObject, "Continue")),
+                ("newGameButton", MenuButton(menuObject, "NewGame")),
+                ("tutorialButton", MenuButton(menuObject, "Tutorial")),
+                ("optionsButton", MenuButton(menuObject, "Options")),
+                ("creditsButton", MenuButton(menuObject, "Credits")),
+                ("quitButton", MenuButton(menuObject, "Quit")),
+                ("startGameChallengeButton", challenge),
+                ("startGameAdventureButton", adventure),
+                ("ingameMenuPrefab", InGameMenu(prefabs)),
+                ("CharacterSelectionUI", selectionObject),
+                ("interfaceInTeamSelectionScene", selection),
+                ("difficulty", difficulty),
+                ("messageUnlocked3rdPersonage", Child<RectTransform>(menuObject, "Unlocked3rdPersonage").gameObject),
+                ("additionalCanvas", Child<Canvas>(menuRoot, "AdditionalCanvas").gameObject),
+                ("backBlock", Child<Image>(menuRoot, "BackBlock").gameObject),
+                ("creditsPrefab", Child<RectTransform>(prefabs, "Credits").gameObject),
+                ("RevisionVersionText", Child<Text>(menuObject, "RevisionVersion")),
+                ("normalSnapshot", new AudioMixerSnapshot()));
+
+            // The team selection.
+            GameObject startButton = Child<CustomButton>(selectionObject, "StartButton").gameObject;
+            GameObject startAnimation = Child<Image>(startButton, "Animation").gameObject;
+            Animator startAnimator = startAnimation.AddComponent<Animator>();
+            var startController = new AnimatorOverrideController();
+            startController["Idle"] = new AnimationClip { name = "Idle", length = 0.5f };
+            startAnimator.runtimeAnimatorController = startController;
+            startAnimator.Play("Idle");
+            GameObject movie = Child<RectTransform>(selectionObject, "IntroMovie").gameObject;
+            movie.AddComponent<AudioSource>();
+            Set(selection,
+                ("charactersPreset", Preset()),
+                ("UnlockAchievement3rdCharacter", ThirdHeroAchievement()),
+                ("mainMenu", menu),
+                ("description", Description(selectionObject, prefabs)),
+                ("gameSettings", Resources.Load<GameSettings>("Settings/GameSettings")),
+                ("IconPlacePrefab", IconPlace(prefabs)),
+                ("FullLengthIconPlacePrefab", Slot(prefabs)),
+                ("charactersList1", Child<RectTransform>(selectionObject, "CharactersList1").gameObject),
+                ("charactersList2", Child<RectTransform>(selectionObject, "CharactersList2").gameObject),
+                ("selectedCharactersList", Child<RectTransform>(selectionObject, "SelectedCharacters").gameObject),
+                ("startButton", startButton.GetComponent<CustomButton>()),
+                ("Movie", movie.AddComponent<MeshRenderer>()),
+                ("startButtonLabel", Child<Text>(startAnimation, "Label")));
+
+            // The splashes, then the brightness menu on the first launch, then the menu.
+            GameObject logo = Inactive("Logo");
+            GameObject intro = Child<RectTransform>(logo, "Intro").gameObject;
+            intro.AddComponent<MeshRenderer>().material.mainTexture = new MovieTexture();
+            intro.AddComponent<AudioSource>();
+            intro.AddComponent<MovieTexturePlayOnEnable>().OnMovieEnd = new UnityEngine.Events.UnityEvent();
+            Set(logo.AddComponent<LogoScene>(),
+                ("NextScene", menuRoot),
+                ("Splashes", new List<LogoScene.SplashSettings>
+                {
+                    new LogoScene.SplashSettings { Splash = Child<Image>(logo, "Logo").gameObject },
+                    new LogoScene.SplashSettingsMovie { Splash = intro },
+                }),
+                ("BrightnessSettings", Brightness(prefabs)));
+
+            selectionObject.SetActive(false);
+            menuRoot.SetActive(true);
+            logo.SetActive(true);
+        }
+
+        private static ButtonWithBrackets MenuButton(GameObject parent, string name)
+        {
+            GameObject button = Child<RectTransform>(parent, name).gameObject;
+            var component = button.AddComponent<ButtonWithBrackets>();
+            Set(component,
+                ("leftBracket", Child<Image>(button, "LeftBracket")),
+                ("rightBracket", Child<Image>(button, "RightBracket")),
+                ("layout", button.AddComponent<HorizontalLayoutGroup>()),
+                ("caption", Child<Text>(button, "Caption")),
+                ("content", Child<CanvasGroup>(button, "Content").gameObject));
+            return component;
+        }
+
+        private static ButtonChangeDifficulty DifficultyButton(GameObject parent, string name)
+        {
+            GameObject button = Child<RectTransform>(parent, name).gameObject;
+            var component = button.AddComponent<ButtonChangeDifficulty>();
+            component.nameDifficulty = Child<Text>(button, "Name");
+            component.descriptionDifficulty = Child<Text>(button, "Description");
+            component.header = Child<RectTransform>(button, "Header").gameObject;
+            return component;
+        }
+
+        private static BrightnessMenu Brightness(GameObject prefabs)
+        {
+            GameObject window = Child<RectTransform>(prefabs, "BrightnessMenu").gameObject;
+            var menu = window.AddComponent<BrightnessMenu>();
+            menu.brightOptions = Child<RectTransform>(window, "BrightOptions").gameObject;
+            menu.brightBack = Child<Image>(window, "BrightBack").gameObject;
+            menu.brightness = Child<Slider>(menu.brightOptions, "Brightness");
+            menu.brightness.maxValue = 10;
+            return menu;
+        }
+
+        private static InGameMenuUI InGameMenu(GameObject prefabs)
+        {
+            GameObject window = Child<RectTransform>(prefabs, "InGameMenu").gameObject;
+            window.AddComponent<Canvas>();
+            var menu = window.AddComponent<InGameMenuUI>();
+            GameObject main = Child<RectTransform>(window, "MainOptions").gameObject;
+            GameObject keys = Child<RectTransform>(window, "KeyOptions").gameObject;
+            menu.mainOptions = main;
+            menu.keyOptions = keys;
+            menu.brightOptions = Child<RectTransform>(window, "BrightOptions").gameObject;
+            menu.brightBack = Child<Image>(window, "BrightBack").gameObject;
+            menu.resolution = Child<Dropdown>(main, "Resolution");
+            menu.quality = Child<Dropdown>(main, "Quality");
+            menu.FPSSettings = Child<Dropdown>(main, "FPS");
+            menu.language = Child<Dropdown>(Child<RectTransform>(main, "LanguageRow").gameObject, "Language");
+            menu.fullscreen = Child<Toggle>(main, "FullScreen");
+            menu.customCursor = Child<Toggle>(main, "CustomCursor");
+            menu.sound = Child<Slider>(main, "Sound");
+            menu.music = Child<Slider>(main, "Music");
+            menu.Version = Child<Text>(main, "Version");
+            menu.applyButton = LabelledButton(window, "Apply");
+            menu.applyKeysButton = LabelledButton(window, "ApplyKeys");
+            menu.applyBrightButton = LabelledButton(window, "ApplyBright");
+            menu.exitButton = Child<RectTransform>(window, "Exit").gameObject;
+            Child<TranslateText>(menu.exitButton, "Label");
+            menu.brightness = Child<Slider>(menu.brightOptions, "Brightness");
+            menu.brightness.maxValue = 10;
+            GameObject list = Child<RectTransform>(keys, "KeyList").gameObject;
+            menu.keyListItem = Child<RectTransform>(list, "KeyListItem").gameObject;
+            Child<Text>(menu.keyListItem, "KeyP");
+            Child<Text>(menu.keyListItem, "KeyS");
+            Child<TranslateText>(menu.keyListItem, "Name");
+            Child<Button>(menu.keyListItem, "ButtonP");
+            Child<Button>(menu.keyListItem, "ButtonS");
+            menu.mixer = new AudioMixer();
+            menu.soundMin = menu.musicMin = -80f;
+            Set(menu, ("backBlock", Child<Image>(window, "BackBlock").gameObject));
+            return menu;
+        }
+
+        private static Button LabelledButton(GameObject parent, string name)
+        {
+            var button = Child<Button>(parent, name);
+            Child<Text>(button.gameObject, "Label");
+            return button;
+        }
+
+        private static GameObject IconPlace(GameObject prefabs)
+        {
+            GameObject place = Child<RectTransform>(prefabs, "IconPlace").gameObject;
+            place.AddComponent<UniversalTooltip>();
+            Child<DragableObject>(place, "Drag");
+            Set(place.AddComponent<CharactersSelectionPersonageIcon>(),
+                ("icon", Child<Image>(place, "Icon")),
+                ("padlockIcon", Child<Image>(place, "Padlock").gameObject),
+                ("selected", Child<Image>(place, "Selected").gameObject),
+                ("back", Child<Image>(place, "Back")),
+                ("button", Child<Button>(place, "Button")));
+            return place;
+        }
+
+        private static GameObject Slot(GameObject prefabs)
+        {
+            GameObject slot = Child<RectTransform>(prefabs, "FullLengthIconPlace").gameObject;
+            slot.AddComponent<UniversalTooltip>();
+            Set(slot.AddComponent<CharacterSelectionSlot>(),
+                ("characterName", Child<TranslateText>(slot, "Name")),
+                ("characterImage", Child<Image>(slot, "Character")),
+                ("characterImageLight", Child<Image>(slot, "CharacterLight")),
+                ("characterImageFree", Child<Image>(slot, "Free")),
+                ("characterImageLocked", Child<Image>(slot, "Locked")),
+                ("selectButton", Child<CustomButton>(slot, "SelectButton")),
+                ("characterButton", Child<Button>(slot, "CharacterButton")),
+                ("padlock", Child<Image>(slot, "Padlock")),
+                ("light", Child<Image>(slot, "Light").gameObject));
+            return slot;
+        }
+
+        private static BioStartWindowUI Description(GameObject parent, GameObject prefabs)
+        {
+            GameObject window = Child<RectTransform>(parent, "Description").gameObject;
+            GameObject pin = Child<RectTransform>(prefabs, "PerkPin").gameObject;
+            var pinPrefab = pin.AddComponent<PerkPinUI>();
+            var bio = window.AddComponent<BioStartWindowUI>();
+            Set(bio,
+                ("characterIcon", Child<Image>(window, "Icon")),
+                ("specialIcon", Child<Image>(window, "Special")),
+                ("bioCaption", Child<TranslateText>(window, "Caption")),
+                ("bioText", Child<TranslateText>(window, "Bio")),
+                ("runPerk", Perk(window, "Run", pinPrefab)),
+                ("walkPerk", Perk(window, "Walk", pinPrefab)),
+                ("coldPerk", Perk(window, "Cold", pinPrefab)),
+                ("ItemPlaces", new Image[0]),
+                ("AmountPlaces", new Image[0]));
+            return bio;
+        }
+
+        private static CharacterPerkBioUI Perk(GameObject parent, string name, PerkPinUI pinPrefab)
+        {
+            GameObject perk = Child<RectTransform>(parent, name).gameObject;
+            var component = perk.AddComponent<CharacterPerkBioUI>();
+            Set(component, ("pinContainer", Child<RectTransform>(perk, "Pins").gameObject), ("pinsCount", 3), ("pinPrefab", pinPrefab));
+            return component;
+        }
+
+        private static CharactersPreset Preset()
+        {
+            var characters = new CharacterDescription[Heroes.Length];
+            for (int i = 0; i < Heroes.Length; i++)
+            {
+                characters[i] = ScriptableObject.CreateInstance<CharacterDescription>();
+                characters[i].name = Heroes[i];
+            }
+            var preset = ScriptableObject.CreateInstance<CharactersPreset>();
+            Set(preset, ("characters", characters));
+            return preset;
+        }
+
+        /// <summary>The achievement that opens the third slot: one game won (a stat of 1 or more).</summary>
+        private static Achievement ThirdHeroAchievement()
+        {
+            var achievement = ScriptableObject.CreateInstance<Achievement>();
+            achievement.name = "Unlock3rdCharacter";
+            System.Type conditionType = typeof(Achievement).GetNestedType("StatCondition", BindingFlags.NonPublic);
+            object condition = System.Activator.CreateInstance(conditionType, true);
+            var comparator = new Comparator<int> { value = 1 };
+            FieldInfo op = typeof(Comparator<int>).GetField("compareOperator", BindingFlags.Instance | BindingFlags.NonPublic);
+            op.SetValue(comparator, System.Enum.Parse(op.FieldType, "GreaterOrEqual"));
+            Set(condition, ("comparator", comparator), ("stat", new PlayerStatTag { name = "GamesWon" }));
+            var conditions = (Achievement.IAchCondition[])System.Array.CreateInstance(typeof(Achievement.IAchCondition), 1);
+            conditions[0] = (Achievement.IAchCondition)condition;
+            typeof(Achievement).GetProperty("Conditions").SetValue(achievement, conditions);
+            return achievement;
+        }
+
+        private static GameObject Inactive(string name)
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            return gameObject;
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent.transform, false);
+            return child.GetComponent<T>() ?? child.AddComponent<T>();
+        }
+
+        /// <summary>Sets serialized fields, as the inspector would.</summary>
+        private static void Set(object target, params (string field, object value)[] fields)
+        {
+            foreach (var (name, value) in fields)
+            {
+                FieldInfo field = null;
+                for (var type = target.GetType(); field == null && type != null; type = type.BaseType)
+                    field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                field.SetValue(target, value);
+            }
+        }
+    }
+}

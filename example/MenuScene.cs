@@ -4,7 +4,8 @@
  * brightness menu, the options window, the character icon and slot, the credits), with only the
  * children the code looks up. The prefabs are kept under an inactive root, as assets are not part
  * of the running scene; Instantiate gives active copies of them. The heroes shown in the team
- * selection are the scene's character preset, made here with the values the inspector would give.
+ * selection are the scene's character preset, made here with the values the inspector would give
+ * (the last one unlocked by the achievement that also opens the third slot).
  * As when Unity loads a scene, each object's fields are set before it wakes.
  */
 using System.Collections.Generic;
@@ -71,9 +72,10 @@ namespace Example
             startAnimator.Play("Idle");
             GameObject movie = Child<RectTransform>(selectionObject, "IntroMovie").gameObject;
             movie.AddComponent<AudioSource>();
+            movie.AddComponent<MeshRenderer>().material.mainTexture = new MovieTexture();
             Set(selection,
                 ("charactersPreset", Preset()),
-                ("UnlockAchievement3rdCharacter", ThirdHeroAchievement()),
+                ("UnlockAchievement3rdCharacter", Resources.Load<Achievement>("Achievements/Unlock3rdCharacter")),
                 ("mainMenu", menu),
                 ("description", Description(selectionObject, prefabs)),
                 ("gameSettings", Resources.Load<GameSettings>("Settings/GameSettings")),
@@ -83,7 +85,7 @@ namespace Example
                 ("charactersList2", Child<RectTransform>(selectionObject, "CharactersList2").gameObject),
                 ("selectedCharactersList", Child<RectTransform>(selectionObject, "SelectedCharacters").gameObject),
                 ("startButton", startButton.GetComponent<CustomButton>()),
-                ("Movie", movie.AddComponent<MeshRenderer>()),
+                ("Movie", movie.GetComponent<MeshRenderer>()),
                 ("startButtonLabel", Child<Text>(startAnimation, "Label")));
 
             // The splashes, then the brightness menu on the first launch, then the menu.
@@ -223,6 +225,7 @@ namespace Example
             GameObject window = Child<RectTransform>(parent, "Description").gameObject;
             GameObject pin = Child<RectTransform>(prefabs, "PerkPin").gameObject;
             var pinPrefab = pin.AddComponent<PerkPinUI>();
+            Set(pinPrefab, ("pinOn", Child<Image>(pin, "On")), ("pinOff", Child<Image>(pin, "Off")));
             var bio = window.AddComponent<BioStartWindowUI>();
             Set(bio,
                 ("characterIcon", Child<Image>(window, "Icon")),
@@ -253,26 +256,11 @@ namespace Example
                 characters[i] = ScriptableObject.CreateInstance<CharacterDescription>();
                 characters[i].name = Heroes[i];
             }
+            // The last hero is locked until the third slot's achievement is earned.
+            typeof(CharacterDescription).GetProperty("UnlockAchievement").SetValue(characters[Heroes.Length - 1], Resources.Load<Achievement>("Achievements/Unlock3rdCharacter"));
             var preset = ScriptableObject.CreateInstance<CharactersPreset>();
             Set(preset, ("characters", characters));
             return preset;
-        }
-
-        /// <summary>The achievement that opens the third slot: one game won (a stat of 1 or more).</summary>
-        private static Achievement ThirdHeroAchievement()
-        {
-            var achievement = ScriptableObject.CreateInstance<Achievement>();
-            achievement.name = "Unlock3rdCharacter";
-            System.Type conditionType = typeof(Achievement).GetNestedType("StatCondition", BindingFlags.NonPublic);
-            object condition = System.Activator.CreateInstance(conditionType, true);
-            var comparator = new Comparator<int> { value = 1 };
-            FieldInfo op = typeof(Comparator<int>).GetField("compareOperator", BindingFlags.Instance | BindingFlags.NonPublic);
-            op.SetValue(comparator, System.Enum.Parse(op.FieldType, "GreaterOrEqual"));
-            Set(condition, ("comparator", comparator), ("stat", new PlayerStatTag { name = "GamesWon" }));
-            var conditions = (Achievement.IAchCondition[])System.Array.CreateInstance(typeof(Achievement.IAchCondition), 1);
-            conditions[0] = (Achievement.IAchCondition)condition;
-            typeof(Achievement).GetProperty("Conditions").SetValue(achievement, conditions);
-            return achievement;
         }
 
         private static GameObject Inactive(string name)

@@ -1,0 +1,152 @@
+using System.Collections.Generic;
+using System.Linq;
+using Balance;
+using Example;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.MenuTests;
+
+namespace Game.Tests
+{
+    /// <summary>The team selection, opened from the main menu's new game.</summary>
+    public class TeamSelectionTests
+    {
+        private static SceneCharactersSelection OpenSelection()
+        {
+            ClearSaves();
+            PlayerProfile.GamesStarted = 1;
+            SceneCharactersSelection.electedCharacters.Clear();
+            BootToMenu();
+            Get<ButtonWithBrackets>(Menu, "newGameButton").OnClick();
+            Get<ButtonChangeDifficulty>(Menu, "startGameChallengeButton").OnClick();
+            Frames(2);
+            return Object.FindObjectOfType<SceneCharactersSelection>();
+        }
+
+        private static List<CharactersSelectionPersonageIcon> Icons(SceneCharactersSelection selection)
+        {
+            return Get<List<CharactersSelectionPersonageIcon>>(selection, "IconPlaceInstances");
+        }
+
+        private static List<CharacterSelectionSlot> Slots(SceneCharactersSelection selection)
+        {
+            return Get<List<CharacterSelectionSlot>>(selection, "SlotInstances");
+        }
+
+        private static void ClickIcon(CharactersSelectionPersonageIcon icon)
+        {
+            Get<Button>(icon, "button").onClick.Invoke();
+        }
+
+        private static string[] Team()
+        {
+            return SceneCharactersSelection.electedCharacters.Select(c => c.name).ToArray();
+        }
+
+        [Fact]
+        public void TwoHeroesElectedStartTheIntroThenTheWorldWithThatTeam()
+        {
+            MainThread.Run(() =>
+            {
+                var selection = OpenSelection();
+                var requested = RequestedScenes();
+                var icons = Icons(selection);
+                var slots = Slots(selection);
+                var start = Get<CustomButton>(selection, "startButton");
+
+                // The first icon starts selected: the slot's button elects it; clicking a selected icon elects it too.
+                selection.PlusMinusClick(slots[0]);
+                Assert.False(start.interactable);
+                ClickIcon(icons[1]);
+                ClickIcon(icons[1]);
+                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+                Assert.Same(slots[1].currentCharacter, SceneCharactersSelection.electedCharacters[1]);
+                Assert.True(start.interactable);
+
+                selection.StartButtonClick();
+                Frames(70);
+                var movie = (MovieTexture)Get<Renderer>(selection, "Movie").material.mainTexture;
+                Assert.True(movie.isPlaying);
+                Assert.Empty(requested);
+                Tap(KeyCode.Space);
+                Frames(3);
+                Assert.False(movie.isPlaying);
+                Assert.True(LoadingScreen.IsLoading);
+                Assert.Equal(new[] { "world" }, requested);
+                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+            });
+        }
+
+        [Fact]
+        public void NoHeroTwiceNoMoreThanTheFreeSlotsAMinimumToStartAndLockedHeroes()
+        {
+            MainThread.Run(() =>
+            {
+                var selection = OpenSelection();
+                var icons = Icons(selection);
+                var slots = Slots(selection);
+                var start = Get<CustomButton>(selection, "startButton");
+                Assert.Equal(MenuScene.Heroes, icons.Select(i => i.currentCharacter.name));
+                Assert.Equal(3, slots.Count);
+                Assert.True(Get<Image>(slots[2], "padlock").gameObject.activeSelf);
+
+                // The same hero twice is refused; one hero is too few to start, even by Return.
+                selection.PlusMinusClick(slots[0]);
+                selection.PlusMinusClick(slots[1]);
+                Assert.Equal(new[] { "HeroA" }, Team());
+                Assert.Null(slots[1].currentCharacter);
+                Tap(KeyCode.Return);
+                Assert.False(Get<bool>(selection, "startGameClicked"));
+
+                // Two free slots: a third hero is refused; taking one out disables Start again.
+                ClickIcon(icons[1]);
+                ClickIcon(icons[1]);
+                ClickIcon(icons[2]);
+                ClickIcon(icons[2]);
+                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+                Assert.True(start.interactable);
+                selection.PlusMinusClick(slots[0]);
+                Assert.Equal(new[] { "HeroB" }, Team());
+                Assert.False(start.interactable);
+                ClickIcon(icons[2]);
+                Assert.Equal(new[] { "HeroC", "HeroB" }, Team());
+
+                // The last hero is locked until the achievement is earned through the SDK.
+                Frames(1);
+                Assert.False(icons[3].IsAvailable);
+                Assert.False(Get<Button>(icons[3], "button").interactable);
+                SDK.Instance.SetStat(new PlayerStatTag { name = "GamesWon" }, 1);
+                Frames(1);
+                Assert.True(icons[3].IsAvailable);
+                Assert.True(Get<Button>(icons[3], "button").interactable);
+
+                // Back to the menu and in again: the team is emptied.
+                Tap(KeyCode.Escape);
+                Assert.True(Menu.gameObject.activeSelf);
+                Get<ButtonWithBrackets>(Menu, "newGameButton").OnClick();
+                Get<ButtonChangeDifficulty>(Menu, "startGameChallengeButton").OnClick();
+                Assert.Empty(Team());
+                Assert.All(slots, s => Assert.Null(s.currentCharacter));
+            });
+        }
+
+        [Fact]
+        public void TheThirdSlotOpensWithItsAchievement()
+        {
+            MainThread.Run(() =>
+            {
+                PlayerPrefs.DeleteKey("Unlock3rdPersonage");
+                ClearSaves();
+                BootToMenu();
+                SDK.Instance.SetStat(new PlayerStatTag { name = "GamesWon" }, 1);
+                Get<ButtonWithBrackets>(Menu, "newGameButton").OnClick();
+                Get<ButtonChangeDifficulty>(Menu, "startGameChallengeButton").OnClick();
+                Frames(2);
+                var slots = Slots(Object.FindObjectOfType<SceneCharactersSelection>());
+                Assert.False(Get<Image>(slots[2], "padlock").gameObject.activeSelf);
+                Assert.Equal(3, B.gameSettings.unlockedCharactersCount);
+            });
+        }
+    }
+}

@@ -434,6 +434,7 @@ public class InGameMenuUI : ControlModal
 		while (code == KeyCode.None) {
 			if (Input.GetKeyDown(KeyCode.Escape)) {
 				text.color = new Color32(255, 255, 255, 255);
+				changeKeyCoroutine = null;
 				yield break;
 			}
 			foreach (KeyCode code1 in KeyCodeExtension.AllKeyCodes) {
@@ -457,6 +458,7 @@ public class InGameMenuUI : ControlModal
 		}
 		MarkChanged();
 		text.color = new Color32(255, 255, 255, 255);
+		changeKeyCoroutine = null;
 	}
 
 	Dictionary<PlayerProfile.Keys, PlayerProfile.TwoKeyCode> keys;

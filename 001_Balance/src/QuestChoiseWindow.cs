@@ -18,7 +18,8 @@ public class QuestChoiseWindow : ControlModal
 
     public void Init(StoryQuestInstance quest, System.Action selectAction)
     {
-        foreach (var c in quest.quest.choises)
+        // An active quest offers its activation choices; any other state offers its choices.
+        foreach (var c in quest.state == StoryQuestInstance.State.Active ? quest.quest.activationChoises : quest.quest.choises)
         {
             // Plates are cloned from the template as siblings, and the template is hidden
             // afterwards.

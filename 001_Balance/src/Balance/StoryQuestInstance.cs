@@ -107,6 +107,8 @@ public class StoryQuestInstance : IConditionOwner
         if (state == State.Active)
         {
             state = State.Completed;
+            // Clearing the flag lets SyncActions clear the conditions for the new state.
+            syncActions = false;
         }
         else if (state == State.Available)
         {

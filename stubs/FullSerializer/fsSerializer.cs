@@ -7,6 +7,7 @@
 // one gets "$type" (its full type name; a non-object value moves to "$content"); an object met
 // again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
 // value; any other UnityEngine.Object is written as null. Converters and processors are honoured.
+// A TimeSpan is written as its "c" text, as FullSerializer's date converter writes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -164,6 +165,8 @@ namespace FullSerializer
                         data.value = ((Type)instance).FullName;
                     else if (instance is Enum || instance is char)
                         data.value = instance.ToString();
+                    else if (instance is TimeSpan)
+                        data.value = ((TimeSpan)instance).ToString("c", invariant);
                     else if (instance is float)
                         data.value = double.Parse(((float)instance).ToString("R", invariant), invariant);
                     else if (instance is double || instance is decimal)
@@ -305,6 +308,8 @@ namespace FullSerializer
                             instance = data.IsString ? Enum.Parse(type, data.AsString) : data.IsInt64 ? Enum.ToObject(type, data.AsInt64) : null;
                         else if (type == typeof(char))
                             instance = data.IsString && data.AsString.Length == 1 ? (object)data.AsString[0] : null;
+                        else if (type == typeof(TimeSpan))
+                            instance = data.IsString ? (object)TimeSpan.Parse(data.AsString, invariant) : null;
                         else if (data.IsInt64 || data.IsDouble)
                             instance = Convert.ChangeType(data.value, type, invariant);
                         else if (data.IsString)
@@ -441,7 +446,7 @@ namespace FullSerializer
 
         static Kind KindOf(Type type)
         {
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(Type))
+            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(Type) || type == typeof(TimeSpan))
                 return Kind.Simple;
             if (typeof(IDictionary).IsAssignableFrom(type) || GenericInterface(type, typeof(IDictionary<,>)) != null)
                 return Kind.Dictionary;

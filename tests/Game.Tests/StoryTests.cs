@@ -22,6 +22,12 @@ namespace Game.Tests
             }
         }
 
+        private class GameTime : IGameTime
+        {
+            public TimeSpan InGameTime { get; set; }
+            public double TimeSinceStartInSec { get { return InGameTime.TotalSeconds; } }
+        }
+
         private static T Set<T>(T target, string member, object value)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -37,7 +43,7 @@ namespace Game.Tests
 
         private static GameSessionEnvironment NewEnv()
         {
-            var env = new GameSessionEnvironment();
+            var env = new GameSessionEnvironment { gameTime = new GameTime() };
             env.ProgressActions = new ProgressActions(env);
             return env;
         }
@@ -101,9 +107,11 @@ namespace Game.Tests
             {
                 var env = NewEnv();
                 var first = Quest("first", Night(), Night(), new CountingAction());
-                var story = StartStory(env, first, Quest("second", new IConditionGetter[] { Set(new QuestCompletedCondition(), "quest", first) }, Night()));
+                var afterAnHour = Set(new GameTimeIntervalCondition(), "after", TimeSpan.FromHours(1));
+                var story = StartStory(env, first, Quest("second", new IConditionGetter[] { Set(new QuestCompletedCondition(), "quest", first) }, Night()),
+                    Quest("timed", new IConditionGetter[0], new IConditionGetter[] { afterAnHour }));
                 env.ProgressActions.OnDayChanged();
-                Assert.Equal(new[] { State.Active, State.Available }, story.Quests.Select(q => q.state));
+                Assert.Equal(new[] { State.Active, State.Available, State.Active }, story.Quests.Select(q => q.state));
 
                 string json;
                 Assert.True(fsJsonSerializer.TrySerialize(story, out json).Succeeded);
@@ -112,12 +120,14 @@ namespace Game.Tests
                 var newEnv = NewEnv();
                 newEnv.story = loaded;
                 loaded.SetEnv(newEnv);
-                Assert.Equal(new[] { State.Active, State.Available }, loaded.Quests.Select(q => q.state));
+                Assert.Equal(new[] { State.Active, State.Available, State.Active }, loaded.Quests.Select(q => q.state));
 
-                // The restored conditions hear the new session: the first quest completes, and the
-                // second, waiting for it, asks the loaded story.
+                // The restored conditions hear the new session: the first quest completes, the
+                // second, waiting for it, asks the loaded story, and the timed one keeps its hour.
+                ((GameTime)newEnv.gameTime).InGameTime = TimeSpan.FromMinutes(30);
                 newEnv.ProgressActions.OnDayChanged();
-                Assert.Equal(new[] { State.Completed, State.Active }, loaded.Quests.Select(q => q.state));
+                newEnv.ProgressActions.OnUpdateTime();
+                Assert.Equal(new[] { State.Completed, State.Active, State.Active }, loaded.Quests.Select(q => q.state));
                 Assert.Equal(1, ((CountingAction)loaded.Quests.First().quest.actions[0]).applied);
             });
         }

@@ -1,10 +1,13 @@
 /*
  * The start: loads the boot scene and runs the frame loop until the game asks for its next scene
- * (or quits, or a minute of frames has passed). The player's data folder is the game's shipped
- * Data, copied beside this program, unless UNITY_DATA_PATH names another.
+ * (or quits, or a minute of frames has passed). With the argument "world" it opens the world
+ * scene as Unity's Play does on an open scene: the boot objects, then the world scene; it runs
+ * until the world is built and some in-game hours have passed. The player's data folder is the
+ * game's shipped Data, copied beside this program, unless UNITY_DATA_PATH names another.
  */
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,7 +15,7 @@ namespace Example
 {
     public static class Program
     {
-        public static int Main()
+        public static int Main(string[] args)
         {
             if (Environment.GetEnvironmentVariable("UNITY_DATA_PATH") == null)
                 Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(AppContext.BaseDirectory, "Data"));
@@ -25,13 +28,42 @@ namespace Example
             };
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
+            EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
             SceneManager.LoadScene(BootScene.Name);
+            if (args.Length > 0 && args[0] == WorldScene.Name)
+                return RunWorld();
 
             int frames = 0;
             while (nextScene == null && frames < 3000 && EngineHost.Run(1) == 1)
                 frames++;
             Console.WriteLine(nextScene != null ? "Next scene: " + nextScene : "No next scene after " + frames + " frames");
             return nextScene != null ? 0 : 1;
+        }
+
+        /// <summary>Runs until the loading screen offers to start, clicks it away, then runs
+        /// until six in-game hours have passed.</summary>
+        private static int RunWorld()
+        {
+            EngineHost.Frame();
+            SceneManager.LoadScene(WorldScene.Name);
+            int frames = 0;
+            while (frames++ < 6000 && (R.game == null || R.game.world == null || R.game.env.InGameTime.TotalHours < 6))
+            {
+                if (frames % 50 == 0 && R.game != null && R.game.scheduler.IsStopped())
+                    InputState.Press(KeyCode.Space);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.Space);
+            }
+            bool done = R.game != null && R.game.world != null && R.game.env.InGameTime.TotalHours >= 6;
+            if (done)
+            {
+                Console.WriteLine("Seed " + R.Seed + ", zones: " + string.Join(", ", R.game.world.ZoneEntities.Select(z => z.Shape.config.name))
+                    + ", props: " + R.game.world.AllProps.Count() + ", with tasks: " + R.game.world.AllProps.Count(p => p.Tasks.Any()));
+                Console.WriteLine(R.game.world.PrintInfo());
+                Console.WriteLine("Heroes: " + string.Join(", ", R.game.world.squad.Heroes.Select(h => h.Description.name)));
+            }
+            Console.WriteLine(done ? "World running, in-game time " + R.game.env.InGameTime : "The world did not start after " + frames + " frames");
+            return done ? 0 : 1;
         }
     }
 }

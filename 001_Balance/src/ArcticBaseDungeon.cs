@@ -120,6 +120,7 @@ public class ArcticBaseDungeon : Dungeon
 		yield return buildCoroutine;
 		GenLog.Report();
 		arcticBase.SyncState();
+		((ArcticBaseDungeonBuilder) dungeonBuilder).BuildInspectionAndCharacters();
 	}
 
 	IEnumerator ReapplyThemeRoutine() {

@@ -62,6 +62,16 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
 		shapeGen.gameplayGenerator = new GameplayGenerator(world, this.config, GenerationGraph.Instance, shapeGen);
 	}
 
+	/// <summary>
+	/// After the theme has spawned the markers' objects, of a new world or a loaded one: the
+	/// inspection hierarchy over them, then the characters.
+	/// </summary>
+	public void BuildInspectionAndCharacters()
+	{
+		shapeGen.BuildInspection(shapeGen.gameplayGenerator);
+		shapeGen.gameplayGenerator.CreateCharacters();
+	}
+
 	public override void BuildDungeon(IDungeonConfig config, IDungeonModel model)
     {
     	GenLog.Init();

@@ -7,6 +7,7 @@
  * them.
  */
 using System;
+using System.Collections;
 using System.IO;
 using Balance;
 using FullSerializer;
@@ -31,6 +32,9 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 		public ArcticBaseConfig.ZoneIndex selectedZone = new ArcticBaseConfig.ZoneIndex();
 		public Squad squad;
 		public bool isEasyMode;
+		public Story story;
+		public double timeSinceStartInSec;
+		public uint seed;
 
 		/// <summary>
 		/// App version the save was written with.
@@ -130,6 +134,9 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 			selectedZone = game.selectedZone,
 			squad = game.world.squad,
 			isEasyMode = game.world.isEasyMode,
+			story = (Story)game.story,
+			timeSinceStartInSec = game.env.TimeSinceStartInSec,
+			seed = R.Seed,
 			versionMajor = VersionPart(version, 0),
 			versionFeature = VersionPart(version, 1),
 			versionBugfix = VersionPart(version, 2)
@@ -172,7 +179,73 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 		Save();
 	}
 
+	private GameTimeScheduler clock;
+	private GameSessionSave save;
+
+	/// <summary>
+	/// Sets up the session's environment, clock, random source and story: the saved ones when a
+	/// save of the current format is there, new ones otherwise. The world is built or loaded in
+	/// Start, once the scene's objects are awake.
+	/// </summary>
 	protected override void AwakeSingleton()
 	{
+		save = LoadSave() ?? new GameSessionSave { squad = new Squad() };
+		if (save.world == null && MainMenuScene.TutorialSelected)
+			save.selectedZone = new ArcticBaseConfig.ZoneIndex { type = ZoneListType.Tutorial };
+		selectedZone = save.selectedZone;
+		if (save.world != null)
+			R.Seed = save.seed;
+
+		env = new GameSessionEnvironment();
+		env.ProgressActions = new ProgressActions(env);
+		clock = new GameTimeScheduler(env.ProgressActions, save.world != null ? save.timeSinceStartInSec : 0);
+		env.gameTime = clock;
+		scheduler = clock;
+		random = new System.Random();
+
+		// The clock stands still until the loading screen is clicked away.
+		scheduler.Stop();
+	}
+
+	private static GameSessionSave LoadSave()
+	{
+		if (!SaveExist)
+			return null;
+		GameSessionSave loaded = null;
+		var result = fsJsonSerializer.TryDeserialize(new FileInfo(SaveFilePath), out loaded);
+		if (result.Failed)
+		{
+			Log.e("Game load failed: {0}", result.FormattedMessages);
+			return null;
+		}
+		Log.i("Game loaded from {0}", SaveFilePath);
+		return loaded;
+	}
+
+	private IEnumerator Start()
+	{
+		var story = save.story ?? new Story(B.worldGeneration.story, env);
+		env.story = story;
+		Dungeon.BuildOrLoad(env, save, B.ABC, MainMenuScene.isEasyMode);
+		yield return Dungeon.syncCoroutine;
+
+		// The quests' conditions read the built world.
+		if (save.story != null)
+			story.SetEnv(env);
+		else
+			story.Start();
+
+		SceneObj<World>.SceneInstance.Load(world);
+		world.SetCurrentZone(world.CurrentZone ?? world.ZoneEntities[0]);
+		var miniMap = FindObjectOfType<MiniMapUI>();
+		if (miniMap != null)
+			miniMap.InitForOfWar();
+		scheduler.Schedule(world);
+		LoadingScreen.LoadComplete();
+	}
+
+	private void Update()
+	{
+		clock.Tick(Time.deltaTime);
 	}
 }

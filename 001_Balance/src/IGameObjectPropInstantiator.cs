@@ -1,7 +1,11 @@
 /*
- * Base of world entities that create their game object in the scene themselves (PropsEntity and
- * its subclasses do so in CreateInstance).
+ * A world entity that creates its game object in the scene itself (PropsEntity and its subclasses
+ * do so in CreateInstance). When the dungeon's theme is applied, a marker whose model is one of
+ * these gets the object CreateInstance makes, at the marker's place.
  */
-public abstract class IGameObjectPropInstantiator
+using UnityEngine;
+
+public interface IGameObjectPropInstantiator
 {
+	GameObject CreateInstance();
 }

@@ -3,7 +3,9 @@
 // builder on the frame loop: the builder lays out the dungeon (BuildDungeon), the dungeon waits
 // for the builder's generateCoroutine, then the builder emits its markers and the listeners on
 // the dungeon's game object hear OnPostDungeonBuild. ReapplyTheme re-emits the markers of the
-// layout the model holds and tells the listeners again.
+// layout the model holds and tells the listeners again. The theme's art is not spawned; a marker
+// whose model is an IGameObjectPropInstantiator gets the object that model creates, placed at the
+// marker under the marker's parent.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -60,6 +62,17 @@ namespace DungeonArchitect
         private IEnumerator ApplyTheme()
         {
             dungeonBuilder.EmitMarkers();
+            foreach (PropSocket marker in Markers)
+            {
+                GameObject spawned = (marker.model as IGameObjectPropInstantiator)?.CreateInstance();
+                if (spawned == null)
+                    continue;
+                Matrix4x4 m = marker.Transform;
+                if (marker.parent != null)
+                    spawned.transform.SetParent(marker.parent.transform, false);
+                spawned.transform.localPosition = new Vector3(m.m03, m.m13, m.m23);
+                spawned.transform.localRotation = Quaternion.LookRotation(new Vector3(m.m02, m.m12, m.m22), new Vector3(m.m01, m.m11, m.m21));
+            }
             IDungeonModel model = ActiveModel;
             foreach (DungeonEventListener listener in GetComponents<DungeonEventListener>())
                 listener.OnPostDungeonBuild(this, model);

@@ -7,9 +7,9 @@
 // one gets "$type" (its full type name; a non-object value moves to "$content"); an object met
 // again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
 // value, with its object name as "m_Name" (as Unity keeps it); any other UnityEngine.Object is
-// written as null, and read from a string as the asset at that Resources path. Converters and
-// processors are honoured.
-// A TimeSpan is written as its \"c\" text, as FullSerializer's date converter writes it.
+// written as null, and read from a string as the asset at that Resources path ("path#Type": the
+// asset as that type, or the component of that type on the prefab at path). Converters and processors are honoured.
+// A TimeSpan is written as its "c" text, as FullSerializer's date converter writes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -399,7 +399,11 @@ namespace FullSerializer
                 default:
                     if (typeof(UnityEngine.Object).IsAssignableFrom(type) && data.IsString)
                     {
-                        instance = Resources.Load(data.AsString, type);
+                        var path = data.AsString.Split('#');
+                        var asType = path.Length > 1 ? FindType(path[1]) : type;
+                        instance = Resources.Load(path[0], typeof(Component).IsAssignableFrom(asType) ? type : asType);
+                        if (path.Length > 1 && instance is GameObject)
+                            instance = ((GameObject)instance).GetComponent(asType);
                         return instance == null ? fsResult.Warn("No asset " + data.AsString) : result;
                     }
                     if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
@@ -578,6 +582,15 @@ namespace FullSerializer
                     return members;
                 var names = new HashSet<string>();
                 var levels = new List<List<Member>>();
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+                {
+                    // A pair is read and written as {"Key", "Value"}, through its two fields.
+                    members = new Dictionary<string, Member>();
+                    foreach (var name in new[] { "Key", "Value" })
+                        members[name] = new Member { Name = name, Type = type.GetProperty(name).PropertyType, field = type.GetField(name.ToLowerInvariant(), kMembers) };
+                    membersByType[type] = members;
+                    return members;
+                }
                 for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 {
                     if (typeof(UnityEngine.Object).IsAssignableFrom(t) && t.Assembly == typeof(UnityEngine.Object).Assembly)

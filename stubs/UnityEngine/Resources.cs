@@ -2,7 +2,8 @@
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
 // decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder. A GameObject, or a
-// component of one, loads from its ".prefab" file (see AssetReader), once.
+// component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
+// controller from its ".overrideController" file, with no clips.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +89,8 @@ namespace UnityEngine
                 var texture = new Texture2D(1, 1) { name = name };
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
+            if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
+                return new AnimatorOverrideController { name = name };
             if (!type.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

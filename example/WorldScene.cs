@@ -1,0 +1,53 @@
+/*
+ * The host's part of the world scene: the objects the session reaches, with the values Unity's
+ * inspector would give them (see BootScene). The session (GameSessionControllersAggregator) is
+ * woken last, as the scene's first script, once the objects it names are there.
+ */
+using System.Collections.Generic;
+using DungeonArchitect;
+using UnityEngine;
+using UnityEngine.Audio;
+
+namespace Example
+{
+    public static class WorldScene
+    {
+        public const string Name = "world";
+
+        public static void Build()
+        {
+            BootScene.BuildBalance();
+
+            GameObject world = BootScene.Inactive("World");
+            world.AddComponent<World>();
+            world.AddComponent<CharacterMoveController>();
+            world.AddComponent<TimeController>();
+            world.SetActive(true);
+
+            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
+
+            GameObject panel = BootScene.Inactive("GamePanel");
+            GameObject gameLog = BootScene.Inactive("GameLog");
+            gameLog.transform.SetParent(panel.transform, false);
+            BootScene.Set(panel.AddComponent<GamePanel>(),
+                ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
+                ("startShapshot", new AudioMixerSnapshot()),
+                ("navigationObject", new GameObject("Navigation")),
+                ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
+                ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));
+            BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
+            panel.SetActive(true);
+
+            GameObject dungeon = BootScene.Inactive("Dungeon");
+            var arcticBase = dungeon.AddComponent<ArcticBaseDungeon>();
+            dungeon.AddComponent<ArcticBaseDungeonBuilder>();
+            BootScene.Set(dungeon.AddComponent<ArcticBasePostBuilder>(), ("predfinedObjects", new List<GameObject>()));
+            dungeon.SetActive(true);
+
+            GameObject session = BootScene.Inactive("GameSession");
+            session.AddComponent<GameSessionControllersAggregator>().Dungeon = arcticBase;
+            session.SetActive(true);
+        }
+    }
+}

@@ -29,9 +29,9 @@ namespace Example
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
-            SceneManager.LoadScene(BootScene.Name);
             if (args.Length > 0 && args[0] == WorldScene.Name)
                 return RunWorld();
+            SceneManager.LoadScene(BootScene.Name);
 
             int frames = 0;
             while (nextScene == null && frames < 3000 && EngineHost.Run(1) == 1)
@@ -40,21 +40,14 @@ namespace Example
             return nextScene != null ? 0 : 1;
         }
 
-        /// <summary>Runs until the loading screen offers to start, clicks it away, then runs
-        /// until six in-game hours have passed.</summary>
+        /// <summary>Runs until the world has started and six in-game hours have passed.</summary>
         private static int RunWorld()
         {
-            EngineHost.Frame();
-            SceneManager.LoadScene(WorldScene.Name);
-            int frames = 0;
-            while (frames++ < 6000 && (R.game == null || R.game.world == null || R.game.env.InGameTime.TotalHours < 6))
-            {
-                if (frames % 50 == 0 && R.game != null && R.game.scheduler.IsStopped())
-                    InputState.Press(KeyCode.Space);
+            WorldScene.Open();
+            bool done = WorldScene.RunUntilStarted(3000);
+            for (int frame = 0; done && frame < 3000 && R.game.env.InGameTime.TotalHours < 6; frame++)
                 EngineHost.Frame();
-                InputState.Release(KeyCode.Space);
-            }
-            bool done = R.game != null && R.game.world != null && R.game.env.InGameTime.TotalHours >= 6;
+            done = done && R.game.env.InGameTime.TotalHours >= 6;
             if (done)
             {
                 Console.WriteLine("Seed " + R.Seed + ", zones: " + string.Join(", ", R.game.world.ZoneEntities.Select(z => z.Shape.config.name))
@@ -62,7 +55,7 @@ namespace Example
                 Console.WriteLine(R.game.world.PrintInfo());
                 Console.WriteLine("Heroes: " + string.Join(", ", R.game.world.squad.Heroes.Select(h => h.Description.name)));
             }
-            Console.WriteLine(done ? "World running, in-game time " + R.game.env.InGameTime : "The world did not start after " + frames + " frames");
+            Console.WriteLine(done ? "World running, in-game time " + R.game.env.InGameTime : "The world did not start");
             return done ? 0 : 1;
         }
     }

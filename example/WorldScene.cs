@@ -7,12 +7,38 @@ using System.Collections.Generic;
 using DungeonArchitect;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.SceneManagement;
 
 namespace Example
 {
     public static class WorldScene
     {
         public const string Name = "world";
+
+        /// <summary>Opens the world scene as Unity's Play does on an open scene: the boot objects,
+        /// then this scene.</summary>
+        public static void Open()
+        {
+            SceneManager.LoadScene(BootScene.Name);
+            EngineHost.Frame();
+            SceneManager.LoadScene(Name);
+        }
+
+        /// <summary>Runs frames until the session has started, clicking the loading screen away
+        /// once it offers to start; false if that took more than maxFrames.</summary>
+        public static bool RunUntilStarted(int maxFrames)
+        {
+            for (int frame = 0; frame < maxFrames; frame++)
+            {
+                if (R.game != null && R.game.world != null && !R.game.scheduler.IsStopped())
+                    return true;
+                if (frame % 50 == 49)
+                    InputState.Press(KeyCode.Space);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.Space);
+            }
+            return false;
+        }
 
         public static void Build()
         {

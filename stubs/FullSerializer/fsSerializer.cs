@@ -8,7 +8,8 @@
 // again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
 // value, with its object name as "m_Name" (as Unity keeps it); any other UnityEngine.Object is
 // written as null, and read from a string as the asset at that Resources path ("path#Type": the
-// asset as that type, or the component of that type on the prefab at path). Converters and processors are honoured.
+// asset as that type, or the component of that type on the prefab at path); an asset read so is
+// written back as its path. Converters and processors are honoured.
 // A TimeSpan is written as its "c" text, as FullSerializer's date converter writes it.
 using System;
 using System.Collections;
@@ -30,6 +31,8 @@ namespace FullSerializer
         static readonly List<Type> directConverters = FindDirectConverters();
         static readonly Dictionary<Type, Dictionary<string, Member>> membersByType = new Dictionary<Type, Dictionary<string, Member>>();
         static readonly Dictionary<string, Type> typesByName = new Dictionary<string, Type>();
+        // Assets read from their Resources path, written back as that path.
+        static readonly ConditionalWeakTable<object, string> assetPaths = new ConditionalWeakTable<object, string>();
 
         readonly List<fsConverter> converters = new List<fsConverter>();
         readonly List<fsObjectProcessor> processors = new List<fsObjectProcessor>();
@@ -111,6 +114,14 @@ namespace FullSerializer
         {
             data = new fsData();
             var unityObject = instance as UnityEngine.Object;
+            string assetPath;
+            if ((object)unityObject != null)
+                lock (assetPaths)
+                    if (assetPaths.TryGetValue(unityObject, out assetPath))
+                    {
+                        data = new fsData(assetPath);
+                        return fsResult.Success;
+                    }
             if (instance == null || (object)unityObject != null && (unityObject == null || !(unityObject is ScriptableObject)))
                 return fsResult.Success;
 
@@ -383,8 +394,13 @@ namespace FullSerializer
                         instance = array;
                         return result;
                     }
-                    var collection = CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(itemType) : type);
+                    // As FullSerializer does, a collection the object already holds is filled again.
+                    var collection = instance ?? CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(itemType) : type);
                     var list = collection as IList;
+                    if (list != null)
+                        list.Clear();
+                    else if (instance != null)
+                        typeof(ICollection<>).MakeGenericType(itemType).GetMethod("Clear").Invoke(collection, null);
                     var add = list == null ? typeof(ICollection<>).MakeGenericType(itemType).GetMethod("Add") : null;
                     foreach (var item in items)
                     {
@@ -404,6 +420,12 @@ namespace FullSerializer
                         instance = Resources.Load(path[0], typeof(Component).IsAssignableFrom(asType) ? type : asType);
                         if (path.Length > 1 && instance is GameObject)
                             instance = ((GameObject)instance).GetComponent(asType);
+                        if (instance != null)
+                            lock (assetPaths)
+                            {
+                                assetPaths.Remove(instance);
+                                assetPaths.Add(instance, data.AsString);
+                            }
                         return instance == null ? fsResult.Warn("No asset " + data.AsString) : result;
                     }
                     if (typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
@@ -425,7 +447,7 @@ namespace FullSerializer
                         Member member;
                         if (!members.TryGetValue(entry.Key, out member))
                             continue;
-                        object value = null;
+                        object value = member.Get(instance);
                         var memberResult = Deserialize(entry.Value, member.Type, ref value);
                         result += memberResult;
                         if (memberResult.Succeeded && (value != null || !member.Type.IsValueType || Nullable.GetUnderlyingType(member.Type) != null))

@@ -11,8 +11,9 @@
  *                                  OnApplicationQuit.
  *   EngineHost.Run(maxFrames)      runs frames until Application.Quit or maxFrames; returns the
  *                                  number of frames run.
- *   EngineHost.Reset()             destroys every object and restarts time, for a fresh run in
- *                                  the same process (tests).
+ *   EngineHost.Reset()             destroys every object but the loaded prefabs, forgets the
+ *                                  registered scenes and restarts time, for a fresh run in the
+ *                                  same process (tests).
  *   EngineHost.RegisterScene(name, build)
  *                                  the host's part of a scene: `build` creates the scene's root
  *                                  objects when SceneManager loads that name.
@@ -283,9 +284,9 @@ namespace UnityEngine
         public void Clear()
         {
             foreach (GameObject gameObject in objects.ToArray())
-                if (gameObject && gameObject.transform.parent == null)
+                if (gameObject && gameObject.transform.parent == null && !gameObject.isPrefab)
                     DestroyNow(gameObject);
-            objects.Clear();
+            objects.RemoveAll(o => !o || !o.transform.root.gameObject.isPrefab);
             destroyQueue.Clear();
         }
 

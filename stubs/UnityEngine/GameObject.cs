@@ -9,8 +9,9 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool keptOnLoad;
-        /// <summary>A prefab asset is kept inactive; its copies start active when this is set.</summary>
-        internal bool prefabActive;
+        /// <summary>A prefab asset is kept inactive, outside the scenes (a fresh run keeps it too);
+        /// its copies start active when prefabActive is set.</summary>
+        internal bool isPrefab, prefabActive;
         internal int sceneHandle = EngineHost.Scenes.creationHandle;
         private bool isActive = true;
 

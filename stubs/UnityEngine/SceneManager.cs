@@ -173,6 +173,7 @@ namespace UnityEngine
 
         public void Clear()
         {
+            builders.Clear();
             loaded.Clear();
             loaded[0] = "";
             loads.Clear();

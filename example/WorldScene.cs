@@ -61,7 +61,9 @@ namespace Example
                 ("startShapshot", new AudioMixerSnapshot()),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
-                ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));
+                ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
+                ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
+                ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/Blizzard")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             panel.SetActive(true);
 
@@ -74,6 +76,9 @@ namespace Example
             GameObject session = BootScene.Inactive("GameSession");
             session.AddComponent<GameSessionControllersAggregator>().Dungeon = arcticBase;
             session.SetActive(true);
+
+            // The selected hero's panel joins the session's clock when it wakes.
+            Object.Instantiate(Resources.Load<GameObject>("Prefabs/CharacterPanel")).transform.SetParent(panel.transform, false);
         }
     }
 }

@@ -21,6 +21,9 @@ namespace Game.Tests
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
+            // As in a fresh process: the generation's random sequence starts anew even when the
+            // last test's world had the same seed.
+            typeof(GenerationGraph).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             WorldScene.Open();
             B.ABC.Seed = seed;
             AssertStarts();

@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Balance;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>NPCs and anomalies in the running world.</summary>
+    public class NpcAnomalyTests
+    {
+        private static T Set<T>(T target, string member, object value)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+            {
+                var field = type.GetField(member, flags | BindingFlags.DeclaredOnly);
+                var property = type.GetProperty(member, flags | BindingFlags.DeclaredOnly);
+                if (field != null) { field.SetValue(target, value); return target; }
+                if (property != null) { property.SetValue(target, value); return target; }
+            }
+            throw new MissingMemberException(member);
+        }
+
+        private static void RunGameSeconds(double seconds)
+        {
+            double end = R.game.env.TimeSinceStartInSec + seconds;
+            for (int frame = 0; frame < 10000 && R.game.env.TimeSinceStartInSec < end; frame++)
+                EngineHost.Frame();
+        }
+
+        private static CharacterEntity GhostBeside(CharacterEntity hero)
+        {
+            var ghost = Set(new StoryEventGhostAppears(), "description", Resources.Load<CharacterDescription>("World/Ghost"));
+            Set(ghost, "selector", Set(new SimplePositionSelector(), "positionOffset", hero.Instance.transform.localPosition + new Vector3(0.5f, 0, 0)));
+            ghost.Apply(R.game.env);
+            EngineHost.Frame();
+            return R.game.world.squad.Characters.Single(c => c.Instance is NPC);
+        }
+
+        [Fact]
+        public void GhostAppearsPursuesItsHeroAndFrightensHimWithItsEffectsWhileNear()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var boris = R.game.world.squad.Heroes[1];
+                var chill = Resources.Load<Effect>("World/Chill");
+                var ghost = GhostBeside(boris);
+                RunGameSeconds(1);
+
+                Assert.Same(boris, ghost.HeroToPursuit);
+                Assert.True(boris.Instance.Fear);
+                // Near enough to attack.
+                Assert.True(((NPC)ghost.Instance).IsRealFear);
+                Assert.True(boris.HasEffect(chill));
+                Assert.False(anna.Instance.Fear);
+
+                boris.Instance.TeleportTo(boris.InstancePos + new Vector3(20, 0, 0));
+                RunGameSeconds(1);
+                Assert.False(boris.Instance.Fear);
+            });
+        }
+
+        [Fact]
+        public void AnomalyGrowsWithTheClockUpToItsMaxAndTellsProgress()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anomaly = R.game.world.CurrentZone.Anomaly;
+                var condition = Set(Set(new AnomalyValueCondition(), "activationValue", 50f), "raise", true).Create(R.game.env);
+                ProgressActions.ActionInfo met = null;
+                R.game.progress.OnActionConditionMet += a => met = a;
+                R.game.progress.AddActions(null, new System.Collections.Generic.List<ConditionInstance> { condition });
+
+                float value = anomaly.Value;
+                RunGameSeconds(1);
+                Assert.True(anomaly.Value > value);
+                Assert.Null(met);
+
+                R.game.world.squad.Heroes[0].HandleAction(Set(new ChangeAnomality(), "valueDelta", 60f));
+                Assert.Same(condition, met.conditionInstance);
+                anomaly.GrowSpeed = 1000;
+                RunGameSeconds(0.1);
+                Assert.Equal(anomaly.Settings.maxValue, anomaly.Value);
+            });
+        }
+
+        [Fact]
+        public void OccultMurderBuildsTheAltarAndPlaysTheMurderToItsEnd()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var boris = R.game.world.squad.Heroes[1];
+                anna.ActiveTask = new TaskInstance(Resources.Load<Balance.Task>("World/Search"), boris);
+                var murder = Set(Set(new OccultMurderAction(), "altar", new TaskHolderSelector.AllTaskHolders()), "blocker", new TaskHolderSelector.DoorsSelector());
+                anna.HandleAction(murder);
+                anna.ActiveTask = null;
+                Assert.True(SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
+
+                Altar altar = null;
+                for (int frame = 0; frame < 300 && altar == null; frame++)
+                {
+                    EngineHost.Frame();
+                    altar = UnityEngine.Object.FindObjectOfType<Altar>();
+                }
+                Assert.NotNull(altar);
+                Assert.False(altar.MurderCompleted);
+                for (int frame = 0; frame < 100 && !altar.MurderCompleted; frame++)
+                    EngineHost.Frame();
+                Assert.True(altar.MurderCompleted);
+            });
+        }
+    }
+}

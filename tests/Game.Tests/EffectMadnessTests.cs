@@ -148,7 +148,7 @@ namespace Game.Tests
                 var hero = R.game.world.squad.Heroes[0];
                 var ration = Resources.Load<Item>("World/Ration");
                 var craving = NewEffect<Effect>("Craving");
-                var info = new ItemAddictionInfo { item = ration, time = 0.5f, effectToApply = craving };
+                var info = Set(new ItemAddictionInfo { item = ration, time = 0.5f, effectToApply = craving }, "message", "Chill_description");
                 hero.HandleAction(Set(new AddItemAddiction(), "addictions", new[] { info }));
 
                 RunGameSeconds(0.3);

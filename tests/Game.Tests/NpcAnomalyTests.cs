@@ -65,6 +65,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LightSensitiveGhostTurnsFromPursuitToSufferingInALitRoom()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var behaviour = Resources.Load<NPCBehaviour>("World/GhostBehaviour");
+                Set(behaviour, "LightSensitive", true);
+                try
+                {
+                    var boris = R.game.world.squad.Heroes[1];
+                    var ghost = GhostBeside(boris);
+                    var npc = (NPC)ghost.Instance;
+                    RunGameSeconds(0.1);
+                    Assert.Same(boris.CurrentRoom, ghost.CurrentRoom);
+                    Assert.False(npc.IsSuffering);
+                    ghost.CurrentRoom.IsLightOn = true;
+                    RunGameSeconds(0.1);
+                    Assert.True(npc.IsSuffering);
+                }
+                finally
+                {
+                    Set(behaviour, "LightSensitive", false);
+                }
+            });
+        }
+
+        [Fact]
         public void AnomalyGrowsWithTheClockUpToItsMaxAndTellsProgress()
         {
             MainThread.Run(() =>
@@ -95,25 +122,34 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                var anna = R.game.world.squad.Heroes[0];
-                var boris = R.game.world.squad.Heroes[1];
-                anna.ActiveTask = new TaskInstance(Resources.Load<Balance.Task>("World/Search"), boris);
-                var murder = Set(Set(new OccultMurderAction(), "altar", new TaskHolderSelector.AllTaskHolders()), "blocker", new TaskHolderSelector.DoorsSelector());
-                anna.HandleAction(murder);
-                anna.ActiveTask = null;
-                Assert.True(SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
-
-                Altar altar = null;
-                for (int frame = 0; frame < 300 && altar == null; frame++)
+                try
                 {
-                    EngineHost.Frame();
-                    altar = UnityEngine.Object.FindObjectOfType<Altar>();
+                    var anna = R.game.world.squad.Heroes[0];
+                    var boris = R.game.world.squad.Heroes[1];
+                    anna.ActiveTask = new TaskInstance(Resources.Load<Balance.Task>("World/Search"), boris);
+                    var murder = Set(Set(new OccultMurderAction(), "altar", new TaskHolderSelector.AllTaskHolders()), "blocker", new TaskHolderSelector.DoorsSelector());
+                    anna.HandleAction(murder);
+                    anna.ActiveTask = null;
+                    Assert.True(SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
+
+                    Altar altar = null;
+                    for (int frame = 0; frame < 300 && altar == null; frame++)
+                    {
+                        EngineHost.Frame();
+                        altar = UnityEngine.Object.FindObjectOfType<Altar>();
+                    }
+                    Assert.NotNull(altar);
+                    Assert.False(altar.MurderCompleted);
+                    for (int frame = 0; frame < 100 && !altar.MurderCompleted; frame++)
+                        EngineHost.Frame();
+                    Assert.True(altar.MurderCompleted);
                 }
-                Assert.NotNull(altar);
-                Assert.False(altar.MurderCompleted);
-                for (int frame = 0; frame < 100 && !altar.MurderCompleted; frame++)
-                    EngineHost.Frame();
-                Assert.True(altar.MurderCompleted);
+                finally
+                {
+                    // The ritual holds the heroes' effects off until the next zone, which this
+                    // test does not reach.
+                    B.gameSettings.cheats.softGodMode = false;
+                }
             });
         }
     }

@@ -59,6 +59,8 @@ namespace Example
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
                 ("startShapshot", new AudioMixerSnapshot()),
+                ("normalSnapshot", new AudioMixerSnapshot()),
+                ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/ZoneTransitionBlizzard")),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));

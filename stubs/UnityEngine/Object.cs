@@ -116,9 +116,13 @@ namespace UnityEngine
             return EngineHost.Scene.FindObjects(typeof(T), false).Cast<T>().ToArray();
         }
 
+        /// <summary>As in Unity, the array's element type is the type asked for, so callers may cast it.</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
-            return EngineHost.Scene.FindObjects(type, false).ToArray();
+            var found = EngineHost.Scene.FindObjects(type, false).ToArray();
+            var result = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, result, found.Length);
+            return result;
         }
     }
 }

@@ -54,13 +54,15 @@ namespace Example
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
 
             GameObject panel = BootScene.Inactive("GamePanel");
-            GameObject gameLog = BootScene.Inactive("GameLog");
+            GameObject gameLog = new GameObject("GameLog", typeof(RectTransform));
+            gameLog.SetActive(false);
             gameLog.transform.SetParent(panel.transform, false);
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
                 ("startShapshot", new AudioMixerSnapshot()),
                 ("normalSnapshot", new AudioMixerSnapshot()),
                 ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/ZoneTransitionBlizzard")),
+                ("gamesOverUI", Resources.Load<GameOverUI>("Prefabs/GameOver")),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
-// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder. A GameObject, or a
+// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder; a ".mixer" file loads as an
+// AudioMixerSnapshot of its name. A GameObject, or a
 // component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
 // controller from its ".overrideController" file, with no clips.
 using System;
@@ -91,6 +92,8 @@ namespace UnityEngine
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
                 return new AnimatorOverrideController { name = name };
+            if (file.EndsWith(".mixer", StringComparison.Ordinal) && type == typeof(Audio.AudioMixerSnapshot))
+                return new Audio.AudioMixerSnapshot { name = name };
             if (!type.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Game over and the endings: the game-over window, the end-game logo, the ending actions.</summary>
+    public class GameOverTests
+    {
+        private static void RunUntil(Func<bool> done, int maxFrames = 1000)
+        {
+            for (int frame = 0; frame < maxFrames && !done(); frame++)
+                EngineHost.Frame();
+        }
+
+        private static void StartWorld()
+        {
+            EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
+            WorldSessionTests.StartWorld();
+        }
+
+        [Fact]
+        public void WhenTheLastHeroFallsTheGameOverWindowClearsTheSaveAndItsMainMenuLoadsTheMenu()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                GameSessionControllersAggregator.Save();
+                var squad = R.game.world.squad;
+                var heroes = squad.Heroes;
+                // One hero falls while the other stands: the game goes on.
+                heroes[0].Instance.Anabiosis();
+                RunUntil(() => GameOverUI.active, 200);
+                Assert.False(GameOverUI.active);
+
+                // The last one of the squad falls: after the panel's delay, the game-over window.
+                squad.RemoveCharacter(heroes[0]);
+                heroes[1].Instance.Anabiosis();
+                RunUntil(() => GameOverUI.active);
+                Assert.True(GameOverUI.active);
+                EngineHost.Frame();
+                Assert.False(GameSessionControllersAggregator.SaveExist);
+
+                InputState.Press(KeyCode.DownArrow);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.DownArrow);
+                InputState.Press(KeyCode.Return);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.Return);
+                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name);
+                Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
+                Assert.False(MainMenuScene.SetCharacterSelectionUIAtStart);
+            });
+        }
+    }
+}

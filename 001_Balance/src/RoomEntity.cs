@@ -280,6 +280,7 @@ public class RoomEntity {
             // OnReached fires on every change, including when a room becomes unavailable.
             if (this.OnReached != null)
                 this.OnReached();
+            R.game.progress.OnGameDataChanged();
         }
     }
 

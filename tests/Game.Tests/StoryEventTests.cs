@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Balance;
 using UnityEngine;
 using Xunit;
@@ -37,6 +38,43 @@ namespace Game.Tests
                 RunGameHours(1);
                 Assert.Equal(new[] { State.Active, State.Completed }, states);
                 Assert.Equal(before + 1, SDK.Instance.GetStat(gamesWon));
+            });
+        }
+
+        private class Owner : IConditionOwner { }
+
+        private static T Set<T>(T target, string member, object value)
+        {
+            var field = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            field.SetValue(target, value);
+            return target;
+        }
+
+        [Fact]
+        public void GameEventsRaiseTheConditionsRegisteredForThemOnceMet()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var env = R.game.env;
+                var met = new List<Type>();
+                var owner = new Owner();
+                R.game.progress.OnActionConditionMet += a => { if (a.owner == owner) met.Add(a.conditionInstance.GetType().DeclaringType); };
+                int available = R.game.world.AvailableRooms.Count();
+                var watch = R.game.story.Quests.Single(q => q.quest.name == "Story_Watch").quest;
+                R.game.progress.AddActions(owner, new List<ConditionInstance>
+                {
+                    Set(new RoomOpenedCondition(), "count", available + 1).Create(env),
+                    Set(new AnomalyValueCondition(), "activationValue", 50f).Create(env),
+                    Set(new QuestCompletedCondition(), "quest", watch).Create(env),
+                });
+
+                R.game.world.AllRooms.First(r => !r.IsAvailable).IsAvailable = true;
+                Assert.Equal(new[] { typeof(RoomOpenedCondition) }, met);
+                R.game.world.CurrentZone.Anomaly.Value = 60;
+                Assert.Equal(typeof(AnomalyValueCondition), met.Last());
+                RunGameHours(2.5);
+                Assert.Equal(new[] { typeof(RoomOpenedCondition), typeof(AnomalyValueCondition), typeof(QuestCompletedCondition) }, met);
             });
         }
     }

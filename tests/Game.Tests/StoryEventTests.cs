@@ -77,5 +77,45 @@ namespace Game.Tests
                 Assert.Equal(new[] { typeof(RoomOpenedCondition), typeof(AnomalyValueCondition), typeof(QuestCompletedCondition) }, met);
             });
         }
+
+        private class CountingAction : IStoryEventAction
+        {
+            public int applied;
+
+            public override void Apply(IGameSessionEnvironment env)
+            {
+                applied++;
+            }
+        }
+
+        [Fact]
+        public void ActivationChoicesOpenTheChoiceWindowWhichHoldsTheClockUntilAPlateIsPicked()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var action = new CountingAction();
+                var quest = ScriptableObject.CreateInstance<StoryQuest>();
+                quest.triggerCondtion = new IConditionGetter[] { new GameTimeIntervalCondition() };
+                quest.condtion = new IConditionGetter[] { new NightCondition() };
+                quest.activationChoises = new[] { Set(new StoryEventChoise(), "actions", new IStoryEventAction[] { action }) };
+                Set(quest, "<Hidden>k__BackingField", true);
+                var list = ScriptableObject.CreateInstance<StoryList>();
+                list.quests = new[] { quest };
+                list.events = new StoryEvent[0];
+                var story = new Story(list, R.game.env);
+                story.Start();
+                Assert.Equal(StoryQuestInstance.State.Active, story.Quests.Single().state);
+
+                var window = Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
+                Assert.True(R.game.scheduler.IsStopped());
+                var plates = window.GetComponentsInChildren<QuestChoisePlate>();
+                Assert.Single(plates);
+                plates[0].OnSelect();
+                Assert.Equal(1, action.applied);
+                Assert.False(R.game.scheduler.IsStopped());
+                Assert.Null(ControlModal.CurrentModalControl);
+            });
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Balance;
 using Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -54,6 +56,49 @@ namespace Game.Tests
                 RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name);
                 Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
                 Assert.False(MainMenuScene.SetCharacterSelectionUIAtStart);
+            });
+        }
+
+        [Fact]
+        public void StoryEndingActionsRestartTheGameOrLeaveForTheMainMenu()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                GameSessionControllersAggregator.Save();
+                var old = R.game;
+                new StoryEventRestartGameAction().Apply(R.game.env);
+                Assert.False(GameSessionControllersAggregator.SaveExist);
+                RunUntil(() => !ReferenceEquals(R.game, old), 200);
+                Assert.True(WorldScene.RunUntilStarted(3000));
+                Assert.False(R.game.Dungeon.wasLoaded);
+
+                new StoryEventMainMenu().Apply(R.game.env);
+                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 200);
+                Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
+            });
+        }
+
+        [Fact]
+        public void ClosingALoreWindowMarkedForTheMenuClearsTheSaveAndLeavesForTheMenu()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                GameSessionControllersAggregator.Save();
+                var action = new ShowInGamePanel();
+                typeof(ShowInGamePanel).GetField("prefab", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(action, new AssetRef<ControlModal> { assetRef = Resources.Load<LoreWindowUI>("Prefabs/EndingLore") });
+                action.Handle(R.game.world.squad.Heroes[0]).ToList();
+                Assert.IsType<LoreWindowUI>(ControlModal.CurrentModalControl);
+                Assert.True(R.game.scheduler.IsStopped());
+
+                InputState.Press(KeyCode.Escape);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.Escape);
+                Assert.False(GameSessionControllersAggregator.SaveExist);
+                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);
+                Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
             });
         }
     }

@@ -52,6 +52,8 @@ namespace Example
 
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
+            // The ending's camera, which the end-game logo is put under.
+            new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
 
             GameObject panel = BootScene.Inactive("GamePanel");
             GameObject gameLog = new GameObject("GameLog", typeof(RectTransform));

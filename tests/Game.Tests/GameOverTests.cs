@@ -101,5 +101,24 @@ namespace Game.Tests
                 Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
             });
         }
+
+        [Fact]
+        public void ShowEndGamePlaysTheSplashesAndCreditsThenLoadsTheMainMenu()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                GameSessionControllersAggregator.Save();
+                var logo = Resources.Load<EndGameLogo>("Prefabs/EndGameLogo");
+                new ShowEndGame { logo = new AssetRef<EndGameLogo> { assetRef = logo } }.Apply(R.game.env);
+                Assert.False(GameSessionControllersAggregator.SaveExist);
+                RunUntil(() => UnityEngine.Object.FindObjectOfType<CreditsUI>() != null, 300);
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CreditsUI>());
+                Assert.True(B.gameSettings.cheats.softGodMode);
+                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);
+                Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
+                Assert.False(B.gameSettings.cheats.softGodMode);
+            });
+        }
     }
 }

@@ -117,5 +117,55 @@ namespace Game.Tests
                 Assert.Null(ControlModal.CurrentModalControl);
             });
         }
+
+        private static StoryEventInstantiateObjectAction Instantiate(string prefab)
+        {
+            return Set(new StoryEventInstantiateObjectAction(), "obj", new AssetRef<ObjectWithPrefabRef> { assetRef = Resources.Load<ObjectWithPrefabRef>(prefab) });
+        }
+
+        [Fact]
+        public void EventPlayerAttachesToAMatchingRoomUpToItsCountAndWithoutOneIsGone()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var action = Instantiate("Prefabs/BunkroomEvent");
+                action.Apply(R.game.env);
+                action.Apply(R.game.env);
+                EngineHost.Frame();
+                var player = Assert.Single(UnityEngine.Object.FindObjectsOfType<AttachToRoomStoryEventPlayer>());
+                Assert.Equal("Bunkroom", player.AttachedRoom.Tag.name);
+                var centre = player.AttachedRoom.Shape.border.CenterFloat * B.ABC.GridCellSize;
+                Assert.Equal(new Vector3(centre.x, 0, centre.y), player.transform.position);
+
+                Instantiate("Prefabs/CellarEvent").Apply(R.game.env);
+                EngineHost.Frame();
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<AttachToRoomStoryEventPlayer>());
+            });
+        }
+
+        [Fact]
+        public void ChangePlayerStatChangesTheSdkStatOnlyInTheModeItIsFor()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var hero = R.game.world.squad.Heroes[0];
+                SDK.Instance.SetStat(gamesWon, 7);
+                Func<string, bool, ChangePlayerStat> change = (operation, easy) =>
+                {
+                    var c = Set(Set(new ChangePlayerStat(), "stat", gamesWon), "value", 2);
+                    Set(c, "changeIfEasyMode", easy);
+                    var field = typeof(ChangePlayerStat).GetField("operation", BindingFlags.Instance | BindingFlags.NonPublic);
+                    field.SetValue(c, Enum.Parse(field.FieldType, operation));
+                    return c;
+                };
+
+                change("Plus", true).Handle(hero).ToList();
+                Assert.Equal(7, SDK.Instance.GetStat(gamesWon));
+                change("Divide", false).Handle(hero).ToList();
+                Assert.Equal(3, SDK.Instance.GetStat(gamesWon));
+            });
+        }
     }
 }

@@ -167,5 +167,39 @@ namespace Game.Tests
                 Assert.Equal(3, SDK.Instance.GetStat(gamesWon));
             });
         }
+
+        [Fact]
+        public void StoryEventActionsChangeTheWorldAndTheirBaseChangesTheAnomalyOnlyWhenTheyAct()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var env = R.game.env;
+                var bunkrooms = Set(new RoomTagSelector(), "tags", new[] { new RoomTag { name = "Bunkroom" } });
+                Set(Set(new ShowHideRoof(), "rooms", bunkrooms), "hide", true).Apply(env);
+                Assert.All(R.game.world.AllRooms.Where(r => r.Tag.name == "Bunkroom"), r => Assert.True(r.IsAvailable));
+
+                var search = Resources.Load<Task>("World/Search");
+                var addTask = Set(Set(Set(new StoryEventAddTaskAction(), "selector", new TaskHolderSelector.CurrentZoneBlockers()), "task", search), "replaceCurrentTask", true);
+                SetBase(addTask, "changeAnomaly", true);
+                SetBase(addTask, "absolute", true);
+                SetBase(addTask, "newAnomaly", 5f);
+                addTask.Apply(env);
+                Assert.Equal(new[] { search }, R.game.world.CurrentZone.Blockers.Single().Tasks.Select(t => t.task));
+                Assert.Equal(5f, R.game.world.CurrentZone.Anomaly.Value);
+
+                // Nothing selected: no task, no anomaly change.
+                var none = Set(Set(new StoryEventAddTaskAction(), "selector", new TaskHolderSelector.GeneratorsSelector()), "task", search);
+                SetBase(none, "changeAnomaly", true);
+                SetBase(none, "newAnomaly", 2f);
+                none.Apply(env);
+                Assert.Equal(5f, R.game.world.CurrentZone.Anomaly.Value);
+            });
+        }
+
+        private static void SetBase(IStoryEventAction action, string member, object value)
+        {
+            typeof(IStoryEventAction).GetField(member, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(action, value);
+        }
     }
 }

@@ -120,5 +120,23 @@ namespace Game.Tests
                 Assert.False(B.gameSettings.cheats.softGodMode);
             });
         }
+
+        [Fact]
+        public void TheEndingDialogActionShowsTheGameOverWindowExceptOnTheAlienShip()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                R.game.world.isCurrentZoneAlienShip = true;
+                new StoryEventGamesComEndingDialog().Apply(R.game.env);
+                RunUntil(() => GameOverUI.active, 300);
+                Assert.False(GameOverUI.active);
+
+                R.game.world.isCurrentZoneAlienShip = false;
+                new StoryEventGamesComEndingDialog().Apply(R.game.env);
+                RunUntil(() => GameOverUI.active, 300);
+                Assert.True(GameOverUI.active);
+            });
+        }
     }
 }

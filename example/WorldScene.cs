@@ -52,13 +52,19 @@ namespace Example
 
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
+            // The ending's camera, which the end-game logo is put under.
+            new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
 
             GameObject panel = BootScene.Inactive("GamePanel");
-            GameObject gameLog = BootScene.Inactive("GameLog");
+            GameObject gameLog = new GameObject("GameLog", typeof(RectTransform));
+            gameLog.SetActive(false);
             gameLog.transform.SetParent(panel.transform, false);
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
                 ("startShapshot", new AudioMixerSnapshot()),
+                ("normalSnapshot", new AudioMixerSnapshot()),
+                ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/ZoneTransitionBlizzard")),
+                ("gamesOverUI", Resources.Load<GameOverUI>("Prefabs/GameOver")),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),

@@ -100,7 +100,7 @@ namespace Game.Tests
                 var anomaly = R.game.world.CurrentZone.Anomaly;
                 var condition = Set(Set(new AnomalyValueCondition(), "activationValue", 50f), "raise", true).Create(R.game.env);
                 ProgressActions.ActionInfo met = null;
-                R.game.progress.OnActionConditionMet += a => met = a;
+                R.game.progress.OnActionConditionMet += a => met = a.conditionInstance == condition ? a : met;
                 R.game.progress.AddActions(null, new System.Collections.Generic.List<ConditionInstance> { condition });
 
                 float value = anomaly.Value;

@@ -19,8 +19,6 @@ namespace Game.Tests
             typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, false);
             typeof(MainMenuScene).GetProperty("TutorialSelected").SetValue(null, false);
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
-            // A fresh run: generation's random sequence starts over (it outlives scenes, not the player).
-            typeof(GenerationGraph).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
             // As in a fresh process: the generation's random sequence starts anew even when the

@@ -8,6 +8,7 @@ using DungeonArchitect;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -56,15 +57,40 @@ namespace Example
             camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
             camera.AddComponent<UniqueCamera>();
+            camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
             var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
 
             var canvas = new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
             GameObject panel = BootScene.Inactive("GamePanel");
             panel.transform.SetParent(canvas.transform, false);
-            GameObject gameLog = BootScene.Inactive("GameLog");
-            gameLog.transform.SetParent(panel.transform, false);
+            GameObject gameLog = BootScene.Child<RectTransform>(panel, "GameLog").gameObject;
+            BootScene.Child<ScrollRect>(gameLog, "Scroll");
+            BootScene.Set(gameLog.AddComponent<ScrolledGameLog>(), ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
+                ("content", BootScene.Child<VerticalLayoutGroup>(gameLog, "Content").gameObject),
+                ("posIfLogOpen", BootScene.Child<RectTransform>(panel, "LogOpenPos").gameObject),
+                ("posIfLogClose", BootScene.Child<RectTransform>(panel, "LogClosePos").gameObject));
+            GameObject fadeLog = BootScene.Child<RectTransform>(panel, "FadeLog").gameObject;
+            var openLog = BootScene.Child<Image>(fadeLog, "OpenLog");
+            openLog.gameObject.AddComponent<Button>().targetGraphic = openLog;
+            BootScene.Set(fadeLog.AddComponent<FadeGameLog>(), ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
+                ("content", BootScene.Child<VerticalLayoutGroup>(fadeLog, "Content").gameObject));
+            BootScene.Set(BootScene.Child<GameTimeUI>(panel, "GameTime"), ("time", BootScene.Child<Text>(panel, "GameTimeText")), ("withMinutes", true));
+            BootScene.Child<Image>(BootScene.Child<PauseButtonUI>(panel, "PauseButton").gameObject, "Icon");
+            GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
+            devPanel.SetActive(false);
+            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", BootScene.Child<RectTransform>(devPanel, "Console").gameObject),
+                ("svnText", BootScene.Child<Text>(devPanel, "Svn")), ("gitText", BootScene.Child<Text>(devPanel, "Git")));
+            devPanel.AddComponent<QuestDebugListUI>();
+            GameObject cheatPanel = BootScene.Child<RectTransform>(devPanel, "CheatPanel").gameObject;
+            BootScene.Set(cheatPanel.AddComponent<CheatPanelUI>(), ("cheatPanel", cheatPanel), ("panel", BootScene.Child<RectTransform>(cheatPanel, "Buttons")));
             BootScene.Set(panel.AddComponent<GamePanel>(),
-                ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
+                ("devPanel", devPanel),
+                ("gameLogOpened", gameLog.GetComponent<ScrolledGameLog>()),
+                ("targetTask", BootScene.Child<TargetTaskUI>(panel, "TargetTask")),
+                ("activePauseLabel", BootScene.Child<RectTransform>(panel, "ActivePauseLabel").gameObject),
+                ("snowCanvas", BootScene.Child<RectTransform>(panel, "SnowCanvas").gameObject),
+                ("normalSnapshot", new AudioMixerSnapshot()),
+                ("muteSnapshot", new AudioMixerSnapshot()),
                 ("startShapshot", new AudioMixerSnapshot()),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
@@ -77,6 +103,8 @@ namespace Example
             dungeon.AddComponent<ArcticBaseDungeonBuilder>();
             BootScene.Set(dungeon.AddComponent<ArcticBasePostBuilder>(), ("predfinedObjects", new List<GameObject>()));
             dungeon.SetActive(true);
+
+            new GameObject("Cheats", typeof(CheatManager));
 
             GameObject input = BootScene.Inactive("InputController");
             BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", light), ("intensityChangeValue", 0.01f),

@@ -56,5 +56,29 @@ namespace Game.Tests
                     heroes[0].transform.position + " from " + start);
             });
         }
+    
+        [Fact]
+        public void RotationKeyTurnsTheCameraAQuarterAndShiftNBrightensTheLight()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                float yaw = Camera.main.transform.eulerAngles.y;
+                Tap(KeyCode.E);
+                Frames(60);
+                Assert.Equal(90f, R.game.world.CameraRotationAngle);
+                Assert.Equal((yaw + 90f) % 360f, Camera.main.transform.eulerAngles.y, 1);
+
+                var light = Object.FindObjectOfType<Light>();
+                float before = light.intensity;
+                InputState.Press(KeyCode.LeftShift);
+                InputState.Press(KeyCode.N);
+                EngineHost.Frame();
+                Assert.True(light.intensity > before);
+                InputState.Release(KeyCode.N);
+                InputState.Release(KeyCode.LeftShift);
+            });
+        }
     }
 }

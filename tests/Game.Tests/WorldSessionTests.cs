@@ -21,6 +21,10 @@ namespace Game.Tests
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
+            // A fresh game has no level seed yet, so the generation sequence starts over even when
+            // an earlier test generated a world of the same seed.
+            R.Seed = 0;
+            _ = GenerationGraph.Instance;
             WorldScene.Open();
             B.ABC.Seed = seed;
             AssertStarts();

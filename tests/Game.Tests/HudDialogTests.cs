@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.HeroControlTests;
+
+namespace Game.Tests
+{
+    /// <summary>The HUD, the game log and the dialogs as the world scene joins them.</summary>
+    public class HudDialogTests
+    {
+        [Fact]
+        public void PauseKeyStopsTheClockAndLogKeyOpensTheLogThatPrintFills()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var panel = SceneObj<GamePanel>.SceneInstance;
+
+                Tap(KeyCode.Space);
+                Assert.True(GamePanel.ActivePause);
+                Assert.True(R.game.scheduler.IsStopped());
+                Assert.True(panel.activePauseLabel.activeSelf);
+                Assert.True(Camera.main.GetComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled);
+                Tap(KeyCode.Space);
+                Assert.False(GamePanel.ActivePause);
+                Assert.False(R.game.scheduler.IsStopped());
+
+                var log = panel.GetComponentInChildren<ScrolledGameLog>(true);
+                Assert.False(log.gameObject.activeSelf);
+                Tap(KeyCode.L);
+                Assert.True(log.gameObject.activeSelf);
+
+                GamePanelLog.Print("The locker is empty", true);
+                Frames(1);
+                Assert.Contains(log.GetComponentsInChildren<Button>(), b => b.GetComponent<Text>().text == "The locker is empty");
+                Assert.Equal("The locker is empty", Object.FindObjectOfType<GlobalTextTooltip>().GetComponentInChildren<Text>().text);
+                Assert.Contains(panel.GetComponentInChildren<FadeGameLog>().GetComponentsInChildren<Text>(), t => t.text == "The locker is empty");
+                Assert.StartsWith("1d 0", panel.GetComponentInChildren<GameTimeUI>().GetComponentInParent<GamePanel>().transform.Find("GameTimeText").GetComponent<Text>().text);
+            });
+        }
+    
+        [Fact]
+        public void ShowDialogActionPutsTheLineInABubbleOverTheHeroAndInTheLog()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var anna = R.game.world.squad.Heroes.First();
+                var action = new ShowDialogAction();
+                typeof(ShowDialogAction).GetField("phraseKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(action, "cold_here");
+                anna.HandleAction(action);
+                Frames(30);
+
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                var icon = panel.GetComponentInChildren<DialogTooltipIcon>();
+                Assert.Equal(LC.T("cold_here"), icon.Message);
+                Assert.True(icon.IsVisible);
+                var bubble = panel.GetComponentsInChildren<DialogTooltip>().Single(d => !(d is DialogTooltipIcon));
+                Assert.Equal(anna.Instance, bubble.Speaker);
+                Assert.Equal(Camera.main.WorldToScreenPoint(anna.Instance.transform.position + new Vector3(0f, 2f, 0f)), bubble.transform.position);
+                Assert.Contains(panel.GetComponentInChildren<ScrolledGameLog>(true).GetComponentsInChildren<Text>(true), t => t.text.EndsWith("\"" + LC.T("cold_here") + "\""));
+
+                Frames(500);
+                Assert.Null(panel.GetComponentInChildren<DialogTooltipIcon>());
+            });
+        }
+    }
+}

@@ -237,6 +237,7 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 
 		SceneObj<World>.SceneInstance.Load(world);
 		world.SetCurrentZone(world.CurrentZone ?? world.ZoneEntities[0]);
+		SceneObj<GamePanel>.SceneInstance.InstantiateMapWindow();
 		var miniMap = FindObjectOfType<MiniMapUI>();
 		if (miniMap != null)
 			miniMap.InitForOfWar();

@@ -116,7 +116,7 @@ namespace UnityEngine
             return EngineHost.Scene.FindObjects(typeof(T), false).Cast<T>().ToArray();
         }
 
-        /// <summary>The array is of the type asked for, as Unity's is (so "as T[]" holds).</summary>
+        /// <summary>As in Unity, the array's element type is the type asked for.</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
             Object[] found = EngineHost.Scene.FindObjects(type, false).ToArray();

@@ -19,12 +19,10 @@ namespace Game.Tests
             typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, false);
             typeof(MainMenuScene).GetProperty("TutorialSelected").SetValue(null, false);
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
+            // A fresh run: the generation sequence of an earlier world in this process is dropped.
+            typeof(GenerationGraph).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
-            // A fresh game has no level seed yet, so the generation sequence starts over even when
-            // an earlier test generated a world of the same seed.
-            R.Seed = 0;
-            _ = GenerationGraph.Instance;
             WorldScene.Open();
             B.ABC.Seed = seed;
             AssertStarts();

@@ -67,5 +67,46 @@ namespace Game.Tests
                 Assert.Null(panel.GetComponentInChildren<DialogTooltipIcon>());
             });
         }
+    
+        /// <summary>Music and sound in the world: the story's mute and snapshot outlast a pause,
+        /// its music action turns to action music for a hurt hero.</summary>
+        [Fact]
+        public void StoryMuteAndSnapshotSurviveThePauseAndPlayMusicFollowsHealth()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var music = SingletonComponent<MusicManager>.Instance;
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                try
+                {
+                    var mute = new MuteMusic();
+                    typeof(MuteMusic).GetField("mute", flags).SetValue(mute, true);
+                    mute.Apply(R.game.env);
+                    var snapshot = new UnityEngine.Audio.AudioMixerSnapshot();
+                    new ChangeAudioMixerSnapshot { snapshot = snapshot }.Apply(R.game.env);
+                    Assert.True(music.Mute);
+                    Assert.Same(snapshot, panel.oldSnapshot);
+                    Tap(KeyCode.Space);
+                    Assert.False(music.Mute);
+                    Tap(KeyCode.Space);
+                    Assert.True(music.Mute);
+
+                    var play = new PlayMusic();
+                    typeof(PlayMusic).GetField("healthValue", flags).SetValue(play, 50d);
+                    R.game.world.squad.Heroes.First().stats[Balance.StatType.Health].value = 10;
+                    play.Apply(R.game.env);
+                    Frames(100);
+                    var channels = music.GetComponents<AudioSource>();
+                    Assert.True(channels[1].volume > channels[0].volume);
+                }
+                finally
+                {
+                    music.Mute = false;
+                }
+            });
+        }
     }
 }

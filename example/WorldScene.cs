@@ -8,6 +8,7 @@ using DungeonArchitect;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -51,25 +52,54 @@ namespace Example
             world.SetActive(true);
 
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.transform.position = new Vector3(-20f, 30f, -20f);
+            camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
+            camera.AddComponent<UniqueCamera>();
+            camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
+            var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
             // The ending's camera, which the end-game logo is put under.
             new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
 
+            var canvas = new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
             GameObject panel = BootScene.Inactive("GamePanel");
-            GameObject gameLog = new GameObject("GameLog", typeof(RectTransform));
-            gameLog.SetActive(false);
-            gameLog.transform.SetParent(panel.transform, false);
+            panel.transform.SetParent(canvas.transform, false);
+            GameObject gameLog = BootScene.Child<RectTransform>(panel, "GameLog").gameObject;
+            BootScene.Child<ScrollRect>(gameLog, "Scroll");
+            BootScene.Set(gameLog.AddComponent<ScrolledGameLog>(), ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
+                ("content", BootScene.Child<VerticalLayoutGroup>(gameLog, "Content").gameObject),
+                ("posIfLogOpen", BootScene.Child<RectTransform>(panel, "LogOpenPos").gameObject),
+                ("posIfLogClose", BootScene.Child<RectTransform>(panel, "LogClosePos").gameObject));
+            GameObject fadeLog = BootScene.Child<RectTransform>(panel, "FadeLog").gameObject;
+            var openLog = BootScene.Child<Image>(fadeLog, "OpenLog");
+            openLog.gameObject.AddComponent<Button>().targetGraphic = openLog;
+            BootScene.Set(fadeLog.AddComponent<FadeGameLog>(), ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
+                ("content", BootScene.Child<VerticalLayoutGroup>(fadeLog, "Content").gameObject));
+            BootScene.Set(BootScene.Child<GameTimeUI>(panel, "GameTime"), ("time", BootScene.Child<Text>(panel, "GameTimeText")), ("withMinutes", true));
+            BootScene.Child<Image>(BootScene.Child<PauseButtonUI>(panel, "PauseButton").gameObject, "Icon");
+            GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
+            devPanel.SetActive(false);
+            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", BootScene.Child<RectTransform>(devPanel, "Console").gameObject),
+                ("svnText", BootScene.Child<Text>(devPanel, "Svn")), ("gitText", BootScene.Child<Text>(devPanel, "Git")));
+            devPanel.AddComponent<QuestDebugListUI>();
+            GameObject cheatPanel = BootScene.Child<RectTransform>(devPanel, "CheatPanel").gameObject;
+            BootScene.Set(cheatPanel.AddComponent<CheatPanelUI>(), ("cheatPanel", cheatPanel), ("panel", BootScene.Child<RectTransform>(cheatPanel, "Buttons")));
             BootScene.Set(panel.AddComponent<GamePanel>(),
-                ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
-                ("startShapshot", new AudioMixerSnapshot()),
+                ("devPanel", devPanel),
+                ("gameLogOpened", gameLog.GetComponent<ScrolledGameLog>()),
+                ("targetTask", BootScene.Child<TargetTaskUI>(panel, "TargetTask")),
+                ("activePauseLabel", BootScene.Child<RectTransform>(panel, "ActivePauseLabel").gameObject),
+                ("snowCanvas", BootScene.Child<RectTransform>(panel, "SnowCanvas").gameObject),
                 ("normalSnapshot", new AudioMixerSnapshot()),
+                ("muteSnapshot", new AudioMixerSnapshot()),
+                ("startShapshot", new AudioMixerSnapshot()),
                 ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/ZoneTransitionBlizzard")),
                 ("gamesOverUI", Resources.Load<GameOverUI>("Prefabs/GameOver")),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
-                ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
-                ("ZoneTransitionBlizzard", Resources.Load<GameObject>("Prefabs/Blizzard")));
+                ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             panel.SetActive(true);
 
@@ -78,6 +108,13 @@ namespace Example
             dungeon.AddComponent<ArcticBaseDungeonBuilder>();
             BootScene.Set(dungeon.AddComponent<ArcticBasePostBuilder>(), ("predfinedObjects", new List<GameObject>()));
             dungeon.SetActive(true);
+
+            new GameObject("Cheats", typeof(CheatManager));
+
+            GameObject input = BootScene.Inactive("InputController");
+            BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", light), ("intensityChangeValue", 0.01f),
+                ("isClickedOnSamePosDistance", 100f));
+            input.SetActive(true);
 
             GameObject session = BootScene.Inactive("GameSession");
             session.AddComponent<GameSessionControllersAggregator>().Dungeon = arcticBase;

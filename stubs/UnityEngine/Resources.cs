@@ -1,10 +1,10 @@
 // Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
-// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder; a ".mixer" file loads as an
-// AudioMixerSnapshot of its name. A GameObject, or a
-// component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
-// controller from its ".overrideController" file, with no clips.
+// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder; a ".mixer" file
+// loads as an AudioMixerSnapshot of its name. A GameObject, or a component of one, loads from its
+// ".prefab" file (see AssetReader), once; an animator override controller from its
+// ".overrideController" file (its states, no clips; see Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +91,7 @@ namespace UnityEngine
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
-                return new AnimatorOverrideController { name = name };
+                return AnimatorOverrideController.Read(file, name);
             if (file.EndsWith(".mixer", StringComparison.Ordinal) && type == typeof(Audio.AudioMixerSnapshot))
                 return new Audio.AudioMixerSnapshot { name = name };
             if (!type.IsAssignableFrom(typeof(TextAsset)))

@@ -59,10 +59,20 @@ namespace Example
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
                 ("startShapshot", new AudioMixerSnapshot()),
+                ("normalSnapshot", new AudioMixerSnapshot()),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
+            // The tools window waits, closed, under the panel; its "done" animation plays a clip.
+            ToolsWindow toolsWindow = Object.Instantiate(Resources.Load<ToolsWindow>("Prefabs/ToolsWindow"), panel.transform);
+            toolsWindow.gameObject.SetActive(false);
+            BootScene.Set(panel.GetComponent<GamePanel>(), ("toolsWindow", toolsWindow));
+            var repaired = new AnimatorOverrideController();
+            repaired["Idle"] = new AnimationClip { name = "Idle", length = 0.5f };
+            Animator repairedAnimator = toolsWindow.transform.Find("Repair/Done").GetComponent<Animator>();
+            repairedAnimator.runtimeAnimatorController = repaired;
+            repairedAnimator.Play("Idle");
             panel.SetActive(true);
 
             GameObject dungeon = BootScene.Inactive("Dungeon");

@@ -116,9 +116,13 @@ namespace UnityEngine
             return EngineHost.Scene.FindObjects(typeof(T), false).Cast<T>().ToArray();
         }
 
+        /// <summary>An array of the given type, as Unity gives it (so "as T[]" holds).</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
-            return EngineHost.Scene.FindObjects(type, false).ToArray();
+            Object[] found = EngineHost.Scene.FindObjects(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
     }
 }

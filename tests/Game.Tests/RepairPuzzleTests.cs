@@ -1,0 +1,73 @@
+using System.Linq;
+using Balance;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Repair at a workbench through the tools window, and the props' code puzzles.</summary>
+    public class RepairPuzzleTests
+    {
+        private static void RunFrames(int frames)
+        {
+            for (int frame = 0; frame < frames; frame++)
+                EngineHost.Frame();
+        }
+
+        /// <summary>Starts the world's workbench task with Anna, which opens the tools window at the
+        /// workbench; returns the window.</summary>
+        private static ToolsWindow OpenAtWorkbench(CharacterEntity hero)
+        {
+            var workbench = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == "Utility_Workbench");
+            hero.HandleAction(new StartTaskAction(workbench.Tasks[0]));
+            RunFrames(10);
+            return GamePanel.SceneInstance.toolsWindow;
+        }
+
+        private static ToolItemImage ToolImage(ToolsWindow window, ItemInstance tool)
+        {
+            return window.transform.Find("Scroll/Content").GetComponentsInChildren<ToolItemImage>().Single(i => i.Item == tool);
+        }
+
+        [Fact]
+        public void WorkbenchRepairsABrokenToolWithTheRecipeFromTheSquadsStock()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var axe = R.game.world.squad.Items.AddItems(new ItemInstance(Resources.Load<ToolWeapon>("World/Axe")));
+                axe.Durability = 20;
+                var tape = Resources.Load<Item>("World/Tape");
+                // The selection InputController makes (it is not in the world scene yet).
+                CharacterMoveController.SceneInstance.SelectCharacter((Hero)anna.Instance, false);
+                R.game.world.squad.Items.AddItems(new ItemInstance(tape, 2));
+
+                // Clips are not data here: the repair sound gets one, as a player build's settings have.
+                var repairSound = new SoundConfig();
+                repairSound.clips.Add(new AudioClipStruct { clip = new AudioClip { length = 5f } });
+                B.gameSettings.soundSettings.repairSound = repairSound;
+
+                var window = OpenAtWorkbench(anna);
+                Assert.True(window.gameObject.activeSelf);
+                Assert.Same(window, GamePanel.SceneInstance.CurrentWindow);
+
+                ToolImage(window, axe).OnItemClick();
+                var repair = window.GetComponentInChildren<RepairWindow>();
+                Assert.True(repair.transform.Find("Craft").GetComponent<Button>().interactable);
+                Assert.Equal(2, repair.transform.Find("Required").GetComponentsInChildren<ItemImage>().Length
+                    + repair.transform.Find("InStock").GetComponentsInChildren<ItemImage>().Length);
+
+                repair.RepairClick();
+                RunFrames(5);
+                Assert.True(RepairWindow.isRepairing);
+                for (int frame = 0; frame < 1000 && RepairWindow.isRepairing; frame++)
+                    EngineHost.Frame();
+                Assert.False(RepairWindow.isRepairing);
+                Assert.Equal(100, axe.Durability);
+                Assert.Equal(1, R.game.world.squad.Items.ReadableItems.Where(i => i.item == tape).Sum(i => i.Amount));
+            });
+        }
+    }
+}

@@ -69,5 +69,36 @@ namespace Game.Tests
                 Assert.Equal(1, R.game.world.squad.Items.ReadableItems.Where(i => i.item == tape).Sum(i => i.Amount));
             });
         }
+
+        [Fact]
+        public void ShortRecipeLocksTheCraftButtonAndDurabilityChangesTheMostWornCopy()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var axeItem = Resources.Load<ToolWeapon>("World/Axe");
+                var worn = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
+                var fresh = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
+                worn.Durability = 50;
+
+                // No tape in stock: the recipe is shown short and the craft button stays locked.
+                var window = OpenAtWorkbench(anna);
+                ToolImage(window, worn).OnItemClick();
+                var repair = window.GetComponentInChildren<RepairWindow>();
+                Assert.False(repair.transform.Find("Craft").GetComponent<Button>().interactable);
+                Assert.Contains(repair.transform.Find("InStock").GetComponentsInChildren<ItemImagePlaceRepairWindow>(),
+                    place => place.transform.Find("Red").gameObject.activeSelf);
+
+                // A percentage of the maximum, taken from the most worn copy only.
+                FullSerializer.fsData data;
+                FullSerializer.fsJsonParser.Parse("{ \"$type\": \"Balance.ChangeEquipmentDurability\", \"item\": \"World/Axe\", \"deltaPercent\": -25 }", out data).AssertSuccess();
+                ICharacterModifyAction action = null;
+                new FullSerializer.fsSerializer().TryDeserialize(data, ref action).AssertSuccess();
+                anna.HandleAction(action);
+                Assert.Equal(25, worn.Durability);
+                Assert.Equal(100, fresh.Durability);
+            });
+        }
     }
 }

@@ -150,5 +150,31 @@ namespace Game.Tests
                 Assert.DoesNotContain(mixer.Tasks, t => t.task.name == "MixDone");
             });
         }
+
+        [Fact]
+        public void IntercomCodeIsBuiltFromTheZonesNotesAndKeyedInByTasks()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var intercom = Reached("Utility_Intercom");
+                var keypad = intercom.Instance.GetComponentInChildren<IntercomUI>(true);
+                // The notes' words in their part order: "3" (part 0) then "12" (part 1).
+                Assert.Equal("312", keypad.Password);
+
+                var keys = (TaskButton[])typeof(IntercomUI).GetField("buttons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(keypad);
+                Assert.Equal(3, keys.Length);
+                RunTask(anna, intercom, "PressKey3");
+                RunTask(anna, intercom, "PressKey1");
+                Assert.True(keys[2].transform.Find("Pressed").gameObject.activeSelf);
+                Assert.True(keys[0].transform.Find("Pressed").gameObject.activeSelf);
+                Assert.False(keys[1].transform.Find("Pressed").gameObject.activeSelf);
+
+                // The third digit completes the code, which is judged: the key marks are cleared.
+                RunTask(anna, intercom, "PressKey2");
+                Assert.All(keys, k => Assert.False(k.transform.Find("Pressed").gameObject.activeSelf));
+            });
+        }
     }
 }

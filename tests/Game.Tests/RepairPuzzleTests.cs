@@ -1,0 +1,180 @@
+using System.Linq;
+using Balance;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Repair at a workbench through the tools window, and the props' code puzzles.</summary>
+    public class RepairPuzzleTests
+    {
+        private static void RunFrames(int frames)
+        {
+            for (int frame = 0; frame < frames; frame++)
+                EngineHost.Frame();
+        }
+
+        /// <summary>Starts the world's workbench task with Anna, which opens the tools window at the
+        /// workbench; returns the window.</summary>
+        private static ToolsWindow OpenAtWorkbench(CharacterEntity hero)
+        {
+            var workbench = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == "Utility_Workbench");
+            hero.HandleAction(new StartTaskAction(workbench.Tasks[0]));
+            RunFrames(10);
+            return GamePanel.SceneInstance.toolsWindow;
+        }
+
+        private static ToolItemImage ToolImage(ToolsWindow window, ItemInstance tool)
+        {
+            return window.transform.Find("Scroll/Content").GetComponentsInChildren<ToolItemImage>().Single(i => i.Item == tool);
+        }
+
+        [Fact]
+        public void WorkbenchRepairsABrokenToolWithTheRecipeFromTheSquadsStock()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var axe = R.game.world.squad.Items.AddItems(new ItemInstance(Resources.Load<ToolWeapon>("World/Axe")));
+                axe.Durability = 20;
+                var tape = Resources.Load<Item>("World/Tape");
+                // The selection InputController makes (it is not in the world scene yet).
+                CharacterMoveController.SceneInstance.SelectCharacter((Hero)anna.Instance, false);
+                R.game.world.squad.Items.AddItems(new ItemInstance(tape, 2));
+
+                // Clips are not data here: the repair sound gets one, as a player build's settings have.
+                var repairSound = new SoundConfig();
+                repairSound.clips.Add(new AudioClipStruct { clip = new AudioClip { length = 5f } });
+                B.gameSettings.soundSettings.repairSound = repairSound;
+
+                var window = OpenAtWorkbench(anna);
+                Assert.True(window.gameObject.activeSelf);
+                Assert.Same(window, GamePanel.SceneInstance.CurrentWindow);
+
+                ToolImage(window, axe).OnItemClick();
+                var repair = window.GetComponentInChildren<RepairWindow>();
+                Assert.True(repair.transform.Find("Craft").GetComponent<Button>().interactable);
+                Assert.Equal(2, repair.transform.Find("Required").GetComponentsInChildren<ItemImage>().Length
+                    + repair.transform.Find("InStock").GetComponentsInChildren<ItemImage>().Length);
+
+                repair.RepairClick();
+                RunFrames(5);
+                Assert.True(RepairWindow.isRepairing);
+                for (int frame = 0; frame < 1000 && RepairWindow.isRepairing; frame++)
+                    EngineHost.Frame();
+                Assert.False(RepairWindow.isRepairing);
+                Assert.Equal(100, axe.Durability);
+                Assert.Equal(1, R.game.world.squad.Items.ReadableItems.Where(i => i.item == tape).Sum(i => i.Amount));
+            });
+        }
+
+        [Fact]
+        public void ShortRecipeLocksTheCraftButtonAndDurabilityChangesTheMostWornCopy()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var axeItem = Resources.Load<ToolWeapon>("World/Axe");
+                var worn = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
+                var fresh = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
+                worn.Durability = 50;
+
+                // No tape in stock: the recipe is shown short and the craft button stays locked.
+                var window = OpenAtWorkbench(anna);
+                ToolImage(window, worn).OnItemClick();
+                var repair = window.GetComponentInChildren<RepairWindow>();
+                Assert.False(repair.transform.Find("Craft").GetComponent<Button>().interactable);
+                Assert.Contains(repair.transform.Find("InStock").GetComponentsInChildren<ItemImagePlaceRepairWindow>(),
+                    place => place.transform.Find("Red").gameObject.activeSelf);
+
+                // A percentage of the maximum, taken from the most worn copy only.
+                FullSerializer.fsData data;
+                FullSerializer.fsJsonParser.Parse("{ \"$type\": \"Balance.ChangeEquipmentDurability\", \"item\": \"World/Axe\", \"deltaPercent\": -25 }", out data).AssertSuccess();
+                ICharacterModifyAction action = null;
+                new FullSerializer.fsSerializer().TryDeserialize(data, ref action).AssertSuccess();
+                anna.HandleAction(action);
+                Assert.Equal(25, worn.Durability);
+                Assert.Equal(100, fresh.Durability);
+            });
+        }
+
+        /// <summary>Anna runs the prop's task that pours powder n (or presses key n) to its end.</summary>
+        /// <summary>The world's prop of that name, in a room the heroes have reached (as a door
+        /// does once they pass it).</summary>
+        private static PropsEntity Reached(string name)
+        {
+            var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
+            prop.room.IsAvailable = true;
+            RunFrames(5);
+            return prop;
+        }
+
+        private static void RunTask(CharacterEntity hero, PropsEntity prop, string task)
+        {
+            hero.HandleAction(new StartTaskAction(prop.Tasks.Single(t => t.task.name == task)));
+            for (int frame = 0; frame < 200 && hero.ActiveTask != null; frame++)
+                EngineHost.Frame();
+            Assert.Null(hero.ActiveTask);
+        }
+
+        [Fact]
+        public void PowdersPouredInTheRecipesOrderMixTheRecipeAndAWrongOneFails()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var mixer = Reached("Utility_Mixer");
+                var recipe = mixer.Instance.GetComponentInChildren<RecipeUI>(true);
+                string password = recipe.Password;
+                Assert.Matches("^[1-3]{3}$", password);
+                Assert.Equal(password, recipe.Password);
+
+                foreach (char powder in password)
+                    RunTask(anna, mixer, "Pour" + powder);
+                RunFrames(5);
+                Assert.Contains(mixer.Tasks, t => t.task.name == "MixDone");
+
+                // A wrong first powder fails at once.
+                EngineHost.Reset();
+                WorldSessionTests.StartWorld();
+                anna = R.game.world.squad.Heroes[0];
+                mixer = Reached("Utility_Mixer");
+                password = mixer.Instance.GetComponentInChildren<RecipeUI>(true).Password;
+                RunTask(anna, mixer, "Pour" + (password[0] == '1' ? '2' : '1'));
+                RunFrames(5);
+                Assert.Contains(mixer.Tasks, t => t.task.name == "MixFailed");
+                Assert.DoesNotContain(mixer.Tasks, t => t.task.name == "MixDone");
+            });
+        }
+
+        [Fact]
+        public void IntercomCodeIsBuiltFromTheZonesNotesAndKeyedInByTasks()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var intercom = Reached("Utility_Intercom");
+                var keypad = intercom.Instance.GetComponentInChildren<IntercomUI>(true);
+                // The notes' words in their part order: "3" (part 0) then "12" (part 1).
+                Assert.Equal("312", keypad.Password);
+
+                var keys = (TaskButton[])typeof(IntercomUI).GetField("buttons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(keypad);
+                Assert.Equal(3, keys.Length);
+                RunTask(anna, intercom, "PressKey3");
+                RunTask(anna, intercom, "PressKey1");
+                Assert.True(keys[2].transform.Find("Pressed").gameObject.activeSelf);
+                Assert.True(keys[0].transform.Find("Pressed").gameObject.activeSelf);
+                Assert.False(keys[1].transform.Find("Pressed").gameObject.activeSelf);
+
+                // The third digit completes the code, which is judged: the key marks are cleared.
+                RunTask(anna, intercom, "PressKey2");
+                Assert.All(keys, k => Assert.False(k.transform.Find("Pressed").gameObject.activeSelf));
+            });
+        }
+    }
+}

@@ -51,9 +51,16 @@ namespace Example
             world.SetActive(true);
 
             var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.transform.position = new Vector3(-20f, 30f, -20f);
+            camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
+            camera.AddComponent<UniqueCamera>();
+            var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
 
+            var canvas = new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
             GameObject panel = BootScene.Inactive("GamePanel");
+            panel.transform.SetParent(canvas.transform, false);
             GameObject gameLog = BootScene.Inactive("GameLog");
             gameLog.transform.SetParent(panel.transform, false);
             BootScene.Set(panel.AddComponent<GamePanel>(),
@@ -70,6 +77,11 @@ namespace Example
             dungeon.AddComponent<ArcticBaseDungeonBuilder>();
             BootScene.Set(dungeon.AddComponent<ArcticBasePostBuilder>(), ("predfinedObjects", new List<GameObject>()));
             dungeon.SetActive(true);
+
+            GameObject input = BootScene.Inactive("InputController");
+            BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", light), ("intensityChangeValue", 0.01f),
+                ("isClickedOnSamePosDistance", 100f));
+            input.SetActive(true);
 
             GameObject session = BootScene.Inactive("GameSession");
             session.AddComponent<GameSessionControllersAggregator>().Dungeon = arcticBase;

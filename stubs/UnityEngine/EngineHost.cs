@@ -5,7 +5,7 @@
  *   EngineHost.Frame()             runs one frame: Time advances by FrameStep (deltaTime is
  *                                  FrameStep * Time.timeScale; unscaled and realtime advance by
  *                                  FrameStep), then Start for scripts not yet started,
- *                                  FixedUpdate, Update, due Invoke calls, coroutines, LateUpdate,
+ *                                  FixedUpdate, Update, the animators, due Invoke calls, coroutines, LateUpdate,
  *                                  OnGUI, end-of-frame coroutines, the objects Destroy queued, and
  *                                  the scene loads asked for; after Application.Quit, it sends
  *                                  OnApplicationQuit.
@@ -53,6 +53,8 @@ namespace UnityEngine
             Scene.CallAll("FixedUpdate");
             Scene.StepCoroutines(Coroutine.Phase.Fixed);
             Scene.CallAll("Update");
+            foreach (Animator animator in Scene.FindObjects(typeof(Animator), false).ToArray())
+                animator.Evaluate();
             Scene.RunInvokes();
             Scene.StepCoroutines(Coroutine.Phase.Update);
             Scene.CallAll("LateUpdate");

@@ -3,7 +3,7 @@
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
 // decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder. A GameObject, or a
 // component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
-// controller from its ".overrideController" file, with no clips.
+// controller from its ".overrideController" file (its states, no clips; see Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,7 +90,7 @@ namespace UnityEngine
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
-                return new AnimatorOverrideController { name = name };
+                return AnimatorOverrideController.Read(file, name);
             if (!type.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

@@ -1,8 +1,9 @@
 // Stand-in for Unity's animation API: Animator (with AnimatorStateInfo, AnimatorClipInfo,
 // AnimatorControllerParameter), RuntimeAnimatorController, AnimatorOverrideController,
 // AnimationClip, AnimationClipPair, the legacy Animation/AnimationState, StateMachineBehaviour.
-// Controllers carry no state graph here: an Animator keeps the parameters it is given and the
-// state last played; nothing moves a model.
+// A controller's state graph here is its states only (no transitions): an Animator keeps the
+// parameters it is given and the state last played, and enters a state's behaviours; nothing moves
+// a model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +39,15 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>The state machine's states, the first the default one: each a name and the JSON
+        /// of its behaviours (every Animator makes its own, as Unity does).</summary>
+        internal readonly List<KeyValuePair<string, string[]>> states = new List<KeyValuePair<string, string[]>>();
+
+        internal virtual List<KeyValuePair<string, string[]>> States
+        {
+            get { return states; }
+        }
+
         /// <summary>The clip a state of this name plays, or null.</summary>
         internal virtual AnimationClip ClipOf(string stateName)
         {
@@ -71,6 +81,23 @@ namespace UnityEngine
                     pairs.Add(pair = new AnimationClipPair { originalClip = new AnimationClip { name = name } });
                 pair.overrideClip = value;
             }
+        }
+
+        internal override List<KeyValuePair<string, string[]>> States
+        {
+            get { return states.Count > 0 || runtimeAnimatorController == null ? states : runtimeAnimatorController.States; }
+        }
+
+        /// <summary>A controller file: { "states": [ { "name": ..., "behaviours": [ { "$type": ..., fields } ] } ] }.</summary>
+        internal static AnimatorOverrideController Read(string file, string name)
+        {
+            var controller = new AnimatorOverrideController { name = name };
+            using (var document = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(file)))
+                if (document.RootElement.TryGetProperty("states", out var states))
+                    foreach (var state in states.EnumerateArray())
+                        controller.states.Add(new KeyValuePair<string, string[]>(state.GetProperty("name").GetString(),
+                            state.GetProperty("behaviours").EnumerateArray().Select(b => b.GetRawText()).ToArray()));
+            return controller;
         }
 
         internal override AnimationClip ClipOf(string stateName)
@@ -123,7 +150,8 @@ namespace UnityEngine
     /// Play/CrossFade. Before any play it is in the controller's default state, which loops; a
     /// played state plays once. A state lasts its clip's length in the controller (an override
     /// controller's clip of the state's name), or one second when it has none. There are no
-    /// transitions, layers beyond the base layer, or state machine behaviours.
+    /// transitions or layers beyond the base layer. The state's behaviours hear OnStateExit and
+    /// OnStateEnter when the engine evaluates the animator after the frame's Update.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -138,6 +166,9 @@ namespace UnityEngine
         private float stateElapsed;
         private float sampledAt = Time.time;
         private float stateSpeed = 1f;
+        private readonly List<KeyValuePair<int, StateMachineBehaviour[]>> machine = new List<KeyValuePair<int, StateMachineBehaviour[]>>();
+        private int enteredHash;
+        private bool enterPending;
 
         public bool applyRootMotion { get; set; }
 
@@ -152,6 +183,18 @@ namespace UnityEngine
                 statePlayed = false;
                 stateHash = 0;
                 Restart(0f);
+                machine.Clear();
+                if (controller != null)
+                    foreach (var state in controller.States)
+                        machine.Add(new KeyValuePair<int, StateMachineBehaviour[]>(StringToHash(state.Key), state.Value.Select(json =>
+                        {
+                            using (var document = System.Text.Json.JsonDocument.Parse(json))
+                                return (StateMachineBehaviour)AssetReader.Read(document.RootElement, typeof(StateMachineBehaviour), state.Key);
+                        }).ToArray()));
+                if (machine.Count > 0)
+                    stateHash = machine[0].Key;
+                enteredHash = 0;
+                enterPending = machine.Count > 0;
             }
         }
 
@@ -266,6 +309,7 @@ namespace UnityEngine
         {
             stateHash = stateNameHash;
             statePlayed = true;
+            enterPending = machine.Count > 0;
             Restart(float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * StateLength());
         }
 
@@ -302,15 +346,31 @@ namespace UnityEngine
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
         }
 
-        /// <summary>The controllers here hold no state machine behaviours.</summary>
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
-            return null;
+            return GetBehaviours<T>().FirstOrDefault();
         }
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
-            return new T[0];
+            return machine.SelectMany(state => state.Value).OfType<T>().ToArray();
+        }
+
+        /// <summary>The engine's evaluation after Update: a state played (or the default state of a
+        /// new controller) is left and entered by its behaviours.</summary>
+        internal void Evaluate()
+        {
+            if (!enterPending || !isActiveAndEnabled)
+                return;
+            enterPending = false;
+            AnimatorStateInfo info = GetCurrentAnimatorStateInfo(0);
+            foreach (var state in machine.Where(s => s.Key == enteredHash).ToArray())
+                foreach (StateMachineBehaviour behaviour in state.Value)
+                    behaviour.OnStateExit(this, info, 0);
+            enteredHash = stateHash;
+            foreach (var state in machine.Where(s => s.Key == stateHash).ToArray())
+                foreach (StateMachineBehaviour behaviour in state.Value)
+                    behaviour.OnStateEnter(this, info, 0);
         }
 
         private void Set(string name, AnimatorControllerParameterType type, object value)
@@ -344,7 +404,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A script on an animator state; the engine here calls none of these.</summary>
+    /// <summary>A script on an animator state; the engine here calls OnStateEnter and OnStateExit.</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)

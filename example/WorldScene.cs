@@ -66,6 +66,7 @@ namespace Example
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("gameLogOpened", gameLog.AddComponent<ScrolledGameLog>()),
                 ("startShapshot", new AudioMixerSnapshot()),
+                ("normalSnapshot", new AudioMixerSnapshot()),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));

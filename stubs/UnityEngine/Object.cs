@@ -116,9 +116,13 @@ namespace UnityEngine
             return EngineHost.Scene.FindObjects(typeof(T), false).Cast<T>().ToArray();
         }
 
+        /// <summary>As in Unity, the array's element type is the type asked for.</summary>
         public static Object[] FindObjectsOfType(Type type)
         {
-            return EngineHost.Scene.FindObjects(type, false).ToArray();
+            Object[] found = EngineHost.Scene.FindObjects(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
     }
 }

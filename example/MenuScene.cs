@@ -4,8 +4,8 @@
  * brightness menu, the options window, the character icon and slot, the credits), with only the
  * children the code looks up. The prefabs are kept under an inactive root, as assets are not part
  * of the running scene; Instantiate gives active copies of them. The heroes shown in the team
- * selection are the scene's character preset, made here with the values the inspector would give
- * (the last one unlocked by the achievement that also opens the third slot).
+ * selection are the scene's character preset, the world's hero data (the last one unlocked by the
+ * achievement that also opens the third slot).
  * As when Unity loads a scene, each object's fields are set before it wakes.
  */
 using System.Collections.Generic;
@@ -21,8 +21,8 @@ namespace Example
     {
         public const string Name = "MainMenuScene";
 
-        /// <summary>The heroes of the scene's character preset.</summary>
-        public static readonly string[] Heroes = { "HeroA", "HeroB", "HeroC", "HeroD" };
+        /// <summary>The heroes of the scene's character preset (World/TeamHeroes).</summary>
+        public static readonly string[] Heroes = { "Anna", "Boris", "Chris", "Dana" };
 
         public static void Build()
         {
@@ -74,7 +74,7 @@ namespace Example
             movie.AddComponent<AudioSource>();
             movie.AddComponent<MeshRenderer>().material.mainTexture = new MovieTexture();
             Set(selection,
-                ("charactersPreset", Preset()),
+                ("charactersPreset", Resources.Load<CharactersPreset>("World/TeamHeroes")),
                 ("UnlockAchievement3rdCharacter", Resources.Load<Achievement>("Achievements/Unlock3rdCharacter")),
                 ("mainMenu", menu),
                 ("description", Description(selectionObject, prefabs)),
@@ -246,21 +246,6 @@ namespace Example
             var component = perk.AddComponent<CharacterPerkBioUI>();
             Set(component, ("pinContainer", Child<RectTransform>(perk, "Pins").gameObject), ("pinsCount", 3), ("pinPrefab", pinPrefab));
             return component;
-        }
-
-        private static CharactersPreset Preset()
-        {
-            var characters = new CharacterDescription[Heroes.Length];
-            for (int i = 0; i < Heroes.Length; i++)
-            {
-                characters[i] = ScriptableObject.CreateInstance<CharacterDescription>();
-                characters[i].name = Heroes[i];
-            }
-            // The last hero is locked until the third slot's achievement is earned.
-            typeof(CharacterDescription).GetProperty("UnlockAchievement").SetValue(characters[Heroes.Length - 1], Resources.Load<Achievement>("Achievements/Unlock3rdCharacter"));
-            var preset = ScriptableObject.CreateInstance<CharactersPreset>();
-            Set(preset, ("characters", characters));
-            return preset;
         }
 
         private static GameObject Inactive(string name)

@@ -49,6 +49,7 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
+                EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
                 var selection = OpenSelection();
                 var requested = RequestedScenes();
                 var icons = Icons(selection);
@@ -58,9 +59,9 @@ namespace Game.Tests
                 // The first icon starts selected: the slot's button elects it; clicking a selected icon elects it too.
                 selection.PlusMinusClick(slots[0]);
                 Assert.False(start.interactable);
-                ClickIcon(icons[1]);
-                ClickIcon(icons[1]);
-                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+                ClickIcon(icons[2]);
+                ClickIcon(icons[2]);
+                Assert.Equal(new[] { "Anna", "Chris" }, Team());
                 Assert.Same(slots[1].currentCharacter, SceneCharactersSelection.electedCharacters[1]);
                 Assert.True(start.interactable);
 
@@ -74,7 +75,13 @@ namespace Game.Tests
                 Assert.False(movie.isPlaying);
                 Assert.True(LoadingScreen.IsLoading);
                 Assert.Equal(new[] { "world" }, requested);
-                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+                Assert.Equal(new[] { "Anna", "Chris" }, Team());
+
+                // The world is made with that team, each hero with its icon on the drum.
+                Assert.True(WorldScene.RunUntilStarted(3000));
+                Assert.Equal(new[] { "Anna", "Chris" }, R.game.world.squad.Heroes.Select(h => h.Description.name));
+                Assert.Equal(R.game.world.squad.Heroes.Select(h => h.Instance), SceneObj<GamePanel>.SceneInstance.Drum.Icons.Select(i => (Character)i.CurrentCharacter));
+                Assert.Empty(Team());
             });
         }
 
@@ -94,7 +101,7 @@ namespace Game.Tests
                 // The same hero twice is refused; one hero is too few to start, even by Return.
                 selection.PlusMinusClick(slots[0]);
                 selection.PlusMinusClick(slots[1]);
-                Assert.Equal(new[] { "HeroA" }, Team());
+                Assert.Equal(new[] { "Anna" }, Team());
                 Assert.Null(slots[1].currentCharacter);
                 Tap(KeyCode.Return);
                 Assert.False(Get<bool>(selection, "startGameClicked"));
@@ -104,13 +111,13 @@ namespace Game.Tests
                 ClickIcon(icons[1]);
                 ClickIcon(icons[2]);
                 ClickIcon(icons[2]);
-                Assert.Equal(new[] { "HeroA", "HeroB" }, Team());
+                Assert.Equal(new[] { "Anna", "Boris" }, Team());
                 Assert.True(start.interactable);
                 selection.PlusMinusClick(slots[0]);
-                Assert.Equal(new[] { "HeroB" }, Team());
+                Assert.Equal(new[] { "Boris" }, Team());
                 Assert.False(start.interactable);
                 ClickIcon(icons[2]);
-                Assert.Equal(new[] { "HeroC", "HeroB" }, Team());
+                Assert.Equal(new[] { "Chris", "Boris" }, Team());
 
                 // The last hero is locked until the achievement is earned through the SDK.
                 Frames(1);

@@ -84,6 +84,14 @@ namespace Example
                 ("isClickedOnSamePosDistance", 100f));
             input.SetActive(true);
 
+            // The start windows, with the tutorial as their provider (its prefab kept inactive).
+            GameObject prefabs = BootScene.Inactive("Prefabs");
+            GameObject providers = BootScene.Child<StartWindowProviders>(prefabs, "StartWindowProviders").gameObject;
+            BootScene.Set(providers.AddComponent<TutorialController>(), ("tutorialActionPlayersPrefab", BootScene.Child<TutorialActionPlayers>(prefabs, "TutorialActionPlayers")));
+            GameObject startWindows = BootScene.Inactive("StartWindows");
+            BootScene.Set(startWindows.AddComponent<StartWindowsController>(), ("startWindowProvidersPrefab", providers.GetComponent<StartWindowProviders>()));
+            startWindows.SetActive(true);
+
             GameObject session = BootScene.Inactive("GameSession");
             session.AddComponent<GameSessionControllersAggregator>().Dungeon = arcticBase;
             session.SetActive(true);

@@ -1,11 +1,11 @@
 /*
  * The host's part of the main menu scene ("MainMenuScene"): the logo splashes, the main menu with
  * its difficulty panel, the team selection screen, and the prefabs these objects refer to (the
- * brightness menu, the options window, the character icon and slot, the credits), with only the
- * children the code looks up. The prefabs are kept under an inactive root, as assets are not part
- * of the running scene; Instantiate gives active copies of them. The heroes shown in the team
- * selection are the scene's character preset, the world's hero data (the last one unlocked by the
- * achievement that also opens the third slot).
+ * brightness menu, the character icon and slot, the credits; the options window is the world's
+ * Prefabs/InGameMenu), with only the children the code looks up. The prefabs are kept under an
+ * inactive root, as assets are not part of the running scene; Instantiate gives active copies of
+ * them. The heroes shown in the team selection are the scene's character preset, the world's hero
+ * data (the last one unlocked by the achievement that also opens the third slot).
  * As when Unity loads a scene, each object's fields are set before it wakes.
  */
 using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace Example
                 ("quitButton", MenuButton(menuObject, "Quit")),
                 ("startGameChallengeButton", challenge),
                 ("startGameAdventureButton", adventure),
-                ("ingameMenuPrefab", InGameMenu(prefabs)),
+                ("ingameMenuPrefab", Resources.Load<InGameMenuUI>("Prefabs/InGameMenu")),
                 ("CharacterSelectionUI", selectionObject),
                 ("interfaceInTeamSelectionScene", selection),
                 ("difficulty", difficulty),
@@ -140,53 +140,6 @@ namespace Example
             menu.brightness = Child<Slider>(menu.brightOptions, "Brightness");
             menu.brightness.maxValue = 10;
             return menu;
-        }
-
-        private static InGameMenuUI InGameMenu(GameObject prefabs)
-        {
-            GameObject window = Child<RectTransform>(prefabs, "InGameMenu").gameObject;
-            window.AddComponent<Canvas>();
-            var menu = window.AddComponent<InGameMenuUI>();
-            GameObject main = Child<RectTransform>(window, "MainOptions").gameObject;
-            GameObject keys = Child<RectTransform>(window, "KeyOptions").gameObject;
-            menu.mainOptions = main;
-            menu.keyOptions = keys;
-            menu.brightOptions = Child<RectTransform>(window, "BrightOptions").gameObject;
-            menu.brightBack = Child<Image>(window, "BrightBack").gameObject;
-            menu.resolution = Child<Dropdown>(main, "Resolution");
-            menu.quality = Child<Dropdown>(main, "Quality");
-            menu.FPSSettings = Child<Dropdown>(main, "FPS");
-            menu.language = Child<Dropdown>(Child<RectTransform>(main, "LanguageRow").gameObject, "Language");
-            menu.fullscreen = Child<Toggle>(main, "FullScreen");
-            menu.customCursor = Child<Toggle>(main, "CustomCursor");
-            menu.sound = Child<Slider>(main, "Sound");
-            menu.music = Child<Slider>(main, "Music");
-            menu.Version = Child<Text>(main, "Version");
-            menu.applyButton = LabelledButton(window, "Apply");
-            menu.applyKeysButton = LabelledButton(window, "ApplyKeys");
-            menu.applyBrightButton = LabelledButton(window, "ApplyBright");
-            menu.exitButton = Child<RectTransform>(window, "Exit").gameObject;
-            Child<TranslateText>(menu.exitButton, "Label");
-            menu.brightness = Child<Slider>(menu.brightOptions, "Brightness");
-            menu.brightness.maxValue = 10;
-            GameObject list = Child<RectTransform>(keys, "KeyList").gameObject;
-            menu.keyListItem = Child<RectTransform>(list, "KeyListItem").gameObject;
-            Child<Text>(menu.keyListItem, "KeyP");
-            Child<Text>(menu.keyListItem, "KeyS");
-            Child<TranslateText>(menu.keyListItem, "Name");
-            Child<Button>(menu.keyListItem, "ButtonP");
-            Child<Button>(menu.keyListItem, "ButtonS");
-            menu.mixer = new AudioMixer();
-            menu.soundMin = menu.musicMin = -80f;
-            Set(menu, ("backBlock", Child<Image>(window, "BackBlock").gameObject));
-            return menu;
-        }
-
-        private static Button LabelledButton(GameObject parent, string name)
-        {
-            var button = Child<Button>(parent, name);
-            Child<Text>(button.gameObject, "Label");
-            return button;
         }
 
         private static GameObject IconPlace(GameObject prefabs)

@@ -8,6 +8,7 @@ using DungeonArchitect;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -40,6 +41,14 @@ namespace Example
             return false;
         }
 
+        /// <summary>A HUD button that blinks through the animated image on its child.</summary>
+        private static Button HudButton(GameObject panel, string name)
+        {
+            var button = BootScene.Child<Button>(panel, name);
+            BootScene.Child<RawImageAnimator>(button.gameObject, "Blink");
+            return button;
+        }
+
         public static void Build()
         {
             BootScene.BuildBalance();
@@ -50,10 +59,11 @@ namespace Example
             world.AddComponent<TimeController>();
             world.SetActive(true);
 
-            var camera = new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            var camera = new GameObject("Main Camera", typeof(Camera), typeof(UniqueCamera)) { tag = "MainCamera" };
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
 
             GameObject panel = BootScene.Inactive("GamePanel");
+            panel.AddComponent<UnityEngine.UI.CanvasScaler>();
             GameObject gameLog = BootScene.Inactive("GameLog");
             gameLog.transform.SetParent(panel.transform, false);
             BootScene.Set(panel.AddComponent<GamePanel>(),
@@ -61,9 +71,15 @@ namespace Example
                 ("startShapshot", new AudioMixerSnapshot()),
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
-                ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")));
+                ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
+                ("inventoryButton", HudButton(panel, "InventoryButton")),
+                ("toolWindowButton", HudButton(panel, "ToolWindowButton")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             panel.SetActive(true);
+
+            GameObject input = BootScene.Inactive("InputController");
+            BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", new GameObject("Directional Light").AddComponent<Light>()));
+            input.SetActive(true);
 
             GameObject dungeon = BootScene.Inactive("Dungeon");
             var arcticBase = dungeon.AddComponent<ArcticBaseDungeon>();

@@ -5,7 +5,8 @@
  *   EngineHost.Frame()             runs one frame: Time advances by FrameStep (deltaTime is
  *                                  FrameStep * Time.timeScale; unscaled and realtime advance by
  *                                  FrameStep), then Start for scripts not yet started,
- *                                  FixedUpdate, Update, due Invoke calls, coroutines, LateUpdate,
+ *                                  FixedUpdate, Update, due Invoke calls, coroutines, the
+ *                                  animators' update (Animator), LateUpdate,
  *                                  OnGUI, end-of-frame coroutines, the objects Destroy queued, and
  *                                  the scene loads asked for; after Application.Quit, it sends
  *                                  OnApplicationQuit.
@@ -55,6 +56,7 @@ namespace UnityEngine
             Scene.CallAll("Update");
             Scene.RunInvokes();
             Scene.StepCoroutines(Coroutine.Phase.Update);
+            Animator.UpdateAll();
             Scene.CallAll("LateUpdate");
             Scene.CallAll("OnGUI");
             Scene.StepCoroutines(Coroutine.Phase.EndOfFrame);

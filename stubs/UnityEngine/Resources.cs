@@ -3,7 +3,9 @@
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
 // decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder. A GameObject, or a
 // component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
-// controller from its ".overrideController" file, with no clips.
+// controller from its ".overrideController" file: the clips its JSON lists under "clips"
+// ({ "name": clip, "length": seconds }, each the override of the original clip of that name) and
+// the states it lists under "states" (see Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,7 +92,16 @@ namespace UnityEngine
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
-                return new AnimatorOverrideController { name = name };
+            {
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+                {
+                    var controller = new AnimatorOverrideController { name = name, statesJson = document.RootElement.TryGetProperty("states", out JsonElement states) ? states.GetRawText() : null };
+                    if (document.RootElement.TryGetProperty("clips", out JsonElement clips))
+                        foreach (JsonElement clip in clips.EnumerateArray())
+                            controller[clip.GetProperty("name").GetString()] = new AnimationClip { name = clip.GetProperty("name").GetString(), length = clip.GetProperty("length").GetSingle() };
+                    return controller;
+                }
+            }
             if (!type.IsAssignableFrom(typeof(TextAsset)))
                 return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };

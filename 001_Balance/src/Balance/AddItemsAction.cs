@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Balance
 {
     /// <summary>
-    /// Base for actions that hand out items; its own Handle yields nothing, so the items are read
-    /// through GetItems by whoever runs the action.
+    /// Base for actions that hand out items: Handle gives copies of the items GetItems reads to the
+    /// character's inventory, shown in a loot tooltip unless dontShowCharacterTooltip is set.
     /// </summary>
     public abstract class AddItemsAction : ICharacterModifyAction
     {
@@ -14,6 +14,13 @@ namespace Balance
 
         IEnumerable<ICharacterModifyAction> ICharacterModifyAction.Handle(CharacterEntity context)
         {
+            var items = new List<ItemInstance>();
+            foreach (var item in GetItems() ?? items)
+                items.Add(new ItemInstance(item));
+            if (!dontShowCharacterTooltip)
+                FindLootTooltip.ShowTooltip(context, items);
+            foreach (var item in items)
+                context.Items.AddItems(item, true);
             yield break;
         }
     }

@@ -1,8 +1,8 @@
 // Stand-in for Unity's animation API: Animator (with AnimatorStateInfo, AnimatorClipInfo,
 // AnimatorControllerParameter), RuntimeAnimatorController, AnimatorOverrideController,
 // AnimationClip, AnimationClipPair, the legacy Animation/AnimationState, StateMachineBehaviour.
-// Controllers carry no state graph here: an Animator keeps the parameters it is given and the
-// state last played; nothing moves a model.
+// A controller's states are those its file lists (see Animator); an Animator keeps the parameters
+// it is given and the state last played; nothing moves a model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +38,15 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>The JSON array of the controller's states, as its file gives it, or null.</summary>
+        internal string statesJson;
+
+        /// <summary>The controller whose states this one plays.</summary>
+        internal virtual RuntimeAnimatorController Graph
+        {
+            get { return this; }
+        }
+
         /// <summary>The clip a state of this name plays, or null.</summary>
         internal virtual AnimationClip ClipOf(string stateName)
         {
@@ -76,6 +85,12 @@ namespace UnityEngine
         internal override AnimationClip ClipOf(string stateName)
         {
             return this[stateName] ?? runtimeAnimatorController?.ClipOf(stateName);
+        }
+
+        /// <summary>An override replaces clips only: it plays its base controller's states.</summary>
+        internal override RuntimeAnimatorController Graph
+        {
+            get { return runtimeAnimatorController != null ? runtimeAnimatorController.Graph : this; }
         }
 
         private AnimationClipPair Pair(string name)
@@ -123,7 +138,18 @@ namespace UnityEngine
     /// Play/CrossFade. Before any play it is in the controller's default state, which loops; a
     /// played state plays once. A state lasts its clip's length in the controller (an override
     /// controller's clip of the state's name), or one second when it has none. There are no
-    /// transitions, layers beyond the base layer, or state machine behaviours.
+    /// layers beyond the base layer, and transitions take no time.
+    /// The controller's file may list its states of the base layer:
+    ///   "states": [ { "name": "Idle", "behaviours": [ { "$type": "SomeStateBehaviour", field: value } ],
+    ///                 "when": { "parameter": value, ... } }, ... ]
+    /// Each Animator holds its own copies of the behaviours. In the animation update of each frame
+    /// (after Update's coroutines, before LateUpdate) an active Animator with a controller enters
+    /// the first listed state (its default) at first, then a state played by Play/CrossFade, or else
+    /// the first other state with a "when" whose parameters all have those values (a bool counts
+    /// as 1 or 0, a set trigger as 1; the triggers it names are reset on entering it); entering
+    /// calls OnStateExit on the old state's behaviours and OnStateEnter on the new one's; then the
+    /// current state's behaviours hear OnStateUpdate. Giving it another controller with the same
+    /// base controller (an override) keeps its states and the state it is in.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -138,6 +164,18 @@ namespace UnityEngine
         private float stateElapsed;
         private float sampledAt = Time.time;
         private float stateSpeed = 1f;
+        private static readonly List<Animator> live = new List<Animator>();
+        private RuntimeAnimatorController graph;
+        private readonly List<GraphState> states = new List<GraphState>();
+        private GraphState current;
+        private GraphState played;
+
+        private class GraphState
+        {
+            public string name;
+            public StateMachineBehaviour[] behaviours;
+            public Dictionary<string, float> when;
+        }
 
         public bool applyRootMotion { get; set; }
 
@@ -152,6 +190,8 @@ namespace UnityEngine
                 statePlayed = false;
                 stateHash = 0;
                 Restart(0f);
+                if (value == null || value.Graph != graph)
+                    ReadStates(value == null ? null : value.Graph);
             }
         }
 
@@ -264,6 +304,7 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
+            played = states.Find(s => StringToHash(s.name) == stateNameHash) ?? played;
             stateHash = stateNameHash;
             statePlayed = true;
             Restart(float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * StateLength());
@@ -302,15 +343,78 @@ namespace UnityEngine
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
         }
 
-        /// <summary>The controllers here hold no state machine behaviours.</summary>
+        /// <summary>The first behaviour of that type on any of the controller's states.</summary>
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
-            return null;
+            return GetBehaviours<T>().FirstOrDefault();
         }
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
-            return new T[0];
+            return states.SelectMany(s => s.behaviours).OfType<T>().ToArray();
+        }
+
+        /// <summary>The animation update of a frame (EngineHost.Frame): see the class comment.</summary>
+        internal static void UpdateAll()
+        {
+            live.RemoveAll(animator => animator == null);
+            foreach (Animator animator in live.ToArray())
+                if (animator != null && animator.isActiveAndEnabled && animator.controller != null && animator.states.Count > 0)
+                    animator.Step();
+        }
+
+        private void Step()
+        {
+            GraphState next = current == null ? states[0] : played ?? states.Find(s => s != current && s.when.Count > 0 && s.when.All(c => Value(c.Key) == c.Value));
+            played = null;
+            if (next != null)
+            {
+                foreach (string name in next.when.Keys.Where(name => parameterInfo.TryGetValue(name, out AnimatorControllerParameter p) && p.type == AnimatorControllerParameterType.Trigger))
+                    values[name] = false;
+                GraphState old = current;
+                current = next;
+                stateHash = StringToHash(next.name);
+                statePlayed = next != states[0];
+                Restart(0f);
+                if (old != null)
+                    foreach (StateMachineBehaviour behaviour in old.behaviours)
+                        behaviour.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
+                foreach (StateMachineBehaviour behaviour in next.behaviours)
+                    behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+            }
+            if (current != null)
+                foreach (StateMachineBehaviour behaviour in current.behaviours)
+                    behaviour.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
+        }
+
+        private float Value(string name)
+        {
+            values.TryGetValue(name, out object value);
+            return value is bool b ? (b ? 1f : 0f) : value is int i ? i : value is float f ? f : 0f;
+        }
+
+        private void ReadStates(RuntimeAnimatorController newGraph)
+        {
+            graph = newGraph;
+            states.Clear();
+            current = played = null;
+            if (!live.Contains(this))
+                live.Add(this);
+            if (newGraph == null || newGraph.statesJson == null)
+                return;
+            using (var document = System.Text.Json.JsonDocument.Parse(newGraph.statesJson))
+                foreach (var state in document.RootElement.EnumerateArray())
+                {
+                    var read = new GraphState { name = state.GetProperty("name").GetString(), when = new Dictionary<string, float>() };
+                    read.behaviours = state.TryGetProperty("behaviours", out var behaviours)
+                        ? behaviours.EnumerateArray().Select(b => (StateMachineBehaviour)AssetReader.Read(b, typeof(StateMachineBehaviour), read.name)).ToArray()
+                        : new StateMachineBehaviour[0];
+                    if (state.TryGetProperty("when", out var when))
+                        foreach (var condition in when.EnumerateObject())
+                            read.when[condition.Name] = condition.Value.ValueKind == System.Text.Json.JsonValueKind.True ? 1f
+                                : condition.Value.ValueKind == System.Text.Json.JsonValueKind.False ? 0f : condition.Value.GetSingle();
+                    states.Add(read);
+                }
         }
 
         private void Set(string name, AnimatorControllerParameterType type, object value)
@@ -344,7 +448,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A script on an animator state; the engine here calls none of these.</summary>
+    /// <summary>A script on an animator state; the Animator calls OnStateEnter, OnStateUpdate and
+    /// OnStateExit (see Animator), none of the others.</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)

@@ -6,13 +6,30 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Tasks on props, QTE decisions, items and equipment in the world the session builds.</summary>
+    /// <summary>Tasks on props and items in the world the session builds.</summary>
     public class TaskItemTests
     {
-        private static void Frames(int count, Func<bool> until = null)
+        private static void Frames(int count, Func<bool> until)
         {
-            for (int i = 0; i < count && (until == null || !until()); i++)
+            for (int i = 0; i < count && !until(); i++)
                 EngineHost.Frame();
+        }
+
+        /// <summary>The world with its first locker's room reached (as a door makes it) and Anna
+        /// selected.</summary>
+        private static (PropsEntity locker, Hero anna, Hero boris) StartAtLocker()
+        {
+            WorldSessionTests.StartWorld();
+            var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
+            locker.room.IsAvailable = true;
+            var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
+            SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = heroes[0];
+            return (locker, heroes[0], heroes[1]);
+        }
+
+        private static int Rations(CharacterEntity hero)
+        {
+            return hero.Items.ReadableItems.Where(i => i.item.name == "Ration").Sum(i => i.Amount);
         }
 
         [Fact]
@@ -20,19 +37,90 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
+                var (locker, anna, _) = StartAtLocker();
+                var task = locker.Tasks.Single();
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(20, () => anna.Entity.PotentialTask != null);
+                Assert.Same(task, anna.Entity.PotentialTask);
+                Frames(2000, () => Rations(anna.Entity) > 0);
+                Assert.Equal(1, Rations(anna.Entity));
+                Frames(10, () => false);
+                Assert.Null(anna.Entity.ActiveTask);
+                Assert.Empty(locker.Tasks);
+                Assert.False(locker.IsBlocked);
+            });
+        }
+
+        [Fact]
+        public void TaskInProgressRefusesAnotherHeroAndItsOwnClickCancelsKeepingProgress()
+        {
+            MainThread.Run(() =>
+            {
+                var (locker, anna, boris) = StartAtLocker();
+                var task = locker.Tasks.Single();
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(2000, () => anna.Entity.ActiveTask == task && task.lifeTime.remainTime < task.lifeTime.time);
+                var button = locker.Instance.Locator.TaskButtons.Single(b => b.CurrentTask == task);
+
+                button.Click(boris);
+                Assert.Null(boris.Entity.PotentialTask);
+                // A quick second click on the task she is doing is a double click: swallowed.
+                button.Click(anna);
+                Assert.Same(task, anna.Entity.ActiveTask);
+
+                R.game.scheduler.Stop();
+                Frames(30, () => false);
+                button.Click(anna);
+                Assert.Null(anna.Entity.ActiveTask);
+                Assert.False(task.IsJustInProgress);
+                // Search keeps its progress when cancelled (ResetWhenCancel is off).
+                Assert.True(task.lifeTime.remainTime < task.lifeTime.time);
+                Assert.Equal(0, Rations(anna.Entity));
+            });
+        }
+
+        [Fact]
+        public void PoolStacksUpToTheStackCountWithinItsCapacityAndRemovesAcrossStacks()
+        {
+            MainThread.Run(() =>
+            {
                 WorldSessionTests.StartWorld();
-                var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
-                var hero = (Hero)R.game.world.squad.Heroes.First().Instance;
-                SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = hero;
-                locker.room.IsAvailable = true;
-                var locator = locker.Instance.Locator;
-                Assert.True(locator != null, string.Join(";", R.game.world.AllProps.Where(p => p.Props.name == "Loot_Locker").Select(p => p.room.Tag.name + " " + p.room.IsAvailable + " " + p.Instance.gameObject.activeSelf + " " + p.Tasks.Count)) + " heroes in " + string.Join(",", R.game.world.squad.Heroes.Select(h => h.CurrentRoom?.Tag.name + " " + h.CurrentRoom?.IsAvailable)));
-                var task = locker.Tasks.First();
-                locator.StartTask(task, hero);
-                Frames(20, () => hero.Entity.PotentialTask != null);
-                Assert.Equal(task, hero.Entity.PotentialTask);
-                Frames(2000, () => hero.Entity.Items.ReadableItems.Any(i => i.item.name == "Ration"));
-                Assert.Contains(hero.Entity.Items.ReadableItems, i => i.item.name == "Ration");
+                var ration = Resources.Load<Item>("World/Ration");
+                var pool = new ItemsPool(2);
+                pool.AddItems(new ItemInstance(ration, 7));
+                Assert.Equal(new[] { 2, 5 }, pool.ReadableItems.Select(i => i.Amount));
+                Assert.True(pool.HasFreeSlots(new ItemInstance(ration, 3)));
+                Assert.False(pool.HasFreeSlots(new ItemInstance(ration, 4)));
+
+                pool.RemoveItems(new[] { new ItemInstance(ration, 6) });
+                Assert.Equal(new[] { 1 }, pool.ReadableItems.Select(i => i.Amount));
+            });
+        }
+
+        [Fact]
+        public void LockedItemsLeaveTheStackUntilUnlockedOrUsed()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes.First();
+                var ration = Resources.Load<Item>("World/Ration");
+                anna.Items.AddItems(new ItemInstance(ration, 3));
+
+                anna.HandleAction(new LockItemAction { items = new[] { new ItemInstance(ration, 2) } });
+                Assert.Equal(1, Rations(anna));
+                // Not enough left to lock two more: nothing changes.
+                anna.HandleAction(new LockItemAction { items = new[] { new ItemInstance(ration, 2) } });
+                Assert.Equal(1, Rations(anna));
+                Assert.Single(anna.GetLockContexts(new ItemInstance(ration)));
+
+                anna.HandleAction(new UnlockLockerAction { locker = anna.GetLockContexts(new ItemInstance(ration)).Single() });
+                Assert.Equal(3, Rations(anna));
+                Assert.False(anna.Items.ReadableItems.Any(i => i.IsLocked));
+
+                anna.HandleAction(new LockItemAction { items = new[] { new ItemInstance(ration, 2) } });
+                anna.HandleAction(new UnlockLockerAction { locker = anna.GetLockContexts(new ItemInstance(ration)).Single(), UseItems = true });
+                Assert.Equal(1, Rations(anna));
             });
         }
     }

@@ -123,5 +123,31 @@ namespace Game.Tests
                 Assert.Equal(1, Rations(anna));
             });
         }
+        [Fact]
+        public void HeroEatsARationThroughItsUseTaskAndACancelledUseGivesItBack()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes.First();
+                var ration = Resources.Load<Item>("World/Ration");
+                anna.Items.AddItems(new ItemInstance(ration, 2));
+
+                Assert.True(anna.Items.UseItems(anna.Items[ration], anna));
+                Assert.Equal(1, Rations(anna));
+                Frames(200, () => anna.ActiveTask != null);
+                Assert.Same(ration.UseTask, anna.ActiveTask.task);
+                Frames(2000, () => !anna.Items.ItemTasks.ContainsKey(anna));
+                Assert.Null(anna.ActiveTask);
+                Assert.Equal(1, Rations(anna));
+                Assert.DoesNotContain(anna.Tasks, t => t.task == ration.UseTask);
+
+                Assert.True(anna.Items.UseItems(anna.Items[ration], anna));
+                Frames(200, () => anna.ActiveTask != null);
+                Assert.True(anna.CancelTask());
+                Assert.Equal(1, Rations(anna));
+                Assert.False(anna.Items.ItemTasks.ContainsKey(anna));
+            });
+        }
     }
 }

@@ -79,7 +79,7 @@ namespace UnityEngine
     /// <summary>
     /// Walks its path straight from corner to corner at speed (scaled time), each frame in its
     /// Update; on arrival within stoppingDistance the path is done and cleared. With updatePosition
-    /// off it moves only nextPosition, leaving the transform to its owner.
+    /// off it moves only nextPosition, leaving the transform to its owner. Disabling it drops its path.
     /// </summary>
     public class NavMeshAgent : MonoBehaviour
     {
@@ -222,6 +222,12 @@ namespace UnityEngine
         public void Resume()
         {
             stopped = false;
+        }
+
+        /// <summary>A disabled agent leaves the navigation mesh and loses its path, as in Unity.</summary>
+        private void OnDisable()
+        {
+            ResetPath();
         }
 
         private void Update()

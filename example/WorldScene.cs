@@ -41,6 +41,14 @@ namespace Example
             return false;
         }
 
+        /// <summary>A HUD button that blinks through the animated image on its child.</summary>
+        private static Button HudButton(GameObject panel, string name)
+        {
+            var button = BootScene.Child<Button>(panel, name);
+            BootScene.Child<RawImageAnimator>(button.gameObject, "Blink");
+            return button;
+        }
+
         public static void Build()
         {
             BootScene.BuildBalance();
@@ -99,7 +107,9 @@ namespace Example
                 ("navigationObject", new GameObject("Navigation")),
                 ("locatorsParent", BootScene.Child<RectTransform>(panel, "Locators")),
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
-                ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")));
+                ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
+                ("inventoryButton", HudButton(panel, "InventoryButton")),
+                ("toolWindowButton", HudButton(panel, "ToolWindowButton")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             // The tools window waits, closed, under the panel; its "done" animation plays a clip.
             ToolsWindow toolsWindow = Object.Instantiate(Resources.Load<ToolsWindow>("Prefabs/ToolsWindow"), panel.transform);
@@ -111,6 +121,7 @@ namespace Example
             repairedAnimator.runtimeAnimatorController = repaired;
             repairedAnimator.Play("Idle");
             panel.SetActive(true);
+
 
             GameObject dungeon = BootScene.Inactive("Dungeon");
             var arcticBase = dungeon.AddComponent<ArcticBaseDungeon>();

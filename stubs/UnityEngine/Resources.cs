@@ -2,9 +2,10 @@
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
 // decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder; a ".mixer" file
-// loads as an AudioMixerSnapshot of its name. A GameObject, or a component of one, loads from its
-// ".prefab" file (see AssetReader), once; an animator override controller from its
-// ".overrideController" file (its states, no clips; see Animator).
+// loads as an AudioMixerSnapshot of its name. A GameObject, or a component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
+// controller from its ".overrideController" file: the clips its JSON lists under "clips"
+// ({ "name": clip, "length": seconds }, each the override of the original clip of that name) and
+// the states it lists under "states" (see Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +92,16 @@ namespace UnityEngine
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))
-                return AnimatorOverrideController.Read(file, name);
+            {
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+                {
+                    var controller = new AnimatorOverrideController { name = name, statesJson = document.RootElement.TryGetProperty("states", out JsonElement states) ? states.GetRawText() : null };
+                    if (document.RootElement.TryGetProperty("clips", out JsonElement clips))
+                        foreach (JsonElement clip in clips.EnumerateArray())
+                            controller[clip.GetProperty("name").GetString()] = new AnimationClip { name = clip.GetProperty("name").GetString(), length = clip.GetProperty("length").GetSingle() };
+                    return controller;
+                }
+            }
             if (file.EndsWith(".mixer", StringComparison.Ordinal) && type == typeof(Audio.AudioMixerSnapshot))
                 return new Audio.AudioMixerSnapshot { name = name };
             if (!type.IsAssignableFrom(typeof(TextAsset)))

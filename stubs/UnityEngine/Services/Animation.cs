@@ -1,9 +1,8 @@
 // Stand-in for Unity's animation API: Animator (with AnimatorStateInfo, AnimatorClipInfo,
 // AnimatorControllerParameter), RuntimeAnimatorController, AnimatorOverrideController,
 // AnimationClip, AnimationClipPair, the legacy Animation/AnimationState, StateMachineBehaviour.
-// A controller's state graph here is its states only (no transitions): an Animator keeps the
-// parameters it is given and the state last played, and enters a state's behaviours; nothing moves
-// a model.
+// A controller's states are those its file lists (see Animator); an Animator keeps the parameters
+// it is given and the state last played; nothing moves a model.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,13 +38,13 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        /// <summary>The state machine's states, the first the default one: each a name and the JSON
-        /// of its behaviours (every Animator makes its own, as Unity does).</summary>
-        internal readonly List<KeyValuePair<string, string[]>> states = new List<KeyValuePair<string, string[]>>();
+        /// <summary>The JSON array of the controller's states, as its file gives it, or null.</summary>
+        internal string statesJson;
 
-        internal virtual List<KeyValuePair<string, string[]>> States
+        /// <summary>The controller whose states this one plays.</summary>
+        internal virtual RuntimeAnimatorController Graph
         {
-            get { return states; }
+            get { return this; }
         }
 
         /// <summary>The clip a state of this name plays, or null.</summary>
@@ -83,26 +82,15 @@ namespace UnityEngine
             }
         }
 
-        internal override List<KeyValuePair<string, string[]>> States
-        {
-            get { return states.Count > 0 || runtimeAnimatorController == null ? states : runtimeAnimatorController.States; }
-        }
-
-        /// <summary>A controller file: { "states": [ { "name": ..., "behaviours": [ { "$type": ..., fields } ] } ] }.</summary>
-        internal static AnimatorOverrideController Read(string file, string name)
-        {
-            var controller = new AnimatorOverrideController { name = name };
-            using (var document = System.Text.Json.JsonDocument.Parse(System.IO.File.ReadAllText(file)))
-                if (document.RootElement.TryGetProperty("states", out var states))
-                    foreach (var state in states.EnumerateArray())
-                        controller.states.Add(new KeyValuePair<string, string[]>(state.GetProperty("name").GetString(),
-                            state.GetProperty("behaviours").EnumerateArray().Select(b => b.GetRawText()).ToArray()));
-            return controller;
-        }
-
         internal override AnimationClip ClipOf(string stateName)
         {
             return this[stateName] ?? runtimeAnimatorController?.ClipOf(stateName);
+        }
+
+        /// <summary>An override replaces clips only: it plays its base controller's states.</summary>
+        internal override RuntimeAnimatorController Graph
+        {
+            get { return runtimeAnimatorController != null ? runtimeAnimatorController.Graph : this; }
         }
 
         private AnimationClipPair Pair(string name)
@@ -150,8 +138,18 @@ namespace UnityEngine
     /// Play/CrossFade. Before any play it is in the controller's default state, which loops; a
     /// played state plays once. A state lasts its clip's length in the controller (an override
     /// controller's clip of the state's name), or one second when it has none. There are no
-    /// transitions or layers beyond the base layer. The state's behaviours hear OnStateExit and
-    /// OnStateEnter when the engine evaluates the animator after the frame's Update.
+    /// layers beyond the base layer, and transitions take no time.
+    /// The controller's file may list its states of the base layer:
+    ///   "states": [ { "name": "Idle", "behaviours": [ { "$type": "SomeStateBehaviour", field: value } ],
+    ///                 "when": { "parameter": value, ... } }, ... ]
+    /// Each Animator holds its own copies of the behaviours. In the animation update of each frame
+    /// (after Update's coroutines, before LateUpdate) an active Animator with a controller enters
+    /// the first listed state (its default) at first, then a state played by Play/CrossFade, or else
+    /// the first other state with a "when" whose parameters all have those values (a bool counts
+    /// as 1 or 0, a set trigger as 1; the triggers it names are reset on entering it); entering
+    /// calls OnStateExit on the old state's behaviours and OnStateEnter on the new one's; then the
+    /// current state's behaviours hear OnStateUpdate. Giving it another controller with the same
+    /// base controller (an override) keeps its states and the state it is in.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -166,9 +164,18 @@ namespace UnityEngine
         private float stateElapsed;
         private float sampledAt = Time.time;
         private float stateSpeed = 1f;
-        private readonly List<KeyValuePair<int, StateMachineBehaviour[]>> machine = new List<KeyValuePair<int, StateMachineBehaviour[]>>();
-        private int enteredHash;
-        private bool enterPending;
+        private static readonly List<Animator> live = new List<Animator>();
+        private RuntimeAnimatorController graph;
+        private readonly List<GraphState> states = new List<GraphState>();
+        private GraphState current;
+        private GraphState played;
+
+        private class GraphState
+        {
+            public string name;
+            public StateMachineBehaviour[] behaviours;
+            public Dictionary<string, float> when;
+        }
 
         public bool applyRootMotion { get; set; }
 
@@ -183,18 +190,8 @@ namespace UnityEngine
                 statePlayed = false;
                 stateHash = 0;
                 Restart(0f);
-                machine.Clear();
-                if (controller != null)
-                    foreach (var state in controller.States)
-                        machine.Add(new KeyValuePair<int, StateMachineBehaviour[]>(StringToHash(state.Key), state.Value.Select(json =>
-                        {
-                            using (var document = System.Text.Json.JsonDocument.Parse(json))
-                                return (StateMachineBehaviour)AssetReader.Read(document.RootElement, typeof(StateMachineBehaviour), state.Key);
-                        }).ToArray()));
-                if (machine.Count > 0)
-                    stateHash = machine[0].Key;
-                enteredHash = 0;
-                enterPending = machine.Count > 0;
+                if (value == null || value.Graph != graph)
+                    ReadStates(value == null ? null : value.Graph);
             }
         }
 
@@ -307,9 +304,9 @@ namespace UnityEngine
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
+            played = states.Find(s => StringToHash(s.name) == stateNameHash) ?? played;
             stateHash = stateNameHash;
             statePlayed = true;
-            enterPending = machine.Count > 0;
             Restart(float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * StateLength());
         }
 
@@ -346,6 +343,7 @@ namespace UnityEngine
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
         }
 
+        /// <summary>The first behaviour of that type on any of the controller's states.</summary>
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {
             return GetBehaviours<T>().FirstOrDefault();
@@ -353,24 +351,70 @@ namespace UnityEngine
 
         public T[] GetBehaviours<T>() where T : StateMachineBehaviour
         {
-            return machine.SelectMany(state => state.Value).OfType<T>().ToArray();
+            return states.SelectMany(s => s.behaviours).OfType<T>().ToArray();
         }
 
-        /// <summary>The engine's evaluation after Update: a state played (or the default state of a
-        /// new controller) is left and entered by its behaviours.</summary>
-        internal void Evaluate()
+        /// <summary>The animation update of a frame (EngineHost.Frame): see the class comment.</summary>
+        internal static void UpdateAll()
         {
-            if (!enterPending || !isActiveAndEnabled)
+            live.RemoveAll(animator => animator == null);
+            foreach (Animator animator in live.ToArray())
+                if (animator != null && animator.isActiveAndEnabled && animator.controller != null && animator.states.Count > 0)
+                    animator.Step();
+        }
+
+        private void Step()
+        {
+            GraphState next = current == null ? states[0] : played ?? states.Find(s => s != current && s.when.Count > 0 && s.when.All(c => Value(c.Key) == c.Value));
+            played = null;
+            if (next != null)
+            {
+                foreach (string name in next.when.Keys.Where(name => parameterInfo.TryGetValue(name, out AnimatorControllerParameter p) && p.type == AnimatorControllerParameterType.Trigger))
+                    values[name] = false;
+                GraphState old = current;
+                current = next;
+                stateHash = StringToHash(next.name);
+                statePlayed = next != states[0];
+                Restart(0f);
+                if (old != null)
+                    foreach (StateMachineBehaviour behaviour in old.behaviours)
+                        behaviour.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
+                foreach (StateMachineBehaviour behaviour in next.behaviours)
+                    behaviour.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+            }
+            if (current != null)
+                foreach (StateMachineBehaviour behaviour in current.behaviours)
+                    behaviour.OnStateUpdate(this, GetCurrentAnimatorStateInfo(0), 0);
+        }
+
+        private float Value(string name)
+        {
+            values.TryGetValue(name, out object value);
+            return value is bool b ? (b ? 1f : 0f) : value is int i ? i : value is float f ? f : 0f;
+        }
+
+        private void ReadStates(RuntimeAnimatorController newGraph)
+        {
+            graph = newGraph;
+            states.Clear();
+            current = played = null;
+            if (!live.Contains(this))
+                live.Add(this);
+            if (newGraph == null || newGraph.statesJson == null)
                 return;
-            enterPending = false;
-            AnimatorStateInfo info = GetCurrentAnimatorStateInfo(0);
-            foreach (var state in machine.Where(s => s.Key == enteredHash).ToArray())
-                foreach (StateMachineBehaviour behaviour in state.Value)
-                    behaviour.OnStateExit(this, info, 0);
-            enteredHash = stateHash;
-            foreach (var state in machine.Where(s => s.Key == stateHash).ToArray())
-                foreach (StateMachineBehaviour behaviour in state.Value)
-                    behaviour.OnStateEnter(this, info, 0);
+            using (var document = System.Text.Json.JsonDocument.Parse(newGraph.statesJson))
+                foreach (var state in document.RootElement.EnumerateArray())
+                {
+                    var read = new GraphState { name = state.GetProperty("name").GetString(), when = new Dictionary<string, float>() };
+                    read.behaviours = state.TryGetProperty("behaviours", out var behaviours)
+                        ? behaviours.EnumerateArray().Select(b => (StateMachineBehaviour)AssetReader.Read(b, typeof(StateMachineBehaviour), read.name)).ToArray()
+                        : new StateMachineBehaviour[0];
+                    if (state.TryGetProperty("when", out var when))
+                        foreach (var condition in when.EnumerateObject())
+                            read.when[condition.Name] = condition.Value.ValueKind == System.Text.Json.JsonValueKind.True ? 1f
+                                : condition.Value.ValueKind == System.Text.Json.JsonValueKind.False ? 0f : condition.Value.GetSingle();
+                    states.Add(read);
+                }
         }
 
         private void Set(string name, AnimatorControllerParameterType type, object value)
@@ -404,7 +448,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A script on an animator state; the engine here calls OnStateEnter and OnStateExit.</summary>
+    /// <summary>A script on an animator state; the Animator calls OnStateEnter, OnStateUpdate and
+    /// OnStateExit (see Animator), none of the others.</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)

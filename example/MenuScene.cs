@@ -9,9 +9,9 @@
  * As when Unity loads a scene, each object's fields are set before it wakes.
  */
 using System.Collections.Generic;
-using System.Reflection;
 using Balance;
 using UnityEngine;
+using static Example.BootScene;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 
@@ -199,32 +199,6 @@ namespace Example
             var component = perk.AddComponent<CharacterPerkBioUI>();
             Set(component, ("pinContainer", Child<RectTransform>(perk, "Pins").gameObject), ("pinsCount", 3), ("pinPrefab", pinPrefab));
             return component;
-        }
-
-        private static GameObject Inactive(string name)
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            return gameObject;
-        }
-
-        private static T Child<T>(GameObject parent, string name) where T : Component
-        {
-            var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent.transform, false);
-            return child.GetComponent<T>() ?? child.AddComponent<T>();
-        }
-
-        /// <summary>Sets serialized fields, as the inspector would.</summary>
-        private static void Set(object target, params (string field, object value)[] fields)
-        {
-            foreach (var (name, value) in fields)
-            {
-                FieldInfo field = null;
-                for (var type = target.GetType(); field == null && type != null; type = type.BaseType)
-                    field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                field.SetValue(target, value);
-            }
         }
     }
 }

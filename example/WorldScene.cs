@@ -122,7 +122,6 @@ namespace Example
             repairedAnimator.Play("Idle");
             panel.SetActive(true);
 
-
             GameObject dungeon = BootScene.Inactive("Dungeon");
             var arcticBase = dungeon.AddComponent<ArcticBaseDungeon>();
             dungeon.AddComponent<ArcticBaseDungeonBuilder>();

@@ -55,17 +55,19 @@ namespace Game.Tests
             {
                 WorldSessionTests.StartWorld();
                 var hero = R.game.world.squad.Heroes[0];
+                // The room cools both heroes alike; the effect's own change is the lead over the other hero.
+                var other = R.game.world.squad.Heroes[1];
                 var chill = Resources.Load<Effect>("World/Chill");
-                double warmth = Warmth(hero);
+                double warmth = Warmth(hero) - Warmth(other);
 
                 hero.HandleAction(new AddEffect(chill));
                 Assert.True(hero.HasEffect(chill));
                 RunGameSeconds(0.6);
-                Assert.Equal(warmth - 2, Warmth(hero));
+                Assert.Equal(warmth - 2, Warmth(hero) - Warmth(other), 3);
                 RunGameSeconds(0.6);
                 // A period of 0.25 s in a lifetime of 1 s: four times -1, then removed.
                 Assert.False(hero.HasEffect(chill));
-                Assert.Equal(warmth - 4, Warmth(hero));
+                Assert.Equal(warmth - 4, Warmth(hero) - Warmth(other), 3);
             });
         }
 

@@ -48,6 +48,8 @@ namespace Game.Tests
                 var anna = R.game.world.squad.Heroes[0];
                 var boris = R.game.world.squad.Heroes[1];
                 var chill = Resources.Load<Effect>("World/Chill");
+                // The layout may start the heroes side by side: Anna stands off, out of the ghost's reach.
+                anna.Instance.TeleportTo(boris.InstancePos - new Vector3(6, 0, 0));
                 var ghost = GhostBeside(boris);
                 RunGameSeconds(1);
 

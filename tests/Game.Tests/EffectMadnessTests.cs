@@ -4,25 +4,13 @@ using System.Reflection;
 using Balance;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Members;
 
 namespace Game.Tests
 {
     /// <summary>Effects, madness and addictions on the heroes of the running world.</summary>
     public class EffectMadnessTests
     {
-        private static T Set<T>(T target, string member, object value)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(member, flags | BindingFlags.DeclaredOnly);
-                var property = type.GetProperty(member, flags | BindingFlags.DeclaredOnly);
-                if (field != null) { field.SetValue(target, value); return target; }
-                if (property != null) { property.SetValue(target, value); return target; }
-            }
-            throw new MissingMemberException(member);
-        }
-
         private static T NewEffect<T>(string name, params IEffectRestriction[] restrictions) where T : Effect
         {
             var effect = ScriptableObject.CreateInstance<T>();
@@ -34,13 +22,6 @@ namespace Game.Tests
         private static IEffectRestriction Restrict(Effect effect)
         {
             return Set(new RestrictEffectCondition(), "restrict", effect);
-        }
-
-        private static void RunGameSeconds(double seconds)
-        {
-            double end = R.game.env.TimeSinceStartInSec + seconds;
-            for (int frame = 0; frame < 10000 && R.game.env.TimeSinceStartInSec < end; frame++)
-                EngineHost.Frame();
         }
 
         private static double Warmth(CharacterEntity hero)
@@ -62,9 +43,9 @@ namespace Game.Tests
 
                 hero.HandleAction(new AddEffect(chill));
                 Assert.True(hero.HasEffect(chill));
-                RunGameSeconds(0.6);
+                WorldSessionTests.RunGameSeconds(0.6);
                 Assert.Equal(warmth - 2, Warmth(hero) - Warmth(other), 3);
-                RunGameSeconds(0.6);
+                WorldSessionTests.RunGameSeconds(0.6);
                 // A period of 0.25 s in a lifetime of 1 s: four times -1, then removed.
                 Assert.False(hero.HasEffect(chill));
                 Assert.Equal(warmth - 4, Warmth(hero) - Warmth(other), 3);
@@ -153,15 +134,15 @@ namespace Game.Tests
                 var info = Set(new ItemAddictionInfo { item = ration, time = 0.5f, effectToApply = craving }, "message", "Chill_description");
                 hero.HandleAction(Set(new AddItemAddiction(), "addictions", new[] { info }));
 
-                RunGameSeconds(0.3);
+                WorldSessionTests.RunGameSeconds(0.3);
                 Assert.False(hero.HasEffect(craving));
-                RunGameSeconds(0.3);
+                WorldSessionTests.RunGameSeconds(0.3);
                 Assert.True(hero.HasEffect(craving));
 
                 hero.OnUseItem(new ItemInstance(ration));
                 Assert.False(hero.HasEffect(craving));
                 hero.HandleAction(Set(new RemoveItemAddiction(), "addictions", new[] { ration }));
-                RunGameSeconds(1);
+                WorldSessionTests.RunGameSeconds(1);
                 Assert.False(hero.HasEffect(craving));
             });
         }
@@ -178,7 +159,7 @@ namespace Game.Tests
                 hero.HandleAction(Set(Set(new SetEffectLifeTimeAction(), "forEffect", chill), "time", -0.5));
                 Assert.Equal(0.5, hero.Effects.Single().lifeTime.remainTime, 3);
                 hero.HandleAction(Set(Set(new ChangeEffectLifeTime(), "forEffect", chill), "infinite", true));
-                RunGameSeconds(2);
+                WorldSessionTests.RunGameSeconds(2);
                 Assert.True(hero.HasEffect(chill));
 
                 var wound = NewEffect<Effect>("Wound");

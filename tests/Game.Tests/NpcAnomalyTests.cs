@@ -4,32 +4,13 @@ using System.Reflection;
 using Balance;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.Members;
 
 namespace Game.Tests
 {
     /// <summary>NPCs and anomalies in the running world.</summary>
     public class NpcAnomalyTests
     {
-        private static T Set<T>(T target, string member, object value)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(member, flags | BindingFlags.DeclaredOnly);
-                var property = type.GetProperty(member, flags | BindingFlags.DeclaredOnly);
-                if (field != null) { field.SetValue(target, value); return target; }
-                if (property != null) { property.SetValue(target, value); return target; }
-            }
-            throw new MissingMemberException(member);
-        }
-
-        private static void RunGameSeconds(double seconds)
-        {
-            double end = R.game.env.TimeSinceStartInSec + seconds;
-            for (int frame = 0; frame < 10000 && R.game.env.TimeSinceStartInSec < end; frame++)
-                EngineHost.Frame();
-        }
-
         private static CharacterEntity GhostBeside(CharacterEntity hero)
         {
             var ghost = Set(new StoryEventGhostAppears(), "description", Resources.Load<CharacterDescription>("World/Ghost"));
@@ -51,7 +32,7 @@ namespace Game.Tests
                 // The layout may start the heroes side by side: Anna stands off, out of the ghost's reach.
                 anna.Instance.TeleportTo(boris.InstancePos - new Vector3(6, 0, 0));
                 var ghost = GhostBeside(boris);
-                RunGameSeconds(1);
+                WorldSessionTests.RunGameSeconds(1);
 
                 Assert.Same(boris, ghost.HeroToPursuit);
                 Assert.True(boris.Instance.Fear);
@@ -61,7 +42,7 @@ namespace Game.Tests
                 Assert.False(anna.Instance.Fear);
 
                 boris.Instance.TeleportTo(boris.InstancePos + new Vector3(20, 0, 0));
-                RunGameSeconds(1);
+                WorldSessionTests.RunGameSeconds(1);
                 Assert.False(boris.Instance.Fear);
             });
         }
@@ -79,11 +60,11 @@ namespace Game.Tests
                     var boris = R.game.world.squad.Heroes[1];
                     var ghost = GhostBeside(boris);
                     var npc = (NPC)ghost.Instance;
-                    RunGameSeconds(0.1);
+                    WorldSessionTests.RunGameSeconds(0.1);
                     Assert.Same(boris.CurrentRoom, ghost.CurrentRoom);
                     Assert.False(npc.IsSuffering);
                     ghost.CurrentRoom.IsLightOn = true;
-                    RunGameSeconds(0.1);
+                    WorldSessionTests.RunGameSeconds(0.1);
                     Assert.True(npc.IsSuffering);
                 }
                 finally
@@ -106,14 +87,14 @@ namespace Game.Tests
                 R.game.progress.AddActions(null, new System.Collections.Generic.List<ConditionInstance> { condition });
 
                 float value = anomaly.Value;
-                RunGameSeconds(1);
+                WorldSessionTests.RunGameSeconds(1);
                 Assert.True(anomaly.Value > value);
                 Assert.Null(met);
 
                 R.game.world.squad.Heroes[0].HandleAction(Set(new ChangeAnomality(), "valueDelta", 60f));
                 Assert.Same(condition, met.conditionInstance);
                 anomaly.GrowSpeed = 1000;
-                RunGameSeconds(0.1);
+                WorldSessionTests.RunGameSeconds(0.1);
                 Assert.Equal(anomaly.Settings.maxValue, anomaly.Value);
             });
         }

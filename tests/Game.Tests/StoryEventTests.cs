@@ -6,6 +6,7 @@ using Balance;
 using UnityEngine;
 using Xunit;
 using State = StoryQuestInstance.State;
+using static Game.Tests.Members;
 
 namespace Game.Tests
 {
@@ -43,12 +44,6 @@ namespace Game.Tests
 
         private class Owner : IConditionOwner { }
 
-        private static T Set<T>(T target, string member, object value)
-        {
-            var field = target.GetType().GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            field.SetValue(target, value);
-            return target;
-        }
 
         [Fact]
         public void GameEventsRaiseTheConditionsRegisteredForThemOnceMet()

@@ -7,6 +7,7 @@ using FullSerializer;
 using UnityEngine;
 using Xunit;
 using State = StoryQuestInstance.State;
+using static Game.Tests.Members;
 
 namespace Game.Tests
 {
@@ -28,18 +29,6 @@ namespace Game.Tests
             public double TimeSinceStartInSec { get { return InGameTime.TotalSeconds; } }
         }
 
-        private static T Set<T>(T target, string member, object value)
-        {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var field = type.GetField(member, flags | BindingFlags.DeclaredOnly);
-                var property = type.GetProperty(member, flags | BindingFlags.DeclaredOnly);
-                if (field != null) { field.SetValue(target, value); return target; }
-                if (property != null) { property.SetValue(target, value); return target; }
-            }
-            throw new MissingMemberException(member);
-        }
 
         private static GameSessionEnvironment NewEnv()
         {

@@ -66,7 +66,7 @@ namespace Game.Tests
             AssertStarts();
         }
 
-        private static void RunGameSeconds(double seconds)
+        internal static void RunGameSeconds(double seconds)
         {
             double end = R.game.env.TimeSinceStartInSec + seconds;
             for (int frame = 0; frame < 10000 && R.game.env.TimeSinceStartInSec < end; frame++)

@@ -19,8 +19,6 @@ namespace Game.Tests
             typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, false);
             typeof(MainMenuScene).GetProperty("TutorialSelected").SetValue(null, false);
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
-            // A fresh run: the generation sequence of an earlier world in this process is dropped.
-            typeof(GenerationGraph).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
             // As in a fresh process: the generation's random sequence starts anew even when the

@@ -110,6 +110,8 @@ namespace Example
                 ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
                 ("inventoryButton", HudButton(panel, "InventoryButton")),
                 ("toolWindowButton", HudButton(panel, "ToolWindowButton")));
+            // The HUD inventory button's click, as the scene sets it.
+            panel.GetComponent<GamePanel>().InventoryButton.onClick.AddListener(panel.GetComponent<GamePanel>().ShowInventory);
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             // The tools window waits, closed, under the panel; its "done" animation plays a clip.
             ToolsWindow toolsWindow = Object.Instantiate(Resources.Load<ToolsWindow>("Prefabs/ToolsWindow"), panel.transform);

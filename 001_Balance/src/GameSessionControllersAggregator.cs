@@ -238,6 +238,8 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 		SceneObj<World>.SceneInstance.Load(world);
 		world.SetCurrentZone(world.CurrentZone ?? world.ZoneEntities[0]);
 		SceneObj<GamePanel>.SceneInstance.InstantiateMapWindow();
+		SceneObj<GamePanel>.SceneInstance.InstantiateBioWindow();
+		SceneObj<GamePanel>.SceneInstance.InstantiateInventory();
 		var miniMap = FindObjectOfType<MiniMapUI>();
 		if (miniMap != null)
 			miniMap.InitForOfWar();

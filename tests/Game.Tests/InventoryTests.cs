@@ -120,5 +120,30 @@ namespace Game.Tests
                 Assert.Equal(1, Rations(anna.Entity));
             });
         }
+
+        [Fact]
+        public void RandomRemoveDropsAStackIntoAPouchAndUnlockReleasesEveryLock()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes.First();
+                var ration = Resources.Load<Item>("World/Ration");
+                anna.Items.AddItems(new ItemInstance(ration, 3));
+                anna.HandleAction(new LockItemAction { items = new[] { new ItemInstance(ration, 1) } });
+                anna.HandleAction(new LockItemAction { items = new[] { new ItemInstance(ration, 1) } });
+                Assert.Equal(1, Rations(anna));
+
+                anna.HandleAction(new UnlockItemsAction { items = new[] { new ItemInstance(ration) } });
+                Assert.Equal(3, Rations(anna));
+                Assert.Empty(anna.GetLockContexts(new ItemInstance(ration)));
+
+                int props = anna.room.Props.Count;
+                anna.HandleAction(Members.Set(new RemoveItemsAction(), "random", true));
+                Assert.Equal(0, Rations(anna));
+                Assert.Equal(props + 1, anna.room.Props.Count);
+                Assert.Equal("Loot_Pouch", anna.room.Props.Last().Props.name);
+            });
+        }
     }
 }

@@ -1,0 +1,93 @@
+using System.Collections;
+using System.Linq;
+using Balance;
+using Balance.TutorialActions;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.HeroControlTests;
+
+namespace Game.Tests
+{
+    /// <summary>The cut scenes, the lore and bio windows and the camera scripts as the world joins them.</summary>
+    public class WindowsCameraTests
+    {
+        private static Speech Say(string hero, bool left, string key)
+        {
+            return Members.Set(new Speech { hero = Resources.Load<CutSceneHero>("World/CutScene" + hero), leftSide = left }, "messageKey", key);
+        }
+
+        private static IEnumerator Play(IEnumerator action, System.Action done)
+        {
+            while (action.MoveNext())
+                yield return action.Current;
+            done();
+        }
+
+        [Fact]
+        public void AConversationLightsTheSpeakerDimsTheOtherSideAndTheDarkBackAdvancesItToTheEnd()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var player = new GameObject("Players").AddComponent<ConversationPlayer>();
+                var done = false;
+                player.StartCoroutine(Play(player.PlayAction(new Conversation { conversation = new[] {
+                    Say("Anna", true, "cold_here"), Say("Boris", false, "Chill_caption"), Say("Anna", true, "Paranoia_caption") } }), () => done = true));
+                Frames(1);
+
+                var scene = player.GetComponentInChildren<CutSceneControl>();
+                var left = scene.transform.Find("Left");
+                var right = scene.transform.Find("Right");
+                var anna = left.GetComponentInChildren<CutSceneHeroView>();
+                var boris = right.GetComponentInChildren<CutSceneHeroView>();
+                Assert.Equal(LC.T("cold_here"), scene.transform.Find("Text").GetComponent<Text>().text);
+                Assert.Equal(LC.T("Anna_caption"), scene.transform.Find("HeroName").GetComponent<Text>().text);
+                Assert.Equal(Color.white, anna.GetComponent<Image>().color);
+                Assert.Equal(new Color(0.5f, 0.5f, 0.5f), boris.GetComponent<Image>().color);
+                Assert.True(boris.transform.localScale.x < 0f);
+
+                var back = scene.GetComponentInChildren<BackgroundDark>().GetComponent<Button>();
+                back.onClick.Invoke();
+                Assert.Equal(LC.T("Chill_caption"), scene.transform.Find("Text").GetComponent<Text>().text);
+                Assert.Equal(Color.white, boris.GetComponent<Image>().color);
+                Assert.Equal(new Color(0.5f, 0.5f, 0.5f), anna.GetComponent<Image>().color);
+                back.onClick.Invoke();
+                Assert.Equal(new[] { anna }, left.GetComponentsInChildren<CutSceneHeroView>(true));
+                Assert.Equal(Color.white, anna.GetComponent<Image>().color);
+                Assert.False(done);
+
+                back.onClick.Invoke();
+                Frames(2);
+                Assert.True(done);
+                Assert.Null(Object.FindObjectOfType<CutSceneControl>());
+            });
+        }
+
+        [Fact]
+        public void TheRecipePosterSpellsTheZonesRecipeAndEscapeClosesItResumingTheGame()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                // The poster reads the zone's one keypad; the shipped budget puts the intercom's beside the mixer's.
+                Object.DestroyImmediate(Resources.FindObjectsOfTypeAll<IntercomUI>().Single(k => k.CurrentZone == R.game.world.CurrentZone));
+                var action = Members.Set(new ShowInGamePanel(), "prefab", new AssetRef<ControlModal> { assetRef = Resources.Load<RecipePoster>("Prefabs/RecipePoster") });
+                action.Handle(R.game.world.squad.Heroes[0]).ToList();
+                var poster = Assert.IsType<RecipePoster>(ControlModal.CurrentModalControl);
+                Assert.Same(poster, SceneObj<GamePanel>.SceneInstance.CurrentWindow);
+                Assert.True(R.game.scheduler.IsStopped());
+                var recipe = Resources.FindObjectsOfTypeAll<PropsInterfaceUI>().Single(r => r.CurrentZone == R.game.world.CurrentZone).Password;
+                Assert.Equal("Recipe", poster.transform.Find("Label").GetComponent<Text>().text);
+                Assert.Equal(LC.T("recipe_text", recipe.Select(c => (object)LC.T("powder_" + c)).ToArray()), poster.transform.Find("Description").GetComponent<Text>().text);
+
+                Tap(KeyCode.Escape);
+                Frames(1);
+                Assert.False(poster);
+                Assert.Null(SceneObj<GamePanel>.SceneInstance.CurrentWindow);
+                Assert.False(LoreWindowUI.justClicked);
+                Assert.False(R.game.scheduler.IsStopped());
+            });
+        }
+    }
+}

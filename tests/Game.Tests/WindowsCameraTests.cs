@@ -89,5 +89,67 @@ namespace Game.Tests
                 Assert.False(R.game.scheduler.IsStopped());
             });
         }
+
+        /// <summary>The team selection's bio: a hero's icon fills it; each rating lights as many of its pins as the value is high.</summary>
+        [Fact]
+        public void AHerosIconFillsTheStartBioAndEachRatingLightsItsPins()
+        {
+            MainThread.Run(() =>
+            {
+                MenuTests.ClearSaves();
+                PlayerProfile.GamesStarted = 1;
+                SceneCharactersSelection.electedCharacters.Clear();
+                MenuTests.BootToMenu();
+                MenuTests.Get<ButtonWithBrackets>(MenuTests.Menu, "newGameButton").OnClick();
+                MenuTests.Get<ButtonChangeDifficulty>(MenuTests.Menu, "startGameChallengeButton").OnClick();
+                Frames(2);
+                var selection = Object.FindObjectOfType<SceneCharactersSelection>();
+                var boris = MenuTests.Get<System.Collections.Generic.List<CharactersSelectionPersonageIcon>>(selection, "IconPlaceInstances")[1];
+                try
+                {
+                    boris.currentCharacter.RunSpeedValue = CharacterStatValue.High;
+                    boris.currentCharacter.CoolingRateValue = CharacterStatValue.Low;
+                    MenuTests.Get<Button>(boris, "button").onClick.Invoke();
+                    Frames(1);
+
+                    var bio = Object.FindObjectOfType<BioStartWindowUI>();
+                    Assert.Equal("Boris_caption", MenuTests.Get<TranslateText>(bio, "bioCaption").LocalizationKey);
+                    bool[] Pins(string perk) => MenuTests.Get<CharacterPerkBioUI>(bio, perk).GetComponentsInChildren<PerkPinUI>()
+                        .Select(p => p.transform.Find("On").gameObject.activeSelf && !p.transform.Find("Off").gameObject.activeSelf).ToArray();
+                    Assert.Equal(new[] { true, true, true }, Pins("runPerk"));
+                    Assert.Equal(new[] { true, true, false }, Pins("walkPerk"));
+                    Assert.Equal(new[] { true, false, false }, Pins("coldPerk"));
+                }
+                finally
+                {
+                    boris.currentCharacter.RunSpeedValue = boris.currentCharacter.CoolingRateValue = CharacterStatValue.Medium;
+                }
+            });
+        }
+
+        [Fact]
+        public void TheMouseWheelZoomsTheMainCameraWithinItsBounds()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var camera = UniqueCamera.Instance;
+                Assert.Same(Camera.main.GetComponent<UniqueCamera>(), camera);
+                camera.minZoom = 0.5f;
+                float full = camera.widthMultiplayer * camera.defaultOrthographicSize;
+
+                InputState.SetAxis("Mouse ScrollWheel", 0.25f);
+                Frames(1);
+                InputState.SetAxis("Mouse ScrollWheel", 0f);
+                Frames(1);
+                Assert.Equal(0.75f * full, Camera.main.orthographicSize, 4);
+
+                InputState.SetAxis("Mouse ScrollWheel", -1f);
+                Frames(1);
+                InputState.SetAxis("Mouse ScrollWheel", 0f);
+                Frames(1);
+                Assert.Equal(full, Camera.main.orthographicSize, 4);
+            });
+        }
     }
 }

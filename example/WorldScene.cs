@@ -66,6 +66,8 @@ namespace Example
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
             camera.AddComponent<UniqueCamera>();
             camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
+            camera.AddComponent<BlackfireStudio.Frost>();
+            camera.AddComponent<CameraFrost>();
             var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
             // The ending's camera, which the end-game logo is put under.
             new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
@@ -109,7 +111,9 @@ namespace Example
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
                 ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
                 ("inventoryButton", HudButton(panel, "InventoryButton")),
-                ("toolWindowButton", HudButton(panel, "ToolWindowButton")));
+                ("toolWindowButton", HudButton(panel, "ToolWindowButton")),
+                ("frostImage", BootScene.Child<Image>(panel, "Frost")),
+                ("AnomalyWarningImage", BootScene.Child<Image>(panel, "AnomalyWarning")));
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             // The tools window waits, closed, under the panel; its "done" animation plays a clip.
             ToolsWindow toolsWindow = Object.Instantiate(Resources.Load<ToolsWindow>("Prefabs/ToolsWindow"), panel.transform);

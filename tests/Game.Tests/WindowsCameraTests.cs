@@ -151,5 +151,29 @@ namespace Game.Tests
                 Assert.Equal(full, Camera.main.orthographicSize, 4);
             });
         }
+
+        /// <summary>The screen frosts as the selected hero's room is cold, reaching it over the frost time.</summary>
+        [Fact]
+        public void TheCameraFrostFollowsTheColdOfTheSelectedHerosRoom()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var hero = CharacterMoveController.SceneInstance.CurrentCharacter;
+                var frost = Camera.main.GetComponent<BlackfireStudio.Frost>();
+                var frozen = B.gameSettings.visual.Frozen;
+                var room = hero.Entity.CurrentRoom;
+                float target = frozen.TransparanseByTemperature(room != null ? room.Temperature : frozen.FrozenMinTemperature);
+                Frames(1);
+                Assert.True(hero.cameraFrostValue > target);
+                // The camera reads the hero's value before the hero moves it on this frame.
+                Assert.InRange(frost.coverage - frozen.CameraFrozenMax * hero.cameraFrostValue, 0f, 0.011f);
+
+                Frames(150);
+                Assert.Equal(target, hero.cameraFrostValue, 3);
+                Assert.Equal(frozen.CameraFrozenMax * target, frost.coverage, 3);
+                Assert.Equal(hero.visualAnomalyWarningValue, SceneObj<GamePanel>.SceneInstance.AnomalyWarningImage.color.a);
+            });
+        }
     }
 }

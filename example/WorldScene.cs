@@ -68,6 +68,8 @@ namespace Example
             camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
             camera.AddComponent<BlackfireStudio.Frost>();
             camera.AddComponent<CameraFrost>();
+            camera.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionLookup>();
+            camera.AddComponent<CameraLUT>().zoneLUT = new[] { null, Resources.Load<Texture2D>("UI/ColdLUT") };
             var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
             // The ending's camera, which the end-game logo is put under.
             new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));

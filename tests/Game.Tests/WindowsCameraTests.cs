@@ -175,5 +175,29 @@ namespace Game.Tests
                 Assert.Equal(hero.visualAnomalyWarningValue, SceneObj<GamePanel>.SceneInstance.AnomalyWarningImage.color.a);
             });
         }
+
+        /// <summary>The camera grades each zone with its own colour lookup; a zone without one gets the identity.</summary>
+        [Fact]
+        public void TheCameraTakesTheColourLookupOfTheZoneTheSquadEnters()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                try
+                {
+                    var lut = Camera.main.GetComponent<UnityStandardAssets.ImageEffects.ColorCorrectionLookup>();
+                    Assert.Equal("", lut.basedOnTempTex);
+                    DevConsoleUI.NextZone();
+                    for (int frame = 0; frame < 300 && R.game.world.CurrentZone == R.game.world.ZoneEntities[0]; frame++)
+                        EngineHost.Frame();
+                    Frames(1);
+                    Assert.Equal("ColdLUT", lut.basedOnTempTex);
+                }
+                finally
+                {
+                    GameSessionControllersAggregator.ClearWorld();
+                }
+            });
+        }
     }
 }

@@ -199,5 +199,25 @@ namespace Game.Tests
                 }
             });
         }
+
+        /// <summary>The story's roof action opens (or closes) the chosen room only, with its props.</summary>
+        [Fact]
+        public void ShowHideRoofTogglesTheChosenRoomAndItsPropsOnly()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var rooms = R.game.world.CurrentZone.Buildings[0].Rooms;
+                var room = rooms.First(r => r.Props.Any(p => p.Instance != null));
+                var others = R.game.world.AllRooms.Where(r => r != room).Select(r => r.IsAvailable).ToList();
+                bool open = !room.IsAvailable;
+                var selector = new RoomInCurrentZoneByIndexInBuilding { buildingIndex = 0, roomIndex = rooms.IndexOf(room) };
+                Members.Set(Members.Set(new ShowHideRoof(), "rooms", selector), "hide", open).Apply(R.game.env);
+
+                Assert.Equal(open, room.IsAvailable);
+                Assert.All(room.Props.Where(p => p.Instance != null), p => Assert.Equal(open, p.Instance.IsAvailable));
+                Assert.Equal(others, R.game.world.AllRooms.Where(r => r != room).Select(r => r.IsAvailable));
+            });
+        }
     }
 }

@@ -66,6 +66,10 @@ namespace Example
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
             camera.AddComponent<UniqueCamera>();
             camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
+            camera.AddComponent<BlackfireStudio.Frost>();
+            camera.AddComponent<CameraFrost>();
+            camera.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionLookup>();
+            camera.AddComponent<CameraLUT>().zoneLUT = new[] { null, Resources.Load<Texture2D>("UI/ColdLUT") };
             var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
             // The ending's camera, which the end-game logo is put under.
             new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
@@ -109,7 +113,9 @@ namespace Example
                 ("drum", BootScene.Child<DrumOfCharactersUINew>(panel, "Drum")),
                 ("madnessAppearance", Resources.Load<MadnessIconBigUI>("Prefabs/MadnessAppearance")),
                 ("inventoryButton", HudButton(panel, "InventoryButton")),
-                ("toolWindowButton", HudButton(panel, "ToolWindowButton")));
+                ("toolWindowButton", HudButton(panel, "ToolWindowButton")),
+                ("frostImage", BootScene.Child<Image>(panel, "Frost")),
+                ("AnomalyWarningImage", BootScene.Child<Image>(panel, "AnomalyWarning")));
             // The HUD inventory button's click, as the scene sets it.
             panel.GetComponent<GamePanel>().InventoryButton.onClick.AddListener(panel.GetComponent<GamePanel>().ShowInventory);
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));

@@ -419,8 +419,9 @@ public class TaskInstance
         }
 
         IEnumerable<QTE> qTEs = SuitableQTEs(t);
-        // SuitableQTEs is lazy and removes each due entry as it yields, so the Any() check
-        // consumes only the first due QTE; the rest stay queued for a later call.
+        // SuitableQTEs is lazy and removes each due entry as it yields: the Any() checks stop
+        // before any removal, and the controller's full pass spends every due QTE, so QTEs due
+        // together are alternatives of which at most one is shown.
         if (qTEs != null && qTEs.Any())
         {
             var qte = R.game.world.CurrentZone.QteController.GetSuitableQTE(qTEs);

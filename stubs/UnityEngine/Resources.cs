@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
-// decoded: an image file loads as a blank 1x1 Sprite or Texture2D placeholder; a ".mixer" file
+// decoded: an image file loads as a blank Sprite or Texture2D placeholder (a PNG's size, else 1x1); a ".mixer" file
 // loads as an AudioMixerSnapshot of its name. A GameObject, or a component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
 // controller from its ".overrideController" file: the clips its JSON lists under "clips"
 // ({ "name": clip, "length": seconds }, each the override of the original clip of that name) and
@@ -88,7 +88,10 @@ namespace UnityEngine
             string name = Path.GetFileNameWithoutExtension(file);
             if (type == typeof(Texture2D) || type == typeof(Sprite))
             {
-                var texture = new Texture2D(1, 1) { name = name };
+                // A PNG keeps its size (from its header), so a sprite sheet has its cells.
+                byte[] head = File.ReadAllBytes(file);
+                bool png = head.Length >= 24 && head[1] == 'P' && head[2] == 'N' && head[3] == 'G';
+                var texture = png ? new Texture2D(head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19], head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23]) { name = name } : new Texture2D(1, 1) { name = name };
                 return type == typeof(Texture2D) ? texture : (Object)Sprite.Create(texture, new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
             }
             if (file.EndsWith(".overrideController", StringComparison.Ordinal) && type.IsAssignableFrom(typeof(AnimatorOverrideController)))

@@ -143,5 +143,46 @@ namespace Game.Tests
                 Assert.Equal(3, task.Qtes.Count);
             });
         }
+
+        [Fact]
+        public void DroppedRationLiesInAPouchThatTheSelectedHeroTakesWhole()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
+                var (anna, boris) = (heroes[0], heroes[1]);
+                anna.Entity.Items.AddItems(new ItemInstance(Resources.Load<Item>("World/Ration"), 1));
+                anna.Entity.HandleAction(Members.Set(new RemoveItemsAction(), "random", true));
+                Assert.Equal(0, Count(anna.Entity, "Ration"));
+                var pouch = R.game.world.AllProps.Single(p => p.Props.name == "Pouch");
+                Assert.Equal(1, pouch.Instance.GetComponent<ItemsPoolComponent>().Pool.ReadableItems.Sum(i => i.Amount));
+
+                pouch.room.IsAvailable = true;
+                SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = boris;
+                pouch.Instance.Locator.StartTask(pouch.Tasks.Single(), boris);
+                Frames(3000, () => Count(boris.Entity, "Ration") > 0);
+                Assert.Equal(1, Count(boris.Entity, "Ration"));
+                Frames(10, () => false);
+                Assert.DoesNotContain(pouch, R.game.world.AllProps);
+            });
+        }
+
+        [Fact]
+        public void ASecondDropJoinsTheNearbyPouchWhileItHasRoom()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes.First();
+                anna.Items.AddItems(new ItemInstance(Resources.Load<Item>("World/Ration"), 1));
+                anna.Items.AddItems(new ItemInstance(Resources.Load<Item>("World/Note1"), 1));
+                var drop = Members.Set(new RemoveItemsAction(), "random", true);
+                anna.HandleAction(drop);
+                anna.HandleAction(drop);
+                var pouch = R.game.world.AllProps.Single(p => p.Props.name == "Pouch");
+                Assert.Equal(2, pouch.Instance.GetComponent<ItemsPoolComponent>().Pool.ReadableItems.Count());
+            });
+        }
     }
 }

@@ -184,5 +184,22 @@ namespace Game.Tests
                 Assert.Equal(2, pouch.Instance.GetComponent<ItemsPoolComponent>().Pool.ReadableItems.Count());
             });
         }
+
+        [Fact]
+        public void HeroPutsOnTheCoatAndTheParkaIsPutAway()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes.First();
+                var coat = Resources.Load<Item>("World/Coat");
+                anna.Items.AddItems(new ItemInstance(coat, 1));
+                var model = anna.Instance.transform;
+                anna.Instance.Ammo.AttachOuterwear(anna.Items[coat], anna.Items);
+                Assert.Same(coat, anna.Instance.Ammo.CurrentOuterwear);
+                Assert.True(model.FindChildRecursively("Coat").gameObject.activeSelf);
+                Assert.False(model.FindChildRecursively("Parka").gameObject.activeSelf);
+            });
+        }
     }
 }

@@ -1,11 +1,12 @@
 // Stand-in for UnityEngine.Resources: assets read from the folder <Application.dataPath>/Resources.
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
-// decoded: an image file loads as a blank Sprite or Texture2D placeholder (a PNG's size, else 1x1); a ".mixer" file
-// loads as an AudioMixerSnapshot of its name. A GameObject, or a component of one, loads from its ".prefab" file (see AssetReader), once; an animator override
-// controller from its ".overrideController" file: the clips its JSON lists under "clips"
-// ({ "name": clip, "length": seconds }, each the override of the original clip of that name) and
-// the states it lists under "states" (see Animator).
+// decoded: an image file loads as a blank Sprite or Texture2D placeholder (a PNG's size, else
+// 1x1); a ".mixer" file loads as an AudioMixerSnapshot of its name. A GameObject, or a component
+// of one, loads from its ".prefab" file (see AssetReader), once; an animator override controller
+// from its ".overrideController" file: the clips its JSON lists under "clips" ({ "name": clip,
+// "length": seconds }, each the override of the original clip of that name) and the states it
+// lists under "states" (see Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,8 +1,8 @@
 /*
- * Modal window. Every open modal joins a stack whose top shown window is CurrentModalControl, and its canvas is
- * sorted above the window under it by UISettings. Show opens a prefab, reusing a hidden cached
- * instance when one exists. Closing leaves the stack; a cached window is hidden for the next Show
- * instead of being destroyed.
+ * Modal window. Every open modal joins a stack whose top shown window is CurrentModalControl, and
+ * its canvas is sorted above the window under it by UISettings. Show opens a prefab, reusing a
+ * hidden cached instance when one exists. Closing leaves the stack; a cached window is hidden for
+ * the next Show instead of being destroyed.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,7 +18,8 @@ public class ControlModal : ControlWithDarkBack
 		{
 			// Destroyed windows compare equal to null and are dropped first.
 			modalStack.RemoveAll(c => !c);
-			// A window hidden by SetActive(false) rather than closed (the map) stays on the stack but is not current.
+			// A window hidden by SetActive(false) rather than closed (the map) stays on the stack but
+			// is not current.
 			return modalStack.FindLast(c => c.gameObject.activeSelf);
 		}
 	}

@@ -172,11 +172,6 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
         console.gameObject.SetActive(false);
     }
 
-    private void OnDestroy()
-    {
-        Logger.OnLogEvent -= OnLog;
-    }
-
     private void OnLog(ref LogEvent logEvent)
     {
         // Logs are only collected here; they reach the scroller the next time AppendLogs runs from

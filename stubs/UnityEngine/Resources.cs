@@ -2,11 +2,12 @@
 // A text file (any extension) loads as a TextAsset; a ScriptableObject loads from its
 // ".asset" file (see AssetReader), once: later loads of that path give the same object. Art is not
 // decoded: an image file loads as a blank Sprite or Texture2D placeholder (a PNG's size, else
-// 1x1); a ".mixer" file loads as an AudioMixerSnapshot of its name. A GameObject, or a component
-// of one, loads from its ".prefab" file (see AssetReader), once; an animator override controller
-// from its ".overrideController" file: the clips its JSON lists under "clips" ({ "name": clip,
-// "length": seconds }, each the override of the original clip of that name) and the states it
-// lists under "states" (see Animator).
+// 1x1); a ".mixer" file loads as an AudioMixerSnapshot of its name; a ".wav" file as an AudioClip
+// of its length (from its header). A GameObject, or a component of one, loads from its ".prefab"
+// file (see AssetReader), once; an animator override controller from its ".overrideController"
+// file: the clips its JSON lists under "clips" ({ "name": clip, "length": seconds }, each the
+// override of the original clip of that name) and the states it lists under "states" (see
+// Animator).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,6 +106,12 @@ namespace UnityEngine
                             controller[clip.GetProperty("name").GetString()] = new AnimationClip { name = clip.GetProperty("name").GetString(), length = clip.GetProperty("length").GetSingle() };
                     return controller;
                 }
+            }
+            if (file.EndsWith(".wav", StringComparison.Ordinal) && type == typeof(AudioClip))
+            {
+                // The canonical header: the bytes per second at 28, the data's size at 40.
+                byte[] head = File.ReadAllBytes(file);
+                return new AudioClip { name = name, length = (float)BitConverter.ToInt32(head, 40) / BitConverter.ToInt32(head, 28) };
             }
             if (file.EndsWith(".mixer", StringComparison.Ordinal) && type == typeof(Audio.AudioMixerSnapshot))
                 return new Audio.AudioMixerSnapshot { name = name };

@@ -30,7 +30,7 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 var quest = R.game.story.Quests.Single(q => q.quest.name == "Story_Watch");
                 var states = new List<State>();
-                R.game.story.onQuestChangeState += q => states.Add(q.state);
+                R.game.story.onQuestChangeState += q => { if (q == quest) states.Add(q.state); };
                 int before = SDK.Instance.GetStat(gamesWon);
                 Assert.Equal(State.Available, quest.state);
 
@@ -136,6 +136,54 @@ namespace Game.Tests
                 Instantiate("Prefabs/CellarEvent").Apply(R.game.env);
                 EngineHost.Frame();
                 Assert.Single(UnityEngine.Object.FindObjectsOfType<AttachToRoomStoryEventPlayer>());
+            });
+        }
+
+        [Fact]
+        public void LockerEventOfTheStoryShakesALockerOnceAndSitsAboveIt()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var lockers = R.game.world.AllRooms.SelectMany(r => r.Props).Where(p => p.Props.name == "Loot_Locker")
+                    .ToDictionary(p => p.Instance.transform, p => p.Instance.transform.position);
+                RunGameHours(0.6);
+                Assert.Equal(State.Completed, R.game.story.Quests.Single(q => q.quest.name == "Event_LockerShake").state);
+                var player = Assert.Single(UnityEngine.Object.FindObjectsOfType<ShakeObject>());
+                var locker = player.AttachedToProp.Instance.transform;
+                Assert.Equal(lockers[locker] + new Vector3(0, 2, 0), player.transform.position);
+                Assert.NotEqual(lockers[locker], locker.position);
+                RunGameHours(0.6);
+                Assert.Equal(lockers[locker], locker.position);
+            });
+        }
+
+        [Fact]
+        public void CreakEventOfTheStoryPlaysItsClipAfterItsDelay()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var channel = (AudioSource)typeof(SoundManager).GetField("channel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SoundManager.Instance);
+                RunGameHours(0.6);
+                Assert.Single(UnityEngine.Object.FindObjectsOfType<AudoStoryEventPlayer>());
+                Assert.False(channel.isPlaying);
+                RunGameHours(0.5);
+                Assert.True(channel.isPlaying);
+                RunGameHours(1.5);
+                Assert.False(channel.isPlaying);
+            });
+        }
+
+        [Fact]
+        public void WallEventFindsNoWallAndIsGone()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Instantiate("Prefabs/WallEvent").Apply(R.game.env);
+                EngineHost.Frame();
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<AttachToWallStoryEventPlayer>());
             });
         }
 

@@ -70,6 +70,7 @@ namespace Example
             camera.AddComponent<CameraFrost>();
             camera.AddComponent<UnityStandardAssets.ImageEffects.ColorCorrectionLookup>();
             camera.AddComponent<CameraLUT>().zoneLUT = new[] { null, Resources.Load<Texture2D>("UI/ColdLUT") };
+            camera.AddComponent<SeeThroughSystem>();
             var light = new GameObject("Directional Light", typeof(Light)).GetComponent<Light>();
             // The ending's camera, which the end-game logo is put under.
             new GameObject("CameraFinal2", typeof(HighlightingSystem.HighlightingRenderer));
@@ -140,7 +141,8 @@ namespace Example
 
             GameObject input = BootScene.Inactive("InputController");
             BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", light), ("intensityChangeValue", 0.01f),
-                ("isClickedOnSamePosDistance", 100f));
+                ("isClickedOnSamePosDistance", 100f),
+                ("cameraWindowMin", new Vector2(-0.1f, -0.1f)), ("cameraWindowMax", new Vector2(0.1f, 0.1f)));
             input.SetActive(true);
 
             // The start windows, with the tutorial as their provider (its prefab kept inactive).

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.LayerMask: a 32-bit set of layers, and the layer name table. Only the
-// engine's built-in layers have names; the project's own layers are not defined here.
+// Stand-in for UnityEngine.LayerMask: a 32-bit set of layers, and the layer name table: the
+// engine's built-in layers and, as the project's settings would name them, its own layers Walls and
+// SeeThrough (the see-through scripts look them up); other project layers are not defined here.
 namespace UnityEngine
 {
     public struct LayerMask
@@ -8,7 +9,7 @@ namespace UnityEngine
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
-            "", "", "", "", "", "", "", "",
+            "", "", "", "", "", "", "Walls", "SeeThrough",
         };
 
         private int mask;

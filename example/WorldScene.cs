@@ -139,6 +139,8 @@ namespace Example
 
             new GameObject("Cheats", typeof(CheatManager));
 
+            // The camera window: the selected hero may stray a tenth of the view from its centre
+            // before the camera follows it.
             GameObject input = BootScene.Inactive("InputController");
             BootScene.Set(input.AddComponent<InputController>(), ("directionalLight", light), ("intensityChangeValue", 0.01f),
                 ("isClickedOnSamePosDistance", 100f),

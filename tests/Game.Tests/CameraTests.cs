@@ -158,7 +158,7 @@ namespace Game.Tests
         }
 
         /// <summary>The story's camera effect puts the shipped shaker on the main camera while its hero is selected; the
-        /// shake moves the camera off the hero and, removed, leaves it settling back on the hero.</summary>
+        /// shake moves the camera about the hero and, removed, leaves it still.</summary>
         [Fact]
         public void TheCameraEffectShakesTheCameraWhileItsHeroIsSelected()
         {

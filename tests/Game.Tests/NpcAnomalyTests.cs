@@ -126,12 +126,27 @@ namespace Game.Tests
                     for (int frame = 0; frame < 100 && !altar.MurderCompleted; frame++)
                         EngineHost.Frame();
                     Assert.True(altar.MurderCompleted);
+
+                    // The victim disappears dead, and the squad goes on to the next zone.
+                    var zone = R.game.world.CurrentZone;
+                    for (int frame = 0; frame < 1000 && SceneObj<GamePanel>.SceneInstance.NextZoneTransition; frame++)
+                        EngineHost.Frame();
+                    Assert.False(SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
+                    Assert.True(boris.Instance.IsDead);
+                    Assert.False(boris.Instance.gameObject.activeSelf);
+                    Assert.NotSame(zone, R.game.world.CurrentZone);
+                    Assert.Null(UnityEngine.Object.FindObjectOfType<Altar>());
+                    // The victim's portrait shows the dead icon.
+                    var portrait = UnityEngine.Object.FindObjectsOfType<CharacterIconBaseUI>().First(i => i.CurrentCharacter == boris.Instance);
+                    var button = (UnityEngine.UI.Button)typeof(CharacterIconBaseUI).GetField("characterButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(portrait);
+                    Assert.Same(B.gameSettings.visual.CharacterSetting.DeadCharacterIcon.asset, button.image.sprite);
                 }
                 finally
                 {
-                    // The ritual holds the heroes' effects off until the next zone, which this
-                    // test does not reach.
+                    // The ritual holds the heroes' effects off until the next zone, and the next
+                    // zone saves the world: neither may outlast the test.
                     B.gameSettings.cheats.softGodMode = false;
+                    GameSessionControllersAggregator.ClearWorld();
                 }
             });
         }

@@ -184,7 +184,7 @@ namespace Game.Tests
                 Assert.Equal(5f, R.game.world.CurrentZone.Anomaly.Value);
 
                 // Nothing selected: no task, no anomaly change.
-                var none = Set(Set(new StoryEventAddTaskAction(), "selector", new TaskHolderSelector.GeneratorsSelector()), "task", search);
+                var none = Set(Set(new StoryEventAddTaskAction(), "selector", new TaskHolderSelector.CurrentZoneEntrances()), "task", search);
                 SetBase(none, "changeAnomaly", true);
                 SetBase(none, "newAnomaly", 2f);
                 none.Apply(env);

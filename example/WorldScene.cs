@@ -91,6 +91,8 @@ namespace Example
                 ("content", BootScene.Child<VerticalLayoutGroup>(fadeLog, "Content").gameObject));
             BootScene.Set(BootScene.Child<GameTimeUI>(panel, "GameTime"), ("time", BootScene.Child<Text>(panel, "GameTimeText")), ("withMinutes", true));
             BootScene.Child<Image>(BootScene.Child<PauseButtonUI>(panel, "PauseButton").gameObject, "Icon");
+            // The compass slides to the screen edge that faces north as the camera turns.
+            BootScene.Set(BootScene.Child<CompassUI>(panel, "Compass"), ("moveDuration", 0.2f), ("borderOffset", 40f));
             GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
             devPanel.SetActive(false);
             BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", BootScene.Child<RectTransform>(devPanel, "Console").gameObject),

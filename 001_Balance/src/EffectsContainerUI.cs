@@ -147,6 +147,7 @@ public class EffectsContainerUI : MonoBehaviour
 				this.activeIcons[effect2] = effectIconBigUI;
 			}
 		}
+		this.characterOnLastFrame = character;
 		if (this.image != null)
 		{
 			// The background shows only while at least one icon exists.

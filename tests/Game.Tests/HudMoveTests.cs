@@ -1,0 +1,138 @@
+using System.Linq;
+using Balance;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.HeroControlTests;
+
+namespace Game.Tests
+{
+    /// <summary>The HUD's icons, tooltips and compass, the map's click and the heroes' agents as the
+    /// world scene joins them.</summary>
+    public class HudMoveTests
+    {
+        [Fact]
+        public void AnEffectOnTheHeroBlinksInThePanelAndItsIconShowsItsDescriptionOnHover()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var effect = ScriptableObject.CreateInstance<Effect>();
+                effect.name = "Chill";
+                Members.Set(effect, "lifeTime", new SimpleLifeTime { Infinite = true });
+                Members.Set(effect, "effectsRestrictions", new IEffectRestriction[0]);
+                R.game.world.squad.Heroes.First().HandleAction(new AddEffect(effect));
+                Frames(3);
+
+                var icon = Object.FindObjectsOfType<EffectIconBigUI>().Single();
+                var image = icon.GetComponentInChildren<Image>();
+                Assert.True(image.color.a < 1f);
+                Frames(200);
+                Assert.Equal(1f, image.color.a);
+
+                var tooltip = icon.GetComponent<DescriptionToolTip>();
+                tooltip.OnPointerEnter(new PointerEventData(null));
+                Frames(1);
+                var popup = SceneObj<GamePanel>.SceneInstance.GetComponentsInChildren<Text>().Single(t => t.text == effect.FullDescription);
+                tooltip.OnPointerExit(new PointerEventData(null));
+                Assert.False(popup.gameObject.activeInHierarchy);
+            });
+        }
+
+        /// <summary>The hero prefab's modifiedAgent switch gives the heroes the hand-steered agent,
+        /// which walks a clicked hero there too.</summary>
+        [Fact]
+        public void WithTheModifiedAgentAClickedHeroStillWalksThere()
+        {
+            MainThread.Run(() =>
+            {
+                var prefab = Resources.Load<Hero>("Prefabs/Hero");
+                Members.Set(prefab, "modifiedAgent", true);
+                try
+                {
+                    WorldSessionTests.StartWorld();
+                    Frames(10);
+                    var anna = (Hero)R.game.world.squad.Heroes.First().Instance;
+                    Assert.IsType<NavMeshAgentModified>(anna.Agent);
+                    Vector3 target = anna.transform.position + new Vector3(2f, 0f, 0f);
+                    Click(Camera.main.WorldToScreenPoint(target));
+                    Frames(150);
+                    Assert.True(Vector3.Distance(anna.transform.position, target) < 0.5f, anna.transform.position + " to " + target);
+                    Assert.False(anna.Agent.hasPath);
+                }
+                finally
+                {
+                    Members.Set(prefab, "modifiedAgent", false);
+                }
+            });
+        }
+
+        [Fact]
+        public void TheCompassMovesToTheEdgeTheTurnedCameraFaces()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var compass = Object.FindObjectOfType<CompassUI>().transform;
+                Assert.Equal(new Vector3(41f, Screen.height / 2f, 0f), compass.position);
+                Assert.Equal(90f, compass.eulerAngles.z, 3);
+
+                Tap(KeyCode.E);
+                Frames(60);
+                Assert.Equal(new Vector3(Screen.width / 2f, 41f, 0f), compass.position);
+                Assert.Equal(0f, compass.eulerAngles.z, 3);
+            });
+        }
+
+        /// <summary>A click on the open map (the map's pointer-click trigger calls
+        /// MoveCameraOnClick) centres the camera on the clicked spot and closes the map.</summary>
+        [Fact]
+        public void ClickingTheMapAtAHeroCentresTheCameraOnItAndClosesTheMap()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                Tap(KeyCode.M);
+                Frames(5);
+                var map = panel.mapWindow.GetComponentInChildren<MiniMapUI>();
+                var boris = R.game.world.squad.Heroes[1].Instance.transform.position;
+                Vector3 onMap = map.directionCharactersRenderer.Points[2];
+                Assert.True(Vector3.Distance(InputController.ScreenCenterWorldPos, boris) > 1f);
+
+                map.MoveCameraOnClick(new PointerEventData(null) { pressPosition = map.transform.TransformPoint(onMap) });
+                Frames(60);
+                Vector3 centre = InputController.ScreenCenterWorldPos;
+                Assert.True(new Vector2(centre.x - boris.x, centre.z - boris.z).magnitude < 0.01f, centre + " for " + boris);
+                Assert.False(panel.mapWindow.gameObject.activeSelf);
+                Assert.False(R.game.scheduler.IsStopped());
+            });
+        }
+
+        /// <summary>The one explored building holding a locker gets a group with the locker icon on the
+        /// map; closing the map clears the groups.</summary>
+        [Fact]
+        public void TheMapGivesTheExploredBuildingWithALockerItsLockerIcon()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker").room.IsAvailable = true;
+                Frames(10);
+                Tap(KeyCode.M);
+                Frames(5);
+                var group = Assert.Single(Object.FindObjectsOfType<MiniMapContentBuilding>().Where(b => b.gameObject.activeSelf));
+                Assert.Single(group.transform.Find("Content").GetComponentsInChildren<Image>());
+                Assert.Equal("BuildingIcons", group.transform.parent.name);
+
+                Tap(KeyCode.M);
+                Frames(5);
+                Assert.DoesNotContain(Object.FindObjectsOfType<MiniMapContentBuilding>(), b => b.gameObject.activeSelf);
+            });
+        }
+    }
+}

@@ -41,6 +41,22 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void AHeroSelectedWithAnEffectShowsItsIconWithoutABlink()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                R.game.world.squad.Heroes[1].HandleAction(new AddEffect(Resources.Load<Effect>("World/Chill")));
+                Frames(3);
+                Tap(KeyCode.Alpha2);
+                Frames(1);
+                var icon = Object.FindObjectsOfType<EffectIconBigUI>().Single();
+                Assert.Equal(1f, icon.GetComponentInChildren<Image>().color.a);
+            });
+        }
+
         /// <summary>The hero prefab's modifiedAgent switch gives the heroes the hand-steered agent,
         /// which walks a clicked hero there too.</summary>
         [Fact]
@@ -105,6 +121,8 @@ namespace Game.Tests
                 Assert.True(Vector3.Distance(InputController.ScreenCenterWorldPos, boris) > 1f);
 
                 map.MoveCameraOnClick(new PointerEventData(null) { pressPosition = map.transform.TransformPoint(onMap) });
+                // A second click while the frame shrinks and grows is ignored.
+                map.MoveCameraOnClick(new PointerEventData(null) { pressPosition = map.transform.TransformPoint(map.directionCharactersRenderer.Points[0]) });
                 Frames(60);
                 Vector3 centre = InputController.ScreenCenterWorldPos;
                 Assert.True(new Vector2(centre.x - boris.x, centre.z - boris.z).magnitude < 0.01f, centre + " for " + boris);
@@ -132,6 +150,29 @@ namespace Game.Tests
                 Tap(KeyCode.M);
                 Frames(5);
                 Assert.DoesNotContain(Object.FindObjectsOfType<MiniMapContentBuilding>(), b => b.gameObject.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void AHurtHeroGetsADamageIconAndHerIconsRedBackBlinksUntilItGoesOut()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(10);
+                var anna = R.game.world.squad.Heroes.First();
+                var icon = SceneObj<GamePanel>.SceneInstance.Drum.Icons.Single(i => i.CurrentCharacter == anna.Instance);
+                var redBack = icon.transform.Find("RedBack").gameObject;
+                Assert.False(redBack.activeSelf);
+
+                anna.stats[StatType.Health].value -= 10;
+                Frames(5);
+                Assert.NotNull(Object.FindObjectOfType<DamageIcon>());
+                Assert.True(redBack.activeSelf);
+                Frames(30);
+                Assert.True(redBack.activeSelf);
+                Frames(100);
+                Assert.False(redBack.activeSelf);
             });
         }
     }

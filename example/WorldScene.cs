@@ -118,6 +118,8 @@ namespace Example
                 ("AnomalyWarningImage", BootScene.Child<Image>(panel, "AnomalyWarning")));
             // The HUD inventory button's click, as the scene sets it.
             panel.GetComponent<GamePanel>().InventoryButton.onClick.AddListener(panel.GetComponent<GamePanel>().ShowInventory);
+            // The selected hero's exchange buttons gather round the inventory button.
+            BootScene.Child<UnityEngine.UI.Extensions.RadialLayout>(panel.GetComponent<GamePanel>().InventoryButton.gameObject, "ExchangeButtons");
             BootScene.Set(panel.GetComponentInChildren<DrumOfCharactersUINew>(true), ("buttonPrefab", Resources.Load<CharacterIconControlUI>("Prefabs/CharacterIcon")));
             // The tools window waits, closed, under the panel; its "done" animation plays a clip.
             ToolsWindow toolsWindow = Object.Instantiate(Resources.Load<ToolsWindow>("Prefabs/ToolsWindow"), panel.transform);

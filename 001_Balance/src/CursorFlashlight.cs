@@ -50,7 +50,7 @@ public class CursorFlashlight : WeaponToolObject
 		Light[] array = base.modelInstance.GetComponentsInChildren<Light>(true);
 		forwardLight = ArrayExtensions.Find(array, (Light light) => light.type == LightType.Spot);
 		backwardLight = ArrayExtensions.Find(array, (Light light) => light.type == LightType.Point);
-		taskLighter = base.modelInstance.GetComponentInChildren<TaskLighter>();
+		taskLighter = base.modelInstance.GetComponentInChildren<TaskLighter>(true);
 		taskLighter.Holder = hero;
 		intensity = forwardLight.intensity;
 		lensFlare = forwardLight.gameObject.GetComponent<LensFlare>();

@@ -214,6 +214,7 @@ public class Hero : Character
 		ActivateSnoreSound();
 		UpdateCameraFrost();
 		redCircle.SetActive(damageIcon != null);
+		PrepareButtonsToExchange();
 	}
 	protected override void OnDamageIconAppears()
 	{

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Object.Instantiate: clones an object as Unity's serialization does.
 // A GameObject is cloned with its children and components; serialized fields (public ones and
-// [SerializeField] ones) are copied, lists, arrays and [Serializable] objects deeply, and a
-// reference to an object inside the cloned hierarchy points at its clone.
+// [SerializeField] ones, and an engine component's plain-valued properties) are copied, lists,
+// arrays and [Serializable] objects deeply, and a reference to an object inside the cloned
+// hierarchy points at its clone.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -119,7 +120,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (transform ? field.DeclaringType == typeof(Transform) && IsHierarchy(field) : !Serialized(field))
+                    if (transform ? field.DeclaringType == typeof(Transform) && IsHierarchy(field) : !Serialized(field) && !EngineValue(field))
                         continue;
                     field.SetValue(to, CloneValue(field.GetValue(from), map, depth + 1));
                 }
@@ -161,6 +162,14 @@ namespace UnityEngine
         private static bool IsHierarchy(FieldInfo field)
         {
             return field.Name == "children" || field.Name == "parentTransform";
+        }
+
+        /// <summary>An engine component's serialized value (a light's type, a collider's size): here
+        /// the backing field of its property, of a plain value type.</summary>
+        private static bool EngineValue(FieldInfo field)
+        {
+            return field.DeclaringType.Assembly == typeof(Object).Assembly && field.Name.EndsWith(">k__BackingField", StringComparison.Ordinal)
+                && (field.FieldType.IsValueType || field.FieldType == typeof(string));
         }
 
         private static bool Serialized(FieldInfo field)

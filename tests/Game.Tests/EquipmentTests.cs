@@ -1,0 +1,178 @@
+using System;
+using System.Linq;
+using Balance;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The exchange window between heroes, equipment (tools, the flashlight, weapons) and
+    /// the squad pool's room for them.</summary>
+    public class EquipmentTests
+    {
+        private static void Frames(int count, Func<bool> until)
+        {
+            for (int i = 0; i < count && !until(); i++)
+                EngineHost.Frame();
+        }
+
+        private static (Hero anna, Hero boris) Heroes()
+        {
+            var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
+            return (heroes[0], heroes[1]);
+        }
+
+        private static PointerEventData Drag(Component image)
+        {
+            return new PointerEventData(EventSystem.current) { pointerDrag = image.gameObject, button = PointerEventData.InputButton.Left };
+        }
+
+        [Fact]
+        public void ExchangeButtonOfTheSelectedHeroOpensTheExchangeWhereHisCoatDroppedOnTheOtherSwapsJackets()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, boris) = Heroes();
+                var coat = Resources.Load<Item>("World/Coat");
+                anna.Entity.Items.AddItems(new ItemInstance(coat, 1));
+                anna.Ammo.AttachOuterwear(anna.Entity.Items[coat], anna.Entity.Items);
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                SceneObj<CharacterMoveController>.SceneInstance.SelectCharacter(anna, false);
+                var buttons = panel.InventoryButton.GetComponentInChildren<RadialLayout>().transform;
+                Frames(10, () => buttons.childCount > 0);
+                buttons.GetComponentInChildren<Button>().onClick.Invoke();
+
+                var exchange = Assert.IsType<ExchangeUI>(panel.CurrentWindow);
+                var coatImage = exchange.transform.Find("Left/Equipment").GetComponentInChildren<ItemImage>();
+                exchange.transform.Find("Right/Equipment").GetComponent<EquipmentWindow>().OnDrop(Drag(coatImage));
+                Assert.Same(coat, boris.Ammo.CurrentOuterwear);
+                Assert.Null(anna.Ammo.CurrentOuterwear);
+                Assert.Same(coat, exchange.transform.Find("Right/Equipment").GetComponentInChildren<ItemImage>().Item.item);
+
+                exchange.OnCloseButton();
+                Frames(2, () => false);
+                Assert.Null(panel.CurrentWindow);
+                Assert.True(exchange == null);
+            });
+        }
+
+        /// <summary>The first locker's room reached (as a door makes it), Anna selected, and the
+        /// locker given the task.</summary>
+        private static (PropsEntity locker, TaskInstance task) TaskAtLocker(Hero hero, string task)
+        {
+            var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
+            locker.room.IsAvailable = true;
+            SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = hero;
+            var instance = new TaskInstance(Resources.Load<Task>(task), locker);
+            locker.Tasks.Add(instance);
+            locker.Instance.UpdateTaskLocator(locker.Tasks);
+            return (locker, instance);
+        }
+
+        private static GameObject ModelOf(Hero hero, string model)
+        {
+            var found = hero.GetComponentsInChildren<Transform>(true).FirstOrDefault(t => t.name.StartsWith(model));
+            return found == null ? null : found.gameObject;
+        }
+
+        [Fact]
+        public void TaskNeedingTheCrowbarEquipsItShowsItInHandAndReturnsItWornWhenDone()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                var squad = R.game.world.squad.Items;
+                var crowbar = squad.AddItems(new ItemInstance(Resources.Load<ToolWeapon>("World/Crowbar")));
+                var (locker, task) = TaskAtLocker(anna, "World/PryOpen");
+
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(3000, () => anna.Entity.ActiveTask == task && ModelOf(anna, "CrowbarModel") != null && ModelOf(anna, "CrowbarModel").activeSelf);
+                Assert.IsType<WeaponToolObject>(anna.Ammo.ToolObj);
+                Assert.Same(crowbar, anna.Ammo.ToolItem);
+                Assert.DoesNotContain(crowbar, squad.ReadableItems);
+                Assert.True(ModelOf(anna, "CrowbarModel").activeSelf);
+
+                Frames(3000, () => anna.Entity.ActiveTask == null);
+                Frames(2, () => false);
+                Assert.Null(anna.Ammo.ToolObj);
+                Assert.Null(ModelOf(anna, "CrowbarModel"));
+                Assert.Contains(crowbar, squad.ReadableItems);
+                Assert.InRange(crowbar.Durability, 1, 99);
+            });
+        }
+
+        [Fact]
+        public void HeroTakingTheFlashlightWearsItAndItShinesInTheDarkRoom()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                var (locker, task) = TaskAtLocker(anna, "World/TakeFlashlight");
+
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(3000, () => anna.Ammo.AccessoryObj != null);
+                Frames(100, () => anna.HasFlashlight);
+                var flashlight = Assert.IsType<CursorFlashlight>(anna.Ammo.AccessoryObj);
+                Assert.Same(Resources.Load<Item>("World/Flashlight"), anna.Ammo.CurrentAccessory);
+                Assert.True(anna.HasFlashlight);
+                Assert.True(flashlight.Model.activeSelf);
+            });
+        }
+
+        [Fact]
+        public void FloorTaskPutsTheFlashlightDownForItsTimeAndItIsTakenBackAfter()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                var give = new AttachEquipmentAction(Resources.Load<Equipment>("World/Flashlight"), false);
+                anna.Entity.HandleAction(Members.Set(give, "addToInventory", true));
+                Frames(100, () => anna.HasFlashlight);
+                var flashlight = (CursorFlashlight)anna.Ammo.AccessoryObj;
+                var bone = flashlight.Parent;
+                var (locker, task) = TaskAtLocker(anna, "World/SearchFloor");
+
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(3000, () => flashlight.Parent == anna.Model.transform);
+                Assert.Same(task, anna.Entity.ActiveTask);
+                Assert.Equal(0.08f, flashlight.Position.y, 3);
+                Frames(3000, () => anna.Entity.ActiveTask == null);
+                Frames(5, () => false);
+                Assert.Same(bone, flashlight.Parent);
+                Assert.Equal(Vector3.zero, flashlight.Position);
+            });
+        }
+
+        [Fact]
+        public void PistolShotDuringItsTaskShowsTheMuzzleFlashAndLeavesNoLockParticlesOffADoor()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                R.game.world.squad.Items.AddItems(new ItemInstance(Resources.Load<ToolWeapon>("World/Pistol")));
+                var (locker, task) = TaskAtLocker(anna, "World/ShootLock");
+
+                locker.Instance.Locator.StartTask(task, anna);
+                Frames(3000, () => anna.Entity.ActiveTask == task && task.lifeTime.remainTime < task.lifeTime.time);
+                Assert.IsType<PistolObject>(anna.Ammo.ToolObj);
+                // The shot clip's animation event, as the engine sends it to the animator's object.
+                anna.Animator.SendMessage("ShotParticlesEvent", null);
+                Assert.True(ModelOf(anna, "Shot").activeSelf);
+                Assert.Empty(locker.Instance.GetComponentsInChildren<ParticleSystem>());
+
+                Frames(3000, () => anna.Entity.ActiveTask == null);
+                Frames(2, () => false);
+                Assert.Null(anna.Ammo.ToolObj);
+                Assert.Null(ModelOf(anna, "Shot"));
+            });
+        }
+    }
+}

@@ -30,6 +30,17 @@ namespace Game.Tests
             return new PointerEventData(EventSystem.current) { pointerDrag = image.gameObject, button = PointerEventData.InputButton.Left };
         }
 
+        /// <summary>Anna selected beside Boris; her exchange button clicked.</summary>
+        private static ExchangeUI OpenExchange(Hero anna)
+        {
+            var panel = SceneObj<GamePanel>.SceneInstance;
+            SceneObj<CharacterMoveController>.SceneInstance.SelectCharacter(anna, false);
+            var buttons = panel.InventoryButton.GetComponentInChildren<RadialLayout>().transform;
+            Frames(10, () => buttons.childCount > 0);
+            buttons.GetComponentInChildren<Button>().onClick.Invoke();
+            return panel.CurrentWindow as ExchangeUI;
+        }
+
         [Fact]
         public void ExchangeButtonOfTheSelectedHeroOpensTheExchangeWhereHisCoatDroppedOnTheOtherSwapsJackets()
         {
@@ -40,13 +51,8 @@ namespace Game.Tests
                 var coat = Resources.Load<Item>("World/Coat");
                 anna.Entity.Items.AddItems(new ItemInstance(coat, 1));
                 anna.Ammo.AttachOuterwear(anna.Entity.Items[coat], anna.Entity.Items);
-                var panel = SceneObj<GamePanel>.SceneInstance;
-                SceneObj<CharacterMoveController>.SceneInstance.SelectCharacter(anna, false);
-                var buttons = panel.InventoryButton.GetComponentInChildren<RadialLayout>().transform;
-                Frames(10, () => buttons.childCount > 0);
-                buttons.GetComponentInChildren<Button>().onClick.Invoke();
-
-                var exchange = Assert.IsType<ExchangeUI>(panel.CurrentWindow);
+                var exchange = OpenExchange(anna);
+                Assert.NotNull(exchange);
                 var coatImage = exchange.transform.Find("Left/Equipment").GetComponentInChildren<ItemImage>();
                 exchange.transform.Find("Right/Equipment").GetComponent<EquipmentWindow>().OnDrop(Drag(coatImage));
                 Assert.Same(coat, boris.Ammo.CurrentOuterwear);
@@ -55,7 +61,7 @@ namespace Game.Tests
 
                 exchange.OnCloseButton();
                 Frames(2, () => false);
-                Assert.Null(panel.CurrentWindow);
+                Assert.Null(SceneObj<GamePanel>.SceneInstance.CurrentWindow);
                 Assert.True(exchange == null);
             });
         }
@@ -107,7 +113,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroTakingTheFlashlightWearsItAndItShinesInTheDarkRoom()
+        public void HeroTakingTheFlashlightWearsItItShinesInTheDarkAndGoesOffInALitRoom()
         {
             MainThread.Run(() =>
             {
@@ -122,6 +128,15 @@ namespace Game.Tests
                 Assert.Same(Resources.Load<Item>("World/Flashlight"), anna.Ammo.CurrentAccessory);
                 Assert.True(anna.HasFlashlight);
                 Assert.True(flashlight.Model.activeSelf);
+
+                // She steps out and back into her room, now lit: the flashlight goes off.
+                var room = anna.Entity.CurrentRoom;
+                room.IsLightOn = true;
+                anna.Entity.CurrentRoom = null;
+                anna.Entity.CurrentRoom = room;
+                Frames(1000, () => !anna.HasFlashlight);
+                Assert.False(anna.HasFlashlight);
+                Assert.False(flashlight.Model.activeSelf);
             });
         }
 
@@ -172,6 +187,66 @@ namespace Game.Tests
                 Frames(2, () => false);
                 Assert.Null(anna.Ammo.ToolObj);
                 Assert.Null(ModelOf(anna, "Shot"));
+            });
+        }
+
+        [Fact]
+        public void EquipActionTakesTheMostWornSoundToolWhichHoldsItsSlotInEveryPoolUntilPutBack()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                var crowbar = Resources.Load<ToolWeapon>("World/Crowbar");
+                var squad = R.game.world.squad.Items;
+                squad.AddItems(new ItemInstance(crowbar)).Durability = 0;
+                anna.Entity.HandleAction(new AttachEquipmentAction(crowbar, false));
+                Assert.Null(anna.Ammo.ToolObj);
+
+                var worn = squad.AddItems(new ItemInstance(crowbar));
+                worn.Durability = 40;
+                squad.AddItems(new ItemInstance(crowbar));
+                anna.Entity.HandleAction(new AttachEquipmentAction(crowbar, false));
+                Assert.Same(worn, anna.Ammo.ToolItem);
+                Assert.DoesNotContain(worn, squad.ReadableItems);
+
+                // A pouch's five slots: four coats and the held crowbar fill them.
+                var pouch = new ItemsPool(5);
+                for (int i = 0; i < 4; i++)
+                    pouch.AddItems(new ItemInstance(Resources.Load<Item>("World/Coat"), 1));
+                var ration = new ItemInstance(Resources.Load<Item>("World/Ration"), 1);
+                Assert.False(pouch.HasFreeSlots(ration));
+
+                anna.Entity.HandleAction(new DetachEquipmentAction { Equipment = crowbar });
+                Assert.Null(anna.Ammo.ToolObj);
+                Assert.Contains(worn, squad.ReadableItems);
+                Assert.True(pouch.HasFreeSlots(ration));
+            });
+        }
+
+        [Fact]
+        public void CoatFromThePoolDroppedOnABusyHerosEquipmentIsRefusedAndWornOnceHeIsFree()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, boris) = Heroes();
+                var coat = Resources.Load<Item>("World/Coat");
+                R.game.world.squad.Items.AddItems(new ItemInstance(coat, 1));
+                var exchange = OpenExchange(anna);
+                var borisWindow = exchange.transform.Find("Right/Equipment").GetComponent<EquipmentWindow>();
+                Func<ItemImage> coatImage = () => exchange.transform.Find("Left/Pool").GetComponentsInChildren<ItemImage>().Single(i => i.Item.item == coat);
+
+                boris.Entity.HandleAction(new StartTaskAction(new TaskInstance(Resources.Load<Task>("World/Search"), boris.Entity)));
+                Frames(1, () => false);
+                borisWindow.OnDrop(Drag(coatImage()));
+                Assert.Null(boris.Ammo.CurrentOuterwear);
+
+                boris.Entity.HandleAction(new StopTaskAction());
+                Frames(1, () => false);
+                borisWindow.OnDrop(Drag(coatImage()));
+                Assert.Same(coat, boris.Ammo.CurrentOuterwear);
+                Assert.DoesNotContain(R.game.world.squad.Items.ReadableItems, i => i.item == coat);
             });
         }
     }

@@ -42,7 +42,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ExchangeButtonOfTheSelectedHeroOpensTheExchangeWhereHisCoatDroppedOnTheOtherSwapsJackets()
+        public void ExchangeButtonOfTheSelectedHeroOpensTheExchangeWhereHerCoatDroppedOnTheOtherSwapsJackets()
         {
             MainThread.Run(() =>
             {

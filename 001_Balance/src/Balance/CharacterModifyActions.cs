@@ -189,11 +189,11 @@ namespace Balance
 		Effect[] effects;
 
 		/// <summary>
-		/// The allEffects flag is not read here, so only the listed effects are enabled.
+		/// With allEffects every disabled effect is enabled; otherwise only the listed ones.
 		/// </summary>
 		public System.Collections.Generic.IEnumerable<ICharacterModifyAction> Handle(CharacterEntity context)
 		{
-			var characterEffects = context.DisabledEffects().Where(x => effects.Contains(x.effect)).ToList();
+			var characterEffects = context.DisabledEffects().Where(x => allEffects || effects.Contains(x.effect)).ToList();
 			foreach (var effect in characterEffects)
 			{
 				context.RemoveDisabledEffect(effect);

@@ -246,5 +246,95 @@ namespace Game.Tests
                 Assert.Contains(anna.Effects, e => e.effect == chill);
             });
         }
+
+        [Fact]
+        public void CharacterActionsReachTheHoldersOfTheTaskAndOfTheStory()
+        {
+            MainThread.Run(() =>
+            {
+                var (locker, anna, _) = StartAtLocker();
+                locker.Instance.Locator.StartTask(locker.Tasks.Single(), anna);
+                Frames(2000, () => anna.Entity.ActiveTask != null);
+                var desk = Resources.Load<Task>("World/SearchDesk");
+                var selected = new CharacterSelectors.SelectedCharacters();
+
+                ForHeroes(selected, new Bridge_CharacterModifyAction_TaskAction { action = Enum(Set(new ChangeTasksAction(), "tasks", new[] { desk }), "changeType", "Add") });
+                ForHeroes(selected, new CurrentTaskHolderAction { action = Enum(Set(new ChangeTasksAction(), "tasks", new[] { desk }), "changeType", "Disable") });
+                Assert.False(locker.Tasks.Single(t => t.task == desk).enabled);
+
+                var idle = Set(Set(new StoryEventSetStateAction(), "selector", new TaskHolderSelector.FurnaceSelector()), "action", Set(new SetStateAction(), "state", "Idle"));
+                ForHeroes(selected, new Bridge_CharacterModifyAction_StoryEventAction { action = idle });
+                Assert.All(R.game.world.AllProps.OfType<FurnaceEntity>(), f => Assert.Equal("Idle", f.CurrentState.Name));
+
+                anna.transform.position += new Vector3(3, 0, 3);
+                ForHeroes(selected, new TeleportCharacterToInteractionPoint());
+                var point = locker.points[0].transform.position;
+                Assert.Equal(new Vector3(point.x, anna.transform.position.y, point.z), anna.transform.position);
+            });
+        }
+
+        [Fact]
+        public void CharacterActionsUseARandomItemAndAllowOnlyTheirTasksAtTheirHolders()
+        {
+            MainThread.Run(() =>
+            {
+                var (locker, anna, boris) = StartAtLocker();
+                var ration = Resources.Load<Item>("World/Ration");
+                anna.Entity.Items.AddItems(new ItemInstance(ration, 1));
+                var selected = new CharacterSelectors.SelectedCharacters();
+                ForHeroes(selected, new UseRandomItem());
+                Frames(200, () => anna.Entity.ActiveTask != null);
+                Assert.Same(ration.UseTask, anna.Entity.ActiveTask.task);
+                anna.Entity.CancelTask();
+
+                var search = locker.Tasks.Single();
+                var workbench = R.game.world.AllProps.First(p => p.Props.name == "Utility_Workbench");
+                var desk = workbench.Tasks.Single(t => t.task.name == "SearchDesk");
+                var atWorkbench = Set(new TaskHolderSelector.CurrentPropSelector(), "props", new List<CommonProps> { workbench.Props });
+                var allow = Set(Set(new AllowTasksAction(), "tasks", new[] { desk.task }), "textKey", "hands_full");
+                ForHeroes(selected, Set(Set(allow, "forSelectedTaskHoldersOnly", true), "selector", atWorkbench));
+                Assert.True(desk.CanStart(anna.Entity));
+                Assert.False(search.CanStart(anna.Entity));
+                Assert.False(new TaskInstance(desk.task, locker).CanStart(anna.Entity));
+                Assert.True(search.CanStart(boris.Entity));
+
+                ForHeroes(selected, Set(allow, "allow", false));
+                Assert.True(search.CanStart(anna.Entity));
+            });
+        }
+
+        [Fact]
+        public void CharacterActionsChangeStatsTheAnomalyGrowthAndHideTheHeroByFade()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = R.game.world.squad.Heroes[0];
+                var boris = R.game.world.squad.Heroes[1];
+                var selected = new CharacterSelectors.SelectedCharacters();
+                Func<double> lead = () => anna.stats[StatType.Warmth].value - boris.stats[StatType.Warmth].value;
+                double before = lead();
+                ICharacterModifyAction colder;
+                Assert.True(FullSerializer.fsJsonSerializer.TryDeserialize(@"{ ""$type"": ""Balance.AddStatModifier"", ""statModifier"": { ""$type"": ""Balance.StatModifierContainer"",
+                    ""beginStatChanges"": [ { ""modify"": ""Value"", ""value"": -3, ""type"": { ""name"": ""Warmth"" } } ], ""updateStatChanges"": [] } }", out colder).Succeeded);
+                ForHeroes(selected, colder);
+                Assert.Equal(before - 3, lead(), 3);
+
+                var anomaly = R.game.world.CurrentZone.Anomaly;
+                float value = anomaly.Value;
+                ForHeroes(selected, Set(new ChangeAnomalityGrowSpeed(), "valueDelta", 1f));
+                double t0 = R.game.env.TimeSinceStartInSec;
+                WorldSessionTests.RunGameSeconds(2);
+                // One more a second of the clock.
+                Assert.Equal(R.game.env.TimeSinceStartInSec - t0, anomaly.Value - value, 1);
+
+                var hero = (Hero)anna.Instance;
+                ForHeroes(selected, new ShowHideCharacter { show = false, time = 0.5f });
+                Frames(40, () => false);
+                Assert.All(hero.Model.transform.Cast<Transform>().Where(t => t.GetComponent<OuterwearObject>() == null), t => Assert.False(t.gameObject.activeSelf));
+                ForHeroes(selected, new ShowHideCharacter { show = true });
+                Assert.True(hero.Model.transform.Cast<Transform>().First(t => t.GetComponent<OuterwearObject>() == null).gameObject.activeSelf);
+            });
+        }
     }
 }

@@ -336,5 +336,54 @@ namespace Game.Tests
                 Assert.True(hero.Model.transform.Cast<Transform>().First(t => t.GetComponent<OuterwearObject>() == null).gameObject.activeSelf);
             });
         }
+
+        [Fact]
+        public void CharacterActionsSendTheHeroToAPointWidenHisLighterAndGiveHimPhantomTasks()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var anna = (Hero)R.game.world.squad.Heroes[0].Instance;
+                var selected = new CharacterSelectors.SelectedCharacters();
+                var point = anna.transform.position + new Vector3(1.5f, 0, 0);
+                ForHeroes(selected, Set(Set(Set(new GoToPoint(), "points", new[] { point }), "delay", 0.2f), "selectedCharacter", true));
+                Frames(200, () => Vector3.Distance(anna.transform.position, point) < 0.1f);
+                Assert.InRange(Vector3.Distance(anna.transform.position, point), 0f, 0.1f);
+
+                ForHeroes(selected, Set(new ChangeTaskLighterRadius(), "radius", 7f));
+                Assert.Equal(7f, anna.TaskLighterRadius);
+
+                var search = Resources.Load<Task>("World/Search");
+                ForHeroes(selected, Set(new PhantomTasksAction(), "phantomTasks", new[] { search }));
+                Assert.Same(anna.Entity, anna.Entity.Tasks.Single(t => t.task == search).TaskHolder);
+                ForHeroes(selected, Set(Set(new PhantomTasksAction(), "phantomTasks", new[] { search }), "remove", true));
+                Assert.DoesNotContain(anna.Entity.Tasks, t => t.task == search);
+            });
+        }
+
+        [Fact]
+        public void CharacterActionsSwapTheHeroModelAndBackAndLightHisAnomaly()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var hero = (Hero)R.game.world.squad.Heroes[0].Instance;
+                var selected = new CharacterSelectors.SelectedCharacters();
+                var own = hero.Model;
+                ICharacterModifyAction asBoris;
+                Assert.True(FullSerializer.fsJsonSerializer.TryDeserialize(@"{ ""$type"": ""Balance.ChangeModelAction"", ""newDescription"": ""World/Boris"",
+                    ""effects"": { ""Enter"": [], ""Exit"": [] }, ""attackEffects"": { ""Enter"": [], ""Exit"": [] } }", out asBoris).Succeeded);
+                ForHeroes(selected, asBoris);
+                Assert.False(own.activeSelf);
+                Assert.True(hero.NewModel.activeSelf);
+                ForHeroes(selected, Set(new ChangeModelAction(), "defaultModel", true));
+                Assert.True(own.activeSelf);
+                Assert.False(hero.NewModel.activeSelf);
+
+                // No anabiosis: the full coma progress, 2 + 6 lights.
+                ForHeroes(selected, new ChangeAnomalyLights { baseCount = 2, comaProgressMaxCount = 6, fillCharatersCurrentRoom = true });
+                Assert.Equal(8, hero.ALights.GetComponentInChildren<ParticleSystem>(true).maxParticles);
+            });
+        }
     }
 }

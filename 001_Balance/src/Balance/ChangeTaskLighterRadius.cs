@@ -11,8 +11,11 @@ namespace Balance
 
 		public IEnumerable<ICharacterModifyAction> Handle (CharacterEntity context)
 		{
-			// This sets the radius outright rather than adding to it.
+			// This sets the radius outright rather than adding to it. The entity keeps it for the
+			// next load; a hero's lighter takes it now.
 			context.TaskLighterRadius = radius;
+			if (context.Instance is Hero)
+				(context.Instance as Hero).TaskLighterRadius = radius;
 			yield break;
 		}
 

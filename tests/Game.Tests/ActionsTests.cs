@@ -338,7 +338,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CharacterActionsSendTheHeroToAPointWidenHisLighterAndGiveHimPhantomTasks()
+        public void CharacterActionsSendTheHeroToAPointFocusTheCameraWidenHisLighterAndGiveHimPhantomTasks()
         {
             MainThread.Run(() =>
             {
@@ -349,6 +349,11 @@ namespace Game.Tests
                 ForHeroes(selected, Set(Set(Set(new GoToPoint(), "points", new[] { point }), "delay", 0.2f), "selectedCharacter", true));
                 Frames(200, () => Vector3.Distance(anna.transform.position, point) < 0.1f);
                 Assert.InRange(Vector3.Distance(anna.transform.position, point), 0f, 0.1f);
+
+                var boris = R.game.world.squad.Heroes[1].Instance;
+                boris.Entity.HandleAction(new FocusCameraOnCharacter());
+                var centre = InputController.ScreenCenterWorldPos;
+                Assert.InRange(Vector2.Distance(new Vector2(centre.x, centre.z), new Vector2(boris.transform.position.x, boris.transform.position.z)), 0f, 0.1f);
 
                 ForHeroes(selected, Set(new ChangeTaskLighterRadius(), "radius", 7f));
                 Assert.Equal(7f, anna.TaskLighterRadius);

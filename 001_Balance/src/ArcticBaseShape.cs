@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Bounding rectangle of all zone borders, computed once and cached; the cache is not serialized,
-/// so it is rebuilt after loading.
+/// Bounding rectangle of all zone borders, computed once and cached until the zones are moved; the
+/// cache is not serialized, so it is rebuilt after loading.
 /// </summary>
 [System.Serializable]
 public class ArcticBaseShape
@@ -39,6 +39,14 @@ public class ArcticBaseShape
 
 			return baseRect.Value;
 		}
+	}
+
+	/// <summary>
+	/// Drops the cached rectangle; the world calls it after moving the zones.
+	/// </summary>
+	public void ResetBaseRect()
+	{
+		baseRect = null;
 	}
 
 	public BuildingShape shape;

@@ -240,7 +240,7 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 		SceneObj<GamePanel>.SceneInstance.InstantiateMapWindow();
 		SceneObj<GamePanel>.SceneInstance.InstantiateBioWindow();
 		SceneObj<GamePanel>.SceneInstance.InstantiateInventory();
-		var miniMap = FindObjectOfType<MiniMapUI>();
+		var miniMap = SceneObj<GamePanel>.SceneInstance.mapWindow.GetComponentInChildren<MiniMapUI>(true);
 		if (miniMap != null)
 			miniMap.InitForOfWar();
 		scheduler.Schedule(world);

@@ -407,6 +407,7 @@ public class ArcticBaseEntity : IDungeonModel, IUpdatable {
 				b.ApplyOffset(offset);
 			}
 		}
+		shape.ResetBaseRect();
 
         foreach (var p in AllBlockers.Concat(AllEntrances)) {
             p.Position 	+= offset.ToVector2();

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Object.Instantiate: clones an object as Unity's serialization does.
 // A GameObject is cloned with its children and components; serialized fields (public ones and
-// [SerializeField] ones) are copied, lists, arrays and [Serializable] objects deeply, and a
+// [SerializeField] ones) are copied, lists, arrays and [Serializable] objects deeply (in a FullInspector
+// behaviour, which serializes objects of any class, also those of the behaviour's own assembly), and a
 // reference to an object inside the cloned hierarchy points at its clone.
 using System;
 using System.Collections;
@@ -112,16 +113,18 @@ namespace UnityEngine
             return clone;
         }
 
-        public static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0)
+        public static void CopyFields(object from, object to, Dictionary<Object, Object> map, int depth = 0, Assembly anyClassOf = null)
         {
             bool transform = from is Transform;
+            if (IsFullInspectorBehaviour(from.GetType()))
+                anyClassOf = from.GetType().Assembly;
             for (Type type = from.GetType(); type != null && type != typeof(Object) && type != typeof(Component); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (transform ? field.DeclaringType == typeof(Transform) && IsHierarchy(field) : !Serialized(field))
                         continue;
-                    field.SetValue(to, CloneValue(field.GetValue(from), map, depth + 1));
+                    field.SetValue(to, CloneValue(field.GetValue(from), map, depth + 1, anyClassOf));
                 }
             }
             if (from is Behaviour behaviour)
@@ -170,7 +173,15 @@ namespace UnityEngine
             return field.IsPublic || field.IsDefined(typeof(SerializeField), false);
         }
 
-        private static object CloneValue(object value, Dictionary<Object, Object> map, int depth)
+        private static bool IsFullInspectorBehaviour(Type type)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                if (type.IsGenericType && type.GetGenericTypeDefinition().FullName == "FullInspector.BaseBehavior`1")
+                    return true;
+            return false;
+        }
+
+        private static object CloneValue(object value, Dictionary<Object, Object> map, int depth, Assembly anyClassOf)
         {
             switch (value)
             {
@@ -183,7 +194,7 @@ namespace UnityEngine
                 case Array array:
                     Array arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
                     for (int i = 0; i < array.Length; i++)
-                        arrayCopy.SetValue(CloneValue(array.GetValue(i), map, depth + 1), i);
+                        arrayCopy.SetValue(CloneValue(array.GetValue(i), map, depth + 1, anyClassOf), i);
                     return arrayCopy;
             }
             Type type = value.GetType();
@@ -193,15 +204,15 @@ namespace UnityEngine
             {
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (object item in (IList)value)
-                    list.Add(CloneValue(item, map, depth + 1));
+                    list.Add(CloneValue(item, map, depth + 1, anyClassOf));
                 return list;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && !(value is Delegate))
+            if ((type.Assembly == anyClassOf || type.IsDefined(typeof(SerializableAttribute), false)) && !(value is Delegate))
             {
                 object copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(type, true)
                     : System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
-                CopyFields(value, copy, map, depth);
+                CopyFields(value, copy, map, depth, anyClassOf);
                 return copy;
             }
             return value;

@@ -84,5 +84,45 @@ namespace Game.Tests
                 Assert.Equal(Color.clear, mask.GetPixel(0, 0));
             });
         }
+
+        /// <summary>Each zone marker of the map's zone map, as the state image shown and whether
+        /// it is marked final.</summary>
+        private static string[] Markers()
+        {
+            var zoneMap = SceneObj<GamePanel>.SceneInstance.mapWindow.GetComponentInChildren<GlobalMapUI>();
+            return zoneMap.zoneContent.GetComponentsInChildren<ZonePointUI>().Select(p =>
+                new[] { "Current", "Passed", "Unopened" }.Single(s => p.transform.Find(s).gameObject.activeSelf)
+                + (p.transform.Find("Final").gameObject.activeSelf ? " final" : "")).ToArray();
+        }
+
+        [Fact]
+        public void TheMapsZoneMarkersFollowTheSquadIntoTheNextZone()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                try
+                {
+                    HeroControlTests.Tap(KeyCode.M);
+                    HeroControlTests.Frames(5);
+                    Assert.Equal(new[] { "Current", "Unopened", "Unopened final" }, Markers());
+                    HeroControlTests.Tap(KeyCode.M);
+                    HeroControlTests.Frames(5);
+
+                    var first = R.game.world.CurrentZone;
+                    DevConsoleUI.NextZone();
+                    Frames(3000, () => R.game.world.CurrentZone != first);
+                    // The next zone opens behind the loading screen, clicked away as at the start.
+                    Assert.True(Example.WorldScene.RunUntilStarted(3000));
+                    HeroControlTests.Tap(KeyCode.M);
+                    Frames(200, () => SceneObj<GamePanel>.SceneInstance.mapWindow.gameObject.activeSelf);
+                    Assert.Equal(new[] { "Passed", "Current", "Unopened final" }, Markers());
+                }
+                finally
+                {
+                    GameSessionControllersAggregator.ClearWorld();
+                }
+            });
+        }
     }
 }

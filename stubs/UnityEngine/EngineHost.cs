@@ -285,9 +285,11 @@ namespace UnityEngine
 
         public void Clear()
         {
-            foreach (GameObject gameObject in objects.ToArray())
-                if (gameObject && gameObject.transform.parent == null && !gameObject.isPrefab)
-                    DestroyNow(gameObject);
+            // Objects made while clearing (the logger's, when an OnDestroy logs an error) go too.
+            while (objects.Any(o => o && o.transform.parent == null && !o.isPrefab))
+                foreach (GameObject gameObject in objects.ToArray())
+                    if (gameObject && gameObject.transform.parent == null && !gameObject.isPrefab)
+                        DestroyNow(gameObject);
             objects.RemoveAll(o => !o || !o.transform.root.gameObject.isPrefab);
             destroyQueue.Clear();
         }

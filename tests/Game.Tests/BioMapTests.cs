@@ -124,5 +124,29 @@ namespace Game.Tests
                 }
             });
         }
+
+        [Fact]
+        public void InTheFinalZoneTheMapsLastMarkerIsCurrentAndAllBeforeItPassed()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                try
+                {
+                    typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, true);
+                    var old = R.game;
+                    new SetFinalZone().Action(R.game.world.CurrentZone.Blockers.First());
+                    Frames(300, () => !ReferenceEquals(R.game, old));
+                    Assert.True(Example.WorldScene.RunUntilStarted(3000));
+                    HeroControlTests.Tap(KeyCode.M);
+                    Frames(200, () => SceneObj<GamePanel>.SceneInstance.mapWindow.gameObject.activeSelf);
+                    Assert.Equal(new[] { "Passed", "Passed", "Current final" }, Markers());
+                }
+                finally
+                {
+                    GameSessionControllersAggregator.ClearWorld();
+                }
+            });
+        }
     }
 }

@@ -5,6 +5,7 @@ using Balance;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TaskItemTests;
 using static Game.Tests.Members;
 
 namespace Game.Tests
@@ -13,22 +14,6 @@ namespace Game.Tests
     /// story's and characters' actions as the world session runs them.</summary>
     public class ActionsTests
     {
-        private static void Frames(int count, Func<bool> until)
-        {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
-        }
-
-        private static (PropsEntity locker, Hero anna, Hero boris) StartAtLocker()
-        {
-            WorldSessionTests.StartWorld();
-            var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
-            locker.room.IsAvailable = true;
-            var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
-            SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = heroes[0];
-            return (locker, heroes[0], heroes[1]);
-        }
-
         private static string Tooltip()
         {
             var tooltip = UnityEngine.Object.FindObjectOfType<GlobalTextTooltip>();

@@ -4,6 +4,7 @@ using Balance;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TaskItemTests;
 
 namespace Game.Tests
 {
@@ -11,12 +12,6 @@ namespace Game.Tests
     /// scene joins them.</summary>
     public class BioMapTests
     {
-        private static void Frames(int count, Func<bool> until)
-        {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
-        }
-
         private static string TextOf(Component root, string path)
         {
             return root.transform.Find(path).GetComponent<Text>().text;
@@ -103,18 +98,18 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 try
                 {
-                    HeroControlTests.Tap(KeyCode.M);
-                    HeroControlTests.Frames(5);
+                    MenuTests.Tap(KeyCode.M);
+                    MenuTests.Frames(5);
                     Assert.Equal(new[] { "Current", "Unopened", "Unopened final" }, Markers());
-                    HeroControlTests.Tap(KeyCode.M);
-                    HeroControlTests.Frames(5);
+                    MenuTests.Tap(KeyCode.M);
+                    MenuTests.Frames(5);
 
                     var first = R.game.world.CurrentZone;
                     DevConsoleUI.NextZone();
                     Frames(3000, () => R.game.world.CurrentZone != first);
                     // The next zone opens behind the loading screen, clicked away as at the start.
                     Assert.True(Example.WorldScene.RunUntilStarted(3000));
-                    HeroControlTests.Tap(KeyCode.M);
+                    MenuTests.Tap(KeyCode.M);
                     Frames(200, () => SceneObj<GamePanel>.SceneInstance.mapWindow.gameObject.activeSelf);
                     Assert.Equal(new[] { "Passed", "Current", "Unopened final" }, Markers());
                 }
@@ -138,7 +133,7 @@ namespace Game.Tests
                     new SetFinalZone().Action(R.game.world.CurrentZone.Blockers.First());
                     Frames(300, () => !ReferenceEquals(R.game, old));
                     Assert.True(Example.WorldScene.RunUntilStarted(3000));
-                    HeroControlTests.Tap(KeyCode.M);
+                    MenuTests.Tap(KeyCode.M);
                     Frames(200, () => SceneObj<GamePanel>.SceneInstance.mapWindow.gameObject.activeSelf);
                     Assert.Equal(new[] { "Passed", "Passed", "Current final" }, Markers());
                 }

@@ -3,6 +3,7 @@ using Balance;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.HeroControlTests;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {

@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Xunit;
+using static Game.Tests.TaskItemTests;
 
 namespace Game.Tests
 {
@@ -13,12 +14,6 @@ namespace Game.Tests
     /// the squad pool's room for them.</summary>
     public class EquipmentTests
     {
-        private static void Frames(int count, Func<bool> until)
-        {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
-        }
-
         private static (Hero anna, Hero boris) Heroes()
         {
             var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();

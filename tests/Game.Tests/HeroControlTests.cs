@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {
@@ -8,20 +9,6 @@ namespace Game.Tests
     /// hotkeys, clicks and light keys, the move controller, the character states.</summary>
     public class HeroControlTests
     {
-        internal static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++)
-                EngineHost.Frame();
-        }
-
-        internal static void Tap(KeyCode key)
-        {
-            InputState.Press(key);
-            EngineHost.Frame();
-            InputState.Release(key);
-            EngineHost.Frame();
-        }
-
         internal static void Click(Vector3 screen, int button = 0)
         {
             InputState.SetMousePosition(screen);

@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.HeroControlTests;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {

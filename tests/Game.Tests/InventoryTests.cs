@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TaskItemTests;
 
 namespace Game.Tests
 {
@@ -12,12 +13,6 @@ namespace Game.Tests
     /// discarding and handing on items.</summary>
     public class InventoryTests
     {
-        private static void Frames(int count, Func<bool> until)
-        {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
-        }
-
         private static int Rations(CharacterEntity hero)
         {
             return hero.Items.ReadableItems.Where(i => i.item.name == "Ration").Sum(i => i.Amount);

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.HeroControlTests;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {

@@ -4,18 +4,13 @@ using Balance;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TaskItemTests;
 
 namespace Game.Tests
 {
     /// <summary>Decisions (QTE windows) a task raises, and the exchange and equipment jobs.</summary>
     public class QteExchangeTests
     {
-        private static void Frames(int count, Func<bool> until)
-        {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
-        }
-
         private static int Count(CharacterEntity hero, string item)
         {
             return hero.Items.ReadableItems.Where(i => i.item.name == item).Sum(i => i.Amount);

@@ -9,7 +9,7 @@ namespace Game.Tests
     /// <summary>Tasks on props and items in the world the session builds.</summary>
     public class TaskItemTests
     {
-        private static void Frames(int count, Func<bool> until)
+        internal static void Frames(int count, Func<bool> until)
         {
             for (int i = 0; i < count && !until(); i++)
                 EngineHost.Frame();
@@ -17,7 +17,7 @@ namespace Game.Tests
 
         /// <summary>The world with its first locker's room reached (as a door makes it) and Anna
         /// selected.</summary>
-        private static (PropsEntity locker, Hero anna, Hero boris) StartAtLocker()
+        internal static (PropsEntity locker, Hero anna, Hero boris) StartAtLocker()
         {
             WorldSessionTests.StartWorld();
             var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());

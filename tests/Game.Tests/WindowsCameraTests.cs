@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.HeroControlTests;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {

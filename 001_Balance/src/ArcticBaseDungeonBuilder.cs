@@ -57,6 +57,7 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
 		base.BuildDungeon(config, model);
 		world = model as ArcticBaseEntity;
 		this.config = config as ArcticBaseConfig;
+		GenerationGraph.Start();
 
 		shapeGen = new ShapeGenerator(world, this.config);
 		shapeGen.gameplayGenerator = new GameplayGenerator(world, this.config, GenerationGraph.Instance, shapeGen);

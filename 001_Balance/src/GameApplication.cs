@@ -50,8 +50,8 @@ public abstract class GameApplication : SingletonPrefabObj<GameApplication>
 
 	/// <summary>
 	/// The boot, once every object of the scene is awake. The loaders ask the player themselves
-	/// when a load fails (LoadingManager); a balance that is not accepted leaves the accessor empty
-	/// and the boot goes on.
+	/// when a load fails (LoadingManager); a built-in balance that is not accepted makes
+	/// LoadBuiltInBalance throw, so the boot stops there and IsInitialized stays false.
 	/// </summary>
 	private IEnumerator Start()
 	{

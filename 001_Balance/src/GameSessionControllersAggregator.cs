@@ -9,6 +9,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using Balance;
 using FullSerializer;
 using UnityEngine;
@@ -116,9 +117,10 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 	public static void Save()
 	{
 		var game = Instance;
-		if (supressSaving || game == null || game.env == null || game.world == null)
+		// The tutorial's world is not the player's game: the save is left as it was.
+		if (supressSaving || game == null || game.env == null || game.world == null || MainMenuScene.TutorialSelected)
 		{
-			Log.i("Game not saved: saving suppressed or no session");
+			Log.i("Game not saved: saving suppressed, no session or the tutorial");
 			return;
 		}
 
@@ -157,11 +159,15 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 	}
 
 	/// <summary>
-	/// Starts the game over: the save is deleted and the world scene loads a new world.
+	/// Starts the game over: the save is deleted (the tutorial leaves it alone) and the world scene
+	/// loads a new world with the same team (the selection was cleared once the first world was
+	/// built).
 	/// </summary>
 	public void Restart()
 	{
-		ClearWorld();
+		SceneCharactersSelection.electedCharacters.AddRange(world.squad.KnownCharacters.Where(c => c.Description.Prefab.asset is Hero).Select(c => c.Description));
+		if (!MainMenuScene.TutorialSelected)
+			ClearWorld();
 		MainMenuScene.LoadWorldScene();
 	}
 
@@ -189,7 +195,8 @@ public class GameSessionControllersAggregator : SingletonComponent<GameSessionCo
 	/// </summary>
 	protected override void AwakeSingleton()
 	{
-		save = LoadSave() ?? new GameSessionSave { squad = new Squad() };
+		// The tutorial builds its own world and leaves the player's save alone.
+		save = (MainMenuScene.TutorialSelected ? null : LoadSave()) ?? new GameSessionSave { squad = new Squad() };
 		if (save.world == null && MainMenuScene.TutorialSelected)
 			save.selectedZone = new ArcticBaseConfig.ZoneIndex { type = ZoneListType.Tutorial };
 		selectedZone = save.selectedZone;

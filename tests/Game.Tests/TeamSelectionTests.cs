@@ -12,7 +12,7 @@ namespace Game.Tests
     /// <summary>The team selection, opened from the main menu's new game.</summary>
     public class TeamSelectionTests
     {
-        private static SceneCharactersSelection OpenSelection()
+        internal static SceneCharactersSelection OpenSelection()
         {
             ClearSaves();
             PlayerProfile.GamesStarted = 1;
@@ -24,17 +24,17 @@ namespace Game.Tests
             return Object.FindObjectOfType<SceneCharactersSelection>();
         }
 
-        private static List<CharactersSelectionPersonageIcon> Icons(SceneCharactersSelection selection)
+        internal static List<CharactersSelectionPersonageIcon> Icons(SceneCharactersSelection selection)
         {
             return Get<List<CharactersSelectionPersonageIcon>>(selection, "IconPlaceInstances");
         }
 
-        private static List<CharacterSelectionSlot> Slots(SceneCharactersSelection selection)
+        internal static List<CharacterSelectionSlot> Slots(SceneCharactersSelection selection)
         {
             return Get<List<CharacterSelectionSlot>>(selection, "SlotInstances");
         }
 
-        private static void ClickIcon(CharactersSelectionPersonageIcon icon)
+        internal static void ClickIcon(CharactersSelectionPersonageIcon icon)
         {
             Get<Button>(icon, "button").onClick.Invoke();
         }

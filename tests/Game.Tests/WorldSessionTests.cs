@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Balance;
 using Example;
 using UnityEngine;
@@ -21,9 +20,6 @@ namespace Game.Tests
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
-            // As in a fresh process: the generation's random sequence starts anew even when the
-            // last test's world had the same seed.
-            typeof(GenerationGraph).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             WorldScene.Open();
             B.ABC.Seed = seed;
             AssertStarts();
@@ -46,7 +42,7 @@ namespace Game.Tests
             }
         }
 
-        private static string Layout()
+        internal static string Layout()
         {
             var world = R.game.world;
             return string.Join("|", world.ZoneEntities.SelectMany(z => z.Buildings).Select(b =>
@@ -56,7 +52,7 @@ namespace Game.Tests
 
         /// <summary>Runs frames until the world scene has been loaded again and its new session has
         /// started.</summary>
-        private static void RunUntilReloaded()
+        internal static void RunUntilReloaded()
         {
             var old = R.game;
             for (int frame = 0; frame < 100 && ReferenceEquals(R.game, old); frame++)
@@ -145,7 +141,7 @@ namespace Game.Tests
                     Assert.Equal(new[] { "Anna", "Boris" }, R.game.world.squad.Heroes.Select(h => h.Description.name));
                     Assert.All(R.game.world.squad.Heroes, h => Assert.NotNull(h.Instance));
 
-                    R.game.Restart();
+                    RestartTutorialTests.ShiftR();
                     Assert.False(GameSessionControllersAggregator.SaveExist);
                     RunUntilReloaded();
                     Assert.False(R.game.Dungeon.wasLoaded);

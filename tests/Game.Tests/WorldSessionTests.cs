@@ -146,6 +146,7 @@ namespace Game.Tests
                     RunUntilReloaded();
                     Assert.False(R.game.Dungeon.wasLoaded);
                     Assert.Equal(2002u, R.Seed);
+                    Assert.Equal(new[] { "Anna", "Boris" }, R.game.world.squad.Heroes.Select(h => h.Description.name));
                 }
                 finally
                 {

@@ -963,6 +963,7 @@ public class GameplayGenerator
         // Door and window rectangles are added to the generator before any lanterns, so lanterns
         // and props avoid them.
         FillDoorRect(budget, zone, generator, room, !streetRoom ? null : room.Building.Shape.OutsideDoorShapes);
+        FillDoors(budget, zone, generator, room);
 
         FillWindowRect(zone, generator, room, !streetRoom ? null : room.Building.Shape.rooms.SelectMany(r => r.Windows) );
 

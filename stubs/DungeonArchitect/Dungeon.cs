@@ -5,7 +5,7 @@
 // the dungeon's game object hear OnPostDungeonBuild. ReapplyTheme re-emits the markers of the
 // layout the model holds and tells the listeners again. The theme's art is not spawned; a marker
 // whose model is an IGameObjectPropInstantiator gets the object that model creates, placed at the
-// marker under the marker's parent.
+// marker under the marker's parent, or under the dungeon's object when the marker names none.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -68,8 +68,7 @@ namespace DungeonArchitect
                 if (spawned == null)
                     continue;
                 Matrix4x4 m = marker.Transform;
-                if (marker.parent != null)
-                    spawned.transform.SetParent(marker.parent.transform, false);
+                spawned.transform.SetParent(marker.parent != null ? marker.parent.transform : transform, false);
                 spawned.transform.localPosition = new Vector3(m.m03, m.m13, m.m23);
                 spawned.transform.localRotation = Quaternion.LookRotation(new Vector3(m.m02, m.m12, m.m22), new Vector3(m.m01, m.m11, m.m21));
             }

@@ -61,12 +61,11 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>The first locker's room reached (as a door makes it), Anna selected, and the
-        /// locker given the task.</summary>
+        /// <summary>The locker of the room the selected hero walked into through its door, the hero
+        /// selected, and the locker given the task.</summary>
         private static (PropsEntity locker, TaskInstance task) TaskAtLocker(Hero hero, string task)
         {
-            var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
-            locker.room.IsAvailable = true;
+            var locker = DoorGateTests.WalkThroughDoor().Props.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
             SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = hero;
             var instance = new TaskInstance(Resources.Load<Task>(task), locker);
             locker.Tasks.Add(instance);

@@ -140,7 +140,7 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker").room.IsAvailable = true;
+                DoorGateTests.WalkThroughDoor();
                 Frames(10);
                 Tap(KeyCode.M);
                 Frames(5);

@@ -86,8 +86,7 @@ namespace Game.Tests
                 // Picking the pouch up gives the stack back.
                 window.OnCloseButton();
                 Frames(200, () => !window.gameObject.activeSelf);
-                // The room reached, as a door makes it.
-                pouch.room.IsAvailable = true;
+                Assert.Same(pouch.room, DoorGateTests.WalkThroughDoor());
                 pouch.Instance.Locator.StartTask(pouch.Tasks.Single(), anna);
                 Frames(3000, () => Rations(anna.Entity) > 0);
                 Assert.Equal(2, Rations(anna.Entity));

@@ -27,8 +27,7 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
-                locker.room.IsAvailable = true;
+                var locker = DoorGateTests.WalkThroughDoor().Props.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
                 var anna = (Hero)R.game.world.squad.Heroes.First().Instance;
                 SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = anna;
                 var task = new TaskInstance(Resources.Load<Task>("World/SearchQte"), locker);
@@ -153,7 +152,7 @@ namespace Game.Tests
                 var pouch = R.game.world.AllProps.Single(p => p.Props.name == "Loot_Pouch");
                 Assert.Equal(1, pouch.Instance.GetComponent<ItemsPoolComponent>().Pool.ReadableItems.Sum(i => i.Amount));
 
-                pouch.room.IsAvailable = true;
+                Assert.Same(pouch.room, DoorGateTests.WalkThroughDoor());
                 SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = boris;
                 pouch.Instance.Locator.StartTask(pouch.Tasks.Single(), boris);
                 Frames(3000, () => Count(boris.Entity, "Ration") > 0);

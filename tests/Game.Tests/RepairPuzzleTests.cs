@@ -102,12 +102,11 @@ namespace Game.Tests
         }
 
         /// <summary>Anna runs the prop's task that pours powder n (or presses key n) to its end.</summary>
-        /// <summary>The world's prop of that name, in a room the heroes have reached (as a door
-        /// does once they pass it).</summary>
+        /// <summary>The prop of that name in the room the selected hero walked into through its
+        /// door.</summary>
         private static PropsEntity Reached(string name)
         {
-            var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
-            prop.room.IsAvailable = true;
+            var prop = DoorGateTests.WalkThroughDoor().Props.First(p => p.Props.name == name);
             RunFrames(5);
             return prop;
         }

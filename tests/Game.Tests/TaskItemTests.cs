@@ -15,13 +15,11 @@ namespace Game.Tests
                 EngineHost.Frame();
         }
 
-        /// <summary>The world with its first locker's room reached (as a door makes it) and Anna
-        /// selected.</summary>
+        /// <summary>The world with Anna walked through the door of her room and its locker.</summary>
         internal static (PropsEntity locker, Hero anna, Hero boris) StartAtLocker()
         {
             WorldSessionTests.StartWorld();
-            var locker = R.game.world.AllProps.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
-            locker.room.IsAvailable = true;
+            var locker = DoorGateTests.WalkThroughDoor().Props.First(p => p.Props.name == "Loot_Locker" && p.Tasks.Any());
             var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
             SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = heroes[0];
             return (locker, heroes[0], heroes[1]);

@@ -70,11 +70,16 @@ namespace Game.Tests
                 var search = locker.Tasks.Single();
                 var searchDesk = desk.Tasks.Single(t => t.task.name == "SearchDesk");
 
+                var exceptions = new System.Collections.Generic.List<string>();
+                Application.LogCallback collect = (message, trace, type) => { if (type == LogType.Exception) exceptions.Add(message + trace); };
+                Application.logMessageReceived += collect;
                 locker.Instance.Locator.StartTask(search, heroes[0]);
                 MenuTests.Tap(KeyCode.Alpha2);
                 Assert.Same(heroes[1], InputController.CurrentCharacter);
                 desk.Instance.Locator.StartTask(searchDesk, heroes[1]);
                 Frames(3000, () => !locker.Tasks.Any() && heroes[1].Entity.Items.ReadableItems.Any(i => i.item.name == "Note1"));
+                Application.logMessageReceived -= collect;
+                Assert.Empty(exceptions);
                 Assert.Contains(heroes[0].Entity.Items.ReadableItems, i => i.item.name == "Ration");
                 Assert.Contains(heroes[1].Entity.Items.ReadableItems, i => i.item.name == "Note2");
             });

@@ -110,7 +110,7 @@ namespace Game.Tests
                     var anna = R.game.world.squad.Heroes[0];
                     var boris = R.game.world.squad.Heroes[1];
                     anna.ActiveTask = new TaskInstance(Resources.Load<Balance.Task>("World/Search"), boris);
-                    var murder = Set(Set(new OccultMurderAction(), "altar", new TaskHolderSelector.AllTaskHolders()), "blocker", new TaskHolderSelector.DoorsSelector());
+                    var murder = Set(Set(new OccultMurderAction(), "altar", new TaskHolderSelector.AllTaskHolders()), "blocker", Set(new TaskHolderSelector.CurrentPropSelector(), "props", new System.Collections.Generic.List<CommonProps> { Resources.Load<CommonProps>("World/ZoneGate") }));
                     anna.HandleAction(murder);
                     anna.ActiveTask = null;
                     Assert.True(SceneObj<GamePanel>.SceneInstance.NextZoneTransition);

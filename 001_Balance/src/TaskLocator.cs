@@ -161,6 +161,11 @@ public class TaskLocator : MonoBehaviour
         {
             RebuildTasks(buttonTasks.Select(b => b.CurrentTask).ToList());
         }
+        // A click while hidden applies the tasks stored meanwhile (a puzzle's result task).
+        if (!buttonTasks.Any(b => b.CurrentTask == task))
+        {
+            RebuildTasks();
+        }
         TaskLocatorButton buttonTask = buttonTasks.Find(b => b.CurrentTask == task);
         if (buttonTask == null)
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Repair at a workbench through the tools window, and the props' code puzzles.</summary>
+    /// <summary>Repair at a workbench through the tools window.</summary>
     public class RepairPuzzleTests
     {
         private static void RunFrames(int frames)
@@ -98,82 +98,6 @@ namespace Game.Tests
                 anna.HandleAction(action);
                 Assert.Equal(25, worn.Durability);
                 Assert.Equal(100, fresh.Durability);
-            });
-        }
-
-        /// <summary>Anna runs the prop's task that pours powder n (or presses key n) to its end.</summary>
-        /// <summary>The world's prop of that name, in a room the heroes have reached (as a door
-        /// does once they pass it).</summary>
-        private static PropsEntity Reached(string name)
-        {
-            var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
-            prop.room.IsAvailable = true;
-            RunFrames(5);
-            return prop;
-        }
-
-        private static void RunTask(CharacterEntity hero, PropsEntity prop, string task)
-        {
-            hero.HandleAction(new StartTaskAction(prop.Tasks.Single(t => t.task.name == task)));
-            for (int frame = 0; frame < 200 && hero.ActiveTask != null; frame++)
-                EngineHost.Frame();
-            Assert.Null(hero.ActiveTask);
-        }
-
-        [Fact]
-        public void PowdersPouredInTheRecipesOrderMixTheRecipeAndAWrongOneFails()
-        {
-            MainThread.Run(() =>
-            {
-                WorldSessionTests.StartWorld();
-                var anna = R.game.world.squad.Heroes[0];
-                var mixer = Reached("Utility_Mixer");
-                var recipe = mixer.Instance.GetComponentInChildren<RecipeUI>(true);
-                string password = recipe.Password;
-                Assert.Matches("^[1-3]{3}$", password);
-                Assert.Equal(password, recipe.Password);
-
-                foreach (char powder in password)
-                    RunTask(anna, mixer, "Pour" + powder);
-                RunFrames(5);
-                Assert.Contains(mixer.Tasks, t => t.task.name == "MixDone");
-
-                // A wrong first powder fails at once.
-                EngineHost.Reset();
-                WorldSessionTests.StartWorld();
-                anna = R.game.world.squad.Heroes[0];
-                mixer = Reached("Utility_Mixer");
-                password = mixer.Instance.GetComponentInChildren<RecipeUI>(true).Password;
-                RunTask(anna, mixer, "Pour" + (password[0] == '1' ? '2' : '1'));
-                RunFrames(5);
-                Assert.Contains(mixer.Tasks, t => t.task.name == "MixFailed");
-                Assert.DoesNotContain(mixer.Tasks, t => t.task.name == "MixDone");
-            });
-        }
-
-        [Fact]
-        public void IntercomCodeIsBuiltFromTheZonesNotesAndKeyedInByTasks()
-        {
-            MainThread.Run(() =>
-            {
-                WorldSessionTests.StartWorld();
-                var anna = R.game.world.squad.Heroes[0];
-                var intercom = Reached("Utility_Intercom");
-                var keypad = intercom.Instance.GetComponentInChildren<IntercomUI>(true);
-                // The notes' words in their part order: "3" (part 0) then "12" (part 1).
-                Assert.Equal("312", keypad.Password);
-
-                var keys = (TaskButton[])typeof(IntercomUI).GetField("buttons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(keypad);
-                Assert.Equal(3, keys.Length);
-                RunTask(anna, intercom, "PressKey3");
-                RunTask(anna, intercom, "PressKey1");
-                Assert.True(keys[2].transform.Find("Pressed").gameObject.activeSelf);
-                Assert.True(keys[0].transform.Find("Pressed").gameObject.activeSelf);
-                Assert.False(keys[1].transform.Find("Pressed").gameObject.activeSelf);
-
-                // The third digit completes the code, which is judged: the key marks are cleared.
-                RunTask(anna, intercom, "PressKey2");
-                Assert.All(keys, k => Assert.False(k.transform.Find("Pressed").gameObject.activeSelf));
             });
         }
     }

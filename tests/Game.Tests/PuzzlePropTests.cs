@@ -1,0 +1,113 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.MenuTests;
+
+namespace Game.Tests
+{
+    /// <summary>The puzzle props of the shipped world as a player reaches them: the mixer's pour
+    /// buttons and the intercom's keypad.</summary>
+    public class PuzzlePropTests
+    {
+        /// <summary>The world with the prop's room reached (as a door makes it) and Anna selected
+        /// by her hotkey.</summary>
+        private static (PropsEntity prop, Hero anna) StartAt(string name)
+        {
+            WorldSessionTests.StartWorld();
+            var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
+            prop.room.IsAvailable = true;
+            Tap(KeyCode.Alpha1);
+            return (prop, (Hero)R.game.world.squad.Heroes[0].Instance);
+        }
+
+        /// <summary>Runs the frames until the hero has done her clicked task and what it led to;
+        /// returns the tasks she ran.</summary>
+        private static List<string> Played(Hero hero)
+        {
+            var played = new List<string>();
+            for (int frame = 0, idle = 0; frame < 4000 && idle < 120; frame++)
+            {
+                EngineHost.Frame();
+                var task = hero.Entity.ActiveTask ?? hero.Entity.PotentialTask;
+                idle = task == null ? idle + 1 : 0;
+                if (hero.Entity.ActiveTask != null && played.LastOrDefault() != hero.Entity.ActiveTask.task.name)
+                    played.Add(hero.Entity.ActiveTask.task.name);
+            }
+            return played;
+        }
+
+        private static int Count(Hero hero, string item)
+        {
+            return hero.Entity.Items.ReadableItems.Where(i => i.item.name == item).Sum(i => i.Amount);
+        }
+
+        [Fact]
+        public void TheWorldStartsWithoutAnExceptionFromThePuzzleProps()
+        {
+            MainThread.Run(() =>
+            {
+                var thrown = new List<string>();
+                Application.LogCallback handler = (message, stack, type) =>
+                {
+                    if (type == LogType.Exception && new[] { "RecipeUI", "IntercomUI", "PropsInterfaceUI" }.Any(stack.Contains))
+                        thrown.Add(message + stack);
+                };
+                Application.logMessageReceived += handler;
+                try
+                {
+                    var (mixer, _) = StartAt("Utility_Mixer");
+                    Frames(10);
+                    mixer.room.IsAvailable = false;
+                    Frames(10);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= handler;
+                }
+                Assert.Empty(thrown);
+            });
+        }
+
+        /// <summary>The recipe is 322 in this world; a first powder 1 fails at once.</summary>
+        [Fact]
+        public void TheMixerFailsAWrongPowderAndMixesTheRecipeByItsButtons()
+        {
+            MainThread.Run(() =>
+            {
+                var (mixer, anna) = StartAt("Utility_Mixer");
+                Assert.Equal("322", mixer.Instance.GetComponentInChildren<RecipeUI>(true).Password);
+                var played = new List<string>();
+                foreach (string powder in new[] { "1", "3", "2", "2" })
+                {
+                    mixer.Instance.Locator.StartTask(mixer.Tasks.Single(t => t.task.name == "Pour" + powder), anna);
+                    played.AddRange(Played(anna));
+                }
+                Assert.Equal(new[] { "Pour1", "MixFailed", "Pour3", "Pour2", "Pour2", "MixDone" }, played);
+                Assert.Equal(1, Count(anna, "Tape"));
+                Assert.Equal(new[] { "Pour1", "Pour2", "Pour3" }, mixer.Tasks.Select(t => t.task.name));
+            });
+        }
+
+        /// <summary>The notes read 312; the keypad's key n enters digit n.</summary>
+        [Fact]
+        public void TheIntercomRaisesTheAlarmForAWrongCodeAndOpensForTheRightOneByItsKeypad()
+        {
+            MainThread.Run(() =>
+            {
+                var (intercom, anna) = StartAt("Utility_Intercom");
+                Frames(5);
+                var keypad = GamePanel.SceneInstance.locatorsParent.Find("IntercomButtons(Clone)");
+                var played = new List<string>();
+                foreach (char digit in "313" + "312")
+                {
+                    keypad.Find("Key" + digit).GetComponent<CustomButton>().onClick.Invoke();
+                    played.AddRange(Played(anna));
+                }
+                Assert.Equal(new[] { "PressKey", "PressKey", "PressKey", "IntercomAlarm", "PressKey", "PressKey", "PressKey", "IntercomOpen" }, played);
+                Assert.Equal(1, Count(anna, "Pistol"));
+                Assert.DoesNotContain(intercom.Tasks, t => t.task.name == "IntercomOpen");
+            });
+        }
+    }
+}

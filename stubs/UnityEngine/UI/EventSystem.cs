@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems: the event system, pointer event data, the handler
 // interfaces UI components implement, and UIBehaviour, the base of the UI components. No pointer
 // is tracked here: nothing sends pointer events by itself and the pointer is over no object.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -130,10 +131,39 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    /// <summary>Calls its entries' callbacks on pointer events in Unity; here only its enabled
-    /// state is used.</summary>
-    public class EventTrigger : MonoBehaviour
+    public enum EventTriggerType
     {
+        PointerEnter,
+        PointerExit,
+        PointerDown,
+        PointerUp,
+        PointerClick,
+    }
+
+    /// <summary>Calls its entries' callbacks (persistent listeners, see UnityEvent) on the pointer
+    /// events they name.</summary>
+    public class EventTrigger : MonoBehaviour, IPointerClickHandler
+    {
+        [Serializable]
+        public class TriggerEvent : Events.UnityEvent<BaseEventData>
+        {
+        }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            foreach (Entry entry in m_Delegates)
+                if (entry.eventID == EventTriggerType.PointerClick)
+                    entry.callback.Invoke(eventData);
+        }
     }
 
     public class BaseEventData

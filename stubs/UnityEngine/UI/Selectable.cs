@@ -170,10 +170,21 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
         [SerializeField] private RectTransform m_FillRect;
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
+        [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public SliderEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+        }
 
         /// <summary>The rectangle that shows the filled part.</summary>
         public RectTransform fillRect
@@ -202,24 +213,48 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Kept between minValue and maxValue.</summary>
+        /// <summary>Kept between minValue and maxValue; a new value raises onValueChanged.</summary>
         public float value
         {
             get { return m_Value; }
-            set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
+            set
+            {
+                float old = m_Value;
+                m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+                if (m_Value != old)
+                    m_OnValueChanged.Invoke(m_Value);
+            }
         }
     }
 
     public class Dropdown : Selectable
     {
+        [Serializable]
+        public class DropdownEvent : UnityEvent<int>
+        {
+        }
+
         [SerializeField] private List<string> m_Options = new List<string>();
         [SerializeField] private int m_Value;
+        [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        /// <summary>The index of the chosen option, kept within the options.</summary>
+        public DropdownEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+        }
+
+        /// <summary>The index of the chosen option, kept within the options; a new value raises
+        /// onValueChanged.</summary>
         public int value
         {
             get { return m_Value; }
-            set { m_Value = Mathf.Clamp(value, 0, Mathf.Max(0, m_Options.Count - 1)); }
+            set
+            {
+                int old = m_Value;
+                m_Value = Mathf.Clamp(value, 0, Mathf.Max(0, m_Options.Count - 1));
+                if (m_Value != old)
+                    m_OnValueChanged.Invoke(m_Value);
+            }
         }
 
         public void AddOptions(List<string> options)

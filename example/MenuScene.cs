@@ -6,12 +6,14 @@
  * inactive root, as assets are not part of the running scene; Instantiate gives active copies of
  * them. The heroes shown in the team selection are the scene's character preset, the world's hero
  * data (the last one unlocked by the achievement that also opens the third slot).
- * As when Unity loads a scene, each object's fields are set before it wakes.
+ * As when Unity loads a scene, each object's fields are set before it wakes, and its controls'
+ * persistent listeners are added as the inspector saves them.
  */
 using System.Collections.Generic;
 using Balance;
 using UnityEngine;
 using static Example.BootScene;
+using UnityEditor.Events;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 
@@ -87,6 +89,8 @@ namespace Example
                 ("startButton", startButton.GetComponent<CustomButton>()),
                 ("Movie", movie.GetComponent<MeshRenderer>()),
                 ("startButtonLabel", Child<Text>(startAnimation, "Label")));
+            UnityEventTools.AddPersistentListener(startButton.GetComponent<CustomButton>().onClick, selection.StartButtonClick);
+            UnityEventTools.AddPersistentListener(Child<Button>(selectionObject, "BackButton").onClick, selection.BackButtonClick);
 
             // The splashes, then the brightness menu on the first launch, then the menu.
             GameObject logo = Inactive("Logo");
@@ -139,6 +143,9 @@ namespace Example
             menu.brightBack = Child<Image>(window, "BrightBack").gameObject;
             menu.brightness = Child<Slider>(menu.brightOptions, "Brightness");
             menu.brightness.maxValue = 10;
+            UnityEventTools.AddVoidPersistentListener(menu.brightness.onValueChanged, menu.BrightnessChanged);
+            UnityEventTools.AddPersistentListener(Child<Button>(window, "Apply").onClick, menu.BrightnessApply);
+            UnityEventTools.AddPersistentListener(Child<Button>(window, "Close").onClick, menu.BrightnessCloseClicked);
             return menu;
         }
 

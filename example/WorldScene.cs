@@ -1,11 +1,14 @@
 /*
  * The host's part of the world scene: the objects the session reaches, with the values Unity's
  * inspector would give them (see BootScene). The session (GameSessionControllersAggregator) is
- * woken last, as the scene's first script, once the objects it names are there.
+ * woken last, as the scene's first script, once the objects it names are there. The controls'
+ * persistent listeners are added as the inspector saves them.
  */
 using System.Collections.Generic;
 using DungeonArchitect;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -100,6 +103,31 @@ namespace Example
             devPanel.AddComponent<QuestDebugListUI>();
             GameObject cheatPanel = BootScene.Child<RectTransform>(devPanel, "CheatPanel").gameObject;
             BootScene.Set(cheatPanel.AddComponent<CheatPanelUI>(), ("cheatPanel", cheatPanel), ("panel", BootScene.Child<RectTransform>(cheatPanel, "Buttons")));
+            // The dev panel's controls: the console's time buttons and commands, the quest list's
+            // anomaly buttons, the cheat panel's.
+            var devConsole = devPanel.GetComponent<DevConsoleUI>();
+            GameObject console = devPanel.transform.Find("Console").gameObject;
+            foreach (UnityAction time in new UnityAction[] { devConsole.timeX01, devConsole.timeX05, devConsole.timeX1, devConsole.timeX2, devConsole.timeX5, devConsole.timeX10 })
+                Control(console, time.Method.Name, time);
+            UnityEventTools.AddPersistentListener(BootScene.Child<Toggle>(console, "GodMode").onValueChanged, devConsole.SetGodMode);
+            UnityEventTools.AddPersistentListener(BootScene.Child<Toggle>(console, "FastTasks").onValueChanged, devConsole.SetFastTasks);
+            Control(console, "Obstacles", devConsole.AddRemoveAllObstacles);
+            Control(console, "Roofs", devConsole.RemoveAllRoofs);
+            Control(console, "NextZone", devConsole.ToNextZone);
+            Control(console, "FinalZone", devConsole.ToFinalZone);
+            Control(console, "Hide", devConsole.HideConsole);
+            var quests = devPanel.GetComponent<QuestDebugListUI>();
+            Control(devPanel, "AddAnomaly", quests.AddAnomaly);
+            Control(devPanel, "SubAnomaly", quests.SubAnomaly);
+            Control(devPanel, "PrintQuests", quests.OnPrint);
+            var cheats = cheatPanel.GetComponent<CheatPanelUI>();
+            Control(devPanel, "Cheats", cheats.OpenClose);
+            Control(cheatPanel, "Effects", cheats.AddEffectClick);
+            Control(cheatPanel, "Items", cheats.AddItemClick);
+            Control(cheatPanel, "Madness", cheats.AddMadnessClick);
+            Control(cheatPanel, "Anabiosis", cheats.Anabiosis);
+            Control(cheatPanel, "Die", cheats.Die);
+            Control(cheatPanel, "Close", cheats.Close);
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("devPanel", devPanel),
                 ("gameLogOpened", gameLog.GetComponent<ScrolledGameLog>()),
@@ -119,6 +147,7 @@ namespace Example
                 ("toolWindowButton", HudButton(panel, "ToolWindowButton")),
                 ("frostImage", BootScene.Child<Image>(panel, "Frost")),
                 ("AnomalyWarningImage", BootScene.Child<Image>(panel, "AnomalyWarning")));
+            Control(panel, "DevButton", panel.GetComponent<GamePanel>().ShowDevPanel);
             // The HUD inventory button's click, as the scene sets it.
             panel.GetComponent<GamePanel>().InventoryButton.onClick.AddListener(panel.GetComponent<GamePanel>().ShowInventory);
             // The selected hero's exchange buttons gather round the inventory button.
@@ -165,6 +194,12 @@ namespace Example
 
             // The selected hero's panel joins the session's clock when it wakes.
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/CharacterPanel")).transform.SetParent(panel.transform, false);
+        }
+
+        /// <summary>A button whose click calls the method, as the inspector saves it.</summary>
+        private static void Control(GameObject parent, string name, UnityAction call)
+        {
+            UnityEventTools.AddPersistentListener(BootScene.Child<Button>(parent, name).onClick, call);
         }
     }
 }

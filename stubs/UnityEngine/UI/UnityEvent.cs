@@ -40,6 +40,7 @@ namespace UnityEngine.Events
     public class ArgumentCache
     {
         [SerializeField] internal Object m_ObjectArgument;
+        [SerializeField] internal string m_ObjectArgumentAssemblyTypeName;
         [SerializeField] internal int m_IntArgument;
         [SerializeField] internal float m_FloatArgument;
         [SerializeField] internal string m_StringArgument;
@@ -60,11 +61,14 @@ namespace UnityEngine.Events
 
         internal Component Target
         {
-            get
-            {
-                GameObject owner = m_Target as GameObject ?? (m_Target as Component)?.gameObject;
-                return string.IsNullOrEmpty(m_TargetAssemblyTypeName) || owner == null ? m_Target as Component : owner.GetComponent(m_TargetAssemblyTypeName.Split(',')[0]);
-            }
+            get { return Of(m_Target, m_TargetAssemblyTypeName) as Component; }
+        }
+
+        /// <summary>The object, or its object's component of the type named.</summary>
+        private static Object Of(Object value, string typeName)
+        {
+            GameObject owner = value as GameObject ?? (value as Component)?.gameObject;
+            return string.IsNullOrEmpty(typeName) || owner == null ? value : owner.GetComponent(typeName.Split(',')[0]);
         }
 
         /// <summary>Calls the target's method of that name whose parameters take the arguments of
@@ -78,7 +82,7 @@ namespace UnityEngine.Events
             switch (m_Mode)
             {
                 case PersistentListenerMode.Void: args = new object[0]; break;
-                case PersistentListenerMode.Object: args = new object[] { m_Arguments.m_ObjectArgument }; break;
+                case PersistentListenerMode.Object: args = new object[] { Of(m_Arguments.m_ObjectArgument, m_Arguments.m_ObjectArgumentAssemblyTypeName) }; break;
                 case PersistentListenerMode.Int: args = new object[] { m_Arguments.m_IntArgument }; break;
                 case PersistentListenerMode.Float: args = new object[] { m_Arguments.m_FloatArgument }; break;
                 case PersistentListenerMode.String: args = new object[] { m_Arguments.m_StringArgument }; break;

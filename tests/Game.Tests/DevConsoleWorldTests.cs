@@ -4,6 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Game.Tests.HeroControlTests;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -19,7 +20,7 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 Frames(10);
                 var panel = SceneObj<GamePanel>.SceneInstance;
-                panel.ShowDevPanel();
+                Click(panel, "DevButton");
                 var console = panel.GetComponentInChildren<DevConsoleUI>();
                 var cheats = SingletonComponent<GameBalanceSingletones>.Instance.CheatSettings;
                 try
@@ -31,29 +32,30 @@ namespace Game.Tests
                     R.game.world.squad.Heroes.First().HandleAction(action);
                     Frames(5);
                     Assert.Null(panel.GetComponentInChildren<DialogTooltipIcon>());
-                    console.SetGodMode(true);
-                    console.SetFastTasks(true);
+                    Tap(KeyCode.BackQuote);
+                    Click(console, "Console/GodMode");
+                    Click(console, "Console/FastTasks");
                     Assert.True(B.gameSettings.cheats.isGodMode && B.gameSettings.cheats.isFastTasks);
 
-                    console.RemoveAllRoofs();
+                    Click(console, "Console/Roofs");
                     Assert.All(R.game.world.AllRooms, room => Assert.True(room.IsAvailable));
 
                     var colliders = Object.FindObjectsOfType<BoxCollider>().ToDictionary(c => c, c => c.isTrigger);
                     Assert.NotEmpty(colliders);
-                    console.AddRemoveAllObstacles();
+                    Click(console, "Console/Obstacles");
                     Assert.All(colliders, pair => Assert.NotEqual(pair.Value, pair.Key.isTrigger));
 
-                    console.timeX2();
+                    Click(console, "Console/timeX2");
                     Assert.Equal(2f, Time.timeScale);
                     Tap(KeyCode.Minus);
                     Assert.Equal(1.8f, Time.timeScale, 3);
 
-                    var cheatPanel = panel.GetComponentInChildren<CheatPanelUI>(true);
-                    cheatPanel.Anabiosis();
+                    Click(console, "Cheats");
+                    Click(console, "CheatPanel/Anabiosis");
                     Assert.Equal(0f, (float)InputController.CurrentCharacter.Entity.stats[StatType.Health].value);
 
                     float anomaly = R.game.world.CurrentZone.Anomaly.Value;
-                    panel.GetComponentInChildren<QuestDebugListUI>().AddAnomaly();
+                    Click(console, "AddAnomaly");
                     Assert.Equal(anomaly + 0.1f, R.game.world.CurrentZone.Anomaly.Value, 3);
                 }
                 finally

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.HeroControlTests;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -104,8 +105,7 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>A click on the open map (the map's pointer-click trigger calls
-        /// MoveCameraOnClick) centres the camera on the clicked spot and closes the map.</summary>
+        /// <summary>A click on the open map (its click trigger's listener is MoveCameraOnClick) centres the camera on the clicked spot and closes the map.</summary>
         [Fact]
         public void ClickingTheMapAtAHeroCentresTheCameraOnItAndClosesTheMap()
         {
@@ -121,9 +121,9 @@ namespace Game.Tests
                 Vector3 onMap = map.directionCharactersRenderer.Points[2];
                 Assert.True(Vector3.Distance(InputController.ScreenCenterWorldPos, boris) > 1f);
 
-                map.MoveCameraOnClick(new PointerEventData(null) { pressPosition = map.transform.TransformPoint(onMap) });
+                Click(map.gameObject, map.transform.TransformPoint(onMap));
                 // A second click while the frame shrinks and grows is ignored.
-                map.MoveCameraOnClick(new PointerEventData(null) { pressPosition = map.transform.TransformPoint(map.directionCharactersRenderer.Points[0]) });
+                Click(map.gameObject, map.transform.TransformPoint(map.directionCharactersRenderer.Points[0]));
                 Frames(60);
                 Vector3 centre = InputController.ScreenCenterWorldPos;
                 Assert.True(new Vector2(centre.x - boris.x, centre.z - boris.z).magnitude < 0.01f, centre + " for " + boris);

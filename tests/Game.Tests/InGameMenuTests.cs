@@ -3,6 +3,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -50,10 +51,10 @@ namespace Game.Tests
                 {
                     Tap(KeyCode.Escape);
                     var requested = RequestedScenes();
-                    Menu().OptionsExitClicked();
+                    Click(Menu(), "Exit");
                     var box = MessageBox(out string message);
                     Assert.Equal("opt_dialog_exit_message", message);
-                    box.YesClick();
+                    Click(box, "Yes");
                     Frames(2);
                     Assert.True(GameSessionControllersAggregator.SaveExist);
                     Assert.Equal(new[] { MenuScene.Name }, requested);

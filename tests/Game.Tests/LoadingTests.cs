@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -73,7 +74,7 @@ namespace Game.Tests
                 Assert.Equal("loading_screen_resources_corrupted_reinstall_required", window.messageText.text);
                 Assert.Equal(1, EngineHost.Run(1));
 
-                window.OnConfirm();
+                Click(window, "Confirm");
                 Assert.True(EngineHost.Run(5) < 5);
             });
         }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -35,13 +36,12 @@ namespace Game.Tests
 
                 // An unapplied edit: closing asks; forgetting keeps the profile as it was.
                 options.quality.value = 1;
-                options.MarkChanged();
                 Assert.True(options.applyButton.interactable);
-                options.OptionsCloseClicked();
+                Click(options, "MainOptions/Close");
                 Assert.True(options.gameObject.activeSelf);
                 var box = MessageBox(out string message);
                 Assert.Equal("opt_dialog_unapplied", message);
-                box.NoClick();
+                Click(box, "No");
                 Frames(1);
                 Assert.False(options.gameObject.activeSelf);
                 Assert.Equal(0, PlayerProfile.Quality);
@@ -49,9 +49,8 @@ namespace Game.Tests
                 // Applying saves the edits.
                 Get<ButtonWithBrackets>(Menu, "optionsButton").OnClick();
                 options.FPSSettings.value = 2;
-                options.MarkChanged();
-                options.OptionsCloseClicked();
-                MessageBox(out message).YesClick();
+                Click(options, "MainOptions/Close");
+                Click(MessageBox(out message), "Yes");
                 Frames(2);
                 Assert.False(options.gameObject.activeSelf);
                 Assert.Equal(2, PlayerProfile.FPSSettings);
@@ -67,14 +66,14 @@ namespace Game.Tests
             {
                 PlayerProfile.Brightness = 0.5f;
                 var options = OpenOptions();
-                options.BrightnessClicked();
+                Click(options, "MainOptions/Brightness");
                 Assert.True(options.brightOptions.activeSelf);
                 Assert.Equal(5f, options.brightness.value);
                 Assert.False(options.applyBrightButton.interactable);
                 Tap(KeyCode.LeftArrow);
                 Assert.Equal(0.58f, options.brightBack.GetComponent<Image>().color.r, 3);
                 Assert.True(options.applyBrightButton.interactable);
-                options.BrightnessApply();
+                Click(options.applyBrightButton.gameObject);
                 Assert.Equal(0.4f, PlayerProfile.Brightness, 3);
                 Assert.True(options.mainOptions.activeSelf);
             });
@@ -89,7 +88,7 @@ namespace Game.Tests
                 PlayerPrefs.SetInt("Log_primary", (int)KeyCode.I);
                 InputController.keys = PlayerProfile.GetKeys();
                 var options = OpenOptions();
-                options.ControlsClicked();
+                Click(options, "MainOptions/Controls");
                 Frames(1);
 
                 // A free key is taken by the next press and applied.
@@ -99,7 +98,7 @@ namespace Game.Tests
                 Tap(KeyCode.F9);
                 Assert.Equal("F9", row.transform.Find("KeyP").GetComponent<Text>().text);
                 Assert.Equal(KeyCode.M, InputController.keys[PlayerProfile.Keys.Minimap].primary);
-                options.ControlsApply();
+                Click(options.applyKeysButton.gameObject);
                 Assert.Equal(KeyCode.F9, InputController.keys[PlayerProfile.Keys.Minimap].primary);
                 Assert.Equal((int)KeyCode.F9, PlayerPrefs.GetInt("Minimap_primary"));
 
@@ -112,10 +111,10 @@ namespace Game.Tests
                 Assert.Equal("I", log.transform.Find("KeyP").GetComponent<Text>().text);
 
                 // Restoring the defaults asks first.
-                options.RestoreToDefaultClick();
+                Click(options, "KeyOptions/RestoreDefaults");
                 var box = MessageBox(out string message);
                 Assert.Equal("opt_dialog_unapplied", message);
-                box.YesClick();
+                Click(box, "Yes");
                 Frames(1);
                 Assert.Equal(KeyCode.M, InputController.keys[PlayerProfile.Keys.Minimap].primary);
                 Assert.Equal(KeyCode.L, InputController.keys[PlayerProfile.Keys.Log].primary);

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -65,7 +66,7 @@ namespace Game.Tests
                 Assert.Same(slots[1].currentCharacter, SceneCharactersSelection.electedCharacters[1]);
                 Assert.True(start.interactable);
 
-                selection.StartButtonClick();
+                Click(selection, "StartButton");
                 Frames(70);
                 var movie = (MovieTexture)Get<Renderer>(selection, "Movie").material.mainTexture;
                 Assert.True(movie.isPlaying);

@@ -4,6 +4,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -59,7 +60,7 @@ namespace Game.Tests
                 Assert.True(menu.gameObject.activeSelf);
                 Assert.False(R.game.scheduler.IsStopped());
                 Assert.Equal("exit_tutorial", menu.exitButton.GetComponentInChildren<TranslateText>(true).LocalizationKey);
-                menu.OptionsExitClicked();
+                Click(menu, "Exit");
                 MessageBox(out string message);
                 Assert.Equal("opt_dialog_exit_tutorial_message", message);
             });

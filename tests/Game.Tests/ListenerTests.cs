@@ -1,0 +1,25 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Game.Tests
+{
+    /// <summary>Clicks on controls, which reach their handlers through the persistent listeners
+    /// the scenes and prefabs save.</summary>
+    public class ListenerTests
+    {
+        /// <summary>A left click on the object at a screen position, as the event system sends it:
+        /// each of its active and enabled click handlers hears it.</summary>
+        internal static void Click(GameObject target, Vector2 position = default)
+        {
+            var data = new PointerEventData(EventSystem.current) { position = position, pressPosition = position };
+            foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+                if (!(handler is Behaviour behaviour) || behaviour.isActiveAndEnabled)
+                    handler.OnPointerClick(data);
+        }
+
+        internal static void Click(Component root, string path)
+        {
+            Click(root.transform.Find(path).gameObject);
+        }
+    }
+}

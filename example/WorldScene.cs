@@ -148,6 +148,7 @@ namespace Example
                 ("frostImage", BootScene.Child<Image>(panel, "Frost")),
                 ("AnomalyWarningImage", BootScene.Child<Image>(panel, "AnomalyWarning")));
             Control(panel, "DevButton", panel.GetComponent<GamePanel>().ShowDevPanel);
+            Control(panel, "MenuButton", panel.GetComponent<GamePanel>().ShowInGameMenuClick);
             // The HUD inventory button's click, as the scene sets it.
             panel.GetComponent<GamePanel>().InventoryButton.onClick.AddListener(panel.GetComponent<GamePanel>().ShowInventory);
             // The selected hero's exchange buttons gather round the inventory button.

@@ -1,5 +1,7 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Xunit;
+using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {
@@ -20,6 +22,23 @@ namespace Game.Tests
         internal static void Click(Component root, string path)
         {
             Click(root.transform.Find(path).gameObject);
+        }
+
+        [Fact]
+        public void TheHudMenuButtonOpensTheMenuAndItsCloseButtonClosesIt()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(2);
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                Click(panel, "MenuButton");
+                Assert.True(panel.IsInGameMenuShown());
+                Assert.True(R.game.scheduler.IsStopped());
+                Click((InGameMenuUI)Get<ControlModal>(panel, "inGameMenu"), "MainOptions/Close");
+                Assert.False(panel.IsInGameMenuShown());
+                Assert.False(R.game.scheduler.IsStopped());
+            });
         }
     }
 }

@@ -3,6 +3,7 @@ using Balance;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -53,13 +54,13 @@ namespace Game.Tests
                 Assert.True(window.gameObject.activeSelf);
                 Assert.Same(window, GamePanel.SceneInstance.CurrentWindow);
 
-                ToolImage(window, axe).OnItemClick();
+                Click(ToolImage(window, axe).gameObject);
                 var repair = window.GetComponentInChildren<RepairWindow>();
                 Assert.True(repair.transform.Find("Craft").GetComponent<Button>().interactable);
                 Assert.Equal(2, repair.transform.Find("Required").GetComponentsInChildren<ItemImage>().Length
                     + repair.transform.Find("InStock").GetComponentsInChildren<ItemImage>().Length);
 
-                repair.RepairClick();
+                Click(repair, "Craft");
                 RunFrames(5);
                 Assert.True(RepairWindow.isRepairing);
                 for (int frame = 0; frame < 1000 && RepairWindow.isRepairing; frame++)
@@ -84,7 +85,7 @@ namespace Game.Tests
 
                 // No tape in stock: the recipe is shown short and the craft button stays locked.
                 var window = OpenAtWorkbench(anna);
-                ToolImage(window, worn).OnItemClick();
+                Click(ToolImage(window, worn).gameObject);
                 var repair = window.GetComponentInChildren<RepairWindow>();
                 Assert.False(repair.transform.Find("Craft").GetComponent<Button>().interactable);
                 Assert.Contains(repair.transform.Find("InStock").GetComponentsInChildren<ItemImagePlaceRepairWindow>(),

@@ -97,7 +97,15 @@ namespace UnityEngine.Events
                         && m.GetParameters().Select(p => p.ParameterType).Zip(types, (p, t) => p.IsAssignableFrom(t)).All(ok => ok));
             if (method == null)
                 throw new MissingMethodException(target.GetType().Name, m_MethodName);
-            method.Invoke(target, args);
+            try
+            {
+                method.Invoke(target, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As a call through a delegate: the handler's own exception.
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
         }
     }
 

@@ -25,6 +25,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ALanguagePickedInTheOptionsIsAppliedByTheApplyButton()
+        {
+            MainThread.Run(() =>
+            {
+                try
+                {
+                    BootToMenu();
+                    Get<ButtonWithBrackets>(Menu, "optionsButton").OnClick();
+                    var options = Object.FindObjectOfType<InGameMenuUI>();
+                    Assert.False(options.applyButton.interactable);
+                    options.language.value = Language.settings.availableLanguges.FindIndex(l => l == LanguageCode.RU);
+                    Click(options.applyButton.gameObject);
+                    Assert.Equal(LanguageCode.RU, PlayerProfile.LangCode);
+                    Assert.Equal("Нажмите, чтобы начать", LC.T("Click_to_start"));
+                }
+                finally
+                {
+                    PlayerPrefs.DeleteKey("Language");
+                    Language.SwitchLanguage(LanguageCode.EN);
+                }
+            });
+        }
+
+        [Fact]
         public void TheHudMenuButtonOpensTheMenuAndItsCloseButtonClosesIt()
         {
             MainThread.Run(() =>

@@ -19,6 +19,17 @@ namespace Game.Tests
                     handler.OnPointerClick(data);
         }
 
+        /// <summary>The pointer entering or leaving the object, as the event system sends it.</summary>
+        internal static void Point(GameObject target, bool enter)
+        {
+            var data = new PointerEventData(EventSystem.current) { pointerEnter = target };
+            foreach (Component handler in target.GetComponents<Component>())
+                if (enter)
+                    (handler as IPointerEnterHandler)?.OnPointerEnter(data);
+                else
+                    (handler as IPointerExitHandler)?.OnPointerExit(data);
+        }
+
         internal static void Click(Component root, string path)
         {
             Click(root.transform.Find(path).gameObject);
@@ -45,6 +56,23 @@ namespace Game.Tests
                     PlayerPrefs.DeleteKey("Language");
                     Language.SwitchLanguage(LanguageCode.EN);
                 }
+            });
+        }
+
+        [Fact]
+        public void HoveringTheHeroPanelsMapButtonPlaysItsAnimation()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                Frames(2);
+                GameObject button = Object.FindObjectOfType<CharacterIconInterfaceUI>().transform.Find("mapButton").gameObject;
+                var animation = button.GetComponentInChildren<RawImageAnimator>();
+                Assert.False(animation.Play);
+                Point(button, true);
+                Assert.True(animation.Play);
+                Point(button, false);
+                Assert.False(animation.Play);
             });
         }
 

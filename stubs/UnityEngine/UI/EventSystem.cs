@@ -142,7 +142,7 @@ namespace UnityEngine.EventSystems
 
     /// <summary>Calls its entries' callbacks (persistent listeners, see UnityEvent) on the pointer
     /// events they name.</summary>
-    public class EventTrigger : MonoBehaviour, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
     {
         [Serializable]
         public class TriggerEvent : Events.UnityEvent<BaseEventData>
@@ -158,10 +158,25 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
 
+        public virtual void OnPointerEnter(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerEnter, eventData);
+        }
+
+        public virtual void OnPointerExit(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.PointerExit, eventData);
+        }
+
         public virtual void OnPointerClick(PointerEventData eventData)
         {
+            Execute(EventTriggerType.PointerClick, eventData);
+        }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
             foreach (Entry entry in m_Delegates)
-                if (entry.eventID == EventTriggerType.PointerClick)
+                if (entry.eventID == id)
                     entry.callback.Invoke(eventData);
         }
     }

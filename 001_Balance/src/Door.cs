@@ -110,7 +110,7 @@ public class Door : IProps<DoorEntity>
 	{
 		base.Init(entity);
 
-		wholeAnimator = wholeDoor.GetComponentInChildren<Animator>();
+		wholeAnimator = wholeDoor.GetComponentInChildren<Animator>(true);
 		obstacle = GetComponentInChildren<NavMeshObstacle>(true);
 		// Height before resizing, which UpdatePlane restores when the plane is hidden.
 		defaultHeightOfCollider = bounds.size.y;

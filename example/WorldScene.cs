@@ -64,7 +64,8 @@ namespace Example
             camera.transform.position = new Vector3(-20f, 30f, -20f);
             camera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
             new GameObject("Listener", typeof(AudioListener)).transform.SetParent(camera.transform, false);
-            camera.AddComponent<UniqueCamera>();
+            // The wheel zooms in to half the design size and back out to it.
+            BootScene.Set(camera.AddComponent<UniqueCamera>(), ("minZoom", 0.5f), ("maxZoom", 1f));
             camera.AddComponent<UnityStandardAssets.ImageEffects.Grayscale>().enabled = false;
             camera.AddComponent<BlackfireStudio.Frost>();
             camera.AddComponent<CameraFrost>();
@@ -95,11 +96,16 @@ namespace Example
             BootScene.Set(BootScene.Child<CompassUI>(panel, "Compass"), ("moveDuration", 0.2f), ("borderOffset", 40f));
             GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
             devPanel.SetActive(false);
-            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", BootScene.Child<RectTransform>(devPanel, "Console").gameObject),
-                ("svnText", BootScene.Child<Text>(devPanel, "Svn")), ("gitText", BootScene.Child<Text>(devPanel, "Git")));
+            GameObject console = BootScene.Child<RectTransform>(devPanel, "Console").gameObject;
+            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", console),
+                ("svnText", BootScene.Child<Text>(devPanel, "Svn")), ("gitText", BootScene.Child<Text>(devPanel, "Git")),
+                ("logsScroller", BootScene.Scroller(console)), ("logCellSize", 20f),
+                ("logElementPrefab", Resources.Load<ReporterUILogElement>("Prefabs/ReporterLogElement")),
+                ("detailsToggle", BootScene.Child<Toggle>(console, "Details")), ("detailsText", BootScene.Child<Text>(console, "DetailsText")));
             devPanel.AddComponent<QuestDebugListUI>();
             GameObject cheatPanel = BootScene.Child<RectTransform>(devPanel, "CheatPanel").gameObject;
-            BootScene.Set(cheatPanel.AddComponent<CheatPanelUI>(), ("cheatPanel", cheatPanel), ("panel", BootScene.Child<RectTransform>(cheatPanel, "Buttons")));
+            BootScene.Set(cheatPanel.AddComponent<CheatPanelUI>(), ("cheatPanel", cheatPanel), ("panel", BootScene.Child<RectTransform>(cheatPanel, "Buttons")),
+                ("allItems", Resources.Load<AllItemsList>("World/AllItems")), ("allMadnesses", Resources.Load<Balance.MadnessManagerConfig>("World/MadnessManager")));
             BootScene.Set(panel.AddComponent<GamePanel>(),
                 ("devPanel", devPanel),
                 ("gameLogOpened", gameLog.GetComponent<ScrolledGameLog>()),

@@ -293,8 +293,8 @@ public class InGameMenuUI : ControlModal
 		PlayerProfile.SetResolution(current.width, resolutions[resolution.value].height);
 		PlayerProfile.FullScreen = fullscreen.isOn;
 		PlayerProfile.CustomCursor = customCursor.isOn;
-		// Sliders run 0 to 1 and are stored in mixer units; with soundMin -80 and soundMax 0, a
-		// value of 0.5 stores -40.
+		// Sliders run 0 to 1 and are stored as the profile's linear volumes; with soundMin 0 and
+		// soundMax 1, a value of 0.5 stores 0.5.
 		PlayerProfile.Sound = Mathf.Lerp(soundMin, soundMax, sound.value);
 		PlayerProfile.Music = Mathf.Lerp(musicMin, musicMax, music.value);
 

@@ -291,7 +291,10 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
             }
     }
 
-    public void UpdateTime(double time) { }
+    public void UpdateTime(double time)
+    {
+        FogOfWarUpdate();
+    }
 
 	private void Update() { }
 

@@ -1,7 +1,10 @@
 // Stand-in for Unity's physics: Collider and its shapes, Collider2D/BoxCollider2D, Rigidbody,
 // RigidbodyConstraints, and Physics queries. Colliders hold their shapes and report world bounds;
-// there is no physics world, so nothing moves bodies and every query hits nothing.
+// nothing moves bodies. Raycasts hit the active, enabled colliders by their world bounds (box,
+// sphere and capsule alike); the other queries hit nothing.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -112,28 +115,68 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Queries of a physics world that holds no colliders: they find nothing.</summary>
+    /// <summary>Queries of the scene's colliders: rays meet their world bounds; the other queries
+    /// find nothing.</summary>
     public static class Physics
     {
+        /// <summary>Every layer but Ignore Raycast.</summary>
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            RaycastHit[] hits = RaycastAll(ray);
+            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+            return hits.Length > 0;
         }
 
         public static RaycastHit[] RaycastAll(Ray ray)
         {
-            return new RaycastHit[0];
+            return RaycastAll(ray, float.PositiveInfinity, DefaultRaycastLayers);
         }
 
+        /// <summary>The colliders the ray enters within maxDistance, nearest first; a collider
+        /// around the ray's origin is not hit.</summary>
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
-            return new RaycastHit[0];
+            var hits = new List<RaycastHit>();
+            foreach (Collider collider in Object.FindObjectsOfType<Collider>())
+            {
+                if (!collider.enabled || !collider.gameObject.activeInHierarchy || (layerMask & (1 << collider.gameObject.layer)) == 0)
+                    continue;
+                Bounds bounds = collider.bounds;
+                float[] origins = { ray.origin.x, ray.origin.y, ray.origin.z }, directions = { ray.direction.x, ray.direction.y, ray.direction.z },
+                    mins = { bounds.min.x, bounds.min.y, bounds.min.z }, maxs = { bounds.max.x, bounds.max.y, bounds.max.z };
+                float near = 0f, far = maxDistance;
+                int axis = -1;
+                for (int i = 0; i < 3 && near <= far; i++)
+                {
+                    float origin = origins[i], direction = directions[i], min = mins[i], max = maxs[i];
+                    if (Math.Abs(direction) < 1e-8f)
+                    {
+                        if (origin < min || origin > max)
+                            near = float.PositiveInfinity;
+                        continue;
+                    }
+                    float t1 = (min - origin) / direction, t2 = (max - origin) / direction;
+                    if (Math.Min(t1, t2) > near)
+                    {
+                        near = Math.Min(t1, t2);
+                        axis = i;
+                    }
+                    far = Math.Min(far, Math.Max(t1, t2));
+                }
+                if (axis < 0 || near > far)
+                    continue;
+                float side = directions[axis] > 0 ? -1f : 1f;
+                var normal = new Vector3(axis == 0 ? side : 0f, axis == 1 ? side : 0f, axis == 2 ? side : 0f);
+                hits.Add(new RaycastHit { point = ray.GetPoint(near), normal = normal, distance = near, collider = collider });
+            }
+            return hits.OrderBy(hit => hit.distance).ToArray();
         }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
         {
-            return new RaycastHit[0];
+            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
         }
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance)

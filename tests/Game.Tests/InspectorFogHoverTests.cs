@@ -38,7 +38,7 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
-                var (_, anna, _) = TaskItemTests.StartAtLocker();
+                WorldSessionTests.StartWorld();
                 var panel = SceneObj<GamePanel>.SceneInstance;
                 // The dev panel's control and the cheat panel's "items" button are the
                 // inspector's listeners (the other half of issue 18).

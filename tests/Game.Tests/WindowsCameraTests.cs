@@ -136,7 +136,6 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 var camera = UniqueCamera.Instance;
                 Assert.Same(Camera.main.GetComponent<UniqueCamera>(), camera);
-                camera.minZoom = 0.5f;
                 float full = camera.widthMultiplayer * camera.defaultOrthographicSize;
 
                 InputState.SetAxis("Mouse ScrollWheel", 0.25f);
@@ -150,6 +149,12 @@ namespace Game.Tests
                 InputState.SetAxis("Mouse ScrollWheel", 0f);
                 Frames(1);
                 Assert.Equal(full, Camera.main.orthographicSize, 4);
+
+                InputState.SetAxis("Mouse ScrollWheel", 1f);
+                Frames(1);
+                InputState.SetAxis("Mouse ScrollWheel", 0f);
+                Frames(1);
+                Assert.Equal(0.5f * full, Camera.main.orthographicSize, 4);
             });
         }
 

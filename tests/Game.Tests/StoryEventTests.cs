@@ -23,7 +23,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoryInWorldTheClockMovesTheShippedQuestOnAndItsActionSetsAStat()
+        public void StoryInWorldTheClockMovesTheShippedQuestOnAndItsCompletionOffersItsChoices()
         {
             MainThread.Run(() =>
             {
@@ -36,9 +36,11 @@ namespace Game.Tests
 
                 RunGameHours(1.5);
                 Assert.Equal(State.Active, quest.state);
-                RunGameHours(1);
+                RunGameHours(0.6);
                 Assert.Equal(new[] { State.Active, State.Completed }, states);
-                Assert.Equal(before + 1, SDK.Instance.GetStat(gamesWon));
+                Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
+                // Only a won game counts as one.
+                Assert.Equal(before, SDK.Instance.GetStat(gamesWon));
             });
         }
 

@@ -43,17 +43,14 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void ShowDialogActionPutsTheLineInABubbleOverTheHeroAndInTheLog()
+        public void TheStorysDialogPutsTheLineInABubbleOverTheHeroAndInTheLog()
         {
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                Frames(10);
                 var anna = R.game.world.squad.Heroes.First();
-                var action = new ShowDialogAction();
-                typeof(ShowDialogAction).GetField("phraseKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(action, "cold_here");
-                anna.HandleAction(action);
-                Frames(30);
+                StoryEventTests.RunGameHours(0.45);
+                Frames(20);
 
                 var panel = SceneObj<GamePanel>.SceneInstance;
                 var icon = panel.GetComponentInChildren<DialogTooltipIcon>();

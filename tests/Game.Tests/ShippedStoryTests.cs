@@ -25,17 +25,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheStoryShowsABubbleThenTheWatchsChoicesThenTheLoreThenTheRecipePoster()
+        public void TheStoryShowsABubbleThenTheNotesChoicesThenTheLoreThenTheRecipePoster()
         {
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
                 var panel = SceneObj<GamePanel>.SceneInstance;
-                RunGameHours(0.25);
+                RunGameHours(0.5);
                 Assert.Equal(LC.T("cold_here"), panel.GetComponentInChildren<DialogTooltipIcon>().Message);
 
                 RunUntil(() => ControlModal.CurrentModalControl is QuestChoiseWindow);
-                Assert.Equal(2, (int)R.game.env.InGameTime.TotalHours);
+                Assert.Equal(7, (int)R.game.env.InGameTime.TotalHours);
                 var window = Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
                 Assert.True(R.game.scheduler.IsStopped());
                 var plates = window.GetComponentsInChildren<QuestChoisePlate>();
@@ -44,6 +44,7 @@ namespace Game.Tests
                 Assert.IsType<LoreWindowUI>(panel.CurrentWindow);
                 Tap(KeyCode.Escape);
                 Assert.Null(panel.CurrentWindow);
+                Assert.False(R.game.scheduler.IsStopped());
 
                 RunGameHours(0.5);
                 var poster = Assert.IsType<RecipePoster>(panel.CurrentWindow);

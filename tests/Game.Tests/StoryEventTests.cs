@@ -23,7 +23,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoryInWorldTheClockMovesTheShippedQuestOnAndItsCompletionOffersItsChoices()
+        public void StoryInWorldTheClockMovesTheShippedQuestOnAndCountsNoWin()
         {
             MainThread.Run(() =>
             {
@@ -36,9 +36,8 @@ namespace Game.Tests
 
                 RunGameHours(1.5);
                 Assert.Equal(State.Active, quest.state);
-                RunGameHours(0.6);
+                RunGameHours(1);
                 Assert.Equal(new[] { State.Active, State.Completed }, states);
-                Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
                 // Only a won game counts as one.
                 Assert.Equal(before, SDK.Instance.GetStat(gamesWon));
             });

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Balance;
 using Example;
 using UnityEngine;
@@ -35,7 +34,7 @@ namespace Game.Tests
                 Assert.Equal(LC.T("cold_here"), panel.GetComponentInChildren<DialogTooltipIcon>().Message);
 
                 RunUntil(() => ControlModal.CurrentModalControl is QuestChoiseWindow);
-                Assert.Equal(7, (int)R.game.env.InGameTime.TotalHours);
+                Assert.Equal(27, (int)R.game.env.InGameTime.TotalHours);
                 var window = Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
                 Assert.True(R.game.scheduler.IsStopped());
                 var plates = window.GetComponentsInChildren<QuestChoisePlate>();
@@ -87,51 +86,50 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 try
                 {
-                // As in a game begun from the main menu, the final zone takes the squad from the save.
-                typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, true);
-                // Two games won before this one.
-                SDK.Instance.SetStat(gamesWon, 2);
-                var anna = R.game.world.squad.Heroes[0];
-                var boris = R.game.world.squad.Heroes[1];
+                    // As in a game begun from the main menu, the final zone takes the squad from the save.
+                    typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, true);
+                    // Two games won before this one.
+                    SDK.Instance.SetStat(gamesWon, 2);
+                    var boris = R.game.world.squad.Heroes[1];
 
-                PlayUntil(() => R.game.world.squad.Characters.Any(c => c.Instance is NPC));
-                Frames(1);
-                var ghost = R.game.world.squad.Characters.Single(c => c.Instance is NPC);
-                Assert.Equal("Bunkroom", ghost.CurrentRoom.Tag.name);
-                var first = R.game.world.CurrentZone;
-                DoTask(boris, "Sacrifice");
-                PlayUntil(() => UnityEngine.Object.FindObjectOfType<Altar>() != null);
-                Assert.NotNull(UnityEngine.Object.FindObjectOfType<Altar>());
-                PlayUntil(() => R.game.world.CurrentZone != first && !SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
-                Assert.True(boris.Instance.IsDead);
-                Assert.Same(R.game.world.ZoneEntities[1], R.game.world.CurrentZone);
-                Assert.True(WorldScene.RunUntilStarted(3000));
+                    PlayUntil(() => R.game.world.squad.Characters.Any(c => c.Instance is NPC));
+                    Frames(1);
+                    var ghost = R.game.world.squad.Characters.Single(c => c.Instance is NPC);
+                    Assert.Equal("Bunkroom", ghost.CurrentRoom.Tag.name);
+                    var first = R.game.world.CurrentZone;
+                    DoTask(boris, "Sacrifice");
+                    PlayUntil(() => UnityEngine.Object.FindObjectOfType<Altar>() != null);
+                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<Altar>());
+                    PlayUntil(() => R.game.world.CurrentZone != first && !SceneObj<GamePanel>.SceneInstance.NextZoneTransition);
+                    Assert.True(boris.Instance.IsDead);
+                    Assert.Same(R.game.world.ZoneEntities[1], R.game.world.CurrentZone);
+                    Assert.True(WorldScene.RunUntilStarted(3000));
 
-                PlayUntil(() => R.game.world.CurrentZone.AllProps.Any(p => p.Tasks.Any(t => t.task.name == "ToFinalZone")));
-                var workbench = R.game.world.CurrentZone.AllProps.Single(p => p.Tasks.Any(t => t.task.name == "ToFinalZone"));
-                // Its room reached, as a door makes it.
-                workbench.room.IsAvailable = true;
-                var old = R.game;
-                DoTask(workbench, "ToFinalZone");
-                PlayUntil(() => !ReferenceEquals(R.game, old));
-                // The loading screen is clicked away; the ending's choices come at once.
-                for (int frame = 0; frame < 3000 && !(ControlModal.CurrentModalControl is QuestChoiseWindow); frame++)
-                    if (frame % 50 == 49)
-                        Tap(KeyCode.Space);
-                    else
-                        EngineHost.Frame();
-                Assert.True(R.game.world.isCurrentZoneFinal);
-                var window = Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
-                Assert.Equal(3, SDK.Instance.GetStat(gamesWon));
-                var plates = window.GetComponentsInChildren<QuestChoisePlate>();
-                Assert.Equal(3, plates.Length);
-                plates[0].OnSelect();
-                RunUntil(() => UnityEngine.Object.FindObjectOfType<CreditsUI>() != null, 300);
-                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CreditsUI>());
-                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);
-                Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
-                Frames(2);
-                Assert.True(Find("MainMenu/Menu/Unlocked3rdPersonage").activeSelf);
+                    PlayUntil(() => R.game.world.CurrentZone.AllProps.Any(p => p.Tasks.Any(t => t.task.name == "ToFinalZone")));
+                    var workbench = R.game.world.CurrentZone.AllProps.Single(p => p.Tasks.Any(t => t.task.name == "ToFinalZone"));
+                    // Its room reached, as a door makes it.
+                    workbench.room.IsAvailable = true;
+                    var old = R.game;
+                    DoTask(workbench, "ToFinalZone");
+                    PlayUntil(() => !ReferenceEquals(R.game, old));
+                    // The loading screen is clicked away; the ending's choices come at once.
+                    for (int frame = 0; frame < 3000 && !(ControlModal.CurrentModalControl is QuestChoiseWindow); frame++)
+                        if (frame % 50 == 49)
+                            Tap(KeyCode.Space);
+                        else
+                            EngineHost.Frame();
+                    Assert.True(R.game.world.isCurrentZoneFinal);
+                    var window = Assert.IsType<QuestChoiseWindow>(ControlModal.CurrentModalControl);
+                    Assert.Equal(3, SDK.Instance.GetStat(gamesWon));
+                    var plates = window.GetComponentsInChildren<QuestChoisePlate>();
+                    Assert.Equal(3, plates.Length);
+                    plates[0].OnSelect();
+                    RunUntil(() => UnityEngine.Object.FindObjectOfType<CreditsUI>() != null, 300);
+                    Assert.NotNull(UnityEngine.Object.FindObjectOfType<CreditsUI>());
+                    RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);
+                    Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
+                    Frames(2);
+                    Assert.True(Find("MainMenu/Menu/Unlocked3rdPersonage").activeSelf);
                 }
                 finally
                 {

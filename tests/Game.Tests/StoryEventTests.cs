@@ -23,7 +23,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void StoryInWorldTheClockMovesTheShippedQuestOnAndItsActionSetsAStat()
+        public void StoryInWorldTheClockMovesTheShippedQuestOnAndCountsNoWin()
         {
             MainThread.Run(() =>
             {
@@ -38,7 +38,8 @@ namespace Game.Tests
                 Assert.Equal(State.Active, quest.state);
                 RunGameHours(1);
                 Assert.Equal(new[] { State.Active, State.Completed }, states);
-                Assert.Equal(before + 1, SDK.Instance.GetStat(gamesWon));
+                // Only a won game counts as one.
+                Assert.Equal(before, SDK.Instance.GetStat(gamesWon));
             });
         }
 

@@ -1,0 +1,33 @@
+using System.Linq;
+using Balance;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Survival, effects, the anomaly, the ghost, QTE and repair as the shipped data joins
+    /// them to play.</summary>
+    public class ShippedSurvivalTests
+    {
+        [Fact]
+        public void HeroesLeftInTheColdFreezeFallAndTheLastFallEndsTheGame()
+        {
+            MainThread.Run(() =>
+            {
+                EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
+                WorldSessionTests.StartWorld();
+                var heroes = R.game.world.squad.Heroes;
+                var street = heroes[0].Instance.transform.position + new Vector3(100f, 0f, 100f);
+                foreach (var hero in heroes)
+                    hero.Instance.TeleportTo(street);
+                TaskItemTests.Frames(20000, () => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))));
+                Assert.Null(heroes[0].CurrentRoom);
+                Assert.True(heroes[0].stats[StatType.Warmth].value < 10);
+                TaskItemTests.Frames(20000, () => GameOverUI.active);
+                Assert.All(heroes, h => Assert.True(h.Instance.IsFallen));
+                Assert.True(GameOverUI.active);
+            });
+        }
+    }
+}

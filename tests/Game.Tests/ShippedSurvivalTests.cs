@@ -29,5 +29,23 @@ namespace Game.Tests
                 Assert.True(GameOverUI.active);
             });
         }
+            [Fact]
+        public void ARefuelledGeneratorLightsItsBuilding()
+        {
+            MainThread.Run(() =>
+            {
+                var (_, anna, _) = TaskItemTests.StartAtLocker();
+                var generator = R.game.world.CurrentZone.AllProps.OfType<GeneratorEntity>().First();
+                generator.room.IsAvailable = true;
+                var building = generator.room.Building;
+                Assert.Equal("Idle", generator.CurrentState.Name);
+                Assert.False(generator.room.IsLightOn);
+                TaskItemTests.Frames(10, () => false);
+                generator.Instance.Locator.StartTask(generator.Tasks.Single(), anna);
+                TaskItemTests.Frames(3000, () => generator.CurrentState.Name == "Working");
+                Assert.Equal("Working", generator.CurrentState.Name);
+                Assert.True(building.Rooms.Append(building.StreetRoom).All(r => r.IsLightOn));
+            });
+        }
     }
 }

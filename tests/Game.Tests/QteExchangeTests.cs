@@ -16,7 +16,7 @@ namespace Game.Tests
             return hero.Items.ReadableItems.Where(i => i.item.name == item).Sum(i => i.Amount);
         }
 
-        private static Button ButtonOf(QTEDialogWindow window, string name)
+        internal static Button ButtonOf(QTEDialogWindow window, string name)
         {
             return window.GetComponentsInChildren<Button>(true).Single(b => b.name == name);
         }

@@ -47,5 +47,31 @@ namespace Game.Tests
                 Assert.True(building.Rooms.Append(building.StreetRoom).All(r => r.IsLightOn));
             });
         }
+            [Fact]
+        public void SearchingTheCrateAsksADecisionDrivesMadWithAnAddictionAndARationGivesItsEffect()
+        {
+            MainThread.Run(() =>
+            {
+                var (_, anna, _) = TaskItemTests.StartAtLocker();
+                var crate = R.game.world.AllProps.First(p => p.Props.name == "Scenery_Crate" && p.Tasks.Any());
+                crate.room.IsAvailable = true;
+                crate.Instance.Locator.StartTask(crate.Tasks.Single(), anna);
+                TaskItemTests.Frames(3000, () => anna.MakingDecision != null);
+                QteExchangeTests.ButtonOf(Assert.IsType<QTEDialogWindow>(anna.MakingDecision), "Yes").onClick.Invoke();
+                TaskItemTests.Frames(3000, () => anna.Entity.ActiveTask == null);
+                Assert.Contains(anna.Entity.Effects, e => e.effect.name == "Paranoia");
+                EngineHost.Frame();
+                Assert.Equal("Paranoia", Object.FindObjectOfType<MadnessIconBigUI>().Text);
+
+                // Paranoia brings a craving for rations: without one, the withdrawal comes.
+                var chill = Resources.Load<Effect>("World/Chill");
+                TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
+                Assert.True(anna.Entity.HasEffect(chill));
+                var ration = Resources.Load<Item>("World/Ration");
+                Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
+                TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
+                Assert.True(anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
+            });
+        }
     }
 }

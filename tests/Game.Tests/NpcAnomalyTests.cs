@@ -53,24 +53,15 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                var behaviour = Resources.Load<NPCBehaviour>("World/GhostBehaviour");
-                Set(behaviour, "LightSensitive", true);
-                try
-                {
-                    var boris = R.game.world.squad.Heroes[1];
-                    var ghost = GhostBeside(boris);
-                    var npc = (NPC)ghost.Instance;
-                    WorldSessionTests.RunGameSeconds(0.1);
-                    Assert.Same(boris.CurrentRoom, ghost.CurrentRoom);
-                    Assert.False(npc.IsSuffering);
-                    ghost.CurrentRoom.IsLightOn = true;
-                    WorldSessionTests.RunGameSeconds(0.1);
-                    Assert.True(npc.IsSuffering);
-                }
-                finally
-                {
-                    Set(behaviour, "LightSensitive", false);
-                }
+                var boris = R.game.world.squad.Heroes[1];
+                var ghost = GhostBeside(boris);
+                var npc = (NPC)ghost.Instance;
+                WorldSessionTests.RunGameSeconds(0.1);
+                Assert.Same(boris.CurrentRoom, ghost.CurrentRoom);
+                Assert.False(npc.IsSuffering);
+                ghost.CurrentRoom.IsLightOn = true;
+                WorldSessionTests.RunGameSeconds(0.1);
+                Assert.True(npc.IsSuffering);
             });
         }
 

@@ -48,7 +48,7 @@ namespace Game.Tests
             });
         }
             [Fact]
-        public void SearchingTheCrateAsksADecisionDrivesMadWithAnAddictionAndARationGivesItsEffect()
+        public void SearchingTheCrateAsksADecisionDrivesMadTheAnomalyPastItsThresholdWithAnAddictionAndARationGivesItsEffect()
         {
             MainThread.Run(() =>
             {
@@ -63,10 +63,15 @@ namespace Game.Tests
                 EngineHost.Frame();
                 Assert.Equal("Paranoia", Object.FindObjectOfType<MadnessIconBigUI>().Text);
 
-                // Paranoia brings a craving for rations: without one, the withdrawal comes.
+                // Paranoia feeds the anomaly up to its threshold, whose event chills the selected hero.
                 var chill = Resources.Load<Effect>("World/Chill");
                 TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
+                Assert.InRange(R.game.world.CurrentZone.Anomaly.Value, 10f, 12f);
+                TaskItemTests.Frames(200, () => !anna.Entity.HasEffect(chill));
+                // Paranoia brings a craving for rations: without one, the withdrawal comes.
+                TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
                 Assert.True(anna.Entity.HasEffect(chill));
+                Assert.True(R.game.world.CurrentZone.Anomaly.Value > 50f);
                 var ration = Resources.Load<Item>("World/Ration");
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
                 TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));

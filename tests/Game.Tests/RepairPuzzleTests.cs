@@ -81,6 +81,7 @@ namespace Game.Tests
                 var worn = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
                 var fresh = R.game.world.squad.Items.AddItems(new ItemInstance(axeItem));
                 worn.Durability = 50;
+                fresh.Durability = 100;
 
                 // No tape in stock: the recipe is shown short and the craft button stays locked.
                 var window = OpenAtWorkbench(anna);

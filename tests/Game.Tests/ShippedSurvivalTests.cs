@@ -47,18 +47,52 @@ namespace Game.Tests
                 Assert.True(building.Rooms.Append(building.StreetRoom).All(r => r.IsLightOn));
             });
         }
-            [Fact]
-        public void SearchingTheCrateAsksADecisionDrivesMadTheAnomalyPastItsThresholdWithAnAddictionAndARationGivesItsEffect()
+            /// <summary>Anna searches the crate and answers its noise decision; the worn axe is found.</summary>
+        private static Hero SearchTheCrate(string answer)
+        {
+            var (_, anna, _) = TaskItemTests.StartAtLocker();
+            var crate = R.game.world.AllProps.First(p => p.Props.name == "Scenery_Crate" && p.Tasks.Any());
+            crate.room.IsAvailable = true;
+            crate.Instance.Locator.StartTask(crate.Tasks.Single(), anna);
+            TaskItemTests.Frames(3000, () => anna.MakingDecision != null);
+            QteExchangeTests.ButtonOf(Assert.IsType<QTEDialogWindow>(anna.MakingDecision), answer).onClick.Invoke();
+            TaskItemTests.Frames(3000, () => anna.Entity.ActiveTask == null);
+            return anna;
+        }
+
+        /// <summary>The repair window of the found axe, from the workbench's tools window.</summary>
+        private static RepairWindow RepairAtWorkbench(Hero anna)
+        {
+            var workbench = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == "Utility_Workbench");
+            workbench.room.IsAvailable = true;
+            workbench.Instance.Locator.StartTask(workbench.Tasks.First(t => t.task.name == "UseWorkbench"), anna);
+            TaskItemTests.Frames(3000, () => GamePanel.SceneInstance.toolsWindow.gameObject.activeSelf);
+            TaskItemTests.Frames(10, () => false);
+            var window = GamePanel.SceneInstance.toolsWindow;
+            window.transform.Find("Scroll/Content").GetComponentsInChildren<ToolItemImage>().Single(i => i.Item.item.name == "Axe").OnItemClick();
+            return window.GetComponentInChildren<RepairWindow>();
+        }
+
+        [Fact]
+        public void TheFoundAxeIsRepairedWithTheTapeAtTheWorkbench()
         {
             MainThread.Run(() =>
             {
-                var (_, anna, _) = TaskItemTests.StartAtLocker();
-                var crate = R.game.world.AllProps.First(p => p.Props.name == "Scenery_Crate" && p.Tasks.Any());
-                crate.room.IsAvailable = true;
-                crate.Instance.Locator.StartTask(crate.Tasks.Single(), anna);
-                TaskItemTests.Frames(3000, () => anna.MakingDecision != null);
-                QteExchangeTests.ButtonOf(Assert.IsType<QTEDialogWindow>(anna.MakingDecision), "Yes").onClick.Invoke();
-                TaskItemTests.Frames(3000, () => anna.Entity.ActiveTask == null);
+                var anna = SearchTheCrate("No");
+                var repair = RepairAtWorkbench(anna);
+                Assert.True(repair.transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);
+                repair.RepairClick();
+                TaskItemTests.Frames(3000, () => !RepairWindow.isRepairing);
+                Assert.Equal(100, R.game.world.squad.Items.ReadableItems.Concat(anna.Entity.Items.ReadableItems).First(i => i.item.name == "Axe").Durability);
+            });
+        }
+
+        [Fact]
+        public void SearchingTheCrateAsksADecisionDrivesMadTheAnomalyPastItsThresholdWithAnAddictionAndARationGivesItsEffectButTheAxesRecipeIsRefused()
+        {
+            MainThread.Run(() =>
+            {
+                var anna = SearchTheCrate("Yes");
                 Assert.Contains(anna.Entity.Effects, e => e.effect.name == "Paranoia");
                 EngineHost.Frame();
                 Assert.Equal("Paranoia", Object.FindObjectOfType<MadnessIconBigUI>().Text);
@@ -76,6 +110,8 @@ namespace Game.Tests
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
                 TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
                 Assert.True(anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
+                // Without the tape the noise's other answer gives, the axe's recipe is refused.
+                Assert.False(RepairAtWorkbench(anna).transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);
             });
         }
     }

@@ -47,13 +47,13 @@ namespace Game.Tests
                 Assert.True(building.Rooms.Append(building.StreetRoom).All(r => r.IsLightOn));
             });
         }
-            /// <summary>Anna searches the crate and answers its noise decision; the worn axe is found.</summary>
-        private static Hero SearchTheCrate(string answer)
+            /// <summary>Anna searches the workbench and answers its noise decision; the worn axe is found.</summary>
+        private static Hero SearchTheWorkbench(string answer)
         {
             var (_, anna, _) = TaskItemTests.StartAtLocker();
-            var crate = R.game.world.AllProps.First(p => p.Props.name == "Scenery_Crate" && p.Tasks.Any());
-            crate.room.IsAvailable = true;
-            crate.Instance.Locator.StartTask(crate.Tasks.Single(), anna);
+            var workbench = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == "Utility_Workbench");
+            workbench.room.IsAvailable = true;
+            workbench.Instance.Locator.StartTask(workbench.Tasks.Single(t => t.task.name == "SearchQte"), anna);
             TaskItemTests.Frames(3000, () => anna.MakingDecision != null);
             QteExchangeTests.ButtonOf(Assert.IsType<QTEDialogWindow>(anna.MakingDecision), answer).onClick.Invoke();
             TaskItemTests.Frames(3000, () => anna.Entity.ActiveTask == null);
@@ -78,7 +78,7 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
-                var anna = SearchTheCrate("No");
+                var anna = SearchTheWorkbench("No");
                 var repair = RepairAtWorkbench(anna);
                 Assert.True(repair.transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);
                 repair.RepairClick();
@@ -88,11 +88,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SearchingTheCrateAsksADecisionDrivesMadTheAnomalyPastItsThresholdWithAnAddictionAndARationGivesItsEffectButTheAxesRecipeIsRefused()
+        public void SearchingTheWorkbenchAsksADecisionDrivesMadTheAnomalyPastItsThresholdWithAnAddictionAndARationGivesItsEffectButTheAxesRecipeIsRefused()
         {
             MainThread.Run(() =>
             {
-                var anna = SearchTheCrate("Yes");
+                var anna = SearchTheWorkbench("Yes");
                 Assert.Contains(anna.Entity.Effects, e => e.effect.name == "Paranoia");
                 EngineHost.Frame();
                 Assert.Equal("Paranoia", Object.FindObjectOfType<MadnessIconBigUI>().Text);

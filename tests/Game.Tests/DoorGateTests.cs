@@ -11,15 +11,16 @@ namespace Game.Tests
     /// <summary>Doors, the zone gate and the props behind them, through the player's clicks.</summary>
     public class DoorGateTests
     {
-        /// <summary>Walks the selected hero by a ground click to the outside door of the room she
-        /// stands in and returns that room once the door has opened it.</summary>
-        internal static RoomEntity WalkThroughDoor()
+        /// <summary>Walks the selected hero by a ground click to the given door (by default the
+        /// outside door of the room she stands in) and returns her room once the door has opened
+        /// the rooms on its sides.</summary>
+        internal static RoomEntity WalkThroughDoor(DoorEntity door = null)
         {
             var hero = InputController.CurrentCharacter;
             var room = hero.Entity.CurrentRoom;
-            var door = room.Props.OfType<DoorEntity>().First(d => d.RoomB == null);
+            door = door ?? room.Props.OfType<DoorEntity>().First(d => d.RoomB == null);
             HeroControlTests.Click(Camera.main.WorldToScreenPoint(door.Instance.transform.position));
-            Frames(600, () => room.IsAvailable);
+            Frames(600, () => door.RoomA.IsAvailable && (door.RoomB == null || door.RoomB.IsAvailable));
             return room;
         }
 

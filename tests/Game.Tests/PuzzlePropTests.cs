@@ -10,14 +10,17 @@ namespace Game.Tests
     /// buttons and the intercom's keypad.</summary>
     public class PuzzlePropTests
     {
-        /// <summary>The world with the prop's room reached (as a door makes it) and Anna selected
-        /// by her hotkey.</summary>
+        /// <summary>The world with Anna selected by her hotkey, walked in through the outside door of
+        /// her room (the prop's) and on to its door nearest the prop: a room that a door opens on
+        /// her walk to the prop drops the walk's task (Hero.OnInvalidDestination).</summary>
         private static (PropsEntity prop, Hero anna) StartAt(string name)
         {
             WorldSessionTests.StartWorld();
             var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
-            prop.room.IsAvailable = true;
             Tap(KeyCode.Alpha1);
+            DoorGateTests.WalkThroughDoor();
+            DoorGateTests.WalkThroughDoor(prop.room.Props.OfType<DoorEntity>()
+                .OrderBy(d => Vector3.Distance(d.Instance.transform.position, prop.Instance.transform.position)).First());
             return (prop, (Hero)R.game.world.squad.Heroes[0].Instance);
         }
 

@@ -40,9 +40,7 @@ namespace Game.Tests
             {
                 WorldSessionTests.StartWorld();
                 var panel = SceneObj<GamePanel>.SceneInstance;
-                // The dev panel's control and the cheat panel's "items" button are the
-                // inspector's listeners (the other half of issue 18).
-                panel.ShowDevPanel();
+                ListenerTests.Click(panel, "DevButton");
                 var console = panel.GetComponentInChildren<DevConsoleUI>();
                 Tap(KeyCode.BackQuote);
                 TaskItemTests.Frames(1500, () => console.GetComponentsInChildren<ReporterUILogElement>().Any());
@@ -50,7 +48,8 @@ namespace Game.Tests
                 Assert.Contains(rows, row => row.Contains(" : [Global] "));
 
                 var cheatPanel = panel.GetComponentInChildren<CheatPanelUI>(true);
-                cheatPanel.AddItemClick();
+                ListenerTests.Click(console, "Cheats");
+                ListenerTests.Click(cheatPanel, "Items");
                 var axe = cheatPanel.panel.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<Text>().text == "Axe");
                 axe.onClick.Invoke();
                 Assert.Contains(InputController.CurrentCharacter.Entity.Items.ReadableItems, i => i.item.name == "Axe");
@@ -109,10 +108,8 @@ namespace Game.Tests
                     Tap(KeyCode.Escape);
                     var menu = (InGameMenuUI)Get<ControlModal>(SceneObj<GamePanel>.SceneInstance, "inGameMenu");
                     Assert.Equal(PlayerProfile.Music, menu.music.value);
-                    // The slider's and Apply's listeners are the inspector's (the other half of issue 18).
                     menu.music.value = 0.5f;
-                    menu.CheckAudio(menu.music);
-                    menu.OptionsApply();
+                    ListenerTests.Click(menu.applyButton.gameObject);
                     Frames(2);
                     Assert.Equal(0.5f, PlayerProfile.Music);
                     Assert.True(Get<UnityEngine.Audio.AudioMixer>(SingletonComponent<MusicManager>.Instance, "mixer").GetFloat("MusicVolume", out float db));

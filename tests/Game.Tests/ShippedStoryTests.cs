@@ -39,7 +39,7 @@ namespace Game.Tests
                 Assert.True(R.game.scheduler.IsStopped());
                 var plates = window.GetComponentsInChildren<QuestChoisePlate>();
                 Assert.Equal(2, plates.Length);
-                plates[0].OnSelect();
+                ListenerTests.Click(plates[0].gameObject);
                 Assert.IsType<LoreWindowUI>(panel.CurrentWindow);
                 Tap(KeyCode.Escape);
                 Assert.Null(panel.CurrentWindow);
@@ -60,7 +60,7 @@ namespace Game.Tests
             {
                 var choice = ControlModal.CurrentModalControl as QuestChoiseWindow;
                 if (choice != null)
-                    choice.GetComponentsInChildren<QuestChoisePlate>().Last().OnSelect();
+                    ListenerTests.Click(choice.GetComponentsInChildren<QuestChoisePlate>().Last().gameObject);
                 else if (SceneObj<GamePanel>.SceneInstance.CurrentWindow is LoreWindowUI)
                     Tap(KeyCode.Escape);
                 EngineHost.Frame();
@@ -123,7 +123,7 @@ namespace Game.Tests
                     Assert.Equal(3, SDK.Instance.GetStat(gamesWon));
                     var plates = window.GetComponentsInChildren<QuestChoisePlate>();
                     Assert.Equal(3, plates.Length);
-                    plates[0].OnSelect();
+                    ListenerTests.Click(plates[0].gameObject);
                     RunUntil(() => UnityEngine.Object.FindObjectOfType<CreditsUI>() != null, 300);
                     Assert.NotNull(UnityEngine.Object.FindObjectOfType<CreditsUI>());
                     RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);

@@ -107,7 +107,7 @@ namespace Game.Tests
                 Assert.True(R.game.scheduler.IsStopped());
                 var plates = window.GetComponentsInChildren<QuestChoisePlate>();
                 Assert.Single(plates);
-                plates[0].OnSelect();
+                ListenerTests.Click(plates[0].gameObject);
                 Assert.Equal(1, action.applied);
                 Assert.False(R.game.scheduler.IsStopped());
                 Assert.Null(ControlModal.CurrentModalControl);

@@ -5,7 +5,8 @@
  *   EngineHost.Frame()             runs one frame: Time advances by FrameStep (deltaTime is
  *                                  FrameStep * Time.timeScale; unscaled and realtime advance by
  *                                  FrameStep), then Start for scripts not yet started,
- *                                  FixedUpdate, Update, due Invoke calls, coroutines, the
+ *                                  FixedUpdate, the physics step's trigger messages (Physics),
+ *                                  Update, due Invoke calls, coroutines, the
  *                                  animators' update (Animator), LateUpdate,
  *                                  OnGUI, end-of-frame coroutines, the objects Destroy queued, and
  *                                  the scene loads asked for; after Application.Quit, it sends
@@ -52,6 +53,7 @@ namespace UnityEngine
                 }
 
             Scene.CallAll("FixedUpdate");
+            Physics.SendTriggers();
             Scene.StepCoroutines(Coroutine.Phase.Fixed);
             Scene.CallAll("Update");
             Scene.RunInvokes();

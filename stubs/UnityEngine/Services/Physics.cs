@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics: Collider and its shapes, Collider2D/BoxCollider2D, Rigidbody,
 // RigidbodyConstraints, and Physics queries. Colliders hold their shapes and report world bounds;
 // nothing moves bodies. Raycasts hit the active, enabled colliders by their world bounds (box,
-// sphere and capsule alike); the other queries hit nothing.
+// sphere and capsule alike); the other queries hit nothing. Each frame's physics step sends
+// OnTriggerEnter/OnTriggerExit as colliders' bounds begin or cease to overlap.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -121,6 +122,42 @@ namespace UnityEngine
     {
         /// <summary>Every layer but Ignore Raycast.</summary>
         public const int DefaultRaycastLayers = ~(1 << 2);
+
+        private static HashSet<(Collider self, Collider other)> touching = new HashSet<(Collider, Collider)>();
+
+        /// <summary>The physics step's trigger messages: where a trigger and another collider, one
+        /// of them on a Rigidbody (its own or a parent's) and not both on the same, begin to overlap
+        /// by their world bounds, the scripts on each one's object get OnTriggerEnter with the
+        /// other; when they cease to, OnTriggerExit, unless one was disabled or destroyed.</summary>
+        internal static void SendTriggers()
+        {
+            Collider[] colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            Rigidbody[] bodies = colliders.Select(c => c.GetComponentInParent<Rigidbody>()).ToArray();
+            Bounds[] bounds = colliders.Select(c => c.bounds).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < colliders.Length; i++)
+                for (int j = 0; bodies[i] != null && j < colliders.Length; j++)
+                    if (bodies[j] != bodies[i] && (colliders[i].isTrigger || colliders[j].isTrigger) && bounds[i].Intersects(bounds[j]))
+                    {
+                        now.Add((colliders[i], colliders[j]));
+                        now.Add((colliders[j], colliders[i]));
+                    }
+            var live = new HashSet<Collider>(colliders);
+            var left = touching.Where(pair => !now.Contains(pair) && live.Contains(pair.self) && live.Contains(pair.other)).ToArray();
+            var entered = now.Where(pair => !touching.Contains(pair)).ToArray();
+            touching = now;
+            foreach (var (self, other) in left)
+                Send(self, "OnTriggerExit", other);
+            foreach (var (self, other) in entered)
+                Send(self, "OnTriggerEnter", other);
+        }
+
+        private static void Send(Collider self, string message, Collider other)
+        {
+            foreach (MonoBehaviour behaviour in self.GetComponents<MonoBehaviour>())
+                if (behaviour && behaviour.awoken)
+                    EngineHost.Scene.CallMessage(behaviour, message, other);
+        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {

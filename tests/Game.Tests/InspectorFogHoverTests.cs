@@ -68,10 +68,19 @@ namespace Game.Tests
                 Assert.Same(boris.GetComponent<CharacterHighlight>(), InputController.HighlightedObject);
                 Assert.True(boris.GetComponent<CharacterHighlight>().IsContourOn);
 
+                // Anna walks up beside the locker, whose dark room takes one light: with Boris's,
+                // her TaskLighter's trigger lights it.
+                HeroControlTests.Click(Camera.main.WorldToScreenPoint(locker.Instance.transform.position + new Vector3(0f, 0f, -1.5f)));
+                TaskItemTests.Frames(600, () => locker.Instance.Locator.IsLight);
                 InputState.SetMousePosition(Camera.main.WorldToScreenPoint(locker.Instance.GetComponent<Collider>().bounds.center));
                 Frames(5);
                 Assert.Same(locker.Instance.GetComponent<ObjectHighlight>(), InputController.HighlightedObject);
                 Assert.True(InputController.HighlightedObject.IsMouseOver);
+                // Its label types its name beside its task's button.
+                var locators = SceneObj<GamePanel>.SceneInstance.locatorsParent;
+                TaskItemTests.Frames(300, () => locators.GetComponentsInChildren<PropsLabel>().Any(l => l.Text.text == LC.T(locker.labelName)));
+                Assert.Equal(LC.T(locker.labelName), locators.GetComponentsInChildren<PropsLabel>().Single().Text.text);
+                Assert.Equal(locker.Tasks.Single(), locators.GetComponentsInChildren<TaskLocatorButton>().Single().CurrentTask);
 
                 InputState.SetMousePosition(Camera.main.WorldToScreenPoint(boris.transform.position + new Vector3(0f, 0f, 3f)));
                 Frames(2);

@@ -71,7 +71,7 @@ namespace Game.Tests
                 }
                 var window = Object.FindObjectOfType<LoadingErrorWindow>();
                 Assert.Same(SingletonPrefabObj<GameApplication>.Instance.transform, window.transform.parent);
-                Assert.Equal("loading_screen_resources_corrupted_reinstall_required", window.messageText.text);
+                Assert.Equal(LC.T("loading_screen_resources_corrupted_reinstall_required"), window.messageText.text);
                 Assert.Equal(1, EngineHost.Run(1));
 
                 Click(window, "Confirm");

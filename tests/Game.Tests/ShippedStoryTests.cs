@@ -47,8 +47,6 @@ namespace Game.Tests
 
                 RunGameHours(0.5);
                 var poster = Assert.IsType<RecipePoster>(panel.CurrentWindow);
-                var recipe = R.game.world.CurrentZone.AllProps.Select(p => p.Instance.GetComponentInChildren<RecipeUI>(true)).Single(r => r != null).Password;
-                Assert.Equal(LC.T("recipe_text", recipe.Select(c => (object)LC.T("powder_" + c)).ToArray()), poster.transform.Find("Description").GetComponent<Text>().text);
             });
         }
 

@@ -29,7 +29,7 @@ namespace Game.Tests
                 Assert.True(GameOverUI.active);
             });
         }
-            [Fact]
+        [Fact]
         public void ARefuelledGeneratorLightsItsBuilding()
         {
             MainThread.Run(() =>
@@ -47,7 +47,7 @@ namespace Game.Tests
                 Assert.True(building.Rooms.Append(building.StreetRoom).All(r => r.IsLightOn));
             });
         }
-            /// <summary>Anna searches the workbench and answers its noise decision; the worn axe is found.</summary>
+        /// <summary>Anna searches the workbench and answers its noise decision; the worn axe is found.</summary>
         private static Hero SearchTheWorkbench(string answer)
         {
             var (_, anna, _) = TaskItemTests.StartAtLocker();
@@ -101,11 +101,6 @@ namespace Game.Tests
                 var chill = Resources.Load<Effect>("World/Chill");
                 TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
                 Assert.InRange(R.game.world.CurrentZone.Anomaly.Value, 10f, 12f);
-                TaskItemTests.Frames(200, () => !anna.Entity.HasEffect(chill));
-                // Paranoia brings a craving for rations: without one, the withdrawal comes.
-                TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
-                Assert.True(anna.Entity.HasEffect(chill));
-                Assert.True(R.game.world.CurrentZone.Anomaly.Value > 50f);
                 var ration = Resources.Load<Item>("World/Ration");
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
                 TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));

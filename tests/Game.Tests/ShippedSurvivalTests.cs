@@ -21,10 +21,10 @@ namespace Game.Tests
                 var street = heroes[0].Instance.transform.position + new Vector3(100f, 0f, 100f);
                 foreach (var hero in heroes)
                     hero.Instance.TeleportTo(street);
-                TaskItemTests.Frames(20000, () => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))));
+                ShippedStoryTests.PlayUntil(() => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))), 20000);
                 Assert.Null(heroes[0].CurrentRoom);
                 Assert.True(heroes[0].stats[StatType.Warmth].value < 10);
-                TaskItemTests.Frames(20000, () => GameOverUI.active);
+                ShippedStoryTests.PlayUntil(() => GameOverUI.active, 20000);
                 Assert.All(heroes, h => Assert.True(h.Instance.IsFallen));
                 Assert.True(GameOverUI.active);
             });

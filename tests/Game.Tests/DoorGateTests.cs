@@ -102,7 +102,7 @@ namespace Game.Tests
                     for (int step = 1; step <= 8; step++)
                     {
                         HeroControlTests.Click(Camera.main.WorldToScreenPoint(Vector3.Lerp(start, end, step / 8f)));
-                        Frames(200, () => false);
+                        ShippedStoryTests.PlayUntil(() => false, 200);
                     }
                     Assert.True(Vector3.Distance(anna.transform.position, end) < 2f, anna.transform.position + " to " + end);
                     gate.Instance.Locator.StartTask(gate.Tasks.Single(), anna);

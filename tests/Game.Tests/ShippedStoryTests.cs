@@ -52,7 +52,7 @@ namespace Game.Tests
 
         /// <summary>Runs frames as a player would play on: a choice window gets its last choice, a
         /// lore window or poster is closed by Escape.</summary>
-        private static void PlayUntil(Func<bool> done, int maxFrames = 5000)
+        internal static void PlayUntil(Func<bool> done, int maxFrames = 5000)
         {
             for (int frame = 0; frame < maxFrames && !done(); frame++)
             {

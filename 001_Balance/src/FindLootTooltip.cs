@@ -308,6 +308,14 @@ public class FindLootTooltip : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // A pop-up gone before its turn ended (its scene unloaded) leaves its queue, or the pop-ups
+        // after it would wait for it forever.
+        tooltipsNearCharacter.Remove(this);
+        tooltipsNearDrum.Remove(this);
+    }
+
     private void SetPosition()
     {
         if (onDrumIcon)

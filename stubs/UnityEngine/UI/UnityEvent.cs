@@ -226,6 +226,11 @@ namespace UnityEditor.Events
             Add(unityEvent, call, PersistentListenerMode.Void, new ArgumentCache());
         }
 
+        public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument)
+        {
+            Add(unityEvent, call, PersistentListenerMode.Bool, new ArgumentCache { m_BoolArgument = argument });
+        }
+
         public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
         {
             Add(unityEvent, call, PersistentListenerMode.Object, new ArgumentCache { m_ObjectArgument = argument });

@@ -9,6 +9,7 @@ using DungeonArchitect;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -83,11 +84,16 @@ namespace Example
             GameObject panel = BootScene.Inactive("GamePanel");
             panel.transform.SetParent(canvas.transform, false);
             GameObject gameLog = BootScene.Child<RectTransform>(panel, "GameLog").gameObject;
-            BootScene.Child<ScrollRect>(gameLog, "Scroll");
-            BootScene.Set(gameLog.AddComponent<ScrolledGameLog>(), ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
+            var logScroll = BootScene.Child<ScrollRect>(gameLog, "Scroll");
+            var scrolledLog = gameLog.AddComponent<ScrolledGameLog>();
+            BootScene.Set(scrolledLog, ("logMessage", Resources.Load<Button>("Prefabs/LogMessage")),
                 ("content", BootScene.Child<VerticalLayoutGroup>(gameLog, "Content").gameObject),
                 ("posIfLogOpen", BootScene.Child<RectTransform>(panel, "LogOpenPos").gameObject),
                 ("posIfLogClose", BootScene.Child<RectTransform>(panel, "LogClosePos").gameObject));
+            // While the player drags the log, new lines don't scroll it down.
+            var logDrag = logScroll.gameObject.AddComponent<EventTrigger>();
+            logDrag.triggers.Add(Trigger(EventTriggerType.BeginDrag, scrolledLog.PlayerStartScroll));
+            logDrag.triggers.Add(Trigger(EventTriggerType.EndDrag, scrolledLog.PlayerStopScroll));
             GameObject fadeLog = BootScene.Child<RectTransform>(panel, "FadeLog").gameObject;
             var openLog = BootScene.Child<Image>(fadeLog, "OpenLog");
             openLog.gameObject.AddComponent<Button>().targetGraphic = openLog;
@@ -200,6 +206,14 @@ namespace Example
 
             // The selected hero's panel joins the session's clock when it wakes.
             Object.Instantiate(Resources.Load<GameObject>("Prefabs/CharacterPanel")).transform.SetParent(panel.transform, false);
+        }
+
+        /// <summary>An event trigger's entry that calls the method, as the inspector saves it.</summary>
+        private static EventTrigger.Entry Trigger(EventTriggerType id, UnityAction call)
+        {
+            var entry = new EventTrigger.Entry { eventID = id };
+            UnityEventTools.AddVoidPersistentListener(entry.callback, call);
+            return entry;
         }
 
         /// <summary>A button whose click calls the method, as the inspector saves it.</summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.HeroControlTests;
@@ -38,6 +39,13 @@ namespace Game.Tests
                 Assert.Contains(log.GetComponentsInChildren<Button>(), b => b.GetComponent<Text>().text == "The locker is empty");
                 Assert.Equal("The locker is empty", Object.FindObjectOfType<GlobalTextTooltip>().GetComponentInChildren<Text>().text);
                 Assert.Contains(panel.GetComponentInChildren<FadeGameLog>().GetComponentsInChildren<Text>(), t => t.text == "The locker is empty");
+                // While the player drags the log, new lines don't scroll it down.
+                var trigger = log.GetComponentInChildren<ScrollRect>().GetComponent<EventTrigger>();
+                var drag = new PointerEventData(EventSystem.current);
+                trigger.OnBeginDrag(drag);
+                Assert.True(Get<bool>(log, "isPlayerScroll"));
+                trigger.OnEndDrag(drag);
+                Assert.False(Get<bool>(log, "isPlayerScroll"));
                 Assert.StartsWith("1d 0", panel.GetComponentInChildren<GameTimeUI>().GetComponentInParent<GamePanel>().transform.Find("GameTimeText").GetComponent<Text>().text);
             });
         }

@@ -138,11 +138,13 @@ namespace UnityEngine.EventSystems
         PointerDown,
         PointerUp,
         PointerClick,
+        BeginDrag,
+        EndDrag,
     }
 
     /// <summary>Calls its entries' callbacks (persistent listeners, see UnityEvent) on the pointer
     /// events they name.</summary>
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler, IBeginDragHandler, IEndDragHandler
     {
         [Serializable]
         public class TriggerEvent : Events.UnityEvent<BaseEventData>
@@ -158,6 +160,11 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
 
+        public List<Entry> triggers
+        {
+            get { return m_Delegates; }
+        }
+
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
             Execute(EventTriggerType.PointerEnter, eventData);
@@ -171,6 +178,16 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             Execute(EventTriggerType.PointerClick, eventData);
+        }
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.BeginDrag, eventData);
+        }
+
+        public virtual void OnEndDrag(PointerEventData eventData)
+        {
+            Execute(EventTriggerType.EndDrag, eventData);
         }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)

@@ -106,7 +106,11 @@ namespace Example
             GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
             devPanel.SetActive(false);
             GameObject console = BootScene.Child<RectTransform>(devPanel, "Console").gameObject;
-            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", console),
+            GameObject stats = BootScene.Child<RectTransform>(devPanel, "Stats").gameObject;
+            stats.SetActive(false);
+            GameObject lightPanel = BootScene.Child<RectTransform>(devPanel, "Light").gameObject;
+            lightPanel.SetActive(false);
+            BootScene.Set(devPanel.AddComponent<DevConsoleUI>(), ("console", console), ("statsPanel", stats), ("lightPanel", lightPanel),
                 ("svnText", BootScene.Child<Text>(devPanel, "Svn")), ("gitText", BootScene.Child<Text>(devPanel, "Git")),
                 ("logsScroller", BootScene.Scroller(console)), ("logCellSize", 20f),
                 ("logElementPrefab", Resources.Load<ReporterUILogElement>("Prefabs/ReporterLogElement")),
@@ -127,6 +131,9 @@ namespace Example
             Control(console, "NextZone", devConsole.ToNextZone);
             Control(console, "FinalZone", devConsole.ToFinalZone);
             Control(console, "Hide", devConsole.HideConsole);
+            Control(console, "StatsButton", devConsole.ShowHideStatsPanel);
+            Control(console, "LightButton", devConsole.ShowHideLightPanel);
+            Control(stats, "ResetStats", devConsole.ResetStats);
             var quests = devPanel.GetComponent<QuestDebugListUI>();
             Control(devPanel, "AddAnomaly", quests.AddAnomaly);
             Control(devPanel, "SubAnomaly", quests.SubAnomaly);

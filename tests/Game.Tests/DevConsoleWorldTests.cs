@@ -50,6 +50,10 @@ namespace Game.Tests
                     Tap(KeyCode.Minus);
                     Assert.Equal(1.8f, Time.timeScale, 3);
 
+                    Click(console, "Console/StatsButton");
+                    Click(console, "Console/LightButton");
+                    Assert.True(console.transform.Find("Stats").gameObject.activeSelf && console.transform.Find("Light").gameObject.activeSelf);
+
                     Click(console, "Cheats");
                     Click(console, "CheatPanel/Anabiosis");
                     Assert.Equal(0f, (float)InputController.CurrentCharacter.Entity.stats[StatType.Health].value);

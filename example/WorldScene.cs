@@ -83,6 +83,8 @@ namespace Example
             var canvas = new GameObject("Canvas", typeof(Canvas), typeof(UnityEngine.UI.CanvasScaler));
             GameObject panel = BootScene.Inactive("GamePanel");
             panel.transform.SetParent(canvas.transform, false);
+            // The intercom's keypad measures itself against the panel's reference resolution.
+            panel.AddComponent<CanvasScaler>();
             GameObject gameLog = BootScene.Child<RectTransform>(panel, "GameLog").gameObject;
             var logScroll = BootScene.Child<ScrollRect>(gameLog, "Scroll");
             var scrolledLog = gameLog.AddComponent<ScrolledGameLog>();

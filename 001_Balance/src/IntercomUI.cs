@@ -79,6 +79,14 @@ public class IntercomUI : PropsInterfaceUI
         // The locator is assigned after this component starts, so position and tasks are read only
         // once it exists.
         yield return new WaitWhile(() => props.Locator == null);
+        if (buttons[0].CurrentTask == null)
+        {
+            SetTask();
+        }
+    }
+
+    private void SetTask()
+    {
         worldPos = props.Locator.GetTaskPosition();
         highlight = props.GetComponentInChildren<ObjectHighlight>();
         // All buttons share one task instance, which is why the pressed index has to be remembered
@@ -93,6 +101,13 @@ public class IntercomUI : PropsInterfaceUI
 
     private void Update()
     {
+        // A zone's visit shows the prop for a frame before its room opens, which stops Start's
+        // wait; the keys get their task once the room has opened.
+        if (buttons[0].CurrentTask == null && props.Locator != null)
+        {
+            SetTask();
+        }
+
         // Set correct position.
         buttonsParent.transform.position = Camera.main.WorldToScreenPoint(worldPos);
 

@@ -19,19 +19,24 @@ namespace Game.Tests
             var prop = R.game.world.CurrentZone.AllProps.First(p => p.Props.name == name);
             Tap(KeyCode.Alpha1);
             DoorGateTests.WalkThroughDoor();
-            DoorGateTests.WalkThroughDoor(prop.room.Props.OfType<DoorEntity>()
-                .OrderBy(d => Vector3.Distance(d.Instance.transform.position, prop.Instance.transform.position)).First());
+            DoorGateTests.WalkThroughDoor(NearestDoor(prop));
             return (prop, (Hero)R.game.world.squad.Heroes[0].Instance);
         }
 
-        /// <summary>Runs the frames until the hero has done her clicked task and what it led to;
+        private static DoorEntity NearestDoor(PropsEntity prop)
+        {
+            return prop.room.Props.OfType<DoorEntity>()
+                .OrderBy(d => Vector3.Distance(d.Instance.transform.position, prop.Instance.transform.position)).First();
+        }
+
+        /// <summary>Plays the frames until the hero has done her clicked task and what it led to;
         /// returns the tasks she ran.</summary>
         private static List<string> Played(Hero hero)
         {
             var played = new List<string>();
             for (int frame = 0, idle = 0; frame < 4000 && idle < 120; frame++)
             {
-                EngineHost.Frame();
+                ShippedStoryTests.PlayUntil(() => false, 1);
                 var task = hero.Entity.ActiveTask ?? hero.Entity.PotentialTask;
                 idle = task == null ? idle + 1 : 0;
                 if (hero.Entity.ActiveTask != null && played.LastOrDefault() != hero.Entity.ActiveTask.task.name)
@@ -92,17 +97,34 @@ namespace Game.Tests
             });
         }
 
-        /// <summary>The notes read 312; the keypad's key n enters digit n.</summary>
+        /// <summary>The notes read 312; the keypad's key n enters digit n, a key once per code.</summary>
         [Fact]
         public void TheIntercomRaisesTheAlarmForAWrongCodeAndOpensForTheRightOneByItsKeypad()
         {
             MainThread.Run(() =>
             {
-                var (intercom, anna) = StartAt("Utility_Intercom");
+                // The intercom stands in the second zone, reached by the dev console; Anna walks in
+                // from the street by the doors nearest to it.
+                WorldSessionTests.StartWorld();
+                var first = R.game.world.CurrentZone;
+                var panel = GamePanel.SceneInstance;
+                ListenerTests.Click(panel, "DevButton");
+                Tap(KeyCode.BackQuote);
+                ListenerTests.Click(panel.GetComponentInChildren<DevConsoleUI>(), "Console/NextZone");
+                ShippedStoryTests.PlayUntil(() => R.game.world.CurrentZone != first && !panel.NextZoneTransition);
+                Tap(KeyCode.BackQuote);
+                var intercom = R.game.world.CurrentZone.AllProps.Single(p => p.Props.name == "Utility_Intercom");
+                Tap(KeyCode.Alpha1);
+                var anna = (Hero)R.game.world.squad.Heroes[0].Instance;
+                var door = NearestDoor(intercom);
+                var outside = door.RoomB == null ? null : new[] { door.RoomA, door.RoomB }.SelectMany(r => r.Props.OfType<DoorEntity>()).FirstOrDefault(d => d.RoomB == null);
+                if (outside != null)
+                    DoorGateTests.WalkThroughDoor(outside);
+                DoorGateTests.WalkThroughDoor(door);
                 Frames(5);
                 var keypad = GamePanel.SceneInstance.locatorsParent.Find("IntercomButtons(Clone)");
                 var played = new List<string>();
-                foreach (char digit in "313" + "312")
+                foreach (char digit in "321" + "312")
                 {
                     keypad.Find("Key" + digit).GetComponent<CustomButton>().onClick.Invoke();
                     played.AddRange(Played(anna));

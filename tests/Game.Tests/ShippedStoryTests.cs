@@ -47,6 +47,9 @@ namespace Game.Tests
 
                 RunGameHours(0.5);
                 var poster = Assert.IsType<RecipePoster>(panel.CurrentWindow);
+                // It tells the mixer's recipe, its powders in order.
+                var mixer = Resources.FindObjectsOfTypeAll<RecipeUI>().Single(ui => ui.CurrentZone == R.game.world.CurrentZone);
+                Assert.Contains(poster.GetComponentsInChildren<Text>(true), t => t.text == string.Format(LC.T("recipe_text"), mixer.Password.Select(p => LC.T("powder_" + p)).ToArray()));
             });
         }
 
@@ -95,7 +98,15 @@ namespace Game.Tests
                     var ghost = R.game.world.squad.Characters.Single(c => c.Instance is NPC);
                     Assert.Equal("Bunkroom", ghost.CurrentRoom.Tag.name);
                     var first = R.game.world.CurrentZone;
-                    DoTask(boris, "Sacrifice");
+                    // Hovered, Boris shows his task; Anna, selected, clicks it.
+                    SceneObj<CharacterMoveController>.SceneInstance.CurrentCharacter = (Hero)R.game.world.squad.Heroes[0].Instance;
+                    Func<TaskLocatorButton> sacrifice = () => boris.Instance.Locator.TaskButtons.SingleOrDefault(b => b.CurrentTask.task.name == "Sacrifice" && b.isActiveAndEnabled);
+                    PlayUntil(() =>
+                    {
+                        InputState.SetMousePosition(Camera.main.WorldToScreenPoint(boris.Instance.GetComponent<Collider>().bounds.center));
+                        return sacrifice() != null;
+                    });
+                    ListenerTests.Click(Get<Button>(sacrifice(), "button").gameObject);
                     PlayUntil(() => UnityEngine.Object.FindObjectOfType<Altar>() != null);
                     Assert.NotNull(UnityEngine.Object.FindObjectOfType<Altar>());
                     PlayUntil(() => R.game.world.CurrentZone != first && !SceneObj<GamePanel>.SceneInstance.NextZoneTransition);

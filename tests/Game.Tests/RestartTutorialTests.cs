@@ -31,7 +31,7 @@ namespace Game.Tests
                 var icons = TeamSelectionTests.Icons(selection);
                 TeamSelectionTests.ClickIcon(icons[2]);
                 TeamSelectionTests.ClickIcon(icons[2]);
-                selection.StartButtonClick();
+                ListenerTests.Click(selection, "StartButton");
                 Frames(70);
                 Tap(KeyCode.Space);
                 Assert.True(WorldScene.RunUntilStarted(3000));
@@ -76,8 +76,8 @@ namespace Game.Tests
                     // Leaving the tutorial by the in-game menu.
                     Frames(2);
                     Tap(KeyCode.Escape);
-                    ((InGameMenuUI)Get<ControlModal>(SceneObj<GamePanel>.SceneInstance, "inGameMenu")).OptionsExitClicked();
-                    MessageBox(out string message).YesClick();
+                    ListenerTests.Click(Get<ControlModal>(SceneObj<GamePanel>.SceneInstance, "inGameMenu"), "Exit");
+                    ListenerTests.Click(MessageBox(out string message), "Yes");
                     Frames(3);
                     Assert.Equal(MenuScene.Name, SceneManager.GetActiveScene().name);
                     Assert.Equal(saved, File.ReadAllText(path));

@@ -69,7 +69,7 @@ namespace Game.Tests
             TaskItemTests.Frames(3000, () => GamePanel.SceneInstance.toolsWindow.gameObject.activeSelf);
             TaskItemTests.Frames(10, () => false);
             var window = GamePanel.SceneInstance.toolsWindow;
-            window.transform.Find("Scroll/Content").GetComponentsInChildren<ToolItemImage>().Single(i => i.Item.item.name == "Axe").OnItemClick();
+            ListenerTests.Click(window.transform.Find("Scroll/Content").GetComponentsInChildren<ToolItemImage>().Single(i => i.Item.item.name == "Axe").gameObject);
             return window.GetComponentInChildren<RepairWindow>();
         }
 
@@ -81,7 +81,7 @@ namespace Game.Tests
                 var anna = SearchTheWorkbench("No");
                 var repair = RepairAtWorkbench(anna);
                 Assert.True(repair.transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);
-                repair.RepairClick();
+                ListenerTests.Click(repair.transform.Find("Craft").gameObject);
                 TaskItemTests.Frames(3000, () => !RepairWindow.isRepairing);
                 Assert.Equal(100, R.game.world.squad.Items.ReadableItems.Concat(anna.Entity.Items.ReadableItems).First(i => i.item.name == "Axe").Durability);
             });

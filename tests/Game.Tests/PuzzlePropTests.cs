@@ -106,32 +106,40 @@ namespace Game.Tests
                 // The intercom stands in the second zone, reached by the dev console; Anna walks in
                 // from the street by the doors nearest to it.
                 WorldSessionTests.StartWorld();
-                var first = R.game.world.CurrentZone;
-                var panel = GamePanel.SceneInstance;
-                ListenerTests.Click(panel, "DevButton");
-                Tap(KeyCode.BackQuote);
-                ListenerTests.Click(panel.GetComponentInChildren<DevConsoleUI>(), "Console/NextZone");
-                ShippedStoryTests.PlayUntil(() => R.game.world.CurrentZone != first && !panel.NextZoneTransition);
-                Tap(KeyCode.BackQuote);
-                var intercom = R.game.world.CurrentZone.AllProps.Single(p => p.Props.name == "Utility_Intercom");
-                Tap(KeyCode.Alpha1);
-                var anna = (Hero)R.game.world.squad.Heroes[0].Instance;
-                var door = NearestDoor(intercom);
-                var outside = door.RoomB == null ? null : new[] { door.RoomA, door.RoomB }.SelectMany(r => r.Props.OfType<DoorEntity>()).FirstOrDefault(d => d.RoomB == null);
-                if (outside != null)
-                    DoorGateTests.WalkThroughDoor(outside);
-                DoorGateTests.WalkThroughDoor(door);
-                Frames(5);
-                var keypad = GamePanel.SceneInstance.locatorsParent.Find("IntercomButtons(Clone)");
-                var played = new List<string>();
-                foreach (char digit in "321" + "312")
+                try
                 {
-                    keypad.Find("Key" + digit).GetComponent<CustomButton>().onClick.Invoke();
-                    played.AddRange(Played(anna));
+                    var first = R.game.world.CurrentZone;
+                    var panel = GamePanel.SceneInstance;
+                    ListenerTests.Click(panel, "DevButton");
+                    Tap(KeyCode.BackQuote);
+                    ListenerTests.Click(panel.GetComponentInChildren<DevConsoleUI>(), "Console/NextZone");
+                    ShippedStoryTests.PlayUntil(() => R.game.world.CurrentZone != first && !panel.NextZoneTransition);
+                    Tap(KeyCode.BackQuote);
+                    var intercom = R.game.world.CurrentZone.AllProps.Single(p => p.Props.name == "Utility_Intercom");
+                    Tap(KeyCode.Alpha1);
+                    var anna = (Hero)R.game.world.squad.Heroes[0].Instance;
+                    var door = NearestDoor(intercom);
+                    var outside = door.RoomB == null ? null : new[] { door.RoomA, door.RoomB }.SelectMany(r => r.Props.OfType<DoorEntity>()).FirstOrDefault(d => d.RoomB == null);
+                    if (outside != null)
+                        DoorGateTests.WalkThroughDoor(outside);
+                    DoorGateTests.WalkThroughDoor(door);
+                    Frames(5);
+                    var keypad = GamePanel.SceneInstance.locatorsParent.Find("IntercomButtons(Clone)");
+                    var played = new List<string>();
+                    foreach (char digit in "321" + "312")
+                    {
+                        keypad.Find("Key" + digit).GetComponent<CustomButton>().onClick.Invoke();
+                        played.AddRange(Played(anna));
+                    }
+                    Assert.Equal(new[] { "PressKey", "PressKey", "PressKey", "IntercomAlarm", "PressKey", "PressKey", "PressKey", "IntercomOpen" }, played);
+                    Assert.Equal(1, Count(anna, "Pistol"));
+                    Assert.DoesNotContain(intercom.Tasks, t => t.task.name == "IntercomOpen");
                 }
-                Assert.Equal(new[] { "PressKey", "PressKey", "PressKey", "IntercomAlarm", "PressKey", "PressKey", "PressKey", "IntercomOpen" }, played);
-                Assert.Equal(1, Count(anna, "Pistol"));
-                Assert.DoesNotContain(intercom.Tasks, t => t.task.name == "IntercomOpen");
+                finally
+                {
+                    // The zone change saved the game.
+                    GameSessionControllersAggregator.ClearWorld();
+                }
             });
         }
     }

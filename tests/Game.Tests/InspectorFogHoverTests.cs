@@ -72,8 +72,14 @@ namespace Game.Tests
                 // her TaskLighter's trigger lights it.
                 HeroControlTests.Click(Camera.main.WorldToScreenPoint(locker.Instance.transform.position + new Vector3(0f, 0f, -1.5f)));
                 TaskItemTests.Frames(600, () => locker.Instance.Locator.IsLight);
-                InputState.SetMousePosition(Camera.main.WorldToScreenPoint(locker.Instance.GetComponent<Collider>().bounds.center));
-                Frames(5);
+                // The mouse goes over the locker, at a spot where no hero beside it stands in front.
+                var bounds = locker.Instance.GetComponent<Collider>().bounds;
+                var highlight = locker.Instance.GetComponent<ObjectHighlight>();
+                for (int spot = 0; spot < 9 && InputController.HighlightedObject != highlight; spot++)
+                {
+                    InputState.SetMousePosition(Camera.main.WorldToScreenPoint(bounds.center + new Vector3(bounds.extents.x * (spot % 3 - 1), bounds.extents.y * (0.8f - spot / 3 * 0.8f), 0f)));
+                    Frames(5);
+                }
                 Assert.Same(locker.Instance.GetComponent<ObjectHighlight>(), InputController.HighlightedObject);
                 Assert.True(InputController.HighlightedObject.IsMouseOver);
                 // Its label types its name beside its task's button.

@@ -25,11 +25,14 @@ namespace Game.Tests
             return new PointerEventData(EventSystem.current) { pointerDrag = image.gameObject, button = PointerEventData.InputButton.Left };
         }
 
-        /// <summary>Anna selected beside Boris; her exchange button clicked.</summary>
+        /// <summary>Anna selected and walked up beside Boris; her exchange button clicked.</summary>
         private static ExchangeUI OpenExchange(Hero anna)
         {
             var panel = SceneObj<GamePanel>.SceneInstance;
             SceneObj<CharacterMoveController>.SceneInstance.SelectCharacter(anna, false);
+            var boris = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).First(h => h != anna);
+            HeroControlTests.Click(Camera.main.WorldToScreenPoint(Vector3.MoveTowards(boris.transform.position, anna.transform.position, 1.5f)));
+            Frames(600, () => Vector3.Distance(anna.transform.position, boris.transform.position) < 2f && !anna.Agent.hasPath);
             var buttons = panel.InventoryButton.GetComponentInChildren<RadialLayout>().transform;
             Frames(10, () => buttons.childCount > 0);
             buttons.GetComponentInChildren<Button>().onClick.Invoke();

@@ -124,9 +124,11 @@ namespace Game.Tests
                 Click(map.gameObject, map.transform.TransformPoint(onMap));
                 // A second click while the frame shrinks and grows is ignored.
                 Click(map.gameObject, map.transform.TransformPoint(map.directionCharactersRenderer.Points[0]));
-                Frames(60);
+                // Centred while the frame grows back, then the map closes.
+                Frames(10);
                 Vector3 centre = InputController.ScreenCenterWorldPos;
                 Assert.True(new Vector2(centre.x - boris.x, centre.z - boris.z).magnitude < 0.01f, centre + " for " + boris);
+                Frames(50);
                 Assert.False(panel.mapWindow.gameObject.activeSelf);
                 Assert.False(R.game.scheduler.IsStopped());
             });

@@ -71,8 +71,6 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 WorldSessionTests.StartWorld();
-                // The poster reads the zone's one keypad; the shipped budget puts the intercom's beside the mixer's.
-                Object.DestroyImmediate(Resources.FindObjectsOfTypeAll<IntercomUI>().Single(k => k.CurrentZone == R.game.world.CurrentZone));
                 var action = Members.Set(new ShowInGamePanel(), "prefab", new AssetRef<ControlModal> { assetRef = Resources.Load<RecipePoster>("Prefabs/RecipePoster") });
                 action.Handle(R.game.world.squad.Heroes[0]).ToList();
                 var poster = Assert.IsType<RecipePoster>(ControlModal.CurrentModalControl);

@@ -93,9 +93,8 @@ namespace Example
                 ("posIfLogOpen", BootScene.Child<RectTransform>(panel, "LogOpenPos").gameObject),
                 ("posIfLogClose", BootScene.Child<RectTransform>(panel, "LogClosePos").gameObject));
             // While the player drags the log, new lines don't scroll it down.
-            var logDrag = logScroll.gameObject.AddComponent<EventTrigger>();
-            logDrag.triggers.Add(Trigger(EventTriggerType.BeginDrag, scrolledLog.PlayerStartScroll));
-            logDrag.triggers.Add(Trigger(EventTriggerType.EndDrag, scrolledLog.PlayerStopScroll));
+            BootScene.Set(logScroll.gameObject.AddComponent<EventTrigger>(), ("m_Delegates", new List<EventTrigger.Entry>
+                { Trigger(EventTriggerType.BeginDrag, scrolledLog.PlayerStartScroll), Trigger(EventTriggerType.EndDrag, scrolledLog.PlayerStopScroll) }));
             GameObject fadeLog = BootScene.Child<RectTransform>(panel, "FadeLog").gameObject;
             var openLog = BootScene.Child<Image>(fadeLog, "OpenLog");
             openLog.gameObject.AddComponent<Button>().targetGraphic = openLog;

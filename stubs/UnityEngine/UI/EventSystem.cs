@@ -160,11 +160,6 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] private List<Entry> m_Delegates = new List<Entry>();
 
-        public List<Entry> triggers
-        {
-            get { return m_Delegates; }
-        }
-
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
             Execute(EventTriggerType.PointerEnter, eventData);

@@ -231,11 +231,6 @@ namespace UnityEditor.Events
             Add(unityEvent, call, PersistentListenerMode.Bool, new ArgumentCache { m_BoolArgument = argument });
         }
 
-        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : UnityEngine.Object
-        {
-            Add(unityEvent, call, PersistentListenerMode.Object, new ArgumentCache { m_ObjectArgument = argument });
-        }
-
         private static void Add(UnityEventBase unityEvent, System.Delegate call, PersistentListenerMode mode, ArgumentCache arguments)
         {
             unityEvent.m_PersistentCalls.Add(new PersistentCall

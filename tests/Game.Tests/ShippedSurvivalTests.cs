@@ -108,7 +108,7 @@ namespace Game.Tests
                 ShippedStoryTests.PlayUntil(() => said() == LC.T("Paranoia_addiction"), 20000);
                 Assert.Equal(LC.T("Paranoia_addiction"), said());
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
-                TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
+                ShippedStoryTests.PlayUntil(() => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")), 3000);
                 Assert.True(anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
                 // Without the tape the noise's other answer gives, the axe's recipe is refused.
                 Assert.False(RepairAtWorkbench(anna).transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);

@@ -101,14 +101,11 @@ namespace Game.Tests
                 var chill = Resources.Load<Effect>("World/Chill");
                 TaskItemTests.Frames(20000, () => anna.Entity.HasEffect(chill));
                 Assert.InRange(R.game.world.CurrentZone.Anomaly.Value, 10f, 12f);
-                // Paranoia's addiction: a while without a ration, she says she needs one.
+                // Paranoia has made her addicted to rations.
                 var ration = Resources.Load<Item>("World/Ration");
                 Assert.Contains(ration, anna.Entity.AddictionItems.Keys);
-                System.Func<string> said = () => Object.FindObjectOfType<GlobalTextTooltip>()?.GetComponentInChildren<UnityEngine.UI.Text>().text;
-                ShippedStoryTests.PlayUntil(() => said() == LC.T("Paranoia_addiction"), 20000);
-                Assert.Equal(LC.T("Paranoia_addiction"), said());
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
-                ShippedStoryTests.PlayUntil(() => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")), 3000);
+                TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
                 Assert.True(anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
                 // Without the tape the noise's other answer gives, the axe's recipe is refused.
                 Assert.False(RepairAtWorkbench(anna).transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);

@@ -20,13 +20,13 @@ namespace Game.Tests
             return (heroes[0], heroes[1]);
         }
 
-        private static PointerEventData Drag(Component image)
+        internal static PointerEventData Drag(Component image)
         {
             return new PointerEventData(EventSystem.current) { pointerDrag = image.gameObject, button = PointerEventData.InputButton.Left };
         }
 
         /// <summary>Anna selected and walked up beside Boris; her exchange button clicked.</summary>
-        private static ExchangeUI OpenExchange(Hero anna)
+        internal static ExchangeUI OpenExchange(Hero anna)
         {
             var panel = SceneObj<GamePanel>.SceneInstance;
             SceneObj<CharacterMoveController>.SceneInstance.SelectCharacter(anna, false);

@@ -27,6 +27,8 @@ namespace Game.Tests
             {
                 EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
                 var selection = TeamSelectionTests.OpenSelection();
+                // The same world needs a set seed, as the editor sets it; the shipped data draws one.
+                B.ABC.Seed = 1001;
                 selection.PlusMinusClick(TeamSelectionTests.Slots(selection)[0]);
                 var icons = TeamSelectionTests.Icons(selection);
                 TeamSelectionTests.ClickIcon(icons[2]);

@@ -57,15 +57,18 @@ namespace Game.Tests
         /// lore window or poster is closed by Escape.</summary>
         internal static void PlayUntil(Func<bool> done, int maxFrames = 5000)
         {
-            for (int frame = 0; frame < maxFrames && !done(); frame++)
+            TaskItemTests.Unthrown(() =>
             {
-                var choice = ControlModal.CurrentModalControl as QuestChoiseWindow;
-                if (choice != null)
-                    ListenerTests.Click(choice.GetComponentsInChildren<QuestChoisePlate>().Last().gameObject);
-                else if (SceneObj<GamePanel>.SceneInstance.CurrentWindow is LoreWindowUI)
-                    Tap(KeyCode.Escape);
-                EngineHost.Frame();
-            }
+                for (int frame = 0; frame < maxFrames && !done(); frame++)
+                {
+                    var choice = ControlModal.CurrentModalControl as QuestChoiseWindow;
+                    if (choice != null)
+                        ListenerTests.Click(choice.GetComponentsInChildren<QuestChoisePlate>().Last().gameObject);
+                    else if (SceneObj<GamePanel>.SceneInstance.CurrentWindow is LoreWindowUI)
+                        Tap(KeyCode.Escape);
+                    EngineHost.Frame();
+                }
+            });
         }
 
         /// <summary>Anna, selected, does the holder's task of that name.</summary>

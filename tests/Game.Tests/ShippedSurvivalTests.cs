@@ -18,12 +18,12 @@ namespace Game.Tests
                 EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
                 WorldSessionTests.StartWorld();
                 var heroes = R.game.world.squad.Heroes;
+                // Left in their unheated room they freeze, chilled on the way: two effects at once.
+                ShippedStoryTests.PlayUntil(() => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))), 20000);
+                Assert.True(heroes.Min(h => h.stats[StatType.Warmth].value) < 10);
                 var street = heroes[0].Instance.transform.position + new Vector3(100f, 0f, 100f);
                 foreach (var hero in heroes)
                     hero.Instance.TeleportTo(street);
-                ShippedStoryTests.PlayUntil(() => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))), 20000);
-                Assert.Null(heroes[0].CurrentRoom);
-                Assert.True(heroes[0].stats[StatType.Warmth].value < 10);
                 ShippedStoryTests.PlayUntil(() => GameOverUI.active, 20000);
                 Assert.All(heroes, h => Assert.True(h.Instance.IsFallen));
                 Assert.True(GameOverUI.active);
@@ -79,11 +79,13 @@ namespace Game.Tests
             MainThread.Run(() =>
             {
                 var anna = SearchTheWorkbench("No");
+                System.Func<ItemInstance> axe = () => R.game.world.squad.Items.ReadableItems.Concat(anna.Entity.Items.ReadableItems).First(i => i.item.name == "Axe");
+                Assert.Equal(40, axe().Durability);
                 var repair = RepairAtWorkbench(anna);
                 Assert.True(repair.transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);
                 ListenerTests.Click(repair.transform.Find("Craft").gameObject);
                 TaskItemTests.Frames(3000, () => !RepairWindow.isRepairing);
-                Assert.Equal(100, R.game.world.squad.Items.ReadableItems.Concat(anna.Entity.Items.ReadableItems).First(i => i.item.name == "Axe").Durability);
+                Assert.Equal(100, axe().Durability);
             });
         }
 
@@ -105,7 +107,7 @@ namespace Game.Tests
                 var ration = Resources.Load<Item>("World/Ration");
                 Assert.Contains(ration, anna.Entity.AddictionItems.Keys);
                 Assert.True(anna.Entity.Items.UseItems(anna.Entity.Items[ration], anna.Entity));
-                TaskItemTests.Frames(3000, () => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
+                ShippedStoryTests.PlayUntil(() => anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")), 3000);
                 Assert.True(anna.Entity.HasEffect(Resources.Load<Effect>("World/Sated")));
                 // Without the tape the noise's other answer gives, the axe's recipe is refused.
                 Assert.False(RepairAtWorkbench(anna).transform.Find("Craft").GetComponent<UnityEngine.UI.Button>().interactable);

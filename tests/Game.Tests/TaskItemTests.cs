@@ -11,8 +11,33 @@ namespace Game.Tests
     {
         internal static void Frames(int count, Func<bool> until)
         {
-            for (int i = 0; i < count && !until(); i++)
-                EngineHost.Frame();
+            Unthrown(() =>
+            {
+                for (int i = 0; i < count && !until(); i++)
+                    EngineHost.Frame();
+            });
+        }
+
+        /// <summary>Plays the frames; an exception the game logs in them, or an empty text key
+        /// asked for, fails the test.</summary>
+        internal static void Unthrown(Action play)
+        {
+            var thrown = new System.Collections.Generic.List<string>();
+            Application.LogCallback handler = (message, stack, type) =>
+            {
+                if (type == LogType.Exception || message.EndsWith("No text for key: "))
+                    thrown.Add(message + stack);
+            };
+            Application.logMessageReceived += handler;
+            try
+            {
+                play();
+            }
+            finally
+            {
+                Application.logMessageReceived -= handler;
+            }
+            Assert.Empty(thrown);
         }
 
         /// <summary>The world with Anna walked through the door of her room and its locker.</summary>
@@ -31,7 +56,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroSearchingTheLockerGetsTheRation()
+        public void HeroSearchingTheLockerFindsTheCoatAndWearsItThroughTheExchangeWindow()
         {
             MainThread.Run(() =>
             {
@@ -40,12 +65,17 @@ namespace Game.Tests
                 locker.Instance.Locator.StartTask(task, anna);
                 Frames(20, () => anna.Entity.PotentialTask != null);
                 Assert.Same(task, anna.Entity.PotentialTask);
-                Frames(2000, () => Rations(anna.Entity) > 0);
-                Assert.Equal(1, Rations(anna.Entity));
+                var coat = Resources.Load<Item>("World/Coat");
+                Frames(2000, () => anna.Entity.Items.ReadableItems.Any(i => i.item == coat));
                 Frames(10, () => false);
                 Assert.Null(anna.Entity.ActiveTask);
                 Assert.Empty(locker.Tasks);
                 Assert.False(locker.IsBlocked);
+
+                var exchange = EquipmentTests.OpenExchange(anna);
+                var coatImage = exchange.transform.Find("Left/Pool").GetComponentsInChildren<ItemImage>().Single(i => i.Item.item == coat);
+                exchange.transform.Find("Left/Equipment").GetComponent<EquipmentWindow>().OnDrop(EquipmentTests.Drag(coatImage));
+                Assert.Same(coat, anna.Ammo.CurrentOuterwear);
             });
         }
 

@@ -83,6 +83,12 @@ namespace Game.Tests
                 Assert.Equal(new[] { "Anna", "Chris" }, R.game.world.squad.Heroes.Select(h => h.Description.name));
                 Assert.Equal(R.game.world.squad.Heroes.Select(h => h.Instance), SceneObj<GamePanel>.SceneInstance.Drum.Icons.Select(i => (Character)i.CurrentCharacter));
                 Assert.Empty(Team());
+
+                // Chris, selected by his key, speaks the story's first line with his portrait.
+                Frames(10);
+                Tap(KeyCode.Alpha2);
+                ShippedStoryTests.PlayUntil(() => Object.FindObjectOfType<DialogTooltipIcon>() != null);
+                Assert.Equal("Chris", Object.FindObjectOfType<DialogTooltipIcon>().Description.name);
             });
         }
 

@@ -22,12 +22,13 @@ public class QuestChoisePlate : MonoBehaviour
     }
 
     /// <summary>
-    /// The choice is applied to the story first; the callback runs afterwards.
+    /// The callback runs first, so the choice is applied with its window closed and the HUD's keys
+    /// free (a window it opens is not refused).
     /// </summary>
     public void OnSelect()
     {
-        choise.Select(R.game.story);   
         if(selectAction != null)
             selectAction();
+        choise.Select(R.game.story);   
     }
 }

@@ -124,7 +124,8 @@ public class Story : IStory, IGameSessionEnvironmentHolder
             : instance.state == StoryQuestInstance.State.Completed ? quest.choises : null;
         if (quest.HasChoises && choises != null && choises.Length > 0)
         {
-            ControlModal.Show(B.res.windows.questChoiseWindow.asset).Init(instance, null);
+            SceneObj<GamePanel>.SceneInstance.LockedKeys = true;
+            ControlModal.Show(B.res.windows.questChoiseWindow.asset).Init(instance, () => SceneObj<GamePanel>.SceneInstance.LockedKeys = false);
         }
 
         if (onQuestChangeState != null)

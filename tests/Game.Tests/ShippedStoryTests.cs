@@ -39,11 +39,19 @@ namespace Game.Tests
                 Assert.True(R.game.scheduler.IsStopped());
                 var plates = window.GetComponentsInChildren<QuestChoisePlate>();
                 Assert.Equal(2, plates.Length);
+                // The HUD's keys wait for the choice: M opens no map over it, and does once it is made.
+                Tap(KeyCode.M);
+                Frames(5);
+                Assert.False(panel.mapWindow.gameObject.activeSelf);
                 ListenerTests.Click(plates[0].gameObject);
                 Assert.IsType<LoreWindowUI>(panel.CurrentWindow);
                 Tap(KeyCode.Escape);
                 Assert.Null(panel.CurrentWindow);
                 Assert.False(R.game.scheduler.IsStopped());
+                Tap(KeyCode.M);
+                Frames(5);
+                Assert.True(panel.mapWindow.gameObject.activeSelf);
+                Tap(KeyCode.M);
 
                 RunGameHours(0.5);
                 var poster = Assert.IsType<RecipePoster>(panel.CurrentWindow);

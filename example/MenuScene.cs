@@ -120,7 +120,7 @@ namespace Example
                 ("leftBracket", Child<Image>(button, "LeftBracket")),
                 ("rightBracket", Child<Image>(button, "RightBracket")),
                 ("layout", button.AddComponent<HorizontalLayoutGroup>()),
-                ("caption", Child<Text>(button, "Caption")),
+                ("caption", Caption(button, "Caption", "menu_" + name)),
                 ("content", Child<CanvasGroup>(button, "Content").gameObject));
             return component;
         }
@@ -129,10 +129,18 @@ namespace Example
         {
             GameObject button = Child<RectTransform>(parent, name).gameObject;
             var component = button.AddComponent<ButtonChangeDifficulty>();
-            component.nameDifficulty = Child<Text>(button, "Name");
-            component.descriptionDifficulty = Child<Text>(button, "Description");
+            component.nameDifficulty = Caption(button, "Name", "difficulty_" + name);
+            component.descriptionDifficulty = Caption(button, "Description", "difficulty_" + name + "_description");
             component.header = Child<RectTransform>(button, "Header").gameObject;
             return component;
+        }
+
+        /// <summary>A caption that shows the text of its key in the current language.</summary>
+        private static Text Caption(GameObject parent, string name, string key)
+        {
+            var caption = Child<TranslateText>(parent, name);
+            Set(caption, ("localizationKey", key));
+            return caption.GetComponent<Text>();
         }
 
         private static BrightnessMenu Brightness(GameObject prefabs)

@@ -1,5 +1,7 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.MenuTests;
 
@@ -42,14 +44,34 @@ namespace Game.Tests
             {
                 try
                 {
+                    ClearSaves();
+                    PlayerProfile.GamesStarted = 1;
                     BootToMenu();
-                    Get<ButtonWithBrackets>(Menu, "optionsButton").OnClick();
+                    var menu = Menu;
+                    Click(Get<ButtonWithBrackets>(menu, "optionsButton").gameObject);
                     var options = Object.FindObjectOfType<InGameMenuUI>();
+                    // The menu's and the options' captions, redrawn by the Apply.
+                    var captions = new[] { "continueButton", "newGameButton", "tutorialButton", "optionsButton", "creditsButton", "quitButton" }
+                        .Select(button => Get<Text>(Get<ButtonWithBrackets>(menu, button), "caption"))
+                        .Concat(new[] { "MainOptions/Close", "MainOptions/Controls", "MainOptions/Brightness", "Apply", "ApplyKeys", "ApplyBright" }
+                        .Select(path => options.transform.Find(path + "/Label").GetComponent<Text>())).ToArray();
+                    Assert.Equal(new[] { "Continue", "New game", "Tutorial", "Options", "Credits", "Quit", "Close", "Controls", "Brightness", "Apply", "Apply", "Apply" }, captions.Select(t => t.text));
                     Assert.False(options.applyButton.interactable);
                     options.language.value = Language.settings.availableLanguges.FindIndex(l => l == LanguageCode.RU);
                     Click(options.applyButton.gameObject);
                     Assert.Equal(LanguageCode.RU, PlayerProfile.LangCode);
                     Assert.Equal("Нажмите, чтобы начать", LC.T("Click_to_start"));
+                    Assert.Equal(new[] { "Продолжить", "Новая игра", "Обучение", "Настройки", "Авторы", "Выход", "Закрыть", "Управление", "Яркость", "Применить", "Применить", "Применить" }, captions.Select(t => t.text));
+
+                    // The difficulty panel opens in the language.
+                    Frames(1);
+                    Click(options, "MainOptions/Close");
+                    Assert.False(options.gameObject.activeSelf);
+                    Click(Get<ButtonWithBrackets>(menu, "newGameButton").gameObject);
+                    var challenge = Get<ButtonChangeDifficulty>(menu, "startGameChallengeButton");
+                    var adventure = Get<ButtonChangeDifficulty>(menu, "startGameAdventureButton");
+                    Assert.Equal(new[] { "Испытание", "Игра, какой она задумана", "Приключение", "Игра помягче для первой зимовки" },
+                        new[] { challenge.nameDifficulty.text, challenge.descriptionDifficulty.text, adventure.nameDifficulty.text, adventure.descriptionDifficulty.text });
                 }
                 finally
                 {

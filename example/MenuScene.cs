@@ -1,11 +1,12 @@
 /*
  * The host's part of the main menu scene ("MainMenuScene"): the logo splashes, the main menu with
  * its difficulty panel, the team selection screen, and the prefabs these objects refer to (the
- * brightness menu, the character icon and slot, the credits; the options window is the world's
- * Prefabs/InGameMenu), with only the children the code looks up. The prefabs are kept under an
- * inactive root, as assets are not part of the running scene; Instantiate gives active copies of
- * them. The heroes shown in the team selection are the scene's character preset, the world's hero
- * data (the last one unlocked by the achievement that also opens the third slot).
+ * brightness menu, the character icon and slot; the credits are the shipped Prefabs/Credits, the
+ * options window the world's Prefabs/InGameMenu), with only the children the code looks up. The
+ * prefabs are kept under an inactive root, as assets are not part of the running scene;
+ * Instantiate gives active copies of them. The heroes shown in the team selection are the scene's
+ * character preset, the world's hero data (the last one unlocked by the achievement that also
+ * opens the third slot).
  * As when Unity loads a scene, each object's fields are set before it wakes, and its controls'
  * persistent listeners are added as the inspector saves them.
  */
@@ -60,7 +61,7 @@ namespace Example
                 ("messageUnlocked3rdPersonage", Child<RectTransform>(menuObject, "Unlocked3rdPersonage").gameObject),
                 ("additionalCanvas", Child<Canvas>(menuRoot, "AdditionalCanvas").gameObject),
                 ("backBlock", Child<Image>(menuRoot, "BackBlock").gameObject),
-                ("creditsPrefab", Child<RectTransform>(prefabs, "Credits").gameObject),
+                ("creditsPrefab", Resources.Load<GameObject>("Prefabs/Credits")),
                 ("RevisionVersionText", Child<Text>(menuObject, "RevisionVersion")),
                 ("normalSnapshot", new AudioMixerSnapshot()));
 

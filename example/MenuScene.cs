@@ -106,7 +106,8 @@ namespace Example
                     new LogoScene.SplashSettings { Splash = Child<Image>(logo, "Logo").gameObject },
                     new LogoScene.SplashSettingsMovie { Splash = intro },
                 }),
-                ("BrightnessSettings", Brightness(prefabs)));
+                ("BrightnessSettings", Brightness(prefabs)),
+                ("changeMusic", Resources.Load<AudioClip>("Audio/IdleMusic")));
 
             selectionObject.SetActive(false);
             menuRoot.SetActive(true);

@@ -63,6 +63,7 @@ namespace Example
                 ("backBlock", Child<Image>(menuRoot, "BackBlock").gameObject),
                 ("creditsPrefab", Resources.Load<GameObject>("Prefabs/Credits")),
                 ("RevisionVersionText", Child<Text>(menuObject, "RevisionVersion")),
+                ("clickSound", Resources.Load<AudioClip>("Audio/Click")),
                 ("normalSnapshot", new AudioMixerSnapshot()));
 
             // The team selection.

@@ -1,11 +1,12 @@
 /*
  * The host's part of the main menu scene ("MainMenuScene"): the logo splashes, the main menu with
  * its difficulty panel, the team selection screen, and the prefabs these objects refer to (the
- * brightness menu, the character icon and slot, the credits; the options window is the world's
- * Prefabs/InGameMenu), with only the children the code looks up. The prefabs are kept under an
- * inactive root, as assets are not part of the running scene; Instantiate gives active copies of
- * them. The heroes shown in the team selection are the scene's character preset, the world's hero
- * data (the last one unlocked by the achievement that also opens the third slot).
+ * brightness menu, the character icon and slot; the credits are the shipped Prefabs/Credits, the
+ * options window the world's Prefabs/InGameMenu), with only the children the code looks up. The
+ * prefabs are kept under an inactive root, as assets are not part of the running scene;
+ * Instantiate gives active copies of them. The heroes shown in the team selection are the scene's
+ * character preset, the world's hero data (the last one unlocked by the achievement that also
+ * opens the third slot).
  * As when Unity loads a scene, each object's fields are set before it wakes, and its controls'
  * persistent listeners are added as the inspector saves them.
  */
@@ -60,8 +61,9 @@ namespace Example
                 ("messageUnlocked3rdPersonage", Child<RectTransform>(menuObject, "Unlocked3rdPersonage").gameObject),
                 ("additionalCanvas", Child<Canvas>(menuRoot, "AdditionalCanvas").gameObject),
                 ("backBlock", Child<Image>(menuRoot, "BackBlock").gameObject),
-                ("creditsPrefab", Child<RectTransform>(prefabs, "Credits").gameObject),
+                ("creditsPrefab", Resources.Load<GameObject>("Prefabs/Credits")),
                 ("RevisionVersionText", Child<Text>(menuObject, "RevisionVersion")),
+                ("clickSound", Resources.Load<AudioClip>("Audio/Click")),
                 ("normalSnapshot", new AudioMixerSnapshot()));
 
             // The team selection.
@@ -105,7 +107,8 @@ namespace Example
                     new LogoScene.SplashSettings { Splash = Child<Image>(logo, "Logo").gameObject },
                     new LogoScene.SplashSettingsMovie { Splash = intro },
                 }),
-                ("BrightnessSettings", Brightness(prefabs)));
+                ("BrightnessSettings", Brightness(prefabs)),
+                ("changeMusic", Resources.Load<AudioClip>("Audio/IdleMusic")));
 
             selectionObject.SetActive(false);
             menuRoot.SetActive(true);
@@ -120,7 +123,7 @@ namespace Example
                 ("leftBracket", Child<Image>(button, "LeftBracket")),
                 ("rightBracket", Child<Image>(button, "RightBracket")),
                 ("layout", button.AddComponent<HorizontalLayoutGroup>()),
-                ("caption", Child<Text>(button, "Caption")),
+                ("caption", Caption(button, "Caption", "menu_" + name)),
                 ("content", Child<CanvasGroup>(button, "Content").gameObject));
             return component;
         }
@@ -129,10 +132,18 @@ namespace Example
         {
             GameObject button = Child<RectTransform>(parent, name).gameObject;
             var component = button.AddComponent<ButtonChangeDifficulty>();
-            component.nameDifficulty = Child<Text>(button, "Name");
-            component.descriptionDifficulty = Child<Text>(button, "Description");
+            component.nameDifficulty = Caption(button, "Name", "difficulty_" + name);
+            component.descriptionDifficulty = Caption(button, "Description", "difficulty_" + name + "_description");
             component.header = Child<RectTransform>(button, "Header").gameObject;
             return component;
+        }
+
+        /// <summary>A caption that shows the text of its key in the current language.</summary>
+        private static Text Caption(GameObject parent, string name, string key)
+        {
+            var caption = Child<TranslateText>(parent, name);
+            Set(caption, ("localizationKey", key));
+            return caption.GetComponent<Text>();
         }
 
         private static BrightnessMenu Brightness(GameObject prefabs)

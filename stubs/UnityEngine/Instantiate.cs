@@ -3,7 +3,8 @@
 // [SerializeField] ones, and an engine component's plain-valued properties) are copied, lists,
 // arrays and [Serializable] objects deeply (in a FullInspector behaviour, which serializes objects
 // of any class, also those of the behaviour's own assembly), and a reference to an object inside
-// the cloned hierarchy points at its clone.
+// the cloned hierarchy points at its clone. A cloned asset that restores its state from a
+// serialized field hears OnAfterDeserialize, as a loaded one does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,6 +58,7 @@ namespace UnityEngine
             {
                 Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
                 ObjectCloner.CopyFields(original, copy, new Dictionary<Object, Object>());
+                (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
                 copy.name = original.name + "(Clone)";
                 if (copy is ScriptableObject)
                 {

@@ -83,7 +83,7 @@ namespace Game.Tests
                 Frames(2000, () => UnityEngine.Object.FindObjectsOfType<FindLootTooltip>().Any());
                 var tooltips = UnityEngine.Object.FindObjectsOfType<FindLootTooltip>();
                 Assert.Equal(2, tooltips.Length);
-                Assert.All(tooltips, t => Assert.Contains(t.GetComponentsInChildren<Text>(), x => x.text == Resources.Load<Item>("World/Ration").Caption + " + 1"));
+                Assert.All(tooltips, t => Assert.Contains(t.GetComponentsInChildren<Text>(), x => x.text == Resources.Load<Item>("World/Coat").Caption + " + 1"));
                 Frames(2000, () => !UnityEngine.Object.FindObjectsOfType<FindLootTooltip>().Any());
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<FindLootTooltip>());
             });

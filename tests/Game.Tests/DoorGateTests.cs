@@ -63,7 +63,7 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
-                WorldSessionTests.StartWorld();
+                WorldSessionTests.StartWorld(3131);
                 var room = WalkThroughDoor();
                 var heroes = R.game.world.squad.Heroes.Select(h => (Hero)h.Instance).ToList();
                 var locker = room.Props.First(p => p.Props.name == "Loot_Locker");

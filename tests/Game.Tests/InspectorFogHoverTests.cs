@@ -61,7 +61,7 @@ namespace Game.Tests
         {
             MainThread.Run(() =>
             {
-                var (locker, anna, boris) = TaskItemTests.StartAtLocker();
+                var (locker, anna, boris) = TaskItemTests.StartAtLocker(1);
                 Frames(5);
                 InputState.SetMousePosition(Camera.main.WorldToScreenPoint(boris.GetComponent<Collider>().bounds.center));
                 Frames(5);

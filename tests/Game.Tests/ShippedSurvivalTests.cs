@@ -19,8 +19,9 @@ namespace Game.Tests
                 WorldSessionTests.StartWorld();
                 var heroes = R.game.world.squad.Heroes;
                 // Left in their unheated room they freeze, chilled on the way: two effects at once.
+                // Freezing comes below 10 warmth; the same update may already warm the hero past it.
                 ShippedStoryTests.PlayUntil(() => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))), 20000);
-                Assert.True(heroes.Min(h => h.stats[StatType.Warmth].value) < 10);
+                Assert.Contains(heroes, h => h.HasEffect(Resources.Load<Effect>("World/Freezing")) && h.stats[StatType.Warmth].value < 11);
                 var street = heroes[0].Instance.transform.position + new Vector3(100f, 0f, 100f);
                 foreach (var hero in heroes)
                     hero.Instance.TeleportTo(street);

@@ -18,7 +18,7 @@ namespace Game.Tests
                 EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
                 WorldSessionTests.StartWorld();
                 var heroes = R.game.world.squad.Heroes;
-                // Left in their unheated room they freeze, chilled on the way: two effects at once.
+                // Chill lowers their warmth in their room until they freeze: two effects at once.
                 // Freezing comes below 10 warmth; the same update may already warm the hero past it.
                 ShippedStoryTests.PlayUntil(() => heroes.Any(h => h.HasEffect(Resources.Load<Effect>("World/Freezing"))), 20000);
                 Assert.Contains(heroes, h => h.HasEffect(Resources.Load<Effect>("World/Freezing")) && h.stats[StatType.Warmth].value < 11);

@@ -1,5 +1,5 @@
 // Stand-in for FullSerializer's fsSerializer: objects to fsData and back by reflection.
-// Written: public fields and [SerializeField] fields (not readonly, [NonSerialized], [fsIgnore] or
+// Written: public fields and [SerializeField] fields, readonly ones too (not [NonSerialized], [fsIgnore] or
 // [NotSerialized]), public auto-properties and [SerializeField] properties with a getter and a
 // setter; delegates never. Strings, bools and numbers as themselves, enums by name, Type by full
 // name, arrays and collections as lists, dictionaries as an object when every key writes as a
@@ -620,7 +620,7 @@ namespace FullSerializer
                     var level = new List<Member>();
                     foreach (var field in t.GetFields(kMembers))
                     {
-                        if ((field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && !field.IsInitOnly && !field.IsNotSerialized
+                        if ((field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && !field.IsNotSerialized
                             && Serializable(field, field.FieldType) && names.Add(field.Name))
                             level.Add(new Member { Name = field.Name, Type = field.FieldType, field = field });
                     }

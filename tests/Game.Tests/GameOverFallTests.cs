@@ -3,6 +3,8 @@ using Balance;
 using Example;
 using UnityEngine;
 using Xunit;
+using static Game.Tests.MenuTests;
+using static Game.Tests.ListenerTests;
 
 namespace Game.Tests
 {
@@ -30,6 +32,55 @@ namespace Game.Tests
                     EngineHost.Frame();
                 Assert.Equal(CharacterState.StateType.Anabiosis, boris.Instance.CurrentState);
                 Assert.True(GameOverUI.active);
+            });
+        }
+
+        [Fact]
+        public void AHeroSavedInAnabiosisContinuesHisCountdownFromTheSaveAndStillDies()
+        {
+            MainThread.Run(() =>
+            {
+                EngineHost.RegisterScene(MenuScene.Name, MenuScene.Build);
+                WorldSessionTests.StartWorld();
+                var exceptions = new System.Collections.Generic.List<string>();
+                Application.LogCallback collect = (message, trace, type) => { if (type == LogType.Exception && !trace.Contains(".OnDestroy(")) exceptions.Add(message + trace); };
+                try
+                {
+                    R.game.world.squad.Heroes[1].stats[StatType.Health].value = 0;
+                    WorldSessionTests.RunGameSeconds(5);
+                    float fuel = R.game.world.squad.Heroes[1].AnabiosisEntity.Fuel;
+                    Assert.True(fuel < 100);
+                    // Esc, Exit, Yes saves; the main menu's Continue loads the save. The logo
+                    // was shown at the start of the run.
+                    typeof(LogoScene).GetField("Shown", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, true);
+                    Tap(KeyCode.Escape);
+                    Click(Get<ControlModal>(SceneObj<GamePanel>.SceneInstance, "inGameMenu"), "Exit");
+                    Click(MessageBox(out string message), "Yes");
+                    Frames(5);
+                    Application.logMessageReceived += collect;
+                    Click(Get<ButtonWithBrackets>(Menu, "continueButton").gameObject);
+                    WorldSessionTests.RunUntilReloaded();
+                    var boris = R.game.world.squad.Heroes[1];
+                    Assert.Equal(CharacterState.StateType.Anabiosis, boris.Instance.CurrentState);
+                    Assert.True(boris.AnabiosisEntity.Fuel <= fuel && boris.AnabiosisEntity.Fuel > fuel - 1);
+                    WorldSessionTests.RunGameSeconds(5);
+                    Assert.True(boris.AnabiosisEntity.Fuel < fuel - 4);
+                    var slider = Object.FindObjectsOfType<CharacterIconBaseUI>().Where(icon => icon.CurrentCharacter == boris.Instance)
+                        .Select(icon => Get<UnityEngine.UI.Image>(icon, "anabiosisSlider")).Single();
+                    Assert.True(slider.isActiveAndEnabled);
+                    Assert.Equal(boris.AnabiosisEntity.NormalizeFuel, slider.fillAmount, 2);
+
+                    // Near the end of his countdown he dies, as he would have before the save.
+                    boris.AnabiosisEntity.Fuel = 1;
+                    WorldSessionTests.RunGameSeconds(2);
+                    Assert.True(boris.Instance.IsDead);
+                    Assert.Empty(exceptions);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= collect;
+                    GameSessionControllersAggregator.ClearWorld();
+                }
             });
         }
 

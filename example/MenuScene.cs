@@ -64,6 +64,7 @@ namespace Example
                 ("creditsPrefab", Resources.Load<GameObject>("Prefabs/Credits")),
                 ("RevisionVersionText", Child<Text>(menuObject, "RevisionVersion")),
                 ("clickSound", Resources.Load<AudioClip>("Audio/Click")),
+                ("selectSound", Resources.Load<AudioClip>("Audio/Select")),
                 ("normalSnapshot", new AudioMixerSnapshot()));
 
             // The team selection.
@@ -92,7 +93,9 @@ namespace Example
                 ("Movie", movie.GetComponent<MeshRenderer>()),
                 ("startButtonLabel", Child<Text>(startAnimation, "Label")));
             UnityEventTools.AddPersistentListener(startButton.GetComponent<CustomButton>().onClick, selection.StartButtonClick);
-            UnityEventTools.AddPersistentListener(Child<Button>(selectionObject, "BackButton").onClick, selection.BackButtonClick);
+            Button backButton = Child<Button>(selectionObject, "BackButton");
+            Caption(backButton.gameObject, "Label", "menu_Back");
+            UnityEventTools.AddPersistentListener(backButton.onClick, selection.BackButtonClick);
 
             // The splashes, then the brightness menu on the first launch, then the menu.
             GameObject logo = Inactive("Logo");

@@ -138,6 +138,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHeroAloneInADarkRoomLightsItsGeneratorWithTheFlashlightHeStartsWith()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, boris) = Heroes();
+                Assert.True(anna.HasFlashlight);
+                // Anna walks to the generator in the other building; Boris stays behind.
+                var generator = R.game.world.CurrentZone.AllProps.OfType<GeneratorEntity>().First();
+                HeroControlTests.Click(Camera.main.WorldToScreenPoint(generator.Instance.transform.position + new Vector3(0f, 0f, -1.5f)));
+                Frames(1000, () => generator.Instance.Locator.IsLight);
+                Assert.False(generator.room.IsLightOn);
+                Assert.NotSame(generator.room, boris.Entity.CurrentRoom);
+                Assert.True(generator.Instance.Locator.IsLight);
+
+                // Under the mouse its Refuel button shows.
+                var bounds = generator.Instance.GetComponent<Collider>().bounds;
+                var highlight = generator.Instance.GetComponent<ObjectHighlight>();
+                for (int spot = 0; spot < 9 && InputController.HighlightedObject != highlight; spot++)
+                {
+                    InputState.SetMousePosition(Camera.main.WorldToScreenPoint(bounds.center + new Vector3(bounds.extents.x * (spot % 3 - 1), bounds.extents.y * (0.8f - spot / 3 * 0.8f), 0f)));
+                    Frames(5, () => false);
+                }
+                var locators = SceneObj<GamePanel>.SceneInstance.locatorsParent;
+                Frames(300, () => locators.GetComponentsInChildren<TaskLocatorButton>().Any());
+                Assert.Equal("Refuel", locators.GetComponentsInChildren<TaskLocatorButton>().Single().CurrentTask.task.name);
+            });
+        }
+
+        [Fact]
         public void FloorTaskPutsTheFlashlightDownForItsTimeAndItIsTakenBackAfter()
         {
             MainThread.Run(() =>

@@ -54,17 +54,27 @@ namespace Game.Tests
                     var captions = new[] { "continueButton", "newGameButton", "tutorialButton", "optionsButton", "creditsButton", "quitButton" }
                         .Select(button => Get<Text>(Get<ButtonWithBrackets>(menu, button), "caption"))
                         .Concat(new[] { "MainOptions/Close", "MainOptions/Controls", "MainOptions/Brightness", "Apply", "ApplyKeys", "ApplyBright" }
+                        .Select(path => options.transform.Find(path + "/Label").GetComponent<Text>()))
+                        .Concat(new[] { "KeyOptions/Back", "KeyOptions/Close", "KeyOptions/RestoreDefaults", "BrightOptions/Back", "BrightOptions/Close" }
                         .Select(path => options.transform.Find(path + "/Label").GetComponent<Text>())).ToArray();
-                    Assert.Equal(new[] { "Continue", "New game", "Tutorial", "Options", "Credits", "Quit", "Close", "Controls", "Brightness", "Apply", "Apply", "Apply" }, captions.Select(t => t.text));
+                    Assert.Equal(new[] { "Continue", "New game", "Tutorial", "Options", "Credits", "Quit", "Close", "Controls", "Brightness", "Apply", "Apply", "Apply",
+                        "Back", "Close", "Restore defaults", "Back", "Close" }, captions.Select(t => t.text));
                     Assert.False(options.applyButton.interactable);
                     options.language.value = Language.settings.availableLanguges.FindIndex(l => l == LanguageCode.RU);
                     Click(options.applyButton.gameObject);
                     Assert.Equal(LanguageCode.RU, PlayerProfile.LangCode);
                     Assert.Equal("Нажмите, чтобы начать", LC.T("Click_to_start"));
-                    Assert.Equal(new[] { "Продолжить", "Новая игра", "Обучение", "Настройки", "Авторы", "Выход", "Закрыть", "Управление", "Яркость", "Применить", "Применить", "Применить" }, captions.Select(t => t.text));
+                    Assert.Equal(new[] { "Продолжить", "Новая игра", "Обучение", "Настройки", "Авторы", "Выход", "Закрыть", "Управление", "Яркость", "Применить", "Применить", "Применить" },
+                        captions.Take(12).Select(t => t.text));
+                    Frames(1);
+                    // The Controls and Brightness screens show theirs as they open.
+                    Click(options, "MainOptions/Controls");
+                    Click(options, "KeyOptions/Back");
+                    Click(options, "MainOptions/Brightness");
+                    Assert.Equal(new[] { "Назад", "Закрыть", "По умолчанию", "Назад", "Закрыть" }, captions.Skip(12).Select(t => t.text));
+                    Click(options, "BrightOptions/Back");
 
                     // The difficulty panel opens in the language.
-                    Frames(1);
                     Click(options, "MainOptions/Close");
                     Assert.False(options.gameObject.activeSelf);
                     Click(Get<ButtonWithBrackets>(menu, "newGameButton").gameObject);
@@ -72,6 +82,10 @@ namespace Game.Tests
                     var adventure = Get<ButtonChangeDifficulty>(menu, "startGameAdventureButton");
                     Assert.Equal(new[] { "Испытание", "Игра, какой она задумана", "Приключение", "Игра помягче для первой зимовки" },
                         new[] { challenge.nameDifficulty.text, challenge.descriptionDifficulty.text, adventure.nameDifficulty.text, adventure.descriptionDifficulty.text });
+                    // So does the team selection.
+                    Click(adventure.gameObject);
+                    Frames(2);
+                    Assert.Equal("Назад", Find("MainMenu/CharacterSelection/BackButton/Label").GetComponent<Text>().text);
                 }
                 finally
                 {

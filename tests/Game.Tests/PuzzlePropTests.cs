@@ -133,6 +133,7 @@ namespace Game.Tests
                     }
                     Assert.Equal(new[] { "PressKey", "PressKey", "PressKey", "IntercomAlarm", "PressKey", "PressKey", "PressKey", "IntercomOpen" }, played);
                     Assert.Equal(1, Count(anna, "Pistol"));
+                    Assert.Equal(100, anna.Entity.Items.ReadableItems.Single(i => i.item.name == "Pistol").Durability);
                     Assert.DoesNotContain(intercom.Tasks, t => t.task.name == "IntercomOpen");
                 }
                 finally

@@ -176,6 +176,10 @@ namespace Game.Tests
                 var channels = music.GetComponents<AudioSource>();
                 Assert.Equal("IdleMusic", music.IdleClip.name);
                 Assert.True(channels[0].isPlaying);
+                // The pointer moves the selection to a button: its select sound plays as a one-shot.
+                int playing = UnityEngine.Object.FindObjectsOfType<AudioSource>().Count(s => s.isPlaying);
+                ListenerTests.Point(Get<ButtonWithBrackets>(Menu, "tutorialButton").gameObject, true);
+                Assert.Equal(playing + 1, UnityEngine.Object.FindObjectsOfType<AudioSource>().Count(s => s.isPlaying));
                 // The tutorial offer: Escape answers No as its button does.
                 Get<ButtonWithBrackets>(Menu, "newGameButton").OnClick();
                 Assert.NotNull(MessageBox(out string _));

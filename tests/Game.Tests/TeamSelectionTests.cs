@@ -56,6 +56,7 @@ namespace Game.Tests
                 var icons = Icons(selection);
                 var slots = Slots(selection);
                 var start = Get<CustomButton>(selection, "startButton");
+                Assert.Equal("Back", selection.transform.Find("BackButton/Label").GetComponent<Text>().text);
 
                 // The first icon starts selected: the slot's button elects it; clicking a selected icon elects it too.
                 selection.PlusMinusClick(slots[0]);

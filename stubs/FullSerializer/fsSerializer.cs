@@ -1,6 +1,6 @@
 // Stand-in for FullSerializer's fsSerializer: objects to fsData and back by reflection.
-// Written: public fields and [SerializeField] fields, readonly ones too (not [NonSerialized], [fsIgnore] or
-// [NotSerialized]), public auto-properties and [SerializeField] properties with a getter and a
+// Written: public fields and [SerializeField] fields, readonly ones too (not [NonSerialized],
+// [fsIgnore] or [NotSerialized]), public auto-properties and [SerializeField] properties with a getter and a
 // setter; delegates never. Strings, bools and numbers as themselves, enums by name, Type by full
 // name, arrays and collections as lists, dictionaries as an object when every key writes as a
 // string and otherwise as a list of {"Key","Value"}. A value whose type differs from the declared

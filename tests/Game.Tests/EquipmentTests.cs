@@ -154,13 +154,7 @@ namespace Game.Tests
                 Assert.True(generator.Instance.Locator.IsLight);
 
                 // Under the mouse its Refuel button shows.
-                var bounds = generator.Instance.GetComponent<Collider>().bounds;
-                var highlight = generator.Instance.GetComponent<ObjectHighlight>();
-                for (int spot = 0; spot < 9 && InputController.HighlightedObject != highlight; spot++)
-                {
-                    InputState.SetMousePosition(Camera.main.WorldToScreenPoint(bounds.center + new Vector3(bounds.extents.x * (spot % 3 - 1), bounds.extents.y * (0.8f - spot / 3 * 0.8f), 0f)));
-                    Frames(5, () => false);
-                }
+                InspectorFogHoverTests.PointAt(generator);
                 var locators = SceneObj<GamePanel>.SceneInstance.locatorsParent;
                 Frames(300, () => locators.GetComponentsInChildren<TaskLocatorButton>().Any());
                 Assert.Equal("Refuel", locators.GetComponentsInChildren<TaskLocatorButton>().Single().CurrentTask.task.name);

@@ -56,6 +56,18 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Moves the mouse over spots of the prop until the prop is highlighted.</summary>
+        internal static void PointAt(PropsEntity prop)
+        {
+            var bounds = prop.Instance.GetComponent<Collider>().bounds;
+            var highlight = prop.Instance.GetComponent<ObjectHighlight>();
+            for (int spot = 0; spot < 9 && InputController.HighlightedObject != highlight; spot++)
+            {
+                InputState.SetMousePosition(Camera.main.WorldToScreenPoint(bounds.center + new Vector3(bounds.extents.x * (spot % 3 - 1), bounds.extents.y * (0.8f - spot / 3 * 0.8f), 0f)));
+                Frames(5);
+            }
+        }
+
         [Fact]
         public void HoveringAHeroOrAPropHighlightsIt()
         {
@@ -73,13 +85,7 @@ namespace Game.Tests
                 HeroControlTests.Click(Camera.main.WorldToScreenPoint(locker.Instance.transform.position + new Vector3(0f, 0f, -1.5f)));
                 TaskItemTests.Frames(600, () => locker.Instance.Locator.IsLight);
                 // The mouse goes over the locker, at a spot where no hero beside it stands in front.
-                var bounds = locker.Instance.GetComponent<Collider>().bounds;
-                var highlight = locker.Instance.GetComponent<ObjectHighlight>();
-                for (int spot = 0; spot < 9 && InputController.HighlightedObject != highlight; spot++)
-                {
-                    InputState.SetMousePosition(Camera.main.WorldToScreenPoint(bounds.center + new Vector3(bounds.extents.x * (spot % 3 - 1), bounds.extents.y * (0.8f - spot / 3 * 0.8f), 0f)));
-                    Frames(5);
-                }
+                PointAt(locker);
                 Assert.Same(locker.Instance.GetComponent<ObjectHighlight>(), InputController.HighlightedObject);
                 Assert.True(InputController.HighlightedObject.IsMouseOver);
                 // Its label types its name beside its task's button.

@@ -116,6 +116,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHeroFallenInTheColdShowsHisComaOverlayInTheInventoryOpenedByI()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var boris = R.game.world.squad.Heroes[1];
+                // Boris walks out of the building and falls in the cold; Anna is selected again.
+                Frames(10, () => false);
+                MenuTests.Tap(KeyCode.Alpha2);
+                HeroControlTests.Click(Camera.main.WorldToScreenPoint(boris.Instance.transform.position + new Vector3(0f, 0f, 3f)));
+                ShippedStoryTests.PlayUntil(() => boris.Instance.IsInAnabiosis, 20000);
+                Assert.Null(boris.CurrentRoom);
+                MenuTests.Tap(KeyCode.Alpha1);
+
+                MenuTests.Tap(KeyCode.I);
+                var panel = SceneObj<GamePanel>.SceneInstance;
+                Frames(200, () => panel.CurrentWindow != null);
+                Frames(5, () => false);
+                var icon = panel.inventoryWindow.GetComponentsInChildren<CharacterIconInventory>().Single(i => i.CurrentCharacter == boris.Instance);
+                Assert.True(icon.anabiosisIcon.gameObject.activeInHierarchy);
+                Assert.Equal("TaskUse", icon.anabiosisIcon.Texture.name);
+                Assert.All(MenuTests.Get<ItemImagePlace>(icon, "outerwearPlace").GetComponentsInChildren<Graphic>(), g => Assert.False(g.raycastTarget));
+            });
+        }
+
+        [Fact]
         public void RandomRemoveDropsAStackIntoAPouchAndUnlockReleasesEveryLock()
         {
             MainThread.Run(() =>

@@ -127,6 +127,10 @@ namespace Game.Tests
 
                     PlayUntil(() => R.game.world.CurrentZone.AllProps.Any(p => p.Tasks.Any(t => t.task.name == "ToFinalZone")));
                     var workbench = R.game.world.CurrentZone.AllProps.Single(p => p.Tasks.Any(t => t.task.name == "ToFinalZone"));
+                    // The ghost's countdown runs out too, and the game log names it.
+                    Func<bool> ghostFallen = () => SceneObj<GamePanel>.SceneInstance.GetComponentInChildren<ScrolledGameLog>(true).GetComponentsInChildren<Text>(true).Any(t => t.text == "Ghost has fallen");
+                    PlayUntil(ghostFallen);
+                    Assert.True(ghostFallen());
                     // Its room reached, as a door makes it.
                     workbench.room.IsAvailable = true;
                     var old = R.game;

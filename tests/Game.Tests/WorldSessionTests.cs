@@ -18,6 +18,7 @@ namespace Game.Tests
             typeof(MainMenuScene).GetProperty("FromMainMenuScene").SetValue(null, false);
             typeof(MainMenuScene).GetProperty("TutorialSelected").SetValue(null, false);
             typeof(SceneCharactersSelection).GetProperty("FromSceneCharactersSelection").SetValue(null, false);
+            MainMenuScene.isEasyMode = false;
             EngineHost.RegisterScene(BootScene.Name, BootScene.Build);
             EngineHost.RegisterScene(WorldScene.Name, WorldScene.Build);
             WorldScene.Open();

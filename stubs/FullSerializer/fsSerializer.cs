@@ -1,15 +1,15 @@
 // Stand-in for FullSerializer's fsSerializer: objects to fsData and back by reflection.
 // Written: public fields and [SerializeField] fields, readonly ones too (not [NonSerialized],
-// [fsIgnore] or [NotSerialized]), public auto-properties and [SerializeField] properties with a getter and a
-// setter; delegates never. Strings, bools and numbers as themselves, enums by name, Type by full
-// name, arrays and collections as lists, dictionaries as an object when every key writes as a
-// string and otherwise as a list of {"Key","Value"}. A value whose type differs from the declared
-// one gets "$type" (its full type name; a non-object value moves to "$content"); an object met
-// again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is written by
-// value, with its object name as "m_Name" (as Unity keeps it); any other UnityEngine.Object is
-// written as null, and read from a string as the asset at that Resources path ("path#Type": the
-// asset as that type, or the component of that type on the prefab at path); an asset read so is
-// written back as its path. Converters and processors are honoured.
+// [fsIgnore] or [NotSerialized]), public auto-properties and [SerializeField] properties with a
+// getter and a setter; delegates never. Strings, bools and numbers as themselves, enums by name,
+// Type by full name, arrays and collections as lists, dictionaries as an object when every key
+// writes as a string and otherwise as a list of {"Key","Value"}. A value whose type differs from
+// the declared one gets "$type" (its full type name; a non-object value moves to "$content"); an
+// object met again is written as {"$ref": id} and its first copy gets "$id". A ScriptableObject is
+// written by value, with its object name as "m_Name" (as Unity keeps it); any other
+// UnityEngine.Object is written as null, and read from a string as the asset at that Resources
+// path ("path#Type": the asset as that type, or the component of that type on the prefab at path);
+// an asset read so is written back as its path. Converters and processors are honoured.
 // A TimeSpan is written as its "c" text, as FullSerializer's date converter writes it.
 using System;
 using System.Collections;

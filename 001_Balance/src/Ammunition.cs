@@ -184,16 +184,19 @@ public class Ammunition
     }
 
     /// <summary>
-    /// Shared by tool and accessory slots. Both return toolItem, which records only the most
-    /// recently attached slot item.
+    /// Shared by tool and accessory slots. The tool slot returns toolItem; the accessory slot
+    /// returns its current equipment.
     /// </summary>
     private void DetachTool(ref EquipmentObject obj)
     {
         if (obj == null)
             return;
 
+        bool isTool = obj == toolObj;
         // Return to char pool
-        if (!Items.ReturnItems(toolItem, character.Entity))
+        bool returned = isTool ? Items.ReturnItems(toolItem, character.Entity)
+            : Items.ReturnItems(obj.CurrentEquipment, character.Entity);
+        if (!returned)
         {
             // Notify UI about out of storage
             AmmoChanged();
@@ -203,7 +206,8 @@ public class Ammunition
         // Destroy is deferred to end of frame, while clearing the reference takes effect now.
         UnityEngine.Object.Destroy(obj.gameObject);
         obj = null;
-        toolItem = null;
+        if (isTool)
+            toolItem = null;
 
         AmmoChanged();
     }
@@ -218,9 +222,10 @@ public class Ammunition
         {
             // Return to tool changer
             Items.ReturnItems(obj.CurrentEquipment, character.Entity);
+            if (obj == toolObj)
+                toolItem = null;
             UnityEngine.Object.Destroy(obj.gameObject);
             obj = null;
-            toolItem = null;
         }
 
         // A null equipment, if the pool accepts it, only empties the slot.
@@ -228,7 +233,8 @@ public class Ammunition
         {
             var eqTool = (Balance.EquipmentTool) equipment.item;
             obj = eqTool.CreateEquipmentObj(character);
-            toolItem = equipment;
+            if (obj == toolObj)
+                toolItem = equipment;
         }
 
         AmmoChanged();

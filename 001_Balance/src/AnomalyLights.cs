@@ -54,7 +54,7 @@ public class AnomalyLights : MonoBehaviour {
                 }
             }
         }
-        if (pointLight.Length > 0 && currentTime > delayOnPointLight) {
+        if (pointLight.Length > 0 && currentTime >= delayOnPointLight) {
             // Lights grow until the room or street range cap; a negative speed always shrinks
             // them, and they switch off once range is no longer positive.
             if (changeValueRage > 0 || pointLight[0].range > 0) {

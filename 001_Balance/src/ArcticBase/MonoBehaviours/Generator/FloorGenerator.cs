@@ -45,6 +45,7 @@ namespace ArcticBase.MonoBehaviours.Generator
     public static List<Vector2Int> GetZoneShape(Texture2D buildingTexture)
     {
       var contourTexture = GetContour(buildingTexture);
+      // contourTexture is destroyed before each return below.
       var beginPoint = FindBeginPoint(contourTexture);
       var dir = new Vector2Int(0, 1);
       var currentPoint = beginPoint;
@@ -57,6 +58,7 @@ namespace ArcticBase.MonoBehaviours.Generator
         currentPoint = Move(contourTexture, currentPoint, dir);
         if (currentPoint == beginPoint)
         {
+          Object.Destroy(contourTexture);
           return result;
         }
 
@@ -77,6 +79,7 @@ namespace ArcticBase.MonoBehaviours.Generator
         dir = nextDir;
       }
 
+      Object.Destroy(contourTexture);
       return result;
     }
 
@@ -171,7 +174,7 @@ namespace ArcticBase.MonoBehaviours.Generator
       if (pos.x < 0) return false;
       if (pos.y < 0) return false;
       if (pos.x >= tex.width) return false;
-      if (pos.y > tex.height) return false;
+      if (pos.y >= tex.height) return false;
       return tex.GetPixel(pos.x, pos.y) == Color.white;
     }
 
@@ -182,10 +185,10 @@ namespace ArcticBase.MonoBehaviours.Generator
     private static Vector2Int ChooseDir(Texture2D tex, Vector2Int pos, Vector2Int oldDir, bool onlyOne = false)
     {
       var newDir = new Vector2Int(-oldDir.y, oldDir.x);
-      if (tex.GetPixel(pos.x + newDir.x, pos.y + newDir.y) == Color.white) return newDir;
+      if (Is(tex, pos + newDir)) return newDir;
       if (onlyOne) return oldDir;
       newDir = new Vector2Int(oldDir.y, -oldDir.x);
-      if (tex.GetPixel(pos.x + newDir.x, pos.y + newDir.y) == Color.white) return newDir;
+      if (Is(tex, pos + newDir)) return newDir;
       return oldDir;
     }
 
@@ -742,6 +745,8 @@ namespace ArcticBase.MonoBehaviours.Generator
         growableCorners = 0;
         bigCorner = 0;
         bigCenter = 0;
+        bigCornerRoom = null;
+        bigCenterRoom = null;
 
         foreach (var room in rooms)
         {
@@ -792,7 +797,8 @@ namespace ArcticBase.MonoBehaviours.Generator
           if (growableCorners > 0)
           {
             growCorners = true;
-            bigCornerRoom.canSpawn = true;
+            if (bigCornerRoom != null)
+              bigCornerRoom.canSpawn = true;
           }
           else
           {
@@ -853,6 +859,7 @@ namespace ArcticBase.MonoBehaviours.Generator
     {
       foreach (var wall in room.walls)
       {
+        segments.Clear();
         segments.AddRange(FindSegments(wall, Color.white, room.color));
         foreach (var segment in segments)
         {
@@ -1118,7 +1125,7 @@ namespace ArcticBase.MonoBehaviours.Generator
       }
 
       // random.Next(n) returns a value from 0 to n-1 only.
-      return longWalls[random.Next(longWalls.Count - 1)];
+      return longWalls[random.Next(longWalls.Count)];
     }
 
     private void ResetTexture()
@@ -1259,8 +1266,8 @@ namespace ArcticBase.MonoBehaviours.Generator
 
     /// <summary>
     /// Each pure-green pixel becomes a 1x1 seed room. The pixel is painted white first so that
-    /// CheckRect, which only accepts white here, can pass over it. This changes the texture passed
-    /// in.
+    /// CheckRect, which only accepts white here, can pass over it. This changes the working
+    /// texture, not the one passed in.
     /// </summary>
     private void ReadRooms(Texture2D walls)
     {
@@ -1271,8 +1278,8 @@ namespace ArcticBase.MonoBehaviours.Generator
           var color = walls.GetPixel(i, j);
           if (color == predefinedRoomColor)
           {
-            walls.SetPixel(i, j, Color.white);
-            walls.Apply();
+            texture.SetPixel(i, j, Color.white);
+            texture.Apply();
             if (CheckRect(i, j, i + 1, j + 1, Color.white, Color.white))
             {
               var pr = new Color(UnityEngine.Random.value * .7f + .1f, UnityEngine.Random.value * .7f + .1f,
@@ -1365,19 +1372,16 @@ namespace ArcticBase.MonoBehaviours.Generator
 
       var countB = 0;
       GridVector temp2;
-      Vector2Int tempBuild;
       for (var i = 0; i < generatedRooms.Count; i++)
       {
         for (var j = 0; j < generatedRooms[i].corners.Count; j++)
         {
           countB = 0;
-          tempBuild.x = 0;
-          tempBuild.y = 0;
-          // List.Find returns default(Vector2Int), (0,0), when nothing matches. A hit is therefore
-          // detected by both coordinates being non-zero.
-          tempBuild = buildingShape.Find(x => (x.x == generatedRooms[i].corners[j].x &&
-                                               x.y == generatedRooms[i].corners[j].y));
-          if (tempBuild.x != 0 && tempBuild.y != 0)
+          // List.Find returns default(Vector2Int), (0,0), when nothing matches, so a hit is
+          // detected with FindIndex instead.
+          var buildIndex = buildingShape.FindIndex(x => (x.x == generatedRooms[i].corners[j].x &&
+                                                         x.y == generatedRooms[i].corners[j].y));
+          if (buildIndex >= 0)
             continue;
           for (var k = 0; k < generatedRooms.Count; k++)
           {

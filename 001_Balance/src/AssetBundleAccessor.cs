@@ -103,7 +103,8 @@ public class AssetBundleAccessor : SingletonComponent<AssetBundleAccessor>, IAss
         // loaded and the component is taken from it.
         if (TypeExtensions.IsComponent<T>()) {
             GameObject go = assetBundle.LoadAsset<GameObject>(assetRef.assetPath);
-            assetRef.assetRef = go.GetComponent<T>();
+            if (go != null)
+                assetRef.assetRef = go.GetComponent<T>();
         } else if (!string.IsNullOrEmpty(assetRef.subAsset)) {
             // Loads the main asset and its sub-assets of type T, such as the sprites sliced from
             // one texture, and keeps the first whose name matches; with no match it logs and
@@ -138,7 +139,9 @@ public class AssetBundleAccessor : SingletonComponent<AssetBundleAccessor>, IAss
             AssetBundleRequest request = assetBundle.LoadAssetAsync<GameObject>(assetRef.assetPath);
             // Yielding the request suspends the coroutine until the background load finishes.
             yield return request;
-            assetRef.assetRef = ((GameObject)request.asset).GetComponent<T>();
+            GameObject go = (GameObject)request.asset;
+            if (go != null)
+                assetRef.assetRef = go.GetComponent<T>();
         } else if (!string.IsNullOrEmpty(assetRef.subAsset)) {
             AssetBundleRequest request = assetBundle.LoadAssetWithSubAssetsAsync<T>(assetRef.assetPath);
             yield return request;

@@ -231,11 +231,18 @@ IEnumerator LoadBuiltInDescription() {
 	if (!string.IsNullOrEmpty(assetBundleManifestRequest.error)) {
 		Log.e("Built in asset bundle manifest load error: " + assetBundleManifestRequest.error);
 		Statistics.System.AssetBundlesLoadError("Built in asset bundle manifest load error: " + assetBundleManifestRequest.error, 0);
+		assetBundleManifestRequest.Dispose();
 		yield return StartCoroutine(LoadingManager.ShowLoadingErrorMessageBox(LC.T("loading_screen_resources_corrupted_reinstall_required"), LC.T("ok")));
 		yield break;
 	}
 	var manifestBundle = assetBundleManifestRequest.assetBundle;
 	assetBundleManifestRequest.Dispose();
+	if (manifestBundle == null) {
+		Log.e("Built in asset bundle manifest bundle load failed");
+		Statistics.System.AssetBundlesLoadError("Built in asset bundle manifest bundle load failed", 0);
+		yield return StartCoroutine(LoadingManager.ShowLoadingErrorMessageBox(LC.T("loading_screen_resources_corrupted_reinstall_required"), LC.T("ok")));
+		yield break;
+	}
 	description.manifest = manifestBundle.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
 	manifestBundle.Unload(false);
 	if (description.manifest == null) {
@@ -253,10 +260,12 @@ IEnumerator LoadBuiltInDescription() {
 	if (!string.IsNullOrEmpty(metadataRequest.error)) {
 		Log.e("Built in asset bundles metadata load error: " + metadataRequest.error);
 		Statistics.System.AssetBundlesLoadError("Built in asset bundles metadata load error: " + metadataRequest.error, 0);
+		metadataRequest.Dispose();
 		yield return StartCoroutine(LoadingManager.ShowLoadingErrorMessageBox(LC.T("loading_screen_resources_corrupted_reinstall_required"), LC.T("ok")));
 		yield break;
 	}
 	var result = fsJsonSerializer.TryDeserialize(metadataRequest.text, out description.metadata);
+	metadataRequest.Dispose();
 	if (result.Failed || result.HasWarnings) {
 		Log.e("Failed to deserialize built in asset bundles metadata");
 		Statistics.System.AssetBundlesLoadError("Failed to deserialize built in asset bundles metadata", 0);
@@ -323,6 +332,7 @@ IEnumerator UpdateOrLoadExternalDescription(Ref<bool> shouldReloadAssetBundles) 
 	yield return StartCoroutine(assetBundleManifestRequest.Wait());
 	if (!string.IsNullOrEmpty(assetBundleManifestRequest.error)) {
 		Log.w("External assetBundleManifestRequest failed: {0}", assetBundleManifestRequest.error);
+		assetBundleManifestRequest.Dispose();
 		yield break;
 	}
 	// The raw bytes are copied before Dispose so the manifest can be written to disk; reading them
@@ -352,6 +362,7 @@ IEnumerator UpdateOrLoadExternalDescription(Ref<bool> shouldReloadAssetBundles) 
 	yield return StartCoroutine(metadataRequest.Wait());
 	if (!string.IsNullOrEmpty(metadataRequest.error)) {
 		Log.w("External metadataRequest failed: {0}", metadataRequest.error);
+		metadataRequest.Dispose();
 		yield break;
 	}
 	var metadataJson = metadataRequest.text;

@@ -81,11 +81,12 @@ public abstract class AttachToPropStoryEventPlayer : StoryEventPlayerBase
 
         if (!this.canAttachToSamePropMultipleTimes)
         {
-            // The condition does not depend on the prop, so when any other player shares this
-            // prefab, every candidate is removed.
+            // Props already attached to by another player sharing this prefab are removed.
             propEntities.RemoveAll(
                 r => ObjectWithPrefabRef.ObjectWithPrefabs.Any(
-                    x => x != this && x.PrefabRef == this.PrefabRef)
+                    x => x != this && x.PrefabRef == this.PrefabRef
+                        && x is AttachToPropStoryEventPlayer
+                        && (x as AttachToPropStoryEventPlayer).AttachedToProp == r)
                 );
         }
 

@@ -120,7 +120,7 @@ namespace Balance
 		{
 			// SelectedZone is consumed here and reset to null, so each selection applies to one
 			// generation only. A later call without a new selection logs a warning and falls back
-			// to the first Common zone.
+			// to the default Common zone index.
 			var zone = SelectedZone;
 			SelectedZone = null;
 			if (zone == null)
@@ -136,7 +136,7 @@ namespace Balance
 			// The zone index wraps modulo the number of zones of that type, so an index of -1 (the
 			// default) or one past the end still selects a list; for example, index 4 with 3 zones
 			// picks zone 1. An empty list for the type throws.
-			return zones[zone.index % zones.Count];
+			return zones[(zone.index % zones.Count + zones.Count) % zones.Count];
 		}
 
 		public int ChooseCommonZoneIndex(System.Random rnd)

@@ -61,8 +61,9 @@ namespace Balance
             }
 
             // The receiver's state picks the rule. With its bundle fields set, two refs are equal
-            // when the bundle, path and sub-asset strings all match; otherwise only when both hold
-            // the same object instance, so two empty refs are equal.
+            // when the bundle, path and sub-asset strings all match; otherwise only when the other
+            // ref's bundle fields are unset too and both hold the same object instance, so two
+            // empty refs are equal.
             if (IsAssetBundleRefSet)
             {
                 return assetBundleName == rAssetRef.assetBundleName
@@ -71,7 +72,8 @@ namespace Balance
             }
             else
             {
-                return ReferenceEquals(assetRef, rAssetRef.assetRef);
+                return !rAssetRef.IsAssetBundleRefSet
+                    && ReferenceEquals(assetRef, rAssetRef.assetRef);
             }
         }
 

@@ -119,6 +119,11 @@ namespace Balance
             // Ranges are rebuilt on every draw because entries may have been removed and weights
             // may have changed.
             this.Recalculate();
+            if (this.maxProbability <= 0)
+            {
+                LogModule<LogModuleConfigs.Global>.e("[BudgetObjectGenerator] Empty generation list");
+                return default(T);
+            }
 
             int value = rand.Next(maxProbability);
             // With weights 5, 0 and 3 the ranges are [0,5), [5,5) and [5,8), so a zero-weight
@@ -236,6 +241,9 @@ namespace Balance
             // Stops after maxCount items, or earlier if the pool empties when repeats are off.
             while (this.maxCount > 0 && this.ranges.Count > 0)
             {
+                this.Recalculate();
+                if (this.maxProbability <= 0)
+                    break;
                 result.Add(GenerateItem());
             }
 
@@ -250,6 +258,11 @@ namespace Balance
                 return default(T);
             }
             this.Recalculate();
+            if (this.maxProbability <= 0)
+            {
+                LogModule<LogModuleConfigs.Global>.e("[ObjectGenerator] Empty generation list");
+                return default(T);
+            }
 
             int value = rand.Next(maxProbability);
             var range = this.ranges.Find(r => (value >= r.begin) && value < r.begin + r.probability);

@@ -93,7 +93,7 @@ namespace Balance
 		public override string ToString()
 		{
 			var sb = new StringBuilder();
-			foreach (var action in AllActions)
+			foreach (var action in AllActions ?? new ICharacterModifyAction[0])
 			{
 				if (action != null)
 					sb.AppendLine(action.ToString());
@@ -125,7 +125,7 @@ namespace Balance
 
 		public IEnumerable<ICharacterModifyAction> Handle (CharacterEntity context)
 		{
-			return AllActions;
+			return AllActions ?? new ICharacterModifyAction[0];
 		}
 
 		/// <summary>
@@ -147,7 +147,7 @@ namespace Balance
 				}
 			}
 			else
-				allActions = actions;
+				allActions = actions ?? new ICharacterModifyAction[0];
 			foreach (var action in allActions)
 			{
 				var actionCanceller = action as ICharacterModifyActionCancel;

@@ -384,7 +384,7 @@ namespace Balance
 
         public override string ConditionDescription
         {
-            get { return LC.T(GetType().Name + "_description", LC.T(state.GetType().Name)); }
+            get { return LC.T(GetType().Name + "_description", LC.T(state.ToString())); }
         }
     }
 

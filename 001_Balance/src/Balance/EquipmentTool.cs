@@ -15,8 +15,9 @@ namespace Balance
         {
             var go = Object.Instantiate(obj.asset);
             // Reuses the prefab's EquipmentObject if it has one, so each instance has exactly one.
-            // The ?? test here skips Unity's overloaded null check.
-            var o = (go.GetComponent<EquipmentObject>()) ?? go.AddComponent<EquipmentObject>();
+            // The == null test here uses Unity's overloaded null check.
+            var o = go.GetComponent<EquipmentObject>();
+            if (o == null) o = go.AddComponent<EquipmentObject>();
             o.Init(character, this);
             return o;
         }

@@ -76,6 +76,7 @@ namespace Balance
         public void Reset()
         {
             elapsedTime = 0;
+            prevActTime = 0;
         }
     }
 

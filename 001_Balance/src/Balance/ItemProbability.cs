@@ -16,9 +16,9 @@ namespace Balance
             int amount = 0;
             if (remainAmount > 0)
             {
-                // System.Random.Next excludes its upper bound, so the amount is at most one less
-                // than the clamped cap; a cap of 1 or less yields 1.
-                amount = rand.Next(1, Mathf.Clamp(maxAmount, 0, remainAmount));
+                // System.Random.Next excludes its upper bound, so one is added to include
+                // the clamped cap; a cap of 1 or less yields 1.
+                amount = rand.Next(1, Mathf.Clamp(maxAmount, 1, remainAmount) + 1);
             }
             obj.Amount = amount;
             return amount;

@@ -138,13 +138,13 @@ namespace Balance {
 
         public Madness ChooseRandomMadness(CharacterEntity context) {
             int curMadnessCount = context.Effects.Where(e => e.effect is Madness).Count();
-            // Character-level cap checked first so the null tier from MadListForCount is never
-            // reached below it.
+            // Character-level cap checked first; a count past the last tier uses an empty list
+            // below, so only the full pool is tried.
             if (curMadnessCount >= context.Description.MaxMadnessCount) {
                 return null;
             }
 
-            MadnessConfig[] madLevelList = MadListForCount(curMadnessCount);
+            MadnessConfig[] madLevelList = MadListForCount(curMadnessCount) ?? new MadnessConfig[0];
             MadnessConfig mad = ChooseMadness(madLevelList, context);
             if (mad == null) {
                 // Fallback to every tier when the current tier yields nothing; logged as an error

@@ -651,7 +651,7 @@ namespace Balance
                 }
                 else if (!equipCondition.CanTrigger(context))
                 {
-                    builder.AppendFormat("{0}{1}", equipCondition.ConditionDescription, startConditions.Length > 0 ? System.Environment.NewLine : string.Empty);
+                    builder.AppendFormat("{0}{1}", equipCondition.ConditionDescription, startConditions != null && startConditions.Length > 0 ? System.Environment.NewLine : string.Empty);
                 }
                 else if (!context.CanUseItem(equipCondition.Equipment))
                 {
@@ -661,7 +661,7 @@ namespace Balance
 
             // Each failed condition adds its description, with a line break between entries but
             // not after the last.
-            for (int i = 0; i < startConditions.Length; i++)
+            for (int i = 0; startConditions != null && i < startConditions.Length; i++)
             {
                 var condition = startConditions[i];
                 if (!condition.CanTrigger(context))
@@ -733,13 +733,13 @@ namespace Balance
 
             // Only conditions flagged as continue triggers are rechecked while the task runs; the
             // others matter only at start.
-            for (int i = 0; i < startConditions.Length; i++)
+            for (int i = 0; startConditions != null && i < startConditions.Length; i++)
                 if (startConditions[i].ContinueTrigger && !startConditions[i].CanTrigger(context))
                     return false;
 
-            // Equipment is rechecked whenever WhatEquipment is set, whether or not
-            // EquipmentRequired is on.
-            if (WhatEquipment != null)
+            // Equipment is rechecked only when EquipmentRequired is on and WhatEquipment is
+            // set.
+            if (EquipmentRequired && WhatEquipment != null)
             {
                 var equipCondition = new EquipmentRequire() { Equipment = WhatEquipment, canBeBroken = PreventDurabilityConsumption };
                 if (!equipCondition.CanTrigger(context))

@@ -73,6 +73,8 @@ namespace Balance
             {
                 // The first element is always the top-level condition itself.
                 var l = ConditionsFor(ci).ToList();
+                if (checkIfMet && ci != null && ci.IsMet)
+                    continue;
                 AddAction(owner, l[0], checkIfMet, true);
 
                 for (var i = 1; i < l.Count; i++)
@@ -121,14 +123,14 @@ namespace Balance
         }
 
         /// <summary>
-        /// Removes the met condition together with all its nested children from the list for T
-        /// only.
+        /// Removes the met condition together with all its nested children from every list.
         /// </summary>
         void RemoveAction<T>(ActionInfo action)
             where T : IProgressAction
         {
             var list = ConditionsFor(action.conditionInstance).ToList();
-            this.GetActions<T>().RemoveAll(c => { return list.Contains(c.conditionInstance); });
+            foreach (var actionList in actions.Values)
+                actionList.RemoveAll(c => { return list.Contains(c.conditionInstance); });
         }
 
         void ProcessMetConditions<T>(List<ActionInfo> actions)

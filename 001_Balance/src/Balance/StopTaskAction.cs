@@ -250,6 +250,7 @@ namespace Balance
                 LogModule<LogModuleConfigs.Global>.e(
                     "Task not matched. In context {0}, but stop {1}. Maybe equipment was broken?",
                     context.ActiveTask != null ? context.ActiveTask.task.name : "(NULL)", task != null ? task.task.name : "(NULL)");
+                task = null;
                 yield break;
             }
 

@@ -38,9 +38,11 @@ namespace Balance
                 {
                     // Checks the current build's version fields.
                     var version = B.worldGeneration.Editor;
-                    // Any single field larger passes: with 1.0.5 as the threshold, build 0.9.6
-                    // passes because 6 > 5.
-                    return version.versionMajor > major || version.versionFeature > feature || version.versionBugfix > bugfix;
+                    // Fields are compared in order major, feature, bugfix: with 1.0.5 as the
+                    // threshold, build 0.9.6 does not pass because 0 < 1.
+                    return version.versionMajor != major ? version.versionMajor > major
+                        : version.versionFeature != feature ? version.versionFeature > feature
+                        : version.versionBugfix > bugfix;
                 }
             }
         }
@@ -86,10 +88,12 @@ namespace Balance
                     }
 
                     var version = R.game.Dungeon.wasLoadedFromSave;
-                    // Meant to find saves from before the given version, but each field is checked
-                    // on its own: with 2.0.0 as the threshold, a save at 1.5.0 passes because 2 >
-                    // 1.
-                    return major > version.versionMajor || feature > version.versionFeature || bugfix > version.versionBugfix;
+                    // Meant to find saves from before the given version, comparing major, then
+                    // feature, then bugfix: with 2.0.0 as the threshold, a save at 1.5.0 passes
+                    // because 2 > 1.
+                    return major != version.versionMajor ? major > version.versionMajor
+                        : feature != version.versionFeature ? feature > version.versionFeature
+                        : bugfix > version.versionBugfix;
                 }
             }
         }

@@ -98,11 +98,15 @@ public class BalanceAssetRefSerializerRuntime : fsConverter
         var folders = new Stack<string>();
         // Both relative paths resolve against the same working directory, so comparing FullName
         // finds the root folder.
-        do
+        while (iterator != null && iterator.FullName != config.FullName)
         {
             folders.Push(iterator.Name);
             iterator = iterator.Parent;
-        } while (iterator.FullName != config.FullName);
+        }
+        if (iterator == null)
+        {
+            return null;
+        }
 
         string assetBundleName = null;
         foreach (var folder in folders)

@@ -126,7 +126,7 @@ public class BuildingShape
 
 				forCleanUp();
 
-				while (!targetFound)
+				while (!targetFound && neighbours.Count > 0)
 				{
 					for (int k = 0; k < neighbours.Count; k++)
 					{

@@ -58,10 +58,9 @@ public class ButtonChangeDifficulty : MonoBehaviour, IEventSystemHandler, IPoint
     public void Awake()
     {
 
-        // Color takes 0..1 components, so values above 1 act as 1 after clamping; this and the
-        // hover colour may render alike.
-        nameDifficulty.color = new Color(0, 233, 252, 255);
-        descriptionDifficulty.color = new Color(0, 233, 252, 255);
+        // Color32 takes 0..255 byte components and converts to Color on assignment.
+        nameDifficulty.color = new Color32(0, 233, 252, 255);
+        descriptionDifficulty.color = new Color32(0, 233, 252, 255);
         header.SetActive(false);
 
     }
@@ -108,8 +107,8 @@ public class ButtonChangeDifficulty : MonoBehaviour, IEventSystemHandler, IPoint
 
     public void OnPointerExit()
     {
-        nameDifficulty.color = new Color(0, 233, 252, 255);
-        descriptionDifficulty.color = new Color(0, 233, 252, 255);
+        nameDifficulty.color = new Color32(0, 233, 252, 255);
+        descriptionDifficulty.color = new Color32(0, 233, 252, 255);
         header.SetActive(false);
         isSelect = false;
     }

@@ -11,12 +11,19 @@ public class ByPointerScrolling : MonoBehaviour,
     
     private bool isMouseOver;
     private float timer;
+    private PointerEventData dragEventData;
 
     private void Update()
     {
         // Only set while a drag holding an ItemImage is over this area.
         if (!isMouseOver)
         {
+            return;
+        }
+
+        if (dragEventData == null || dragEventData.pointerDrag == null)
+        {
+            isMouseOver = false;
             return;
         }
 
@@ -48,6 +55,7 @@ public class ByPointerScrolling : MonoBehaviour,
         var itemImage = eventData.pointerDrag.GetComponentInChildren<ItemImage>();
         if (itemImage != null)
         {
+            dragEventData = eventData;
             isMouseOver = true;
         }
     }

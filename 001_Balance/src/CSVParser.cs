@@ -41,7 +41,7 @@ public static class CSVParser
              * include it in our returned values (this is, by the way, why we want to use Add instead of AddRange eventually.
              */
         }
-        if ((start - 1) > last)
+        if (start > last)
             lines.Add(data.Substring(last, start - last));
         return lines;
     }

@@ -23,15 +23,26 @@ public class CameraFrost : MonoBehaviour
         frost = GetComponent<Frost>();
     }
 
+    private void StopFreezingSound()
+    {
+        if (audio != null)
+        {
+            Destroy(audio.gameObject);
+            audio = null;
+        }
+    }
+
     void Update()
     {
         if (!GamePanel.SceneInstance.frostImage.isActiveAndEnabled)
         {
+            StopFreezingSound();
             return;
         }
 
         if (CharacterMoveController.SceneInstanceSilent == null)
         {
+            StopFreezingSound();
             return;
         }
 
@@ -39,6 +50,7 @@ public class CameraFrost : MonoBehaviour
         Hero character = CharacterMoveController.SceneInstance.CurrentCharacter;
         if (character == null)
         {
+            StopFreezingSound();
             return;
         }
 

@@ -19,9 +19,9 @@ public class CameraLUT : MonoBehaviour
     void Awake()
     {
         lut = GetComponent<ColorCorrectionLookup>();
-        // Starts at zone 0, so if the first zone is index 0 no texture is applied until the zone
-        // changes.
-        currentZone = 0;
+        // Starts at a value no zone index matches, so the first Update applies the current zone's
+        // texture.
+        currentZone = -2;
     }
 
     void Update()

@@ -149,9 +149,8 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
   }
   public CharacterState.StateType CurrentState {
     get {
-      // Returns Idle before a state behaviour has entered while the animator is active. With
-      // currentState null and the animator inactive, the expression dereferences null.
-      return Animator == null || currentState == null && Animator.isActiveAndEnabled ?
+      // Returns Idle before a state behaviour has entered, whether or not the animator is active.
+      return Animator == null || currentState == null ?
         CharacterState.StateType.Idle :
         currentState.State;
     }
@@ -961,7 +960,7 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
 
     if (Carried != null)
       Drop(90, true);
-    else if (Carrier != null && !Entity.AnabiosisEntity.IsOn) {
+    else if (Carrier != null && (Entity.AnabiosisEntity == null || !Entity.AnabiosisEntity.IsOn)) {
       Carrier.Drop(90, true);
     }
     SetColliderAngle(90.0f);
@@ -1503,6 +1502,7 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
       // comes from the entity's own description.
       SwapAnimator(nextModel.GetComponentInChildren<Animator>(), Entity.Description, currentModel);
       currentModel.SetActive(false);
+      UpdateRoomLayer();
       createdModel = nextModel;
     } else if (currentModel != null && nextModel == null && newDescription != null) {
       var createdClone = Instantiate(newDescription.model.asset);
@@ -1538,7 +1538,8 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
     // half-filled one.
     if (copyAnimatorCoroutine != null) {
       StopCoroutine(copyAnimatorCoroutine);
-      Animator = reverseAnimator;
+      if (reverseAnimator != null)
+        Animator = reverseAnimator;
     }
     copyAnimatorCoroutine =
         StartCoroutine(CopyAnimator(newAnimator, description, oldModel));

@@ -194,8 +194,8 @@ public class CharacterIconControlUI : CharacterIconBaseUI
 
         // Waits for a running scale animation, so rapid toggles run one after another instead of
         // fighting over localScale.
-        if (scaleCoroutine != null)
-            yield return scaleCoroutine;
+        while (scaleCoroutine != null)
+            yield return null;
 
         if (selected)
             scaleCoroutine = StartCoroutine(DoScaleUnscaled(selectedScale, duration));

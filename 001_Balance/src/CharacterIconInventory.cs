@@ -133,6 +133,11 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
             return;
         }
 
+        if (CurrentCharacter != null)
+        {
+            CurrentCharacter.ItemsPool.Pool.OnItemTaskProgress -= UpdateItemTask;
+        }
+
         CurrentCharacter = character;
 
         characterIcon.sprite = CurrentCharacter.Entity.Description.fullLengthIcon;
@@ -204,11 +209,11 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
         // Runs before the per-frame Update so the dead or coma look is right on the first frame.
         DeadAndAnabiosysCheck();
 
-        // Subscribed on every Ctor call and never unsubscribed here.
+        // Subscribed on every Ctor call; the previous hero's subscription is removed above.
         CurrentCharacter.ItemsPool.Pool.OnItemTaskProgress += UpdateItemTask;
 
-        // Listeners are only removed in the empty-character path, so repeated Ctor calls add more
-        // listeners.
+        // Earlier listeners are removed so only one is registered.
+        bioButton.onClick.RemoveAllListeners();
         bioButton.onClick.AddListener(() => { GamePanel.SceneInstance.ShowBioWindow(CurrentCharacter.Entity.Description); });
 
         UpdateAction = updateAction;
@@ -241,6 +246,11 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
         {
             DeadCharacterImage.SetActive(true);
             characterIconInventory.SetActive(false);
+        }
+        else
+        {
+            DeadCharacterImage.SetActive(false);
+            characterIconInventory.SetActive(true);
         }
 
         if (CurrentCharacter.IsInAnabiosis)
@@ -292,15 +302,16 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
 
         if (DeadAndAnabiosysCheck()) return;
 
-        // Once set the flag is never cleared here, so raycasts are turned back on every frame
-        // after the coma ends.
-        if (outwearPlaceRaycastActive)
+        // Raycasts are turned back on once after the coma ends.
+        if (outwearPlaceRaycastActive && !CurrentCharacter.IsInAnabiosis)
         {
             var raycasts = outerwearPlace.GetComponentsInChildren<Graphic>();
             foreach (var raycast in raycasts)
             {
                 raycast.raycastTarget = true;
             }
+
+            outwearPlaceRaycastActive = false;
         }
 
         DestroyOuterwearIfNeeded();
@@ -493,11 +504,9 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
             {
                 outerwear.cancelDrop = true;
                 outerwear.CustomOnDropAction = OnDrop;
+                outerwear.OnBeginDragAction = OnBeginDragAction;
+                outerwear.OnEndDragAction = OnEndDragAction;
             }
-
-            // Runs even when Equip returned null.
-            outerwear.OnBeginDragAction = OnBeginDragAction;
-            outerwear.OnEndDragAction = OnEndDragAction;
 
             // No item deliver for us, so just destroy it
             image.DestroySelf();
@@ -577,6 +586,11 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
     private void OnDestroy()
     {
         SingletonComponent<GameSessionControllersAggregator>.Instance.OnSaveGame -= BeforeSave;
+
+        if (CurrentCharacter != null)
+        {
+            CurrentCharacter.ItemsPool.Pool.OnItemTaskProgress -= UpdateItemTask;
+        }
     }
 
     /// <summary>

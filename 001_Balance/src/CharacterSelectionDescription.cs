@@ -44,10 +44,15 @@ public class CharacterSelectionDescription : MonoBehaviour
         currentCharacter = character;
         preset = charactersPreset;
         FillStartInventory();
-        // Only the first perk is shown; a character with no perks leaves the perk view as it was.
+        // Only the first perk is shown; a character with no perks hides the perk view.
         if (currentCharacter.perks != null && currentCharacter.perks.Length > 0)
         {
+            perk.gameObject.SetActive(true);
             perk.Ctor(currentCharacter.perks[0]);
+        }
+        else
+        {
+            perk.gameObject.SetActive(false);
         }
 
         startInventoryLabel.text = LC.T("Start_Inventory_caption");

@@ -108,10 +108,15 @@ public class InventoryUI : ControlModal
             character2D.sprite = (Sprite)CurrentHero.Description.fullLengthIcon;
             character2DLight.sprite = (Sprite)CurrentHero.Description.fullLengthIconLight;
         }
-		// Only the first perk is shown.
+		// Only the first perk is shown; a hero with no perks hides the perk view.
 		if (CurrentHero.Description.perks != null && CurrentHero.Description.perks.Length > 0)
 		{
+			perk.gameObject.SetActive(true);
 			perk.Ctor(CurrentHero.Description.perks[0]);
+		}
+		else
+		{
+			perk.gameObject.SetActive(false);
 		}
 	}
 

@@ -131,7 +131,7 @@ public class CharacterSelectionSlot : MonoBehaviour, IDropHandler, IPointerDownH
 			// The dragged object or one of its parents must carry a
 			// CharactersSelectionPersonageIcon; only the nearest one is used.
 			var elementUI = eventData.pointerDrag.GetComponentsInParent<CharactersSelectionPersonageIcon>();
-		    if (!elementUI[0].IsAvailable) return;
+		    if (elementUI.Length == 0 || !elementUI[0].IsAvailable) return;
 			// The elect callback runs before the icon is marked elected.
 			electAction(elementUI[0].currentCharacter, this);
 			elementUI[0].Elect();

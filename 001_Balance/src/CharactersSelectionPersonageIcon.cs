@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Balance;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -176,6 +177,7 @@ public class CharactersSelectionPersonageIcon : MonoBehaviour,
 			// Progress comes from the first achievement condition only; without one the tooltip
 			// shows zero of zero.
 			if (character.UnlockAchievement != null 
+				&& character.UnlockAchievement.Conditions.Any()
 				&& character.UnlockAchievement.Conditions[0] != null)
 			{
 				currentValue = sdk.GetStat(character.UnlockAchievement.Conditions[0].GetStat());

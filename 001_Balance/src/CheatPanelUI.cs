@@ -62,9 +62,8 @@ public class CheatPanelUI : MonoBehaviour
 
                 if (result == null)
                 {
-                    // The add goes to whichever character is current at click time, which may
-                    // differ from the one checked above.
-                    CharacterMoveController.SceneInstance.CurrentCharacter.Entity.HandleAction(new AddEffect(effect));
+                    // The add goes to the same character checked above.
+                    character.HandleAction(new AddEffect(effect));
                 }
                 else
                 {
@@ -107,7 +106,7 @@ public class CheatPanelUI : MonoBehaviour
 
                 if (result == null)
                 {
-                    CharacterMoveController.SceneInstance.CurrentCharacter.Entity.HandleAction(new AddEffect(madnes));
+                    character.HandleAction(new AddEffect(madnes));
                 }
                 else
                 {

@@ -12,11 +12,11 @@ public class CollisionTaskLighter : MonoBehaviour
 	private void OnTriggerEnter(Collider other)
 	{
 		var lighter = other.GetComponent<TaskLighter>();
-		if (lighter != null)
+		if (lighter != null && enabled)
 		{
 			Event.Invoke();
-			// Disabling stops repeat invokes, since disabled scripts do not receive trigger
-			// messages.
+			// Disabling stops repeat invokes, since the check above skips contacts while
+			// disabled.
 			enabled = false;
 		}
 	}

@@ -12,10 +12,10 @@ public class CollisionWallAction : MonoBehaviour
 	private void OnTriggerEnter(Collider other)
 	{
 		var wall = other.GetComponent<WallTile>();
-		if (wall != null)
+		if (wall != null && enabled)
 		{
 			Event.Invoke();
-			// Disabling stops repeat invokes, since disabled scripts do not receive trigger
+			// Disabling stops repeat invokes, since the enabled check above skips later trigger
 			// messages.
 			enabled = false;
 		}

@@ -41,13 +41,13 @@ public class CombineChildren : MonoBehaviour {
 		if (combined)
 			return;
 
-		// Every other case goes through CombineLate, which waits frameToWait frames before
-		// combining.
+		// A delayed combine on start goes through CombineLate, which waits frameToWait frames
+		// before combining.
 		if (combineOnStart && frameToWait == 0)
 		{
 			Combine();
 		}
-		else
+		else if (combineOnStart)
 		{
 			StartCoroutine(CombineLate());
 		}
@@ -69,6 +69,8 @@ public class CombineChildren : MonoBehaviour {
 				continue;
 			Renderer r = filter.GetComponent<Renderer>();
 			if (r == null || !r.enabled)
+				continue;
+			if (filter.gameObject == go)
 				continue;
 			
 			//If playing in editor or in game
@@ -132,7 +134,7 @@ public class CombineChildren : MonoBehaviour {
 				continue;
 			
 			//Loop through submeshes
-			for (int s = 0; s < ci.mesh.subMeshCount; s++)
+			for (int s = 0; s < ci.mesh.subMeshCount && s < r.sharedMaterials.Length; s++)
 			{
 				// Submesh s is paired with material s; a submesh with no material is left out.
 				Material mat = r.sharedMaterials[s];

@@ -51,6 +51,7 @@ public class CommonInventory : ControlModal
 	private int                   columnCountOnScreen = 10;
 	private List<Sprite>          freeImages         = new List<Sprite>();
 	private List<CharacterIconInventory> alreadyDeadCharacter = new List<CharacterIconInventory>(); 
+	private List<System.Action>   poolUnsubscribers  = new List<System.Action>();
 
 	/// <summary>
 	/// Columns the grid can scroll past the visible ones; e.g. 45 items in 4 rows make 12 columns,
@@ -135,6 +136,7 @@ public class CommonInventory : ControlModal
 	/// </summary>
 	private void Init()
 	{
+		UnsubscribeItemsPools();
 	    if (characterIcons.Count > 0)
 	    {
 	        for (int i = characterIcons.Count - 1; i >= 0; i--)
@@ -172,8 +174,18 @@ public class CommonInventory : ControlModal
 		var pool = character.ItemsPool.Pool;
 		// Any change to this hero's pool redraws the shared grid through ItemsRefresh.
 		pool.OnItemsPoolChanged += ItemsRefresh;
+		poolUnsubscribers.Add(() => pool.OnItemsPoolChanged -= ItemsRefresh);
 
 		icon.Ctor(character, UpdateAction, ItemImageDragBegin, ItemImageDragEnd);
+	}
+
+	private void UnsubscribeItemsPools()
+	{
+		foreach (var unsubscribe in poolUnsubscribers)
+		{
+			unsubscribe();
+		}
+		poolUnsubscribers.Clear();
 	}
 
 	public void AddHeroIconInventory(Hero character)
@@ -341,6 +353,7 @@ public class CommonInventory : ControlModal
 
 	protected override void OnDestroy()
 	{
+		UnsubscribeItemsPools();
 		base.OnDestroy();
 		SingletonComponent<SoundManager>.Instance.PlaySound(B.gameSettings.soundSettings.inventoryCloseSound);
 	}

@@ -9,15 +9,19 @@ public static class Crypto
 {
     public static string GenerateDsaSignature(byte[] privateDsaCspBlob, byte[] inputData)
     {
-        var provider = new DSACryptoServiceProvider();
-        provider.ImportCspBlob(privateDsaCspBlob);
-        return provider.SignData(inputData).ToBase64String();
+        using (var provider = new DSACryptoServiceProvider())
+        {
+            provider.ImportCspBlob(privateDsaCspBlob);
+            return provider.SignData(inputData).ToBase64String();
+        }
     }
 
     public static bool VerifyDsaSignature(byte[] publicDsaCspBlob, byte[] inputData, string signature)
     {
-        var provider = new DSACryptoServiceProvider();
-        provider.ImportCspBlob(publicDsaCspBlob);
-        return provider.VerifyData(inputData, signature.ToBytesFromBase64());
+        using (var provider = new DSACryptoServiceProvider())
+        {
+            provider.ImportCspBlob(publicDsaCspBlob);
+            return provider.VerifyData(inputData, signature.ToBytesFromBase64());
+        }
     }
 }

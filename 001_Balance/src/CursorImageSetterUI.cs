@@ -19,9 +19,8 @@ public class CursorImageSetterUI : MonoBehaviour, IPointerEnterHandler, IPointer
     {
         if (cursorPrefab != null) customGO = Instantiate(cursorPrefab);
         if (customGO != null) customGO.transform.SetParent(this.transform);
-        // The hotspot is the sprite centre with height and width in swapped places, which is the
-        // same only for square sprites. cursorTexture must be set.
-        CursorSetter.CustomCursor(cursorTexture, new Vector2(cursorTexture.rect.height/2.0f, cursorTexture.rect.width/2.0f));
+        // The hotspot is the sprite centre. cursorTexture must be set.
+        CursorSetter.CustomCursor(cursorTexture, new Vector2(cursorTexture.rect.width/2.0f, cursorTexture.rect.height/2.0f));
     }
 
     public void OnPointerExit(PointerEventData data)

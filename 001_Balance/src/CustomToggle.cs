@@ -42,7 +42,8 @@ public class CustomToggle : Toggle
 	void PlaySound(){
 		if(clickSound == null)               
 			clickSound = Balance.SingletonBalanceObject<Balance.UISettings>.Instance.clickSound;
-		SingletonComponent<SoundManager>.Instance.PlaySound(clickSound);
+		if (SingletonComponent<SoundManager>.Instance != null)
+			SingletonComponent<SoundManager>.Instance.PlaySound(clickSound);
 	
 	}
 

@@ -333,7 +333,8 @@ public class DescriptionToolTip : BaseBehavior,
         }
         if (hideType == HideType.Click)
         {
-            // Subscribed on every show.
+            // Re-subscribed on every show, keeping a single handler attached.
+            InputController.OnMouseClicked -= Disappear;
             InputController.OnMouseClicked += Disappear;
         }
     }

@@ -71,8 +71,10 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
         string str;
         try
         {
-            Process new_proc = Process.Start(psi);
-            str = new_proc.StandardOutput.ReadToEnd();
+            using (Process new_proc = Process.Start(psi))
+            {
+                str = new_proc.StandardOutput.ReadToEnd();
+            }
         }
         catch (SystemException)
         {
@@ -96,8 +98,11 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
         psi.UseShellExecute = false;
         try
         {
-            Process new_proc = Process.Start(psi);
-            string str = new_proc.StandardOutput.ReadToEnd();
+            string str;
+            using (Process new_proc = Process.Start(psi))
+            {
+                str = new_proc.StandardOutput.ReadToEnd();
+            }
             // Keeps only the text between "Revision:" and "Node Kind:" of svn info output; if
             // either marker is missing the result is empty.
             str = getBetween(str, "Revision:", "Node Kind:");
@@ -121,8 +126,11 @@ public class DevConsoleUI : MonoBehaviour, IEnhancedScrollerDelegate, IReporterU
 
         try
         {
-            Process new_proc = Process.Start(psi);
-            string str = new_proc.StandardOutput.ReadToEnd();
+            string str;
+            using (Process new_proc = Process.Start(psi))
+            {
+                str = new_proc.StandardOutput.ReadToEnd();
+            }
             // Unlike svn, the output is not trimmed, so it keeps the trailing newline git prints.
             git = str;
         }

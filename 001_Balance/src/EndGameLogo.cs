@@ -164,7 +164,8 @@ public class EndGameLogo : BaseBehavior
         // must not cancel the pending HideUiInterface invoke.
         if (AwakeLogo)
         {
-            this.CancelInvoke();
+            this.CancelInvoke("FadeOutScreen");
+            this.CancelInvoke("ShowNextScreen");
             UIMovie.SetActive(true);
             UIImage.GetComponent<Canvas>().sortingOrder = 0;
             UIText.GetComponent<Canvas>().sortingOrder = 0;

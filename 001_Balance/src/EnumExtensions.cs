@@ -15,6 +15,7 @@ public static class EnumExtensions {
 	/// </summary>
 	private static readonly Dictionary<TypeCode, int> TypeCodeLength = new Dictionary<TypeCode, int> {
 		{ TypeCode.Byte, 1 },
+		{ TypeCode.SByte, 1 },
 		{ TypeCode.Int16, 2 },
 		{ TypeCode.Int32, 4 },
 		{ TypeCode.Int64, 8 },

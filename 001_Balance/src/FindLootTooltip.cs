@@ -101,7 +101,7 @@ public class FindLootTooltip : MonoBehaviour
 
         // The icon shown is the Image beside the Outline, not the root Image of the cloned
         // template.
-        Image res = instImage.GetComponentInChildren<Outline>().GetComponent<Image>();
+        Image res = instImage.GetComponentInChildren<Outline>(true).GetComponent<Image>();
         res.sprite = sprite;
 
         res.color *= new Vector4(1f, 1f, 1f, 0f);

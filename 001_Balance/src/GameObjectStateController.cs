@@ -304,6 +304,7 @@ public class GameObjectStateController : BaseBehavior
         }
 
         Coroutine forceRoutine;
+        IProps forceHost;
 
         public virtual void Enter(GameObject obj)
         {
@@ -321,13 +322,18 @@ public class GameObjectStateController : BaseBehavior
             {
                 // The coroutine runs on the parent IProps, so it keeps working on an animator that
                 // sits below the controller.
-                forceRoutine = animator.GetComponentInParent<IProps>().StartCoroutine(ForceAnimator());
+                forceHost = animator.GetComponentInParent<IProps>();
+                forceRoutine = forceHost.StartCoroutine(ForceAnimator());
             }
         }
 
         public virtual void Interrupt()
         {
-            forceRoutine = null;
+            // The handle is only cleared when the host object is inactive and Unity has stopped the routine.
+            if (forceHost == null || !forceHost.gameObject.activeInHierarchy)
+            {
+                forceRoutine = null;
+            }
         }
 
         /// <summary>
@@ -499,6 +505,15 @@ public class GameObjectStateController : BaseBehavior
 
         public void Enter(GameObject obj)
         {
+            if (coroutine != null)
+            {
+                props.StopCoroutine(coroutine);
+                coroutine = null;
+            }
+            if (instance != null)
+            {
+                Destroy(instance);
+            }
             Instantiate();
             // The coroutine runs on the parent IProps, which must exist when smoothAppearance is
             // set.

@@ -687,6 +687,7 @@ public class GamePanel : SceneObj<GamePanel>
 	Coroutine showMapWindowCoroutine;
 	Coroutine showBioWindowCoroutine;
 	Action saveDuringNextZone;
+	Blizzard nextZoneBlizzard;
 	List<GameObject> activeTooltips = new List<GameObject>();
 
 	private IEnumerator WaitForUseItem()
@@ -799,7 +800,7 @@ public class GamePanel : SceneObj<GamePanel>
 		occultMurderInProgress = false;
 		// Waits for the zone transition started just above; the murder flag was cleared first, but
 		// nextZoneCoro keeps NextZoneTransition true until that routine clears it.
-		yield return nextZoneCoro;
+		yield return new WaitWhile(() => nextZoneCoro != null);
 		R.game.world.squad.Heroes.ForEach(h => h.Instance.SetVisibleByFade(true, 0f));
 		Destroy(altar.gameObject);
 		LockedKeys = false;
@@ -954,7 +955,7 @@ public class GamePanel : SceneObj<GamePanel>
 	{
         bool activeForm = gameLogOpened.isActiveAndEnabled;
         var ss = B.gameSettings.soundSettings;
-        SoundManager.Instance.PlaySound(activeForm ? ss.logPanelAppears : ss.logPanelClose);
+        SoundManager.Instance.PlaySound(activeForm ? ss.logPanelClose : ss.logPanelAppears);
 		gameLogOpened.SetActive(!activeForm);
         Vector3 pos = activeForm ? gameLogOpened.GetComponent<ScrolledGameLog>().posIfLogClose.GetComponent<RectTransform>().position :
             gameLogOpened.GetComponent<ScrolledGameLog>().posIfLogOpen.GetComponent<RectTransform>().position;
@@ -1123,6 +1124,9 @@ public class GamePanel : SceneObj<GamePanel>
 		saveDuringNextZone = () =>
 		{
 			StopCoroutine(nextZoneCoro);
+			nextZoneCoro = null;
+			if (nextZoneBlizzard != null)
+				nextZoneBlizzard.Destroy();
 			FinalizeNextZone(holder, fairTransition);
 			R.game.OnBeforeSaveGame -= saveDuringNextZone;
 			saveDuringNextZone = null;
@@ -1137,6 +1141,7 @@ public class GamePanel : SceneObj<GamePanel>
 	{
 		B.gameSettings.cheats.softGodMode = true;
 		Blizzard prefabBlizzard = new Blizzard();
+		nextZoneBlizzard = prefabBlizzard;
 		yield return StartNextZone(prefabBlizzard, holder, fairTransition);
 		yield return StartCoroutine(LoadingScreen.ShowWithFadeOut(loadingScreenFadeTime, null));
 		// wait for blizzard

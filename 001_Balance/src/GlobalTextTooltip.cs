@@ -23,23 +23,23 @@ public class GlobalTextTooltip : MonoBehaviour
     void Start()
     {
         activeTooltip = this;
-        // After waitTime the fade starts. The fade also lasts waitTime, so a tooltip lives about
-        // twice waitTime.
+        // After waitTime the fade starts. The fade lasts fadeDuration, so a tooltip lives about
+        // waitTime plus fadeDuration.
         this.StartCoroutineWithCompletion(waitTime, () => { StartCoroutine(DestroySelf()); });
     }
 
     IEnumerator DestroySelf()
     {
-        float leftTime = waitTime;
+        float leftTime = fadeDuration;
         Graphic[] graphics = gameObject.GetComponentsInChildren<Graphic>();
         while (leftTime > 0)
         {
             leftTime -= Time.unscaledDeltaTime;
             foreach (Graphic image in graphics)
             {
-                // Alpha drops linearly to zero. For example, with waitTime 2 and 0.5 seconds left,
+                // Alpha drops linearly to zero. For example, with fadeDuration 2 and 0.5 seconds left,
                 // alpha is 0.25. Unscaled time keeps the fade going while the game is paused.
-                image.color = new Color(image.color.r, image.color.g, image.color.b, leftTime / waitTime);
+                image.color = new Color(image.color.r, image.color.g, image.color.b, leftTime / fadeDuration);
             }
             yield return null;
         }

@@ -23,8 +23,11 @@ public class GrayImageUI : MonoBehaviour
     void Start()
     {
         Image img = base.gameObject.GetComponent<Image>();
-        // The original material is captured once here, so DoGray can restore it after graying.
-        defaultMaterial = img.material;
+        // The original material is captured once (here or in an earlier DoGray), so DoGray can restore it after graying.
+        if (defaultMaterial == null)
+        {
+            defaultMaterial = img.material;
+        }
         this.DoGray();
     }
 
@@ -36,8 +39,13 @@ public class GrayImageUI : MonoBehaviour
             return;
         }
 
-        // Setting IsGray before Start runs and then clearing it would restore a null material,
-        // since defaultMaterial is still unset.
+        if (defaultMaterial == null)
+        {
+            defaultMaterial = img.material;
+        }
+
+        // The original material is captured before the first change, even if IsGray is set
+        // before Start runs.
         if (isGray)
         {
             img.material = grayMaterial;

@@ -49,10 +49,12 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The material a graphic without one uses: none, as nothing is drawn.</summary>
+        private static Material uiDefaultMaterial;
+
+        /// <summary>The material a graphic without one uses: one shared "UI/Default" material.</summary>
         public virtual Material defaultMaterial
         {
-            get { return null; }
+            get { return uiDefaultMaterial ?? (uiDefaultMaterial = new Material(Shader.Find("UI/Default"))); }
         }
 
         /// <summary>The material set, or else the default one.</summary>

@@ -665,9 +665,9 @@ public class Hero : Character
 					break;
 			}
 		}
-		// attempts ends at -1 only when every ring was tried without a free pose. Otherwise the
-		// body moves and turns into the free pose over the length of the current clip.
-		if (attempts < 0)
+		// The intersection remains only when every ring was tried without a free pose. Otherwise
+		// the body moves and turns into the free pose over the length of the current clip.
+		if (intersection)
 		{
 			LogModule<Global>.e("Hero {0} can't choose cool position to die!", Entity.name);
 		}

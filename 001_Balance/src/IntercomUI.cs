@@ -109,7 +109,7 @@ public class IntercomUI : PropsInterfaceUI
         }
 
         // Set correct position.
-        buttonsParent.transform.position = Camera.main.WorldToScreenPoint(worldPos);
+        buttonsParent.transform.position = Camera.main.WorldToScreenPoint(worldPos) + offset;
 
         // Check cliker on intercom.
         var anyHeroClick = buttons.Any(button => button.CurrentCharacter != null);

@@ -286,10 +286,8 @@ public class ArcticBaseDungeonBuilder : DungeonBuilder
                     var maxAngle = prop.Props.MaxAngle;
                     // The angle is a whole number of steps within about ±MaxAngle, using 90 when
                     // RotationStep is zero or less. Random.Next excludes its upper bound, so with
-                    // MaxAngle 90 and step 45 the result is -90, -45, 0 or 45. When the step is
-                    // zero or less the product is taken with the raw step, so the angle is never
-                    // positive.
-                    prop.Angle = rand.Next((int)System.Math.Round(-maxAngle / realStep), (int)System.Math.Round(maxAngle / realStep)) * step;
+                    // MaxAngle 90 and step 45 the result is -90, -45, 0 or 45.
+                    prop.Angle = rand.Next((int)System.Math.Round(-maxAngle / realStep), (int)System.Math.Round(maxAngle / realStep)) * realStep;
                 }
                 prop.Position = offsetPos;
                 zone.entity.Lanterns.Add(prop);

@@ -314,7 +314,7 @@ public class InterriorGenerator
                 if (step <= 0)
                     step = 90f;
                 float max = propRect.prop.MaxAngle;
-                int x = random.Next((int) Math.Round(-max / step), (int) Math.Round(max / step)) * propRect.prop.RotationStep;
+                float x = random.Next((int) Math.Round(-max / step), (int) Math.Round(max / step)) * step;
                 propRect.rotationAngle = AnchorToAngle(propRect.anchor) + x;
             }
 
@@ -500,7 +500,7 @@ public class InterriorGenerator
     Vector2 WallOffset(Vector2 position, PropRect prop)
     {
         if (prop.exCollider == null)
-            return Vector2.zero;
+            return position;
 
         float offset = (building == null ? this.wallOffset : this.wallOffset) * ratio;
         var transformObject = prop.colliderObject;
@@ -643,6 +643,8 @@ public class InterriorGenerator
     {
         var min = 1000000f;
         Vector2 pos = Vector2.zero;
+        GridAnchor bestAnchor = prop.anchor;
+        var bestAngle = prop.rotationAngle;
         bool isOk = false;
         for (int i = 0; i < B.worldGeneration.ArcticBaseConfig.IndoorConfig.AdditionalPropsAttempts; ++i)
         {
@@ -656,6 +658,8 @@ public class InterriorGenerator
             if (i == 0 || diff < min)
             {
                 pos = prop.position;
+                bestAnchor = prop.anchor;
+                bestAngle = prop.rotationAngle;
                 min = diff;
             }
 
@@ -663,6 +667,8 @@ public class InterriorGenerator
         }
 
         prop.position = pos;
+        prop.anchor = bestAnchor;
+        prop.rotationAngle = bestAngle;
         return isOk;
     }
 
@@ -718,6 +724,7 @@ public class InterriorGenerator
             }
         }
 
+        UnityEngine.Object.Destroy(parent);
         return true;
     }
 }

@@ -10,7 +10,7 @@ public class IsometricToolKitSingleton<T> : MonoBehaviour where T : MonoBehaviou
     {
         get
         {
-            // Once any instance has been destroyed, every later call returns null, even if an
+            // Once the application has started quitting, every later call returns null, even if an
             // instance still exists.
             if (applicationIsQuitting)
             {
@@ -46,6 +46,13 @@ public class IsometricToolKitSingleton<T> : MonoBehaviour where T : MonoBehaviou
     }
 
     public void OnDestroy() {
+        if (_instance == this)
+        {
+            _instance = null;
+        }
+    }
+
+    void OnApplicationQuit() {
         applicationIsQuitting = true;
     }
 }

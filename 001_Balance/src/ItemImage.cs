@@ -242,6 +242,7 @@ public class ItemImage : MonoBehaviour, IDragHandler, IDropHandler, IPointerEnte
         // across the pools.
         if (FromInventory != itemImage.FromInventory)
         {
+            itemImage.Drop();
             var exchange = SceneObj<GamePanel>.SceneInstance.CurrentWindow as ExchangeUI;
 
             if (exchange != null)
@@ -658,7 +659,7 @@ public class ItemImage : MonoBehaviour, IDragHandler, IDropHandler, IPointerEnte
     /// </summary>
     public void OnClose()
     {
-        if (Removing)
+        if (removeCoroutine != null)
         {
             DestroyItem();
         }
@@ -666,7 +667,7 @@ public class ItemImage : MonoBehaviour, IDragHandler, IDropHandler, IPointerEnte
 
     public void DestroySelf()
     {
-        if (Removing)
+        if (removeCoroutine != null)
         {
             DestroyItem();
         }

@@ -92,6 +92,7 @@ public class ItemsPool
     public ItemInstance AddItems(ItemInstance itemInstance, bool newItem = false)
     {
         ItemInstance result = null;
+        var addedAmount = itemInstance.Amount;
         var resultItem = new ItemInstance(itemInstance.item,0);
         resultItem.Durability = itemInstance.Durability;
         if (newItem)
@@ -119,13 +120,13 @@ public class ItemsPool
         else
         {
             result = AddStackableItems(itemInstance, newItem);
-            // Read after AddStackableItems has already taken this amount from itemInstance, so the
-            // logged and reported amounts come from the reduced value.
-            resultItem.Amount += itemInstance.Amount;
+            // The amount is read before AddStackableItems takes it from itemInstance, so the
+            // logged and reported amounts are the full amount added.
+            resultItem.Amount += addedAmount;
             LogModule<LogModuleConfigs.Global>.i("Inventory: stackable item added : {1}x{0}", resultItem.item.name, resultItem.Amount);
         }
 
-        R.game.progress.OnItemChanged(resultItem, itemInstance.Amount, ItemChangedType.Add);
+        R.game.progress.OnItemChanged(resultItem, addedAmount, ItemChangedType.Add);
         RefreshItemsPool();
         return result;
     }

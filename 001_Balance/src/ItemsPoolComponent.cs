@@ -95,7 +95,8 @@ public class ItemsPoolComponent : MonoBehaviour
     {
         // Squared distances avoid a square root; a radius of 2 compares against 4.
         var pesentPouches = pouches.FindAll(
-            pouch => (pouch.transform.position - holder.InstancePos).sqrMagnitude <= pouch.distanceAsSamePouch * pouch.distanceAsSamePouch &&
+            pouch => pouch.holder != holder &&
+            (pouch.transform.position - holder.InstancePos).sqrMagnitude <= pouch.distanceAsSamePouch * pouch.distanceAsSamePouch &&
             pouch.entity.room == holder.room);
 
         return pesentPouches.Find(pouch => pouch.Pool.HasFreeSlots(item));

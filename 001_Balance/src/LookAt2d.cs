@@ -39,11 +39,11 @@ public class LookAt2d : MonoBehaviour
 			case Axis.x:
 				// Euler angles are read back in the 0..360 range, so the result may differ from
 				// the value set by 360.
-				return eulerAngles.x - offset;
+				return inverseRotation ? (offset - eulerAngles.x) : (eulerAngles.x - offset);
 			case Axis.y:
-				return eulerAngles.y - offset;
+				return inverseRotation ? (offset - eulerAngles.y) : (eulerAngles.y - offset);
 			case Axis.z:
-				return eulerAngles.z - offset;
+				return inverseRotation ? (offset - eulerAngles.z) : (eulerAngles.z - offset);
 			default:
 				return 0f;
 			}

@@ -61,6 +61,30 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Column i of the 3x4 part; w is the bottom row's 0 (1 for the last column).</summary>
+        public Vector4 GetColumn(int i)
+        {
+            switch (i)
+            {
+                case 0: return new Vector4(m00, m10, m20, 0f);
+                case 1: return new Vector4(m01, m11, m21, 0f);
+                case 2: return new Vector4(m02, m12, m22, 0f);
+                default: return new Vector4(m03, m13, m23, 1f);
+            }
+        }
+
+        /// <summary>Sets column i of the 3x4 part; the bottom row stays 0, 0, 0, 1.</summary>
+        public void SetColumn(int i, Vector4 v)
+        {
+            switch (i)
+            {
+                case 0: m00 = v.x; m10 = v.y; m20 = v.z; break;
+                case 1: m01 = v.x; m11 = v.y; m21 = v.z; break;
+                case 2: m02 = v.x; m12 = v.y; m22 = v.z; break;
+                default: m03 = v.x; m13 = v.y; m23 = v.z; break;
+            }
+        }
+
         /// <summary>The transform b followed by the transform a.</summary>
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {

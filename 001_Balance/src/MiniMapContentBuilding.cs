@@ -27,11 +27,11 @@ public class MiniMapContentBuilding : MonoBehaviour {
         // The template may be kept inactive, so each copy is turned on here.
         GameObject newPropIcon = Instantiate(propIcon);
         newPropIcon.SetActive(true);
-        // Parenting keeps the world position, then scale and rotation are reset so the icon
-        // matches the image's frame.
+        // Parenting keeps the world position, then scale is reset and rotation is set to the
+        // given angle within the image's frame.
         newPropIcon.transform.SetParent(imageContent.transform, true);
         newPropIcon.transform.localScale = new Vector3(1, 1, 1);
-        newPropIcon.transform.localRotation = Quaternion.identity;
+        newPropIcon.transform.localRotation = Quaternion.Euler(0, 0, angle);
         newPropIcon.GetComponent<Image>().sprite = sprite;
     }
 

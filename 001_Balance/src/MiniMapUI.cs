@@ -387,14 +387,14 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
 		int y = from.y;
 
 		Func<Vector2Int, bool> drawAction = vector => {
-			LocateObstacles (vector);
+			bool blocked = LocateObstacles (vector);
 			error -= deltaY;
 			if (error < 0)
 			{
 				y += ystep;
 				error += deltaX;
 			}
-			return false;
+			return blocked;
 		};
 		// The loop runs in either direction so it starts at the hero and walks outward, keeping
 		// the order in which cells are reached.
@@ -537,7 +537,7 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
 
     private bool IsDoorOpen(StatePropEntity door)
     {
-        return openStates.Contains(door.CurrentState.Name);
+        return openStates != null && openStates.Contains(door.CurrentState.Name);
     }
 
     /// <summary>
@@ -902,23 +902,12 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
                                 if (unique)
                                 {
                                     propsIconBuildingSprite.icons.Add(
-                                        (new PropsInBuildingIcon.Icons(icon.renderer.sprite, prop.Angle)));
+                                        (new PropsInBuildingIcon.Icons(icon.renderer.sprite, icon.rotate ? prop.Angle : 0f)));
                                     ++propsIconBuildingSprite.iconsCount;
                                 }
                             }
                         }
 
-                        // This runs once per building that passes the checks above, so a hero can
-                        // be added to the same preset's list several times.
-                        foreach (var hero in R.game.world.squad.Characters)
-                        {
-                            var characterState = hero.Instance.CurrentState;
-                            var iconCharacter = CharacterIconFor(hero.Description, characterState);
-                            if (iconCharacter == null)
-                                continue;
-                            var iconCharacterPoints = characterPoints.TryGetOrCreate(iconCharacter);
-                            iconCharacterPoints.Add(hero.TilePosition);
-                        }
                     }
                 }
                 GameObject goBuildingImage = null;
@@ -948,6 +937,16 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
             propsInBuildings = propsInBuildingsList.ToArray();
         }
 
+        foreach (var hero in R.game.world.squad.Characters)
+        {
+            var characterState = hero.Instance.CurrentState;
+            var iconCharacter = CharacterIconFor(hero.Description, characterState);
+            if (iconCharacter == null)
+                continue;
+            var iconCharacterPoints = characterPoints.TryGetOrCreate(iconCharacter);
+            iconCharacterPoints.Add(hero.TilePosition);
+        }
+
         foreach(var hero in R.game.world.squad.Heroes)
         {
             if (!hero.Instance.isActiveAndEnabled)
@@ -961,7 +960,7 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
         }
 
         var charactersAndAngles = R.game.world.squad.Heroes
-            .FindAll(x => !x.Instance.IsDead && !x.Instance.IsInAnabiosis);
+            .FindAll(x => x.Instance.isActiveAndEnabled && !x.Instance.IsDead && !x.Instance.IsInAnabiosis);
 
         {
             var charactersAngles = new List<float>();
@@ -1096,7 +1095,7 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
                             // world position, so the overlap test in SetPropsInBuildingsSize
                             // compares world rects.
                             propsInBuildings[j].rect.size = propsInBuildings[j].boxCollider.size *
-                                propsInBuildings[j].boxCollider.transform.lossyScale.x;
+                                Mathf.Abs(propsInBuildings[j].boxCollider.transform.lossyScale.x);
                             propsInBuildings[j].rect.center = propsInBuildings[j].contentBuilding.GetComponentInChildren<ContentSizeFitter>().transform.position;
                         }
                     }

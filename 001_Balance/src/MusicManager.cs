@@ -39,6 +39,8 @@ public class MusicManager : SingletonComponent<MusicManager>
 	public bool isIdle = false;
 	Coroutine _actionMusicCoroutine = null;
 	Coroutine _idleMusicCoroutine = null;
+	Coroutine _idleFadeCoroutine = null;
+	Coroutine _actionFadeCoroutine = null;
 
 	bool _permanentIdle;
 
@@ -94,9 +96,9 @@ public class MusicManager : SingletonComponent<MusicManager>
 			if (value == true)
 			{
 				// Saves the mixer level so switching the snapshot off can restore it; setting true
-				// twice overwrites the saved level with 0.
+				// twice overwrites the saved level with the muted level.
 				mixer.GetFloat("SoundVolume", out currentFloat);
-				mixer.SetFloat("SoundVolume", 0f);
+				mixer.SetFloat("SoundVolume", LinearToDecibel(0f));
 				muteSnapshot = value;
 			}
 			else
@@ -285,6 +287,7 @@ public class MusicManager : SingletonComponent<MusicManager>
 			yield return null;
 		}
 
+		StopChannelFades();
 		actionChannel.Play();
 		if (immediate)
 		{
@@ -293,9 +296,9 @@ public class MusicManager : SingletonComponent<MusicManager>
 		}
 		else
 		{
-			StartCoroutine(FadeVolume(idleChannel, fadeTime, 0));
+			_idleFadeCoroutine = StartCoroutine(FadeVolume(idleChannel, fadeTime, 0));
 
-			yield return StartCoroutine(FadeVolume(actionChannel, fadeTime, Volume));
+			yield return _actionFadeCoroutine = StartCoroutine(FadeVolume(actionChannel, fadeTime, Volume));
 		}
 
 		_actionMusicCoroutine = null;
@@ -326,6 +329,7 @@ public class MusicManager : SingletonComponent<MusicManager>
 			yield return null;
 		}
 
+		StopChannelFades();
 		idleChannel.Play();
 		if (immediate)
 		{
@@ -334,12 +338,26 @@ public class MusicManager : SingletonComponent<MusicManager>
 		}
 		else
 		{
-			StartCoroutine(FadeVolume(idleChannel, fadeTime, Volume));
+			_idleFadeCoroutine = StartCoroutine(FadeVolume(idleChannel, fadeTime, Volume));
 
-			yield return StartCoroutine(FadeVolume(actionChannel, fadeTime, 0));
+			yield return _actionFadeCoroutine = StartCoroutine(FadeVolume(actionChannel, fadeTime, 0));
 		}
 
 		_idleMusicCoroutine = null;
+	}
+
+	private void StopChannelFades()
+	{
+		if (_idleFadeCoroutine != null)
+		{
+			StopCoroutine(_idleFadeCoroutine);
+			_idleFadeCoroutine = null;
+		}
+		if (_actionFadeCoroutine != null)
+		{
+			StopCoroutine(_actionFadeCoroutine);
+			_actionFadeCoroutine = null;
+		}
 	}
 
 	/// <summary>

@@ -77,7 +77,9 @@ public class NavMeshAgentModified : MonoBehaviour, INavMeshAgent
         set
         {
             // The setter dereferences the new path without a null check, so passing null throws.
+            var keptVelocity = v;
             ResetPath();
+            v = keptVelocity;
             curPath = value;
             if (curPath.status != NavMeshPathStatus.PathInvalid)
             {
@@ -90,7 +92,7 @@ public class NavMeshAgentModified : MonoBehaviour, INavMeshAgent
         }
     }
 
-    public void ResetPath() { curPath = null; curPoint = -1; destPoint = Vector3.zero; }
+    public void ResetPath() { curPath = null; curPoint = -1; destPoint = Vector3.zero; v = Vector3.zero; }
 
     public bool SetDestination(Vector3 target)
     {
@@ -116,8 +118,8 @@ public class NavMeshAgentModified : MonoBehaviour, INavMeshAgent
 
             var corners = path.corners;
 
-            // curPoint equal to corners.Length gets past this check and then indexes out of range.
-            if (curPoint < 0 || curPoint > corners.Length)
+            // A curPoint outside the corner range reads as zero distance.
+            if (curPoint < 0 || curPoint >= corners.Length)
                 return 0;
 
             // Distance to the current corner, plus the lengths of the remaining segments.
@@ -227,10 +229,9 @@ public class NavMeshAgentModified : MonoBehaviour, INavMeshAgent
         if (!paused && curPath != null && curPoint >= 0 && curPath.status == NavMeshPathStatus.PathComplete)
         {
             var corners = curPath.corners;
-            // corners must not be empty here, or this index throws.
-            lastPoint = corners[corners.Length-1];
             if (curPoint < corners.Length)
             {
+                lastPoint = corners[corners.Length-1];
                 Vector3 target = corners[curPoint];
 
                 var dt = Time.deltaTime;

@@ -31,4 +31,12 @@ public class ObjectWithPrefabRef : BaseBehavior
         base.Awake();
         ObjectWithPrefabs.Add(this);
     }
+
+    private void OnDestroy()
+    {
+        if (objectWithPrefabs != null)
+        {
+            objectWithPrefabs.Remove(this);
+        }
+    }
 }

@@ -69,7 +69,8 @@ public class ContourHighlighter : ObjectHighlight
     public override void Init()
     {
         // Reuses an existing Highlighter, so a second Init does not add a duplicate component.
-        highlighter = GetComponent<Highlighter>() ?? gameObject.AddComponent<Highlighter>();
+        highlighter = GetComponent<Highlighter>();
+        if (highlighter == null) highlighter = gameObject.AddComponent<Highlighter>();
     }
 
     public void OnDestroy()

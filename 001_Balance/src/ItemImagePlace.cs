@@ -43,7 +43,8 @@ public class ItemImagePlace : MonoBehaviour
         imageInstance = Instantiate(itemImage);
         imageInstance.SetParent(this);
 
-        var img = imageInstance.GetComponent<ItemImage>() ?? imageInstance.AddComponent<ItemImage>();
+        var img = imageInstance.GetComponent<ItemImage>();
+        if (img == null) img = imageInstance.AddComponent<ItemImage>();
 
         // Placed icons never show the kind background.
         img.Init(item, fromInventory, fromAmmunition, showAmount, false);

@@ -13,7 +13,8 @@ public class Outerwear : Equipment
         // Throws if the character has no child named OuterwearName.
         var go = character.transform.FindChildRecursively(OuterwearName).gameObject;
         // Keeps an existing EquipmentObject of any type; one is only added when none is present.
-        var equipmentObj = go.GetComponent<EquipmentObject>() ?? go.AddComponent<OuterwearObject>();
+        EquipmentObject equipmentObj = go.GetComponent<EquipmentObject>();
+        if (equipmentObj == null) equipmentObj = go.AddComponent<OuterwearObject>();
         equipmentObj.Init(character, this);
         
         if (character is Hero)

@@ -14,7 +14,7 @@ public class PredefinedCommonPropsInstantiator : BaseBehavior
     protected override void Awake ()
     {
         base.Awake ();
-        PropsInstance = GetComponent<IProps>();
+        PropsInstance = GetComponentInChildren<IProps> (true);
         // Kept disabled until Init creates its entity, so it does not run without one.
         PropsInstance.enabled = false;
     }
@@ -33,17 +33,17 @@ public class PredefinedCommonPropsInstantiator : BaseBehavior
     }
     /// <summary>
     /// Static holder shared by all instantiators, created on the first updatable prop and
-    /// registered with the world once. It is never reset here, so it outlives the world it was
-    /// registered with.
+    /// registered with the world once. It is recreated when the current world changes.
     /// </summary>
     static PredefinedPropsUpdates Updates;
+    static object UpdatesWorld;
 
     public void Init()
     {
         if(Props)
         {
-            // Searches inactive children too; the found instance is initialised, while the
-            // component from Awake is only re-enabled.
+            // Searches inactive children too; the found instance is the same component found
+            // in Awake, which is initialised and re-enabled.
             var instance = GetComponentInChildren<IProps> (true);
             if(instance)
             {
@@ -55,9 +55,10 @@ public class PredefinedCommonPropsInstantiator : BaseBehavior
                 var update = entity as RoomEntity.IUpdate;
                 if(update != null && update.IsUpdateable ())
                 {
-                    if(Updates == null)
+                    if(Updates == null || !ReferenceEquals (UpdatesWorld, R.game.world))
                     {
                         Updates = new PredefinedPropsUpdates ();
+                        UpdatesWorld = R.game.world;
                         R.game.world.AddUpdatableItem (Updates);
                     }
                     Updates.updatableProps.Add (update);

@@ -146,7 +146,7 @@ public class QTECoinWindow : QTEDialogWindow
         // Parity picks the first face so that alternating each cycle lands on the rolled result.
         // With endCycles 3 (odd) it starts on the result, shows the other face on odd cycles and
         // the result on even ones, and the loop stops in cycle 2 on the result.
-        animator.SetTexture(odd ? startTex : endTex, 16f, true);
+        animator.SetTexture(odd ? startTex : endTex, frameSpeed, true);
 
         int cycle = animator.Cycles;
 

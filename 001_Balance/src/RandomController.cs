@@ -62,10 +62,11 @@ public class RandomController {
         var successCoin = coin.Success;
         if ( data.prevCoin != null && data.prevCoin.Value == successCoin ) {
             data.repeatCount++;
-            if ( ( successCoin && data.repeatCount > settings.maxPositiveInRow ) || ( !successCoin && data.repeatCount > settings.maxNegativeInRow ) ) {
+            if ( ( ( successCoin && data.repeatCount > settings.maxPositiveInRow ) || ( !successCoin && data.repeatCount > settings.maxNegativeInRow ) )
+                && Actions.Any( a => a.Success != successCoin && a.Probability > 0 ) ) {
                 successCoin = !successCoin;
-                // Rerolls until an action with the forced success value comes up; this never ends
-                // if no action has that value.
+                // Rerolls until an action with the forced success value comes up; the flip is only
+                // made when some action has that value.
                 while ( coin.Success != successCoin ) {
                     coin = Actions.RandomChoiceProbability( this.random );
                 }

@@ -211,6 +211,16 @@ public class RepairWindow : MonoBehaviour,
   private void OnDisable()
   {
     SceneObj<GamePanel>.SceneInstance.MuteGameSounds(false);
+    if (source != null)
+    {
+      Destroy(source.gameObject);
+      source = null;
+      toolImage.BlockRaycast(true);
+      if (!MainMenuScene.TutorialSelected)
+      {
+        SceneObj<GamePanel>.SceneInstance.Pause(true);
+      }
+    }
   }
 
   /// <summary>
@@ -253,7 +263,7 @@ public class RepairWindow : MonoBehaviour,
     }
 
     var repairingItems = R.game.world.squad.Characters.Select(x => x.Ammo.ToolItem);
-    if (repairingItems.Contains(tool))
+    if (tool != null && repairingItems.Contains(tool))
     {
       return;
     }
@@ -458,9 +468,11 @@ public class RepairWindow : MonoBehaviour,
     yield return UpdateSlider();
 
     repairedAnimator.SetBool("isDone", true);
+    repairedAnimator.Update(0f);
+    var clips = repairedAnimator.IsInTransition(0) ? repairedAnimator.GetNextAnimatorClipInfo(0) : repairedAnimator.GetCurrentAnimatorClipInfo(0);
 
-    // Waits for the length of the clip current on layer 0 after setting isDone.
-    yield return new WaitForSeconds(repairedAnimator.GetCurrentAnimatorClipInfo(0)[0].clip.length);
+    // Waits for the length of the clip that setting isDone leads to on layer 0.
+    yield return new WaitForSeconds(clips.Length > 0 ? clips[0].clip.length : 0f);
 
     //Reset and unlock soft lock fix
     craftButton.gameObject.SetActive(false);
@@ -472,7 +484,7 @@ public class RepairWindow : MonoBehaviour,
     underButtonText.text = LC.T(chooseTool);
     repairedAnimator.SetBool("isDone", false);
 
-    yield return new WaitWhile(() => source.isPlaying == false);
+    yield return new WaitWhile(() => source.isPlaying);
 
     Destroy(source.gameObject);
     source = null;

@@ -65,15 +65,15 @@ public class ReporterUILogElement : EnhancedScrollerCellView
         
 
         var str = sb.ToString();
-        // The length includes the colour markup, so strLength limits the raw rich-text string, not
-        // the visible text.
+        // The length includes the colour markup, so strLength limits the raw rich-text string before
+        // the closing colour tag, not the visible text.
         if (str.Length <= strLength)
         {
             text.text = str;
         }
         else
         {
-            text.text = str.Substring(0, strLength);
+            text.text = str.Substring(0, Mathf.Min(strLength, str.Length - "</color>".Length)) + "</color>";
         }
     }
 

@@ -112,6 +112,12 @@ public class RoomSituationObserver : MonoBehaviour
 
         Room.OnLightOnOff -= LightSwitched;
         Room.OnTemperatureChanged -= TemperatureChanged;
+
+        if (this.materials != null)
+        {
+            foreach (var material in this.materials)
+                Destroy(material);
+        }
     }
 
     private void TemperatureChanged(float normalized)
@@ -154,11 +160,10 @@ public class RoomSituationObserver : MonoBehaviour
         var locator = this.prop == null ? null : this.prop.Locator;
         var up = isOn ? 1 : -1;
         if (streetDoor)
-            do
+            while (up < 0)
             {
                 ++up;
             }
-            while (up <= 0);
         if (locator != null)
         {
             locator.AddLights(up);

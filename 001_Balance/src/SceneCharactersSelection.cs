@@ -348,9 +348,11 @@ public class SceneCharactersSelection : MonoBehaviour
         var animator = startButton.GetComponentInChildren<Animator>();
         startButton.GetComponentInChildren<Text>().text = string.Empty;
         animator.SetBool("isClicked", true);
+        animator.Update(0f);
+        var clips = animator.IsInTransition(0) ? animator.GetNextAnimatorClipInfo(0) : animator.GetCurrentAnimatorClipInfo(0);
         // Waits for the button's click animation clip to finish, plus afterButoonClickDelay,
         // before loading.
-        StartCoroutine(DealyedStartNextScene(animator.GetCurrentAnimatorClipInfo(0)[0].clip.length + afterButoonClickDelay));
+        StartCoroutine(DealyedStartNextScene((clips.Length > 0 ? clips[0].clip.length : 0f) + afterButoonClickDelay));
     }
     IEnumerator DealyedStartNextScene(float delay)
     {

@@ -343,6 +343,12 @@ namespace UnityEngine
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
         }
 
+        /// <summary>Empty: there is no transition here (see IsInTransition), so no next state.</summary>
+        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
+        {
+            return new AnimatorClipInfo[0];
+        }
+
         /// <summary>The first behaviour of that type on any of the controller's states.</summary>
         public T GetBehaviour<T>() where T : StateMachineBehaviour
         {

@@ -259,14 +259,19 @@ public class ShapeGenerator
                 // queue.
                 SetRenderQueue(building.walls, 1990, true);
 
-                CombineChildren cwall = building.walls.AddComponent<CombineChildren>();
-                cwall.shadowCasting = UnityEngine.Rendering.ShadowCastingMode.TwoSided;
-                cwall.Combine();
+                if (building.walls != null)
+                {
+                    CombineChildren cwall = building.walls.AddComponent<CombineChildren>();
+                    cwall.shadowCasting = UnityEngine.Rendering.ShadowCastingMode.TwoSided;
+                    cwall.Combine();
 
-                // Outer building walls are lit as street geometry, not as any single room.
-                building.walls.SetLayerRecursively(LayerMask.NameToLayer("RoomStreet"));
+                    // Outer building walls are lit as street geometry, not as any single room.
+                    building.walls.SetLayerRecursively(LayerMask.NameToLayer("RoomStreet"));
+                }
 
                 GameObject gc = CreatePlane(building);
+                // A building's Offset has no +1 zone adjustment, so the tile CreatePlane removes is added back.
+                gc.transform.position += new Vector3(3, 0, 3);
                 gc.SetParent(gb);
                 gc.SetActive(false);
 

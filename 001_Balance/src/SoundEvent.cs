@@ -57,7 +57,7 @@ public class SoundEvent : AnimationStateEvent
     
     protected override void OnUpdate(Animator animator, AnimatorStateInfo stateInfo)
     {
-        if (Entity.soundConfig == null || R.game.scheduler.IsStopped())
+        if (Entity == null || Entity.soundConfig == null || R.game.scheduler.IsStopped())
             return;
 
         if (!Entity.ignoreAnimator)
@@ -104,6 +104,8 @@ public class SoundEvent : AnimationStateEvent
     protected override void OnExit()
     {
         // Clears the sound state on exit so the next Action makes a fresh source.
+        if (Entity == null)
+            return;
         Entity.soundConfig = null;
         if (Entity.source != null)
             Destroy(Entity.source.gameObject);

@@ -163,7 +163,7 @@ public class SoundManager : SingletonComponent<SoundManager>
 			delay = sound.GetDelay();
 			if (delay > 0f)
 			{
-				StartCoroutine(PlayWithDelay(source, sound, delay));
+				StartCoroutine(PlayWithDelay(source, sndClip.clip, delay, 1f));
 			}
 			else
 			{
@@ -261,6 +261,7 @@ public class SoundManager : SingletonComponent<SoundManager>
 	private float PlayOneShot(AudioSource source, SoundConfig sound)
 	{
 		var sndClip = sound.GetClip();
+		if (sndClip == null || sndClip.clip == null) return 0f;
 		var volume = sound.GetVolume() * sndClip.volume;
 
 		if (sound.enableDistanceSettings)
@@ -315,6 +316,7 @@ public class SoundManager : SingletonComponent<SoundManager>
 			if (isLooped)
 			{
 				source.volume = volumeScale;
+				source.clip = audioClip;
 				source.Play();
 			}
 			else

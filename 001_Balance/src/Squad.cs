@@ -90,6 +90,8 @@ public class Squad {
         // later heroes are not moved.
         foreach (var hero in R.game.world.squad.Heroes)
         {
+            if (onlyAlive && hero.Instance.IsFallen)
+                continue;
             i++;
             var agent = hero.Instance.Agent;
             float angle = UnityEngine.Random.value * 2 * Mathf.PI;

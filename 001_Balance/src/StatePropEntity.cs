@@ -283,6 +283,9 @@ public class StatePropEntity : PropsEntity, RoomEntity.IUpdate, IHeatEmitter
         // index -1 becomes 0.
         var state = states[++index % states.Count];
 
+        if(stateHistory.LastOrDefault() != state.Name)
+            stateHistory.Add(state.Name);
+
         this.SyncState(state.Name);
         this.CurrentState = state;
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -8,14 +9,16 @@ public class StoryEventInstantiateEntityAction : IStoryEventAction
     [SerializeField]
     private int maxCount = 1;
 
+    private readonly List<ICustomEntity> clones = new List<ICustomEntity>();
+
     public override void Apply(IGameSessionEnvironment env)
     {
-        // Counts matches with ==, so for reference types only the original reference counts, not
-        // its clones.
-        if (env.world.CustomEntities.FindAll(x => x == entity).Count < maxCount)
+        // Counts the clones made by this action that are still in the world.
+        if (env.world.CustomEntities.FindAll(x => clones.Contains(x)).Count < maxCount)
         {
             ICustomEntity entityClone = entity.Clone();
             env.world.CustomEntities.Add(entityClone);
+            clones.Add(entityClone);
             entityClone.CreatInstance();
             base.Apply(env);
         }

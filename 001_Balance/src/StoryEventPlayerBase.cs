@@ -33,10 +33,9 @@ public abstract class StoryEventPlayerBase : ObjectWithPrefabRef
 
 	public static bool CameraFrameCondition(Vector3 position)
 	{
-		// The viewport spans 0 to 1 on both axes. The check ignores z, so points behind the camera
-		// can also pass.
+		// The viewport spans 0 to 1 on both axes. Points behind the camera (z <= 0) are rejected.
 		var cameraPoint = Camera.main.WorldToViewportPoint(position);
 		var viewPort = new Rect(0, 0, 1, 1);
-		return viewPort.Contains(cameraPoint);
+		return cameraPoint.z > 0 && viewPort.Contains(cameraPoint);
 	}
 }

@@ -101,9 +101,9 @@ namespace TaskHolderSelector {
             }
             var viewportPoint = UnityEngine.Camera.main.WorldToViewportPoint(((Component)prop).transform.position);
             // Viewport coordinates run 0 to 1 on both axes, so this rect is the whole screen;
-            // depth is not checked, so points behind the camera can also pass.
+            // points behind the camera (z <= 0) are rejected.
             var rect = new Rect(0, 0, 1, 1); // both values width and height normalized on screen size
-            return rect.Contains(viewportPoint);
+            return viewportPoint.z > 0 && rect.Contains(viewportPoint);
         }
     }
 

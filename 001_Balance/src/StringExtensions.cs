@@ -198,15 +198,15 @@ public static class StringExtensions
 		var mid = str.Length / 2;
 		for (
 			int left = mid, right = mid;
-			left < str.Length && right >= 0;
+			left < str.Length || right >= 0;
 			++left, --right
 		)
 		{
-			if (str[left] == symbol)
+			if (left < str.Length && str[left] == symbol)
 			{
 				return left;
 			}
-			else if (str[right] == symbol)
+			else if (right >= 0 && str[right] == symbol)
 			{
 				return right;
 			}
@@ -277,9 +277,8 @@ public static class StringExtensions
 			result.AppendLine(row);
 		});
 
-		// Strips only the last character of AppendLine's Environment.NewLine; with "\r\n" a '\r'
-		// is left at the end.
-		result.Remove(result.Length - 1, 1);
+		// Strips the trailing Environment.NewLine added by AppendLine.
+		result.Remove(result.Length - Environment.NewLine.Length, Environment.NewLine.Length);
 		return result.ToString();
 	}
 
@@ -336,7 +335,7 @@ public static class StringExtensions
 		{
 			final.AppendLine(row);
 		});
-		final.Remove(final.Length - 1, 1);
+		final.Remove(final.Length - Environment.NewLine.Length, Environment.NewLine.Length);
 		return final.ToString();
 	}
 }

@@ -100,9 +100,8 @@ namespace Balance
 			}
 			if (sb.Length > 0)
 			{
-				// This trims the last character of the final line ending; with a two-character
-				// line ending a carriage return remains.
-				sb.Remove(sb.Length - 1, 1);
+				// Strips the final line ending added by AppendLine.
+				sb.Remove(sb.Length - System.Environment.NewLine.Length, System.Environment.NewLine.Length);
 			}
 			return string.Format("[ComplexAction: {0}]", sb.ToString());
 		}

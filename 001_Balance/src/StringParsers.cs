@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 public static class StringParsers {
     static Dictionary<Type, object> Parsers = new Dictionary<Type, object>();
@@ -12,8 +13,8 @@ public static class StringParsers {
     static StringParsers() {
         RegisterParser((string input) => { return input.Split(','); });
         RegisterParser((string input) => { return int.Parse(input); });
-        RegisterParser((string input) => { return float.Parse(input); });
-        RegisterParser((string input) => { return double.Parse(input); });
+        RegisterParser((string input) => { return float.Parse(input, CultureInfo.InvariantCulture); });
+        RegisterParser((string input) => { return double.Parse(input, CultureInfo.InvariantCulture); });
         RegisterParser((string input) => { return bool.Parse(input); });
     }
 

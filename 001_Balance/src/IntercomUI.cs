@@ -53,6 +53,7 @@ public class IntercomUI : PropsInterfaceUI
             button.OnClick.AddListener(() =>
             {
                 button.Click();
+                if (CharacterMoveController.SceneInstance.CurrentCharacter == null) return;
                 var curHero = CharacterMoveController.SceneInstance.CurrentCharacter.Entity;
 				// Only a hero already heading for this button's task arms the completion callback;
 				// other clicks just play the click.

@@ -121,10 +121,14 @@ public class TaskButton : MonoBehaviour {
             }
         }
         hero = hero ?? CharacterMoveController.SceneInstance.CurrentCharacter;
+        if (hero == null) {
+            SingletonComponent<SoundManager>.Instance.PlaySound(B.gameSettings.soundSettings.cantDoTaskClick);
+            return;
+        }
         // Compared before the click time is updated, so a fast repeat on the task the hero already
         // intends is swallowed.
         bool isCurrentHero = hero.Entity.PotentialTask == CurrentTask;
-        bool isDoubleClick = Time.time - clickTime < InputController.Instance.timeToCheckDoubleClick;
+        bool isDoubleClick = InputController.Instance != null && Time.time - clickTime < InputController.Instance.timeToCheckDoubleClick;
         clickTime = Time.time;
         if (isDoubleClick) {
             if (isCurrentHero) {

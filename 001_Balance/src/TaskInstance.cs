@@ -360,6 +360,8 @@ public class TaskInstance
                 periodicActionElapsedTime -= task.periodicActionRepeatTime;
             }
             yield return task.periodicAction;
+            if (task.periodicActionRepeatTime <= 0)
+                break;
         }
 
         if (IsCompleted)

@@ -147,6 +147,13 @@ public class TaskLocatorButton : TaskButton, IPointerEnterHandler, IPointerExitH
 		button.onClick.RemoveAllListeners();
 		cancelButton.onClick.RemoveAllListeners();
 
+		for (var i = requirements.transform.childCount - 1; i >= 0; i--)
+		{
+			var oldRequirement = requirements.transform.GetChild(i);
+			oldRequirement.SetParent(null);
+			Destroy(oldRequirement.gameObject);
+		}
+
 		if (isClickable)
 		{
 			button.onClick.AddListener(() => Click());

@@ -33,14 +33,15 @@ public class ToolKitObject : WeaponToolObject
 		{
 			return;
 		}
-		// The animator flag is set before the model is shown or hidden.
-		animator.SetBool("isOpen", active);
+		// The animator flag is set while the model is active: after showing it, before hiding it.
 		if (active)
 		{
 			base.modelInstance.SetActive(true);
+			animator.SetBool("isOpen", true);
 		}
 		else
 		{
+			animator.SetBool("isOpen", false);
 			base.modelInstance.SetActive(false);
 		}
 	}

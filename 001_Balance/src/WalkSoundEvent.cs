@@ -57,7 +57,7 @@ public class WalkSoundEvent : AnimationStateEvent
             var npc = (NPC)character;
             // Treats the loop as current if the source plays one of CurrentWalk's clips, or both
             // are empty; otherwise it is replaced.
-            var soundsCheck = npc.CurrentWalk.clips.Any(audio => audio.clip == sourceAnomaly.clip) || (!npc.CurrentWalk.clips.Any() && sourceAnomaly.clip == null);
+            var soundsCheck = npc.CurrentWalk == null || npc.CurrentWalk.clips.Any(audio => audio.clip == sourceAnomaly.clip) || (!npc.CurrentWalk.clips.Any() && sourceAnomaly.clip == null);
 
             if (!soundsCheck)
             {

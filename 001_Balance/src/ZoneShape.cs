@@ -264,7 +264,7 @@ public class ZoneShape
 		{
 			result = getNeighbours(neighbours, (cell) =>
 			{
-				if (matrix[cell.x, cell.y] >= 0)
+				if (matrix[cell.x, cell.y] > 0 || cell == start)
 				{
 					// neighbours[0] is the current backtrack cell; stepping to a neighbour exactly
 					// one depth lower keeps the path shortest.

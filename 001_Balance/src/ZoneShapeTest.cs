@@ -17,6 +17,8 @@ public class ZoneShapeTest : BaseBehavior
 
 	private void OnDrawGizmos()
 	{
+		if (corners == null)
+			return;
 		Gizmos.color = Color.green;
 		DrawLines(corners);
 	}

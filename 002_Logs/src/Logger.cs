@@ -84,6 +84,7 @@ public class Logger : MonoBehaviour
     /// Set while this class itself writes to Unity's Debug log, so the Unity log hook ignores the
     /// echo instead of looping back in.
     /// </summary>
+    [ThreadStatic]
     private static bool                        usingUnityDebugLog      = false;
     /// <summary>
     /// Stops a failure while logging an unhandled exception from being logged again recursively.
@@ -226,6 +227,10 @@ public class Logger : MonoBehaviour
             // Skipped if the catch block itself throws, which leaves the handler stuck in the set
             // and skipped for good.
             handlersInProcess.Remove(handler);
+
+            // A handler removed during its own call shifts the list, so step back to reach the next one.
+            if (i < logHandlers.Count && logHandlers[i] != handler)
+                --i;
         }
     }
 
@@ -415,5 +420,15 @@ public class Logger : MonoBehaviour
         loggerObject.hideFlags  = HideFlags.HideAndDontSave | HideFlags.HideInInspector;
 
         instance = loggerObject.AddComponent<Logger>();
+    }
+
+    /// <summary>
+    /// Runs on the main thread at startup, so the static constructor captures that thread and
+    /// Update can drain messages queued by worker threads.
+    /// </summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void InitializeOnMainThread()
+    {
+        EnsureLoggerGameObjectExists();
     }
 } // class

@@ -94,4 +94,22 @@ namespace UnityEngine
         DontSave = 52,
         HideAndDontSave = 61,
     }
+
+    public enum RuntimeInitializeLoadType
+    {
+        AfterSceneLoad,
+        BeforeSceneLoad
+    }
+
+    /// <summary>Marks a static method that the first scene load runs once (see SceneLoader).</summary>
+    [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public readonly RuntimeInitializeLoadType loadType;
+
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType)
+        {
+            this.loadType = loadType;
+        }
+    }
 }

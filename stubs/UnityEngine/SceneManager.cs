@@ -1,11 +1,12 @@
 // Stand-in for UnityEngine.SceneManagement: scenes are built by code the host registers for each
 // name (EngineHost.RegisterScene); loading one in Single mode first destroys every root object
-// that DontDestroyOnLoad did not keep. A load completes at the end of the frame it is asked in;
-// an async load advances its progress each frame and waits at 0.9 while allowSceneActivation is
-// false.
+// that DontDestroyOnLoad (or HideFlags.DontSave) did not keep. A load completes at the end of the
+// frame it is asked in; an async load advances its progress each frame and waits at 0.9 while
+// allowSceneActivation is false.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -85,6 +86,7 @@ namespace UnityEngine
         private readonly Dictionary<int, string> loaded = new Dictionary<int, string> { { 0, "" } };
         private readonly List<Load> loads = new List<Load>();
         private int nextHandle = 1;
+        private static bool initializedOnLoad;
 
         internal int activeHandle;
         internal int creationHandle;
@@ -136,9 +138,15 @@ namespace UnityEngine
             if (mode == LoadSceneMode.Single)
             {
                 foreach (GameObject gameObject in EngineHost.Scene.Objects)
-                    if (gameObject && gameObject.transform.parent == null && !gameObject.keptOnLoad)
+                    if (gameObject && gameObject.transform.parent == null && !gameObject.keptOnLoad
+                        && (gameObject.hideFlags & HideFlags.DontSave) == 0)
                         EngineHost.Scene.DestroyNow(gameObject);
                 loaded.Clear();
+            }
+            if (!initializedOnLoad)
+            {
+                initializedOnLoad = true;
+                RunInitializeOnLoadMethods();
             }
             int handle = nextHandle++;
             loaded[handle] = name;
@@ -157,6 +165,19 @@ namespace UnityEngine
                 creationHandle = activeHandle;
             }
             SceneManager.RaiseLoaded(new Scene { handle = handle }, mode);
+        }
+
+        /// <summary>Unity runs the static methods marked [RuntimeInitializeOnLoadMethod] once, as the
+        /// first scene loads.</summary>
+        private static void RunInitializeOnLoadMethods()
+        {
+            string engine = typeof(EngineHost).Assembly.GetName().Name;
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+                if (assembly.GetReferencedAssemblies().Any(a => a.Name == engine))
+                    foreach (Type type in assembly.GetTypes())
+                        foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                            if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false))
+                                method.Invoke(null, null);
         }
 
         public bool Unload(string name)

@@ -89,6 +89,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HandlerThatUnsubscribesItselfDoesNotMakeTheNextOneMissTheMessage()
+        {
+            MainThread.Run(() =>
+            {
+                int onceCalls = 0;
+                Logger.OnLogEventDelegate once = null;
+                once = (ref LogEvent e) =>
+                {
+                    onceCalls++;
+                    Logger.OnLogEvent -= once;
+                };
+                Logger.OnLogEvent += once;
+                var events = Collect(() => LogModule<TestModule>.i("first"));
+                Assert.Equal(1, onceCalls);
+                Assert.Equal(new[] { "[TestModule] first" }, events.ConvertAll(e => e.message));
+            });
+        }
+
+        [Fact]
         public void MessageFromAnotherThreadArrivesAtTheNextFrame()
         {
             MainThread.Run(() =>

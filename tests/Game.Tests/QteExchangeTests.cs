@@ -75,6 +75,13 @@ namespace Game.Tests
                 Frames(2, () => false);
                 Assert.True(window == null);
                 Assert.Equal(1, Count(anna.Entity, "Ration"));
+
+                // The coin has only a winning side: a second win in a row must not look for a losing one.
+                anna.MakeDecision(Resources.Load<QTE>("World/Qte_Coin"), new ICharacterModifyAction[0]);
+                window = anna.MakingDecision;
+                ButtonOf(window, "Yes").onClick.Invoke();
+                Frames(3000, () => Count(anna.Entity, "Ration") > 1);
+                Assert.Equal(2, Count(anna.Entity, "Ration"));
             });
         }
 

@@ -122,6 +122,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SkippingTheFirstSplashEarlyStillHidesTheGameUi()
+        {
+            MainThread.Run(() =>
+            {
+                StartWorld();
+                var logo = Resources.Load<EndGameLogo>("Prefabs/EndGameLogo");
+                new ShowEndGame { logo = new AssetRef<EndGameLogo> { assetRef = logo } }.Apply(R.game.env);
+                EngineHost.Frame();
+                InputState.Press(KeyCode.Escape);
+                EngineHost.Frame();
+                InputState.Release(KeyCode.Escape);
+                EngineHost.Frame();
+                Assert.NotNull(UnityEngine.Object.FindObjectOfType<CreditsUI>());
+                RunUntil(() => B.gameSettings.cheats.softGodMode, 200);
+                Assert.True(B.gameSettings.cheats.softGodMode);
+                RunUntil(() => SceneManager.GetActiveScene().name == MenuScene.Name, 300);
+                Assert.False(B.gameSettings.cheats.softGodMode);
+            });
+        }
+
+        [Fact]
         public void TheEndingDialogActionShowsTheGameOverWindowExceptOnTheAlienShip()
         {
             MainThread.Run(() =>

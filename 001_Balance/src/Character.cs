@@ -1567,7 +1567,7 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
     // The anabiosis fuel is read before the swap and put back at the end, because the new animator
     // passes through state callbacks that can reset it. It is only restored when it was above
     // zero.
-    var aneHust = Entity.AnabiosisEntity != null
+    var anabiosisFuel = Entity.AnabiosisEntity != null
         ? Entity.AnabiosisEntity.Fuel
         : 0;
 
@@ -1702,8 +1702,8 @@ public abstract class Character : MonoBehaviour, ITaskLocatorHolder {
       () => newAnimator.GetCurrentAnimatorStateInfo(0).fullPathHash ==
             stateHash);
 
-    if (aneHust > 0 && Entity.AnabiosisEntity != null) {
-      Entity.AnabiosisEntity.Fuel = aneHust;
+    if (anabiosisFuel > 0 && Entity.AnabiosisEntity != null) {
+      Entity.AnabiosisEntity.Fuel = anabiosisFuel;
     }
 
     if (currentState == null) {

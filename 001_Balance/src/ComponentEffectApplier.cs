@@ -105,10 +105,10 @@ public class ComponentEffectApplier
 		// Adding the same source twice is ignored.
 		if (effects.Any(e => e.source == effectSource))
 			return;
-		var e2 = new EffectInfo(effectSource, this);
-		effects.Add(e2);
+		var effectInfo = new EffectInfo(effectSource, this);
+		effects.Add(effectInfo);
 		if (enabled)
-			e2.Apply();
+			effectInfo.Apply();
 	}
 
 	public void Remove(ComponentEffectDescription effectSource)

@@ -539,26 +539,26 @@ public struct GridLine
         {
             var first = Mathf.Min(l1.start.y, l1.end.y);
             var second = Mathf.Min(l2.start.y, l2.end.y);
-            var max = Mathf.Max(first, second);
+            var overlapStart = Mathf.Max(first, second);
             var maxL1 = Mathf.Max(l1.start.y, l1.end.y);
             var maxL2 = Mathf.Max(l2.start.y, l2.end.y);
-            var maxXX = Mathf.Min(maxL1, maxL2);
-            if (max <= maxXX)
+            var overlapEnd = Mathf.Min(maxL1, maxL2);
+            if (overlapStart <= overlapEnd)
             {
-                return new GridLine() {start = new Vector2Int(l1.start.x, max), end = new Vector2Int(l1.start.x, maxXX), anchor = l1.anchor};
+                return new GridLine() {start = new Vector2Int(l1.start.x, overlapStart), end = new Vector2Int(l1.start.x, overlapEnd), anchor = l1.anchor};
             }
         }
         if (l1.IsGridLineY && l2.IsGridLineY && l1.start.y == l2.start.y)
         {
             var first = Mathf.Min(l1.start.x, l1.end.x);
             var second = Mathf.Min(l2.start.x, l2.end.x);
-            var max = Mathf.Max(first, second);
+            var overlapStart = Mathf.Max(first, second);
             var maxL1 = Mathf.Max(l1.start.x, l1.end.x);
             var maxL2 = Mathf.Max(l2.start.x, l2.end.x);
-            var maxXX = Mathf.Min(maxL1, maxL2);
-            if (max <= maxXX)
+            var overlapEnd = Mathf.Min(maxL1, maxL2);
+            if (overlapStart <= overlapEnd)
             {
-                return new GridLine() {start = new Vector2Int(max, l1.start.y), end = new Vector2Int(maxXX, l1.start.y), anchor = l1.anchor};
+                return new GridLine() {start = new Vector2Int(overlapStart, l1.start.y), end = new Vector2Int(overlapEnd, l1.start.y), anchor = l1.anchor};
             }
         }
 

@@ -437,9 +437,9 @@ public class InGameMenuUI : ControlModal
 				changeKeyCoroutine = null;
 				yield break;
 			}
-			foreach (KeyCode code1 in KeyCodeExtension.AllKeyCodes) {
-				if (Input.GetKeyDown(code1)) {
-					code = code1;
+			foreach (KeyCode keyCode in KeyCodeExtension.AllKeyCodes) {
+				if (Input.GetKeyDown(keyCode)) {
+					code = keyCode;
 					break;
 				}
 			}

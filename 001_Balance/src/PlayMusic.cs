@@ -10,20 +10,20 @@ public class PlayMusic : IStoryEventAction
     {
         // Action music plays if the squad has any non-hero, any hero in the squad with health
         // below healthValue, or a zone blocker in the state CanBeOpened.
-        var needCombatSilistra = R.game.world.squad.CharactersExceptHeroes.Count > 0;
-        var needCombatCycaen =
+        var hasNonHeroInSquad = R.game.world.squad.CharactersExceptHeroes.Count > 0;
+        var hasWoundedHero =
             R.game.world.squad.Heroes.Any(
                 character => character.Instance.Entity.stats[Balance.StatType.Health].value < healthValue &&
                               ((CharacterEntity) character.Instance.Entity).IsInSquad);
         // SingleOrDefault throws if the zone has more than one blocker.
         var zoneBlocker = R.game.world.CurrentZone.Blockers.SingleOrDefault();
-        var gameObjectStateController = false;
+        var blockerCanBeOpened = false;
         if (zoneBlocker != null)
         {
-            var gameObjectStateControler = zoneBlocker.InstanceGameObject.GetComponent<GameObjectStateController>();
-            gameObjectStateController = gameObjectStateControler != null && gameObjectStateControler.CurrentState.Name == "CanBeOpened";
+            var stateController = zoneBlocker.InstanceGameObject.GetComponent<GameObjectStateController>();
+            blockerCanBeOpened = stateController != null && stateController.CurrentState.Name == "CanBeOpened";
         }
-        if (needCombatSilistra || needCombatCycaen || gameObjectStateController)
+        if (hasNonHeroInSquad || hasWoundedHero || blockerCanBeOpened)
             SingletonComponent<MusicManager>.Instance.PlayActionMusic();
         else
             SingletonComponent<MusicManager>.Instance.PlayIdleMusic();

@@ -275,9 +275,9 @@ public class ShapeGenerator
                 gc.SetParent(gb);
                 gc.SetActive(false);
 
-                GridShapeGizmo baob = gb.AddComponent<GridShapeGizmo>();
-                baob.gridShape = building.border;
-                baob.extrude = -0.2f;
+                GridShapeGizmo buildingGizmo = gb.AddComponent<GridShapeGizmo>();
+                buildingGizmo.gridShape = building.border;
+                buildingGizmo.extrude = -0.2f;
 
                 // rooms
                 int j = 0;

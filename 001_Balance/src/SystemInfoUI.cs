@@ -43,11 +43,11 @@ public class SystemInfoUI : MonoBehaviour
 
                 if (value.GetType().IsArray)
                 {
-                    var blabla = value as System.Collections.IEnumerable;
+                    var items = value as System.Collections.IEnumerable;
                     int c = 0;
-                    foreach (var blah in blabla)
+                    foreach (var item in items)
                     {
-                        sb.AppendFormat("{0} [{1}]: {2}", info.Name, c++, blah.ToString());
+                        sb.AppendFormat("{0} [{1}]: {2}", info.Name, c++, item.ToString());
                     }
                 }
                 else

@@ -446,8 +446,8 @@ namespace Balance
             }
             else
             {
-                CharacterEntity droid = (CharacterEntity)taskHolder;
-                GameObject.Destroy(droid.Instance.gameObject);
+                CharacterEntity character = (CharacterEntity)taskHolder;
+                GameObject.Destroy(character.Instance.gameObject);
             }
         }
     }

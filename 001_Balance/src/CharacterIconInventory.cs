@@ -177,8 +177,8 @@ public class CharacterIconInventory : MonoBehaviour, IDropHandler
         ItemInstance itemTask;
 
         // An item task already running for this hero gets its slot rebuilt, with a cancel button.
-        bool flag = CurrentCharacter.ItemsPool.Pool.ItemTasks.TryGetValue(CurrentCharacter.Entity, out itemTask);
-        if (flag)
+        bool hasItemTask = CurrentCharacter.ItemsPool.Pool.ItemTasks.TryGetValue(CurrentCharacter.Entity, out itemTask);
+        if (hasItemTask)
         {
             useItemPlace.SetActive(true);
             // ReSharper disable once PossibleNullReferenceException

@@ -47,9 +47,9 @@ public class CursorFlashlight : WeaponToolObject
 		base.Init(character, equipment);
 		hero = (Hero)base.character;
 		StartCoroutine(SwitchOnLayer());
-		Light[] array = base.modelInstance.GetComponentsInChildren<Light>(true);
-		forwardLight = ArrayExtensions.Find(array, (Light light) => light.type == LightType.Spot);
-		backwardLight = ArrayExtensions.Find(array, (Light light) => light.type == LightType.Point);
+		Light[] lights = base.modelInstance.GetComponentsInChildren<Light>(true);
+		forwardLight = ArrayExtensions.Find(lights, (Light light) => light.type == LightType.Spot);
+		backwardLight = ArrayExtensions.Find(lights, (Light light) => light.type == LightType.Point);
 		taskLighter = base.modelInstance.GetComponentInChildren<TaskLighter>(true);
 		taskLighter.Holder = hero;
 		intensity = forwardLight.intensity;
@@ -91,15 +91,15 @@ public class CursorFlashlight : WeaponToolObject
 		Vector3 forward = this.forwardLight.transform.TransformDirection(Vector3.forward);
 		forward = new Vector3(forward.x, 0f, forward.z);
 		forward.Normalize();
-		float num = 0.5f;
+		float rayBackOffset = 0.5f;
 		// The ray starts half a unit behind the lens so a wall already touching the lamp is still
 		// hit.
-		Vector3 val = this.forwardLight.transform.position - forward * num;
+		Vector3 rayOrigin = this.forwardLight.transform.position - forward * rayBackOffset;
 		// The ray reaches twice the shadow near plane past the lens; any WallTile on that path
 		// switches the spot light off.
-		RaycastHit[] array = Physics.RaycastAll(val, forward, 2f * this.forwardLight.shadowNearPlane + num, InputController.WorldLayers);
-		bool flag = array.Any((RaycastHit h) => h.collider.gameObject.GetComponent<WallTile>() != null);
-		this.forwardLight.SetActive(!flag);
+		RaycastHit[] hits = Physics.RaycastAll(rayOrigin, forward, 2f * this.forwardLight.shadowNearPlane + rayBackOffset, InputController.WorldLayers);
+		bool wallAhead = hits.Any((RaycastHit h) => h.collider.gameObject.GetComponent<WallTile>() != null);
+		this.forwardLight.SetActive(!wallAhead);
 		// A null room shape is passed through as is; the culling mask then follows whatever mask
 		// that returns.
 		LayerMask roomLightMask = ShapeGenerator.GetRoomLightMask(hero.Entity.room?.Shape, true);
@@ -110,16 +110,16 @@ public class CursorFlashlight : WeaponToolObject
 	private void updateLensflare()
 	{
 		Vector3 forward = this.forwardLight.transform.TransformDirection(Vector3.forward);
-		Vector3 normalized = new Vector3(forward.x, 0f, forward.z).normalized;
+		Vector3 beamDirection = new Vector3(forward.x, 0f, forward.z).normalized;
 		forward = -Camera.main.transform.forward;
-		Vector3 normalized2 = new Vector3(forward.x, 0f, forward.z).normalized;
+		Vector3 toCamera = new Vector3(forward.x, 0f, forward.z).normalized;
 		// Angle in degrees between the beam and the reverse of the camera view, both flattened to
 		// the ground plane.
-		float num = Mathf.Acos(Vector3.Dot(normalized.normalized, normalized2)) * 57.29578f;
+		float angleToCamera = Mathf.Acos(Vector3.Dot(beamDirection.normalized, toCamera)) * 57.29578f;
 		// Full brightness when the beam points straight at the camera, falling to zero at
 		// lensFlareAngle; with 45, a 22.5 degree gap gives half.
-		float num2 = 1f - Mathf.Min(num, lensFlareAngle) / lensFlareAngle;
-		lensFlare.brightness = num2 * brightness;
+		float flareFactor = 1f - Mathf.Min(angleToCamera, lensFlareAngle) / lensFlareAngle;
+		lensFlare.brightness = flareFactor * brightness;
 	}
 
 	private void TurnUpperBodyToMouse(float angle)
@@ -138,9 +138,9 @@ public class CursorFlashlight : WeaponToolObject
 	{
 		// Waits one frame so the hero's current room is set before reading its lighting.
 		yield return null;
-		bool value = hero.Entity.CurrentRoom != null && hero.Entity.CurrentRoom.IsLightOn;
+		bool roomLit = hero.Entity.CurrentRoom != null && hero.Entity.CurrentRoom.IsLightOn;
 		// The flashlight is on only when the room light is off or there is no room.
-		SwitchOnOff(!value);
+		SwitchOnOff(!roomLit);
 	}
 
 	public void SwitchOnOff(bool isOn)

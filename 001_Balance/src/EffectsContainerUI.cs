@@ -53,27 +53,27 @@ public class EffectsContainerUI : MonoBehaviour
 		}
 		foreach (CharacterEntity character in R.game.world.squad.Heroes)
 		{
-			List<Madness> list;
-			if (!this.allMadnesses.TryGetValue(character, out list))
+			List<Madness> knownMadnesses;
+			if (!this.allMadnesses.TryGetValue(character, out knownMadnesses))
 			{
-				list = new List<Madness>();
-				this.allMadnesses.Add(character, list);
+				knownMadnesses = new List<Madness>();
+				this.allMadnesses.Add(character, knownMadnesses);
 			}
-			IEnumerable<Madness> enumerable = (from effect in character.Effects.Concat(character.DisabledEffects(false))
+			IEnumerable<Madness> currentMadnesses = (from effect in character.Effects.Concat(character.DisabledEffects(false))
 			select effect.effect).OfType<Madness>();
 			// The old entries sit in front of the new ones; removing the first num entries
 			// afterwards leaves exactly this frame's madnesses. Example: old [A], now [A,B] gives
 			// [A,A,B] and then [A,B], and only B is announced.
-			int num = list.Count;
-			foreach (Madness madness in enumerable)
+			int previousCount = knownMadnesses.Count;
+			foreach (Madness madness in currentMadnesses)
 			{
-				if (!list.Contains(madness))
+				if (!knownMadnesses.Contains(madness))
 				{
 					GamePanel.SceneInstance.MadnessAppear(madness, character);
 				}
-				list.Add(madness);
+				knownMadnesses.Add(madness);
 			}
-			list.RemoveRange(0, num);
+			knownMadnesses.RemoveRange(0, previousCount);
 		}
 	}
 
@@ -81,7 +81,7 @@ public class EffectsContainerUI : MonoBehaviour
 	{
 		// Compares two bools, so the filter keeps madness effects in a madness container and
 		// everything else in any other container.
-		IEnumerable<Balance.Effect> enumerable = from effect in character.Effects.Concat(character.DisabledEffects(false))
+		IEnumerable<Balance.Effect> shownEffects = from effect in character.Effects.Concat(character.DisabledEffects(false))
 		where !effect.effect.hidden && this.madnessContainer == effect.effect is Madness
 		select effect.effect;
 		if (this.madnessContainer)
@@ -93,27 +93,27 @@ public class EffectsContainerUI : MonoBehaviour
 					KeyValuePair<Balance.Effect, EffectIconBigUI> iconMad = enumerator.Current;
 					if (!(iconMad.Value == null))
 					{
-						ParticleSystem componentInChildren = iconMad.Value.gameObject.GetComponentInChildren<ParticleSystem>();
-						if (componentInChildren != null)
+						ParticleSystem particles = iconMad.Value.gameObject.GetComponentInChildren<ParticleSystem>();
+						if (particles != null)
 						{
 							// Disabled madnesses are shown grey with their particles stopped; all
 							// others play in colour.
 							if (character.DisabledEffects(true).Any((EffectInstance ef) => ef.effect == iconMad.Key))
 							{
-								componentInChildren.Stop();
-								GrayImageUI componentInChildren2 = iconMad.Value.gameObject.GetComponentInChildren<GrayImageUI>();
-								if (componentInChildren2 != null)
+								particles.Stop();
+								GrayImageUI grayImage = iconMad.Value.gameObject.GetComponentInChildren<GrayImageUI>();
+								if (grayImage != null)
 								{
-									componentInChildren2.IsGray = true;
+									grayImage.IsGray = true;
 								}
 							}
 							else
 							{
-								componentInChildren.Play();
-								GrayImageUI componentInChildren3 = iconMad.Value.gameObject.GetComponentInChildren<GrayImageUI>();
-								if (componentInChildren3 != null)
+								particles.Play();
+								GrayImageUI grayImage = iconMad.Value.gameObject.GetComponentInChildren<GrayImageUI>();
+								if (grayImage != null)
 								{
-									componentInChildren3.IsGray = false;
+									grayImage.IsGray = false;
 								}
 							}
 						}
@@ -123,28 +123,28 @@ public class EffectsContainerUI : MonoBehaviour
 		}
 		// Lazy query, so it is evaluated again at each use and skips icons already destroyed,
 		// which stay in the dictionary as Unity-null values.
-		IEnumerable<Balance.Effect> enumerable2 = (from icon in this.activeIcons
+		IEnumerable<Balance.Effect> iconEffects = (from icon in this.activeIcons
 		where icon.Value != null
 		select icon).Select((KeyValuePair<Balance.Effect, EffectIconBigUI> icon) => icon.Key);
-		foreach (Balance.Effect key in enumerable2)
+		foreach (Balance.Effect key in iconEffects)
 		{
-			if (!enumerable.Contains(key))
+			if (!shownEffects.Contains(key))
 			{
 				UnityEngine.Object.Destroy(this.activeIcons[key].gameObject);
 			}
 		}
 		bool result = false;
-		foreach (Balance.Effect effect2 in enumerable)
+		foreach (Balance.Effect effect in shownEffects)
 		{
-			if (!enumerable2.Contains(effect2))
+			if (!iconEffects.Contains(effect))
 			{
 				result = true;
 				EffectIconBigUI effectIconBigUI = UnityEngine.Object.Instantiate<EffectIconBigUI>(this.effectIconPrefab);
 				effectIconBigUI.transform.localScale = new Vector3(this.effectIconScale, this.effectIconScale, this.effectIconScale);
 				effectIconBigUI.transform.position = Vector3.zero;
 				effectIconBigUI.SetParent(base.transform);
-				effectIconBigUI.Ctor(effect2, this.characterOnLastFrame != character);
-				this.activeIcons[effect2] = effectIconBigUI;
+				effectIconBigUI.Ctor(effect, this.characterOnLastFrame != character);
+				this.activeIcons[effect] = effectIconBigUI;
 			}
 		}
 		this.characterOnLastFrame = character;

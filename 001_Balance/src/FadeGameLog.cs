@@ -16,11 +16,11 @@ public class FadeGameLog : IGameLog
 	{
 		base.Awake();
 		this.fadeTime = B.gameSettings.gameLogSettings.LogMessageFadeTime;
-		VerticalLayoutGroup componentInChildren = base.GetComponentInChildren<VerticalLayoutGroup>();
-		this.maxHeight = ((RectTransform)componentInChildren.transform).rect.height;
+		VerticalLayoutGroup layoutGroup = base.GetComponentInChildren<VerticalLayoutGroup>();
+		this.maxHeight = ((RectTransform)layoutGroup.transform).rect.height;
 		// Padding is subtracted so the limit covers only the space where messages can go.
-		this.maxHeight -= componentInChildren.padding.bottom + componentInChildren.padding.top;
-		this.spacing = componentInChildren.spacing;
+		this.maxHeight -= layoutGroup.padding.bottom + layoutGroup.padding.top;
+		this.spacing = layoutGroup.spacing;
 	}
 
 	protected override void PostPrintCallback()

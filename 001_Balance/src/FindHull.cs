@@ -80,13 +80,13 @@ public class FindHull
 	{
 		var ABx = B.x - A.x;
 		var ABy = B.y - A.y;
-		float num = ABx * (A.y - C.y) - ABy * (A.x - C.x);
-		if (num < 0)
+		float twiceArea = ABx * (A.y - C.y) - ABy * (A.x - C.x);
+		if (twiceArea < 0)
 		{
-			num = -num;
+			twiceArea = -twiceArea;
 		}
 
-		return num;
+		return twiceArea;
 	}
 
 	private void hullSet(Vector2 A, Vector2 B, List<Vector2> set, List<Vector2> hull)

@@ -5,11 +5,11 @@ public class OuterwearObject : EquipmentObject
 	public override void Init(Character character, Balance.Equipment equipment)
 	{
 		// Outerwear is not parented; it only turns on a matching child already on the character.
-		Transform val = ((Component)character).transform.FindChildRecursively(equipment.GetTargetName());
+		Transform targetChild = ((Component)character).transform.FindChildRecursively(equipment.GetTargetName());
 		CurrentEquipment = equipment;
-		if ((Object)val != (Object)null)
+		if ((Object)targetChild != (Object)null)
 		{
-			val.SetActive(true);
+			targetChild.SetActive(true);
 		}
 	}
 }

@@ -61,8 +61,8 @@ namespace Balance
 			/// </summary>
 			public float TransparanseByTemperature(float temperature)
 			{
-				float num = (temperature - this.FrozenMinTemperature) / (this.FrozenMaxTemperature - this.FrozenMinTemperature);
-				return 1f - Mathf.Clamp01(num);
+				float ratio = (temperature - this.FrozenMinTemperature) / (this.FrozenMaxTemperature - this.FrozenMinTemperature);
+				return 1f - Mathf.Clamp01(ratio);
 			}
 		}
 

@@ -9,7 +9,7 @@ using static Game.Tests.MenuTests;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 18: the inspector values the scenes hold, the minimap's fog of war, hovering
+    /// <summary>The inspector values the scenes hold, the minimap's fog of war, hovering
     /// heroes and props.</summary>
     public class InspectorFogHoverTests
     {

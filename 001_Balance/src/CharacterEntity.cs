@@ -52,7 +52,7 @@ public class CharacterEntity : IHeatEmitter, IUpdatable, ITaskHolder
     void IUpdatable.UpdateTime(double time)
     {
         if (AnabiosisEntity != null)
-            ((FuelEntity) AnabiosisEntity).Update(time);
+            AnabiosisEntity.Update(time);
 
         float health;
 

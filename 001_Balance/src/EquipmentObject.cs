@@ -8,7 +8,7 @@ public class EquipmentObject : MonoBehaviour
 	{
 		CurrentEquipment = equipment;
 		// Falls back to the character root when the named child is missing.
-		Transform target = ((Component)character).transform.FindChildRecursively(equipment.GetTargetName()) ?? ((Component)character).transform;
-		((Component)this).transform.SetParent(target);
+		Transform target = character.transform.FindChildRecursively(equipment.GetTargetName()) ?? character.transform;
+		transform.SetParent(target);
 	}
 }

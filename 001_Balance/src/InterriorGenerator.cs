@@ -258,7 +258,7 @@ public class InterriorGenerator
         {
             Profile.IntervalEnd();
             GenLog.Warning(
-                "class ATTEMPT_FAILED for '{0}' because it has not model", ((UnityEngine.Object)entity.Props).name);
+                "class ATTEMPT_FAILED for '{0}' because it has not model", entity.Props.name);
             return false;
         }
 
@@ -306,7 +306,7 @@ public class InterriorGenerator
         HashSet<Vector2Int> triedCorners = new HashSet<Vector2Int>();
         while (attempt++ < this.config.IndoorConfig.AttempsCount)
         {
-            SetPropRectAnchor(propRect, (Position) propRect.prop.PropPosition);
+            SetPropRectAnchor(propRect, propRect.prop.PropPosition);
             RotateOnAnchor(propRect);
             if (propRect.prop != null && propRect.prop.RotateFurniture)
             {
@@ -648,7 +648,7 @@ public class InterriorGenerator
         bool isOk = false;
         for (int i = 0; i < B.worldGeneration.ArcticBaseConfig.IndoorConfig.AdditionalPropsAttempts; ++i)
         {
-            SetPropRectAnchor(prop, (Position) prop.prop.PropPosition);
+            SetPropRectAnchor(prop, prop.prop.PropPosition);
             RotateOnAnchor(prop);
             if (!SetRandomPoint(prop, rnd))
                 continue;

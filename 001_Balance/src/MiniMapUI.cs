@@ -713,9 +713,9 @@ public class MiniMapUI : BaseBehavior, IUpdatable {
     /// </summary>
     private static Vector2 RotatePoint(Vector2 pointToRotate, Vector2 centerPoint, float angleInDegrees)
     {
-        float angleInRadians = angleInDegrees * (float)(Mathf.PI / 180);
-        float cosTheta = (float)Mathf.Cos (angleInRadians);
-        float sinTheta = (float)Mathf.Sin (angleInRadians);
+        float angleInRadians = angleInDegrees * Mathf.Deg2Rad;
+        float cosTheta = Mathf.Cos (angleInRadians);
+        float sinTheta = Mathf.Sin (angleInRadians);
         Vector2 xPrime = new Vector2 (cosTheta, -sinTheta);
         Vector2 yPrime = new Vector2 (sinTheta, cosTheta);
         Vector2 rel = pointToRotate - centerPoint;

@@ -5,9 +5,9 @@ public class OuterwearObject : EquipmentObject
 	public override void Init(Character character, Balance.Equipment equipment)
 	{
 		// Outerwear is not parented; it only turns on a matching child already on the character.
-		Transform targetChild = ((Component)character).transform.FindChildRecursively(equipment.GetTargetName());
+		Transform targetChild = character.transform.FindChildRecursively(equipment.GetTargetName());
 		CurrentEquipment = equipment;
-		if ((Object)targetChild != (Object)null)
+		if (targetChild != null)
 		{
 			targetChild.SetActive(true);
 		}

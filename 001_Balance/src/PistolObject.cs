@@ -15,11 +15,11 @@ public class PistolObject : WeaponToolObject
 	{
 		get
 		{
-			if ((Object)shotParticles == (Object)null)
+			if (shotParticles == null)
 			{
 				// Found lazily and cached; includes inactive children because the particles start
 				// hidden.
-				shotParticles = ((Component)base.modelInstance.GetComponentInChildren<ParticleSystem>(true)).gameObject;
+				shotParticles = base.modelInstance.GetComponentInChildren<ParticleSystem>(true).gameObject;
 			}
 			return shotParticles;
 		}
@@ -30,7 +30,7 @@ public class PistolObject : WeaponToolObject
 		base.Init(character, equipment);
 		// The handler sits on the animator's object so an animation event named ShotParticlesEvent
 		// can reach this pistol.
-		handler = ((Component)character.Animator).gameObject.AddComponent<ToolPistolEventHandler>();
+		handler = character.Animator.gameObject.AddComponent<ToolPistolEventHandler>();
 		handler.Pistol = this;
 	}
 
@@ -53,7 +53,7 @@ public class PistolObject : WeaponToolObject
 		base.OnDestroy();
 		// The handler lives on the animator, not on this object, so it has to be removed by hand.
 		Object.Destroy(handler);
-		if ((Object)lockInstance != (Object)null)
+		if (lockInstance != null)
 		{
 			Object.Destroy(lockInstance);
 		}

@@ -14,7 +14,7 @@ public class PlayMusic : IStoryEventAction
         var hasWoundedHero =
             R.game.world.squad.Heroes.Any(
                 character => character.Instance.Entity.stats[Balance.StatType.Health].value < healthValue &&
-                              ((CharacterEntity) character.Instance.Entity).IsInSquad);
+                              character.Instance.Entity.IsInSquad);
         // SingleOrDefault throws if the zone has more than one blocker.
         var zoneBlocker = R.game.world.CurrentZone.Blockers.SingleOrDefault();
         var blockerCanBeOpened = false;

@@ -55,9 +55,9 @@ public class WeaponToolObject : EquipmentObject
 		CurrentEquipment = equipment;
 		this.character = character;
 		tool = equipment as Balance.EquipmentTool;
-		((Component)this).transform.SetParent(((Component)character).transform);
+		transform.SetParent(character.transform);
 		// The model hangs on the target bone, or on the character root if that bone is missing.
-		defaultBone = ((Component)character).transform.FindChildRecursively(tool.GetTargetName()) ?? ((Component)character).transform;
+		defaultBone = character.transform.FindChildRecursively(tool.GetTargetName()) ?? character.transform;
 		modelInstance = Object.Instantiate<GameObject>(model);
 		modelInstance.SetParent(defaultBone);
 		// Takes the character's layer so cameras and lights treat the tool like the character.
@@ -76,7 +76,7 @@ public class WeaponToolObject : EquipmentObject
 
 	protected virtual void LateUpdate()
 	{
-		((Component)this).transform.position = defaultBone.position;
+		transform.position = defaultBone.position;
 	}
 
 	public virtual void ModelInstanceSetActive(bool active, bool onInteractionAnimation = false)
@@ -84,7 +84,7 @@ public class WeaponToolObject : EquipmentObject
 		if (!tool.EquipItemAnimationRequire || !onInteractionAnimation)
 		{
 			modelInstance.SetActive(active);
-			((Component)character).gameObject.GetComponent<Highlighter>().ReinitMaterials();
+			character.gameObject.GetComponent<Highlighter>().ReinitMaterials();
 		}
 	}
 }

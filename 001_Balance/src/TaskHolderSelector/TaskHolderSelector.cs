@@ -86,7 +86,7 @@ namespace TaskHolderSelector {
             IEnumerable<PropsEntity> entities;
             if (inCameraFrame) {
                 var found = R.game.world.FindPropsEntities(props, CameraFrameCondition);
-                entities = found as IEnumerable<PropsEntity>;
+                entities = found;
             } else {
                 entities = R.game.world.FindPropsEntities(props);
             }
@@ -99,7 +99,7 @@ namespace TaskHolderSelector {
             if (!inCameraFrame) {
                 return true;
             }
-            var viewportPoint = UnityEngine.Camera.main.WorldToViewportPoint(((Component)prop).transform.position);
+            var viewportPoint = UnityEngine.Camera.main.WorldToViewportPoint(prop.transform.position);
             // Viewport coordinates run 0 to 1 on both axes, so this rect is the whole screen;
             // points behind the camera (z <= 0) are rejected.
             var rect = new Rect(0, 0, 1, 1); // both values width and height normalized on screen size

@@ -166,9 +166,7 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		// Each blinking slider flashes its own child named "Critical".
 		Func<Slider, IEnumerable<GameObject>> blinkTarget = slider =>
 		{
-			var go1      = slider.transform.FindChild("Critical").gameObject;
-			var gameObjs = Enumerable.Repeat(go1, 1);
-			return gameObjs;
+			return Enumerable.Repeat(slider.transform.FindChild("Critical").gameObject, 1);
 		};
 
 		processes = new StatSliderProcess[]

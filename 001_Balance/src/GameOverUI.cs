@@ -221,7 +221,6 @@ public class GameOverUI : MonoBehaviour
 
         GameObject zoneTransitionBlizzard = Instantiate<GameObject>(ZoneTransitionBlizzard);
 
-        ParticleSystem particle = zoneTransitionBlizzard.gameObject.GetComponentInChildren<ParticleSystem>();
         // Waits one frame so the blizzard is on screen before the scene load starts.
         yield return null;
 

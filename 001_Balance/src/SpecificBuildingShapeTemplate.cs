@@ -216,7 +216,6 @@ public class SpecificBuildingShapeTemplate : BaseBuildingShapeTemplate
 			// The stored room's building is set before the room is cloned, and clones are added in
 			// stored order, so stored indexes stay valid in buildingShape.rooms.
 			Rooms[i].building = buildingShape;
-			var porps = Rooms[i].PropRects;
 			buildingShape.rooms.Add(new RoomShape(Rooms[i]));
 		}
 

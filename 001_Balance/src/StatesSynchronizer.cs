@@ -77,8 +77,8 @@ public class StatesSynchronizer
 		// must hold one link per asset.
 		StatesSynchronizer masterSynchronizer = Master.Synchronizers.Single(sync => sync.Asset == Asset);
 		StatesSynchronizer slaveSynchronizer = Slave.Synchronizers.Single(sync => sync.Asset == Asset);
-		bool removed1 = Master.Synchronizers.Remove(masterSynchronizer);
-		bool removed2 = Slave.Synchronizers.Remove(slaveSynchronizer);
+		Master.Synchronizers.Remove(masterSynchronizer);
+		Slave.Synchronizers.Remove(slaveSynchronizer);
 		LogModule<LogModuleConfigs.Global>.i("Desynchronized master {0} from slave {1}.", Master.name, Slave.name);
 	}
 

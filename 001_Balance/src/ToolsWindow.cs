@@ -64,7 +64,7 @@ public class ToolsWindow : ControlModal
                 // Bare RectTransform objects take up grid cells so the last page fills out and the
                 // step divides evenly.
                 GameObject go = new GameObject();
-                var rectTransform = go.AddComponent<RectTransform>();
+                go.AddComponent<RectTransform>();
                 go.transform.SetParent(ItemImageContent.transform, false);
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localScale = Vector3.one;

@@ -51,6 +51,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASaveDuringTheZoneTransitionStillEndsItAndUnlocksTheKeys()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                try
+                {
+                    var panel = SceneObj<GamePanel>.SceneInstance;
+                    var first = R.game.world.CurrentZone;
+                    DevConsoleUI.NextZone();
+                    RunUntil(() => false, 3);
+                    Assert.True(panel.NextZoneTransition);
+                    GameSessionControllersAggregator.Save();
+                    RunUntil(() => R.game.world.CurrentZone != first && !panel.NextZoneTransition);
+                    Assert.Same(R.game.world.ZoneEntities[1], R.game.world.CurrentZone);
+                    Assert.False(panel.NextZoneTransition);
+                    Assert.False(panel.LockedKeys);
+                }
+                finally
+                {
+                    B.gameSettings.cheats.softGodMode = false;
+                    GameSessionControllersAggregator.ClearWorld();
+                }
+            });
+        }
+
+        [Fact]
         public void SetFinalZoneTaskActionReloadsTheWorldInTheFinalZoneWithTheSquadThenTheAlienShip()
         {
             MainThread.Run(() =>

@@ -64,6 +64,25 @@ namespace Game.Tests
             });
         }
 
+        [Fact]
+        public void ARationDroppedOnTheOtherHerosItemInTheExchangeIsTradedNotDiscarded()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, boris) = Heroes();
+                anna.Entity.Items.AddItems(new ItemInstance(Resources.Load<Item>("World/Ration"), 2));
+                boris.Entity.Items.AddItems(new ItemInstance(Resources.Load<Item>("World/Note1"), 1));
+                var images = OpenExchange(anna).GetComponentsInChildren<ItemImage>();
+                var ration = images.First(i => i.Item.item.name == "Ration" && i.FromInventory.Caption == "Anna");
+                var note = images.First(i => i.Item.item.name == "Note1" && i.FromInventory.Caption == "Boris");
+                ration.OnBeginDrag(Drag(ration));
+                note.OnDrop(Drag(ration));
+                ration.OnEndDrag(Drag(ration));
+                Assert.False(ration.Removing);
+            });
+        }
+
         /// <summary>The locker of the room the selected hero walked into through its door, the hero
         /// selected, and the locker given the task.</summary>
         private static (PropsEntity locker, TaskInstance task) TaskAtLocker(Hero hero, string task)

@@ -1198,12 +1198,12 @@ public class GamePanel : SceneObj<GamePanel>
 
 	void FinalizeNextZone(ITaskHolder holder, bool fairTransition)
 	{
-		Balance.TeleportTeamThroughDoor act1 = new Balance.TeleportTeamThroughDoor();
-		act1.Action(holder);
+		Balance.TeleportTeamThroughDoor teleportAction = new Balance.TeleportTeamThroughDoor();
+		teleportAction.Action(holder);
 		if (fairTransition)
 		{
-			Balance.SetNextStateAction act2 = new Balance.SetNextStateAction();
-			act2.Action(holder);
+			Balance.SetNextStateAction nextStateAction = new Balance.SetNextStateAction();
+			nextStateAction.Action(holder);
 		}
 		holder.Locator.RebuildTasks();
 		BurnOutAnomalies();

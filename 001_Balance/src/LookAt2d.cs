@@ -88,12 +88,12 @@ public class LookAt2d : MonoBehaviour
 		// points along the motion.
 		if (!ignoreUpdatePosition && !(pos == ((Component)this).transform.position))
 		{
-			float num = CalculateAngle(pos);
+			float angle = CalculateAngle(pos);
 			if (inverseRotation)
 			{
-				num *= -1f;
+				angle *= -1f;
 			}
-			SetAngle(num + offset);
+			SetAngle(angle + offset);
 			pos = ((Component)this).transform.position;
 		}
 	}

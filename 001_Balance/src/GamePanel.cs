@@ -705,7 +705,7 @@ public class GamePanel : SceneObj<GamePanel>
 		// With an entity, the index is 0 or 1 for the two dialog lists: icon index plus one,
 		// divided by the icon count. Example: 6 icons, index 2 gives 3 / 6 = 0, index 5 gives 6 /
 		// 6 = 1. Without an entity, -1 picks the shortest list.
-		int index = entity != null ? (drum.IndexOfIcon((object)entity.Instance as Hero) + 1) / drum.IconsCount() : -1;
+		int index = entity != null ? (drum.IndexOfIcon(entity.Instance as Hero) + 1) / drum.IconsCount() : -1;
 		// music: dialog
 		dialogs.ShowDialog(entity, description, text, index, time, deferedTime);
 	}
@@ -1019,7 +1019,7 @@ public class GamePanel : SceneObj<GamePanel>
 		{
 			if (gameObj == null)
 				yield break;
-			Graphic[] graphics = gameObj.GetComponentsInChildren<Graphic>() as Graphic[];
+			Graphic[] graphics = gameObj.GetComponentsInChildren<Graphic>();
 			yield return StartCoroutine(Fade(graphics, speed, value));
 			value = value > minValue ? minValue : 1f;
 			times--;

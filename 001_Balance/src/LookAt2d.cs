@@ -33,7 +33,7 @@ public class LookAt2d : MonoBehaviour
 	{
 		get
 		{
-			Vector3 eulerAngles = ((Component)this).transform.eulerAngles;
+			Vector3 eulerAngles = transform.eulerAngles;
 			switch (axis)
 			{
 			case Axis.x:
@@ -52,21 +52,21 @@ public class LookAt2d : MonoBehaviour
 		{
 			SetAngle(((!inverseRotation) ? value : (0f - value)) + offset);
 			// Storing the position stops LateUpdate from overriding an angle that was set by hand.
-			pos = ((Component)this).transform.position;
+			pos = transform.position;
 		}
 	}
 
 	public float CalculateAngle(Vector3 point)
 	{
-		Vector3 position = ((Component)this).transform.position;
+		Vector3 position = transform.position;
 		// Angle in degrees on the ground plane toward the given point, negated from the Atan2
 		// result.
-		return (0f - Mathf.Atan2(position.z - point.z, ((Component)this).transform.position.x - point.x)) * 57.295776f;
+		return (0f - Mathf.Atan2(position.z - point.z, transform.position.x - point.x)) * Mathf.Rad2Deg;
 	}
 
 	private void SetAngle(float angle)
 	{
-		Vector3 eulerAngles = ((Component)this).transform.eulerAngles;
+		Vector3 eulerAngles = transform.eulerAngles;
 		switch (axis)
 		{
 		case Axis.x:
@@ -79,14 +79,14 @@ public class LookAt2d : MonoBehaviour
 			eulerAngles.z = angle;
 			break;
 		}
-		((Component)this).transform.eulerAngles = eulerAngles;
+		transform.eulerAngles = eulerAngles;
 	}
 
 	private void LateUpdate()
 	{
 		// Turns only after the object has moved, facing away from its previous position so it
 		// points along the motion.
-		if (!ignoreUpdatePosition && !(pos == ((Component)this).transform.position))
+		if (!ignoreUpdatePosition && !(pos == transform.position))
 		{
 			float angle = CalculateAngle(pos);
 			if (inverseRotation)
@@ -94,7 +94,7 @@ public class LookAt2d : MonoBehaviour
 				angle *= -1f;
 			}
 			SetAngle(angle + offset);
-			pos = ((Component)this).transform.position;
+			pos = transform.position;
 		}
 	}
 }

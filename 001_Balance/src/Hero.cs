@@ -1379,12 +1379,12 @@ public class Hero : Character
 		// The path is calculated from end back to begin, so its last corner is the point nearest
 		// to begin that can still be reached from the destination side. That corner becomes the
 		// jump point.
-		bool beforeCornersCompleted = NavMesh.CalculatePath(end, begin, NavMesh.AllAreas, beforeCorners);
+		NavMesh.CalculatePath(end, begin, NavMesh.AllAreas, beforeCorners);
 		var beforeCornersPath = beforeCorners.corners;
 		// Last() throws when the calculated path has no corners.
 		jump = beforeCornersPath.Last();
 		var afterCorners = new NavMeshPath();
-		bool afterCornersCompleted = NavMesh.CalculatePath(begin, jump, NavMesh.AllAreas, afterCorners);
+		NavMesh.CalculatePath(begin, jump, NavMesh.AllAreas, afterCorners);
 		var afterCornersPath = afterCorners.corners;
 		var jumpAfter = afterCornersPath.Last();
 		// The jump is accepted only when a path from begin reaches within navMeshSnotJumpLength of

@@ -13,7 +13,7 @@ public class AnomalyLights : MonoBehaviour {
     float currentTime = 0;
     float changeValueRage = 0;
     float emissionRate;
-    float tti;
+    float timeToNextEmission;
     int maxParticles;
     RoomShape room;
     LayerMask mask;
@@ -37,16 +37,16 @@ public class AnomalyLights : MonoBehaviour {
         transform.position = p;
         var dt = Time.deltaTime;
         if(emissionRate > 0) {
-            tti -= dt;
+            timeToNextEmission -= dt;
             // Accumulates whole emissions per frame, e.g. rate 20 and dt 0.1 emits twice; the
             // timer still runs while the particle cap is reached.
-            while(tti < 0) {
-                tti += 1 / emissionRate;
+            while(timeToNextEmission < 0) {
+                timeToNextEmission += 1 / emissionRate;
                 if(mainParticles.particleCount < maxParticles) {
                     if(room != null) {
-                        var p2 = new ParticleSystem.EmitParams();
-                        p2.position = room.GetRandomPointIn(R.game.random, wallsMargin);
-                        mainParticles.Emit(p2, 1);
+                        var emitParams = new ParticleSystem.EmitParams();
+                        emitParams.position = room.GetRandomPointIn(R.game.random, wallsMargin);
+                        mainParticles.Emit(emitParams, 1);
                     }
                     else {
                         mainParticles.Emit(1);
@@ -86,7 +86,7 @@ public class AnomalyLights : MonoBehaviour {
     /// Initial wait before the first emission.
     /// </summary>
     public void SetDelay(float delay) {
-        tti = delay;
+        timeToNextEmission = delay;
     }
 
     public void ChangePointLight(bool Activation) {

@@ -200,37 +200,37 @@ namespace ArcticBase.MonoBehaviours.Generator
     {
       var count = 0;
       var result = point;
-      var temp = buildingTexture.GetPixel(point.x, point.y - 1);
-      var temp2 = buildingTexture.GetPixel(point.x - 1, point.y - 1);
-      var temp3 = buildingTexture.GetPixel(point.x + 1, point.y - 1);
-      if ((temp == color) && (point.y > 0) && (temp2 == color) && (temp3 == color))
+      var middle = buildingTexture.GetPixel(point.x, point.y - 1);
+      var cornerA = buildingTexture.GetPixel(point.x - 1, point.y - 1);
+      var cornerB = buildingTexture.GetPixel(point.x + 1, point.y - 1);
+      if ((middle == color) && (point.y > 0) && (cornerA == color) && (cornerB == color))
       {
         result = new Vector2Int(point.x, point.y - 1);
         count++;
       }
 
-      temp = buildingTexture.GetPixel(point.x, point.y + 1);
-      temp2 = buildingTexture.GetPixel(point.x - 1, point.y + 1);
-      temp3 = buildingTexture.GetPixel(point.x + 1, point.y + 1);
-      if ((temp == color) && (point.y > 0) && (temp2 == color) && (temp3 == color))
+      middle = buildingTexture.GetPixel(point.x, point.y + 1);
+      cornerA = buildingTexture.GetPixel(point.x - 1, point.y + 1);
+      cornerB = buildingTexture.GetPixel(point.x + 1, point.y + 1);
+      if ((middle == color) && (point.y > 0) && (cornerA == color) && (cornerB == color))
       {
         result = new Vector2Int(point.x, point.y + 1);
         count++;
       }
 
-      temp = buildingTexture.GetPixel(point.x - 1, point.y);
-      temp2 = buildingTexture.GetPixel(point.x - 1, point.y - 1);
-      temp3 = buildingTexture.GetPixel(point.x - 1, point.y + 1);
-      if ((temp == color) && (point.y > 0) && (temp2 == color) && (temp3 == color))
+      middle = buildingTexture.GetPixel(point.x - 1, point.y);
+      cornerA = buildingTexture.GetPixel(point.x - 1, point.y - 1);
+      cornerB = buildingTexture.GetPixel(point.x - 1, point.y + 1);
+      if ((middle == color) && (point.y > 0) && (cornerA == color) && (cornerB == color))
       {
         result = new Vector2Int(point.x - 1, point.y);
         count++;
       }
 
-      temp = buildingTexture.GetPixel(point.x + 1, point.y);
-      temp2 = buildingTexture.GetPixel(point.x + 1, point.y + 1);
-      temp3 = buildingTexture.GetPixel(point.x + 1, point.y - 1);
-      if ((temp == color) && (point.y > 0) && (temp2 == color) && (temp3 == color))
+      middle = buildingTexture.GetPixel(point.x + 1, point.y);
+      cornerA = buildingTexture.GetPixel(point.x + 1, point.y + 1);
+      cornerB = buildingTexture.GetPixel(point.x + 1, point.y - 1);
+      if ((middle == color) && (point.y > 0) && (cornerA == color) && (cornerB == color))
       {
         result = new Vector2Int(point.x + 1, point.y);
         count++;

@@ -129,6 +129,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TakingOffTheFlashlightKeepsTheCrowbarInHandOnItsOwnItem()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var (anna, _) = Heroes();
+                var squad = R.game.world.squad.Items;
+                var crowbar = squad.AddItems(new ItemInstance(Resources.Load<ToolWeapon>("World/Crowbar")));
+                var flashlight = squad.AddItems(new ItemInstance(Resources.Load<Item>("World/Flashlight")));
+                anna.Ammo.AttachToolWeapon(crowbar);
+                anna.Ammo.AttachAccessory(flashlight);
+                anna.Ammo.DetachAccessory();
+                Assert.Same(crowbar, anna.Ammo.ToolItem);
+                Assert.DoesNotContain(crowbar, squad.ReadableItems);
+            });
+        }
+
+        [Fact]
         public void HeroTakingTheFlashlightWearsItItShinesInTheDarkAndGoesOffInALitRoom()
         {
             MainThread.Run(() =>

@@ -329,7 +329,8 @@ public class GameObjectStateController : BaseBehavior
 
         public virtual void Interrupt()
         {
-            // The handle is only cleared when the host object is inactive and Unity has stopped the routine.
+            // The handle is only cleared when the host object is inactive and Unity has stopped the
+            // routine.
             if (forceHost == null || !forceHost.gameObject.activeInHierarchy)
             {
                 forceRoutine = null;

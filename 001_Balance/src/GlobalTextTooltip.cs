@@ -37,8 +37,8 @@ public class GlobalTextTooltip : MonoBehaviour
             leftTime -= Time.unscaledDeltaTime;
             foreach (Graphic image in graphics)
             {
-                // Alpha drops linearly to zero. For example, with fadeDuration 2 and 0.5 seconds left,
-                // alpha is 0.25. Unscaled time keeps the fade going while the game is paused.
+                // Alpha drops linearly to zero. For example, with fadeDuration 2 and 0.5 seconds
+                // left, alpha is 0.25. Unscaled time keeps the fade going while the game is paused.
                 image.color = new Color(image.color.r, image.color.g, image.color.b, leftTime / fadeDuration);
             }
             yield return null;

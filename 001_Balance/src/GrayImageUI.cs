@@ -23,7 +23,8 @@ public class GrayImageUI : MonoBehaviour
     void Start()
     {
         Image img = base.gameObject.GetComponent<Image>();
-        // The original material is captured once (here or in an earlier DoGray), so DoGray can restore it after graying.
+        // The original material is captured once (here or in an earlier DoGray), so DoGray can
+        // restore it after graying.
         if (defaultMaterial == null)
         {
             defaultMaterial = img.material;

@@ -65,8 +65,8 @@ public class ReporterUILogElement : EnhancedScrollerCellView
         
 
         var str = sb.ToString();
-        // The length includes the colour markup, so strLength limits the raw rich-text string before
-        // the closing colour tag, not the visible text.
+        // The length includes the colour markup, so strLength limits the raw rich-text string
+        // before the closing colour tag, not the visible text.
         if (str.Length <= strLength)
         {
             text.text = str;

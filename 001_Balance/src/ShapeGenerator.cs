@@ -270,7 +270,8 @@ public class ShapeGenerator
                 }
 
                 GameObject gc = CreatePlane(building);
-                // A building's Offset has no +1 zone adjustment, so the tile CreatePlane removes is added back.
+                // A building's Offset has no +1 zone adjustment, so the tile CreatePlane removes is
+                // added back.
                 gc.transform.position += new Vector3(3, 0, 3);
                 gc.SetParent(gb);
                 gc.SetActive(false);

@@ -228,7 +228,8 @@ public class Logger : MonoBehaviour
             // and skipped for good.
             handlersInProcess.Remove(handler);
 
-            // A handler removed during its own call shifts the list, so step back to reach the next one.
+            // A handler removed during its own call shifts the list, so step back to reach the next
+            // one.
             if (i < logHandlers.Count && logHandlers[i] != handler)
                 --i;
         }

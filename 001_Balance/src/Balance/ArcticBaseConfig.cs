@@ -120,7 +120,7 @@ namespace Balance
 		{
 			// SelectedZone is consumed here and reset to null, so each selection applies to one
 			// generation only. A later call without a new selection logs a warning and falls back
-			// to the default Common zone index.
+			// to the last Common zone, as the default index -1 wraps to it.
 			var zone = SelectedZone;
 			SelectedZone = null;
 			if (zone == null)

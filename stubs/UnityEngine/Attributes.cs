@@ -97,8 +97,7 @@ namespace UnityEngine
 
     public enum RuntimeInitializeLoadType
     {
-        AfterSceneLoad,
-        BeforeSceneLoad
+        BeforeSceneLoad = 1
     }
 
     /// <summary>Marks a static method that the first scene load runs once (see SceneLoader).</summary>

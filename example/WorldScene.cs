@@ -104,6 +104,8 @@ namespace Example
             BootScene.Child<Image>(BootScene.Child<PauseButtonUI>(panel, "PauseButton").gameObject, "Icon");
             // The compass slides to the screen edge that faces north as the camera turns.
             BootScene.Set(BootScene.Child<CompassUI>(panel, "Compass"), ("moveDuration", 0.2f), ("borderOffset", 40f));
+            // The arrow at the screen edge that the mouse scrolls the camera toward.
+            BootScene.Child<ArrowEdge>(panel, "ArrowEdge");
             GameObject devPanel = BootScene.Child<RectTransform>(panel, "DevPanel").gameObject;
             devPanel.SetActive(false);
             GameObject console = BootScene.Child<RectTransform>(devPanel, "Console").gameObject;

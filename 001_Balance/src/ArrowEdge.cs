@@ -11,12 +11,13 @@ public class ArrowEdge : MonoBehaviour
 {
     void Awake()
     {
+        InputController.OnMouseNearEdge += MouseNearEdge;
         gameObject.SetActive(false);
     }
 
     void OnDestroy()
     {
-
+        InputController.OnMouseNearEdge -= MouseNearEdge;
     }
 
     private void MouseNearEdge(Vector3 edge)

@@ -83,6 +83,7 @@ public class InputController : SingletonComponent<InputController>
 	public static event Action OnDoubleClick;
 	public static event Action OnMouseClicked;
 	public static event Action OnInputEnabled;
+	public static event Action<Vector3> OnMouseNearEdge;
 
 	#endregion
 
@@ -816,6 +817,8 @@ public class InputController : SingletonComponent<InputController>
 			var isMouseOnScreen = new Rect(0, 0, Screen.width, Screen.height);
 			if (!isMouseOnScreen.Contains(Input.mousePosition) || IsMouseOnGraphicToHideArrow)
 				edgeResult = Vector3.zero;
+			if (OnMouseNearEdge != null)
+				OnMouseNearEdge(edgeResult);
 			edgeResult = ToScroll(edgeResult) * Time.unscaledDeltaTime;
 			result += edgeResult;
 		}

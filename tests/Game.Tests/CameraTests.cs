@@ -50,6 +50,33 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>The mouse at a screen edge shows the arrow, turned toward that edge, in place of the cursor;
+        /// back in the middle the cursor is back.</summary>
+        [Fact]
+        public void TheMouseAtAScreenEdgeShowsTheEdgeArrowInPlaceOfTheCursor()
+        {
+            MainThread.Run(() =>
+            {
+                WorldSessionTests.StartWorld();
+                var arrow = Resources.FindObjectsOfTypeAll<ArrowEdge>().Single();
+                InputState.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
+                Frames(2);
+                Assert.False(arrow.gameObject.activeSelf);
+                Assert.True(Cursor.visible);
+
+                InputState.SetMousePosition(new Vector3(0f, Screen.height / 2f));
+                Frames(2);
+                Assert.True(arrow.gameObject.activeSelf);
+                Assert.False(Cursor.visible);
+                Assert.Equal(90f, arrow.transform.eulerAngles.z, 1);
+
+                InputState.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f));
+                Frames(2);
+                Assert.False(arrow.gameObject.activeSelf);
+                Assert.True(Cursor.visible);
+            });
+        }
+
         /// <summary>CameraFollow keeps the main camera's starting offset from its object, easing after it.</summary>
         [Fact]
         public void CameraFollowBringsTheCameraAfterItsObject()

@@ -93,6 +93,19 @@ namespace Game.Tests
                 Assert.False(hero.CanAddEffect(calm));
                 calm.canStack = true;
                 Assert.True(hero.CanAddEffect(calm));
+
+                // An additive repeat raises the value up to an inclusive max, and stays under one
+                // that is not.
+                var frost = NewEffect<Effect>("Frost");
+                frost.isAdditive = true;
+                frost.valueMax = 2;
+                for (int i = 0; i < 3; i++)
+                    hero.HandleAction(new AddEffect(frost));
+                Assert.Equal(2, hero.Effects.Single(e => e.effect == frost).value);
+                frost.isAdditive = false;
+                frost.valueMaxIncludes = false;
+                hero.HandleAction(new AddEffect(frost));
+                Assert.Equal(1, hero.Effects.Single(e => e.effect == frost).value);
             });
         }
 
@@ -132,6 +145,8 @@ namespace Game.Tests
                 var ration = Resources.Load<Item>("World/Ration");
                 var craving = NewEffect<Effect>("Craving");
                 var info = Set(new ItemAddictionInfo { item = ration, time = 0.5f, effectToApply = craving }, "message", "Chill_description");
+                hero.HandleAction(Set(new AddItemAddiction(), "addictions", new[] { info }));
+                // Given again, as by an event that runs twice, the addiction stays one.
                 hero.HandleAction(Set(new AddItemAddiction(), "addictions", new[] { info }));
 
                 WorldSessionTests.RunGameSeconds(0.3);

@@ -266,11 +266,11 @@ namespace Balance
 
 				effect.value += effect.effect.isAdditive ? 1 : 0;
 
-				// Clamps to the top: with valueMax 5 and a non-inclusive max, a value of 5 drops
-				// to 4 when the effect is additive, or stays 5 when it is not.
+				// Clamps to the top: with valueMax 5 the value stays at most 5, or at most 4 when
+				// the max is not inclusive.
 				if (effect.value > effect.effect.valueMax ||
 					effect.value == effect.effect.valueMax && !effect.effect.valueMaxIncludes) {
-					effect.value = effect.effect.valueMax - (effect.effect.isAdditive ? 1 : 0);
+					effect.value = effect.effect.valueMax - (effect.effect.valueMaxIncludes ? 0 : 1);
 				}
 
 				// Only uncancelable modules carry over to the existing instance.
@@ -299,8 +299,9 @@ namespace Balance
 		public System.Collections.Generic.IEnumerable<ICharacterModifyAction> Handle(CharacterEntity context)
 		{
 			foreach (var addiction in addictions) {
-				// Dictionary Add throws if the character already has an addiction for this item.
-				context.AddictionItems.Add(addiction.item, addiction);
+				// An addiction the character already has for this item is replaced; its timer runs
+				// on.
+				context.AddictionItems[addiction.item] = addiction;
 			}
 			yield break;
 		}

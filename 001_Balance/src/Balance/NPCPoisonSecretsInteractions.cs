@@ -27,13 +27,14 @@ namespace Balance {
 
             public void Cancel() {
                 // Cancel and Complete both restore the agent, so the hero moves again either way.
-                character.Agent.Resume();
+                // The agent is enabled first, as Resume is not allowed on a disabled agent.
                 character.Agent.enabled = true;
+                character.Agent.Resume();
             }
 
             public void Complete() {
-                character.Agent.Resume();
                 character.Agent.enabled = true;
+                character.Agent.Resume();
             }
         }
 

@@ -322,9 +322,8 @@ public class GameplayGenerator
             if (roomCount == 0)
                 continue;
 
-            // This line assumes PrepareBudget made an entry for every tag found in the zone's
-            // rooms; a tag with no props would throw here.
-            int lootCount = propsByTag.Props[tag].Lootable.Count;
+            // A tag that no prop lists has no entry in PrepareBudget's result, and so no loot.
+            int lootCount = propsByTag.Props.TryGetValue(tag, out var byType) ? byType.Lootable.Count : 0;
 
             if (lootCount == 0)
                 continue;
@@ -846,9 +845,8 @@ public class GameplayGenerator
         if (propEntity.Props.MaxInZone == true)
         {
             // This counts every placed instance of the prop in the zone, in both rooms and street
-            // rooms. It reads room.entity, so it expects every room in the zone to have an entity
-            // already.
-            var findedRooms = zone.buildings.SelectMany(b => b.rooms).Select(r => r.entity)
+            // rooms. Rooms not filled yet have no entity, and so no props.
+            var findedRooms = zone.buildings.SelectMany(b => b.rooms).Where(r => r.entity != null).Select(r => r.entity)
                                             .Concat(zone.buildings.Select(b => b.streetRoom.entity));
             int count = findedRooms.Sum(r => r.Props.Count(prop => prop.Props == propEntity.Props));
 
@@ -1676,6 +1674,8 @@ public class GameplayGenerator
 
                 // The search first reuses a matching room that is not yet filled, then creates one
                 // from the common rules, and finally generates a whole common building.
+                int buildingCount = zone.buildings.Count;
+                int propsCount = propsByTagAndType.GetCountForTag(tag);
                 var room = CreateRoomForTag(zone, tag, rand);
 
                 if (room == null)
@@ -1689,6 +1689,14 @@ public class GameplayGenerator
                 }
 
                 FillRoomByPropsByTag(zone, room, propsByType, rand, false);
+
+                // A room of a new building that takes nothing means no room ever will, and each
+                // further pass would only generate another building.
+                if (zone.buildings.Count > buildingCount && propsByTagAndType.GetCountForTag(tag) == propsCount)
+                {
+                    ReportAndClear(propsByType.Lootable, propsByType.Utility);
+                    break;
+                }
                 
                 yield return null;
             }

@@ -68,6 +68,28 @@ namespace Game.Tests
                 EngineHost.Frame();
         }
 
+        /// <summary>A prop limited to one a zone is placed at most once in each, and the zone's
+        /// generation still ends.</summary>
+        [Fact]
+        public void APropLimitedPerZoneIsPlacedOnceAZoneAndTheGenerationEnds()
+        {
+            MainThread.Run(() =>
+            {
+                var locker = Resources.Load<CommonProps>("World/Loot_Locker");
+                try
+                {
+                    Members.Set(Members.Set(locker, "MaxInZone", true), "LimitPerZone", 1);
+                    StartWorld(1001);
+                    Assert.All(R.game.world.ZoneEntities, z => Assert.InRange(z.AllProps.Count(p => p.Props == locker), 0, 1));
+                    Assert.Contains(R.game.world.AllProps, p => p.Props == locker);
+                }
+                finally
+                {
+                    Members.Set(Members.Set(locker, "MaxInZone", false), "LimitPerZone", 0);
+                }
+            });
+        }
+
         [Fact]
         public void SameSeedGeneratesSameWorldAndAnotherSeedAnother()
         {

@@ -425,6 +425,9 @@ public class InGameMenuUI : ControlModal
 				continue;
 			if (primary ? key.primary == pair.Value.primary: key.secondary == pair.Value.secondary) {
 				text.color = new Color32(255, 0, 0, 255);
+				// Let go a frame later, once the click has stored this capture.
+				yield return null;
+				changeKeyCoroutine = null;
 				yield break;
 			}
 		}

@@ -109,6 +109,12 @@ namespace Game.Tests
                 Tap(KeyCode.F8);
                 Assert.Equal(new Color(1f, 0f, 0f, 1f), log.transform.Find("KeyP").GetComponent<Text>().color);
                 Assert.Equal("I", log.transform.Find("KeyP").GetComponent<Text>().text);
+                // The refusal lets the next rebind in.
+                Frames(1);
+                row.transform.Find("ButtonS").GetComponent<Button>().onClick.Invoke();
+                Frames(1);
+                Tap(KeyCode.F7);
+                Assert.Equal("F7", row.transform.Find("KeyS").GetComponent<Text>().text);
 
                 // Restoring the defaults asks first.
                 Click(options, "KeyOptions/RestoreDefaults");

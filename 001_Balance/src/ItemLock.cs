@@ -1,8 +1,8 @@
 using Balance;
 
 /// <summary>
-/// Lock holding part of an instance; amount reads the instance's current free amount, not the
-/// locked amount.
+/// Lock holding part of an instance; the instance given is the request (LockItemAction's item
+/// and amount), so amount is the locked amount.
 /// </summary>
 public class ItemLock : IItemLock
 {

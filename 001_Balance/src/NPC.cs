@@ -13,6 +13,7 @@ public class NPC : Character
 	{
 		private KeyValuePair<IEnumerable<ITaskHolder>, Balance.NPCBehaviour.TaskDesc> target;
 		public bool Pursuit { get { return target.Value.Pursuit; } }
+		public float PursuitTime { get { return target.Value.PursuitTime; } }
 		public IEnumerable<ITaskHolder> Holders { get { return target.Key; } }
 		public IEnumerable<Balance.Task> Task { get { return Enumerable.Repeat(target.Value.Task, 1); } }
 
@@ -306,6 +307,8 @@ public class NPC : Character
 			{
 				SetTarget(npcTask.Holders, npcTask.Task);
 
+				// A newly found target restarts the pursuit time; the pursued one counts it down.
+				if (npcTask.Pursuit && npcTask != pursuitTask) pursuitTime = npcTask.PursuitTime;
 				if (npcTask.Pursuit) pursuitTask = npcTask;
 				else pursuitTask = null;
 			}

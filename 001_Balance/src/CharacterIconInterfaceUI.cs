@@ -474,7 +474,7 @@ public class CharacterIconInterfaceUI : CharacterIconBaseUI, IUpdatable
 		var valueDeltaAbs = Math.Abs(valueDelta);
 		// True when the change's direction differs from the shown arrows' (zero arrows count as
 		// rising) and the change is under the flip threshold.
-		if (currentArrows < 0 != 0 < valueDelta && valueDeltaAbs < deltaArrowStateValueChanged)
+		if (currentArrows < 0 == 0 < valueDelta && valueDeltaAbs < deltaArrowStateValueChanged)
 		{
 			returnStateValue = oldValue;
 			return currentArrows;

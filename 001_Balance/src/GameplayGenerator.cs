@@ -1690,8 +1690,8 @@ public class GameplayGenerator
 
                 FillRoomByPropsByTag(zone, room, propsByType, rand, false);
 
-                // A room of a new building that takes nothing means no room ever will, and each
-                // further pass would only generate another building.
+                // A new building whose room takes none of the remaining props ends the pass, as a
+                // room that can't be created does; otherwise each pass would add another building.
                 if (zone.buildings.Count > buildingCount && propsByTagAndType.GetCountForTag(tag) == propsCount)
                 {
                     ReportAndClear(propsByType.Lootable, propsByType.Utility);
